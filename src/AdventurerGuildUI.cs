@@ -115,7 +115,7 @@ public class AdventurerGuildUI : SimpleUIWindow
 
     protected override void OpenAnimation()
     {
-        VerticalSlideDown(transform as RectTransform);
+        VerticalSlideDown(transform as RectTransform, true);
     }
 
     protected override void CloseAnimation()

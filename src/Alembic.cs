@@ -20,7 +20,7 @@ public class Alembic : MonoBehaviour, IUsable
         if (GameManager.Instance.PlayerInventory.CheckInventoryForItem(ingredients) < 1)
         {
             string toShow = DialogueManager.GetLocalizedText("Missing_Item_Text").Replace("{TYPE}", DialogueManager.GetLocalizedText("DEFAULT_ITEM_Text"));
-            WorldUIManager.Instance.AddAlertToShow(toShow, alertType: Alert.AlertType.ERROR);
+            WorldUIManager.Instance.AddAlertToShow(toShow, type: Alert.AlertType.ERROR);
             return;
         }
         // Nothing happens until the player confirms: the interactable is hidden, one ingredient is

@@ -116,7 +116,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 	public override void FirstFrameSetup()
 	{
 		base.FirstFrameSetup();
-		UIManager.Instance.ToggleOnScreenUI(state: false, onlyOnFire: false);
+		UIManager.Instance.ToggleOnScreenUI(on: false, partial: false);
 	}
 
 	public override void CloseUI()
@@ -148,8 +148,8 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		foreach (ItemButton itemButton in componentsInChildren)
 		{
 			ItemObject linkedItem = itemButton.LinkedItem;
-			// ignoreInventorySpace keeps grid items from being lost when the inventory is full.
-			GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(linkedItem.itemSO, linkedItem.stackQuantity, linkedItem.qualityIndex, linkedItem.durability, linkedItem.enchanted, makeCopy: false, ignoreInventorySpace: true, equipIfPossible: true);
+			// Surplus goes to the mailbox, so grid items are not lost when the inventory is full.
+			GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(linkedItem.itemSO, linkedItem.stackQuantity, linkedItem.qualityIndex, linkedItem.durability, linkedItem.enchanted, sendSurplusToMailbox: true);
 			UnityEngine.Object.Destroy(((Component)itemButton).gameObject);
 		}
 		if (withGridReload)
@@ -234,7 +234,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 
 	public override void SelectItem(GameObject highlighted, bool fullstack = false, bool goToGoButton = false)
 	{
-		UIManager.Instance.StorageUI.SetUISetup(state: false);
+		UIManager.Instance.StorageUI.SetUISetup(isSetup: false);
 		ItemButton itemButton = ((StorageUI.ItemHeld != null) ? StorageUI.ItemHeld : highlighted.GetComponent<ItemButton>());
 		if (itemButton == null || FillingGrid || IsPuttingItemTogether)
 		{
@@ -282,12 +282,12 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		{
 			((Component)StorageUI.ItemHeld).transform.SetAsLastSibling();
 		}
-		UIManager.Instance.StorageUI.SetUISetup(state: true);
+		UIManager.Instance.StorageUI.SetUISetup(isSetup: true);
 	}
 
 	protected override void DeselectItem(bool fullStack = false)
 	{
-		UIManager.Instance.StorageUI.SetUISetup(state: false);
+		UIManager.Instance.StorageUI.SetUISetup(isSetup: false);
 		ItemButton itemButton = ((StorageUI.ItemHeld != null) ? StorageUI.ItemHeld : ((Component)EventSystem.current.currentSelectedGameObject.transform).GetComponent<ItemButton>());
 		if (itemButton == null || FillingGrid || IsPuttingItemTogether)
 		{
@@ -322,7 +322,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		{
 			((Component)StorageUI.ItemHeld).transform.SetAsLastSibling();
 		}
-		UIManager.Instance.StorageUI.SetUISetup(state: true);
+		UIManager.Instance.StorageUI.SetUISetup(isSetup: true);
 	}
 
 	protected override void DeselectAllItems()
@@ -357,7 +357,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			// split off into a new button.
 			if (max || highlighted.LinkedItem.stackQuantity == 1)
 			{
-				StorageUI.PickObjectFromSlot(highlighted, removeFromSlot: true, default(Vector2));
+				StorageUI.PickObjectFromSlot(highlighted, resetSlot: true, default(Vector2));
 				return;
 			}
 			GameObject newButton = UnityEngine.Object.Instantiate(UIManager.Instance.StorageUI.PlayerInventory.itemButtonPrefab, ((Component)highlighted).transform.parent);
@@ -365,7 +365,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			(newButton.transform as RectTransform).sizeDelta = (((Component)highlighted).transform as RectTransform).sizeDelta;
 			(newButton.transform as RectTransform).anchoredPosition = (((Component)highlighted).transform as RectTransform).anchoredPosition;
 			ItemButton component = newButton.GetComponent<ItemButton>();
-			component.SetButton(highlighted.LinkedSlot, equipIfPossible: true, 1);
+			component.SetButton(highlighted.LinkedSlot, newItem: true, 1);
 			newButton.name = component.LinkedItem.itemSO.objectName;
 			// The new button takes one unit and the original loses it.
 			highlighted.LinkedItem.stackQuantity--;
@@ -374,7 +374,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			{
 				UnityEngine.Object.Destroy(((Component)highlighted).gameObject);
 			}
-			StorageUI.PickObjectFromSlot(component, removeFromSlot: false, default(Vector2));
+			StorageUI.PickObjectFromSlot(component, resetSlot: false, default(Vector2));
 		}
 		slot.UpdateSlotColor();
 	}
@@ -386,7 +386,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			where x.GridPos == StorageUI.ItemHeld.GridPos && x != StorageUI.ItemHeld
 			select x).First();
 		StorageUI.DropObjectInSlot(StorageUI.ItemHeld, slot);
-		StorageUI.PickObjectFromSlot(component, removeFromSlot: false, default(Vector2));
+		StorageUI.PickObjectFromSlot(component, resetSlot: false, default(Vector2));
 	}
 
 	private void DropItem(StorageSlot slot, bool max)
@@ -425,7 +425,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			// durability and enchantment. The held stack keeps the rest.
 			ItemObject linkedItem = new ItemObject(StorageUI.ItemHeld.LinkedItem.itemSO, 1, StorageUI.ItemHeld.LinkedItem.qualityIndex, StorageUI.ItemHeld.LinkedItem.durability, StorageUI.ItemHeld.LinkedItem.enchanted);
 			slot.Slot.LinkedItem = linkedItem;
-			component.SetButton(slot.Slot, equipIfPossible: false, 0);
+			component.SetButton(slot.Slot, newItem: false, 0);
 			newButton.name = component.LinkedItem.itemSO.objectName;
 			StorageUI.ItemHeld.LinkedItem.stackQuantity--;
 		}
@@ -784,7 +784,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 
 	private ItemObject FindMatchFromInput()
 	{
-		Item[] items = BlacksmithManager.ItemsDatabase.Items;
+		List<Item> items = BlacksmithManager.ItemsDatabase.Items;
 		foreach (Item item in items)
 		{
 			bool matches = true;

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using Drawing;
 using PixelCrushers.DialogueSystem;
 using TMPro;
 using UnityEngine;
@@ -331,7 +330,7 @@ public class BalancingMinigame : Minigame
             CameraManager.Instance.LookAtCamera(CameraManager.Instance.LastCameraUsed);
         }
 
-        if (hudVisibility == HUDVisibility.SHOW)
+        if (hudVisibility == HUDManager.Visibility.Visible)
         {
             UIManager.Instance.ToggleOnScreenUI(true);
         }

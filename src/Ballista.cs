@@ -1,6 +1,7 @@
 using FMODUnity;
 using PixelCrushers.QuestMachine;
 using UnityEngine;
+using RepairStatus = IRepairable.RepairStatus;
 
 public class Ballista : RepairableObject, IUsable
 {

@@ -1,7 +1,7 @@
 using FMODUnity;
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.MessageSystem;
 using PixelCrushers.QuestMachine;
+using PixelCrushers;
 using UnityEngine;
 using static MusicAndAmbiancePlayer;
 
@@ -38,7 +38,7 @@ public class BaseCampElevator : MovingPlatform, IUsable
         if (directionVector == Vector2.zero)
         {
             StopMovingSFX();
-            MapCacheManipulation.ChangePlayerTile(posOnMapAfterElevator);
+            MapCacheManipulation.ChangePlayerTile(posOnMapAfterElevator, false);
             SceneHandler.Load(SceneHandler.Scene.WorldMap.ToString());
         }
     }

@@ -1,7 +1,7 @@
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.MessageSystem;
 using System.Collections;
 using System.Collections.Generic;
+using PixelCrushers;
 using UnityEngine;
 using UnityEngine.Events;
 

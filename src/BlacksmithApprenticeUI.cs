@@ -94,7 +94,7 @@ public class BlacksmithApprenticeUI : SimpleUIWindow
 
     protected override void OpenAnimation()
     {
-        VerticalSlideDown(transform as RectTransform);
+        VerticalSlideDown(transform as RectTransform, true);
     }
 
     protected override void CloseAnimation()

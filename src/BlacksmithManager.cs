@@ -239,7 +239,7 @@ public class BlacksmithManager : Saver
             if (x == null) continue;
 
             //if this item is base (not an intermediate) and does not contain damascus, just add it
-            if (x.itemType == Item.ItemType.CraftingIngredient && !x.name.Contains("Damascus") && !x.name.Contains("Glass"))
+            if (x.itemType == Item.ItemType.RESOURCE && !x.name.Contains("Damascus") && !x.name.Contains("Glass"))
                     {
                 if(ret.ContainsKey(x)) ret[x] += 1;
                 else ret.Add(x, 1);

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using System.Collections.Generic;
+using PixelCrushers;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering.Universal;

@@ -15,7 +15,7 @@ public class CaveBell : MonoBehaviour, IUsable
         {
             string toShow = DialogueManager.GetLocalizedText("Missing_Item_Text");
             toShow = toShow.Replace("{TYPE}", Item.ItemType.HAMMER.ToString().ToLower());
-            WorldUIManager.Instance.AddAlertToShow(toShow, alertType: Alert.AlertType.ERROR);
+            WorldUIManager.Instance.AddAlertToShow(toShow, type: Alert.AlertType.ERROR);
             return;
         }
         if (animator != null)

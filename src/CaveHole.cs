@@ -1,4 +1,5 @@
 using UnityEngine;
+using RepairStatus = IRepairable.RepairStatus;
 
 public class CaveHole : RepairableObject
 {

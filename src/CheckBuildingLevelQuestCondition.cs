@@ -11,7 +11,7 @@ public class CheckBuildingLevelQuestCondition : QuestCondition
     [SerializeField] 
     private Building buildingToCheck;
     
-    public override void StartChecking(Action trueAction)
+    public override void StartChecking(System.Action trueAction)
     {
         // The level is checked once right away, so a building that is already high enough
         // completes the condition without waiting for an event.

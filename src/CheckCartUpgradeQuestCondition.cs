@@ -7,7 +7,7 @@ public class CheckCartUpgradeQuestCondition : QuestCondition
     [SerializeField] 
     private string requiredCartUpgrade;
     
-    public override void StartChecking(Action trueAction)
+    public override void StartChecking(System.Action trueAction)
     {
         base.StartChecking(trueAction);
         // An initial check covers an upgrade the cart already has; the event subscription is

@@ -8,7 +8,7 @@ public class CheckForgeLevelQuestCondition : QuestCondition
     [SerializeField] 
     private int requiredForgeLevel = 1;
     
-    public override void StartChecking(Action trueAction)
+    public override void StartChecking(System.Action trueAction)
     {
         base.StartChecking(trueAction);
         // The forge check runs immediately and again after each building update or save load until

@@ -13,7 +13,7 @@ public class CheckInventoryListQuestCondition : QuestCondition
     [SerializeField] 
     private int minimumMatch = 1;
 
-    public override void StartChecking(Action action)
+    public override void StartChecking(System.Action action)
     {
         base.StartChecking(action);
         // The inventory is checked at once, and the change subscription is added only if the

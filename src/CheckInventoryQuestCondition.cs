@@ -14,7 +14,7 @@ public class CheckInventoryQuestCondition : QuestCondition
     [SerializeField] 
     private bool enchanted = false;
 
-    public override void StartChecking(Action trueAction)
+    public override void StartChecking(System.Action trueAction)
     {
         base.StartChecking(trueAction);
         CheckForItem();

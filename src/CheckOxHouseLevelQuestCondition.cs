@@ -8,7 +8,7 @@ public class CheckOxHouseLevelQuestCondition : QuestCondition
     [SerializeField] 
     private int requiredLevel = 1;
     
-    public override void StartChecking(Action trueAction)
+    public override void StartChecking(System.Action trueAction)
     {
         base.StartChecking(trueAction);
         // An initial check handles a stable that is already at the level; building updates and

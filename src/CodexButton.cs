@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using KahaGameCore.Interaction;
 using PixelCrushers.DialogueSystem;
 using FMODUnity;
 

@@ -410,10 +410,10 @@ public class CodexManager : SimpleUIWindow {
             characterPortrait.color = discovered ? Color.white : Color.black;
 
             string keyValue = DialogueLua.GetLocalizedActorField(element.name, "Display Name").asString;
-            pageTitle.text = discovered ? keyValue.CapitalizeCharacterName() : "???";
+            pageTitle.text = discovered ? WTIHSubtitleUIPanel.CapitalizeCharacterName(keyValue) : "???";
             if (discovered && pageTitle.text == "") {
                 //can end here if localization key doesn't exist
-                pageTitle.text = element.name.CapitalizeCharacterName();
+                pageTitle.text = WTIHSubtitleUIPanel.CapitalizeCharacterName(element.name);
             }
 
             // The bio key is the asset name upper-cased with spaces as underscores, e.g. "Old Tom"
@@ -486,7 +486,7 @@ public class CodexManager : SimpleUIWindow {
 	    }
 
 	    foreach (int t in tutorial.primaryInputIndexes) {
-		    ButtonPrompt.CreateButtonPrompt(tutorialButtons, tutorial.primaryInput, t);
+		    ButtonPrompt.CreateButtonPrompt(tutorialButtons, tutorial.primaryInput, t, false);
 	    }
 
 	    if (tutorial.secondaryInput == null) {
@@ -503,7 +503,7 @@ public class CodexManager : SimpleUIWindow {
 	    spacer.transform.localScale = Vector3.one;
 	    
 	    foreach (int t in tutorial.secondaryInputIndexes) {
-		    ButtonPrompt.CreateButtonPrompt(tutorialButtons, tutorial.secondaryInput, t);
+		    ButtonPrompt.CreateButtonPrompt(tutorialButtons, tutorial.secondaryInput, t, false);
 	    }
     }
     
@@ -512,7 +512,7 @@ public class CodexManager : SimpleUIWindow {
     
     
     protected override void OpenAnimation() {
-        VerticalSlideDown(transform as RectTransform);
+        VerticalSlideDown(transform as RectTransform, true);
     }
     protected override void CloseAnimation() {
         VerticalSlideUp(transform as RectTransform, false);

@@ -46,18 +46,18 @@ public class ComplexSceneAction : MonoBehaviour
     {
         // Places Myrtle four units ahead of the way the player faces, raised slightly, before she
         // starts talking.
-        float offset = (PlayerController.Instance.Facing() == FacingDirection.Left) ? -4f : 4f;
+        float offset = (PlayerController.Instance.Facing() == CharacterController2D.DirectionFacing.LEFT) ? -4f : 4f;
         NPCAgent agent = charactersInScene.Find("MYRTLE").GetComponentInChildren<NPCAgent>(true);
         agent.transform.position = PlayerController.Instance.transform.position + new Vector3(offset, 0.1f, 0f);
         agent.gameObject.SetActive(true);
-        agent.TalkToPlayer();
+        agent.TalkToPlayer(1);
     }
 
     public void SamAggrosPlayer()
     {
         NPCAgent sam = charactersInScene.Find("SNEAKY SAM").GetComponentInChildren<NPCAgent>(true);
         sam.gameObject.SetActive(true);
-        sam.TalkToPlayer();
+        sam.TalkToPlayer(1);
         ReleaseAgentFromConversation(sam);
     }
 

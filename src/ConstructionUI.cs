@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using GameDataEditor;
 using TMPro;
 using PixelCrushers.DialogueSystem;
 using FMODUnity;

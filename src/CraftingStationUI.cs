@@ -445,6 +445,9 @@ public partial class CraftingStationUI : MonoBehaviour, IUIWindow {
         PixelCrushers.MessageSystem.SendMessage(this, "Crafted", name);
     }
 
+    /// <summary>The items one craft yields at the given minigame result; null when the station adds none.</summary>
+    protected virtual List<ItemObject> GetCraftedItem(int result) => null;
+
     private bool HasSpaceInInventory() {
         // Also stores the single-craft results that FinishSkip and PostMinigameCrafting later add;
         // a null result counts as room.
@@ -554,7 +557,8 @@ public partial class CraftingStationUI : MonoBehaviour, IUIWindow {
             "",
             null,
             DialogueManager.GetLocalizedText("Inventory_Full_Text"),
-            new UnityEngine.Events.UnityEvent[] { event1 }
+            new UnityEngine.Events.UnityEvent[] { event1 },
+            new string[0]
         );
 
         return false;

@@ -86,12 +86,12 @@ public class DailyRecapButton : MonoBehaviour
             {
                   // Villager rows use their own prefab, with the image one level deeper under the
                   // first child.
-                  GameObject newElement = Instantiate( type == RecapCategory.RecapType.Villagers ? npcObjectPrefab : gridObjectPrefab, grid );
+                  GameObject newElement = Instantiate( type == RecapCategory.RecapType.Characters ? npcObjectPrefab : gridObjectPrefab, grid );
 
-                  Image image = type == RecapCategory.RecapType.Villagers ? newElement.transform.GetChild( 0 ).GetComponentInChildren< Image >() : newElement.transform.GetChild( 0 ).GetComponent< Image >();
+                  Image image = type == RecapCategory.RecapType.Characters ? newElement.transform.GetChild( 0 ).GetComponentInChildren< Image >() : newElement.transform.GetChild( 0 ).GetComponent< Image >();
 
                   image.sprite = element.Key;
-                  if ( type == RecapCategory.RecapType.Villagers )
+                  if ( type == RecapCategory.RecapType.Characters )
                   {
                         image.SetNativeSize();
                         // Villager portraits are doubled from their native size, for example 32x32

@@ -1,5 +1,4 @@
 using FMODUnity;
-using PixelCrushers.MessageSystem;
 using PixelCrushers.QuestMachine;
 using UnityEngine;
 using PixelCrushers.DialogueSystem;

@@ -38,7 +38,7 @@ public class Door : DoorwayPoint
                 if (doorAnimator != null)
                 {
                     // Locked doors stay shut and silent.
-                    if(LinkedLock == null || LinkedLock.LockType == Lock.LockTypes.UNLOCKED)
+                    if(LinkedLock == null || LinkedLock.LockType == LockType.NONE)
                     {
                         PlayCreakSFX(true);
                         doorAnimator.SetBool("playerInRange", true);
@@ -61,7 +61,7 @@ public class Door : DoorwayPoint
             {
                 if (doorAnimator != null)
                 {
-                    if (LinkedLock == null || LinkedLock.LockType == Lock.LockTypes.UNLOCKED)
+                    if (LinkedLock == null || LinkedLock.LockType == LockType.NONE)
                     {
                         PlayCreakSFX(false);
                         doorAnimator.SetBool("playerInRange", false);

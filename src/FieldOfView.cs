@@ -211,7 +211,7 @@ public class FieldOfView : MonoBehaviour
         if (Mathf.Abs(PlayerController.Instance.BottomRaycastOrigin.y - transform.position.y) > yViewCheck)
             return false;
 
-        Vector3 dirToTarget = (PlayerController.Instance.MiddleRaycastOrigin - transform.position).normalized;
+        Vector3 dirToTarget = ((Vector3)PlayerController.Instance.MiddleRaycastOrigin - transform.position).normalized;
 
         // Seen inside fov degrees of the start direction, or sensed when the normalized horizontal
         // direction is below hardDiscoverDistance; a value of 0 or less disables sensing.

@@ -656,7 +656,7 @@ public class GameManager : Saver
         PlayerStats.CurrentLevel = 0;
         PlayerStats.CurrentXP = 0;
         Mailbox.MailQueue = new Queue<ItemQuantityCombo>();
-        PlayerStats.SetEnergyPercentage(1, changeEnergyBar: false);
+        PlayerStats.SetEnergyPercentage(1, animateUI: false);
         PlayerStats.SetMaxEnergy(100);
         Instance.StartCoroutine(SetDiscoveredStatusOfItems(reset: true));
         BlacksmithKnowledge.NPCsMet = "GILLY;WADE;STERN";

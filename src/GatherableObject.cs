@@ -54,7 +54,7 @@ public class GatherableObject : AIUsable, IUsable
         if (!IsInteractable())
         {
             if(Interactable == null) Interactable = GetComponentInChildren<Interactable>();
-            Interactable.GetComponentInChildren<QuestIndicatorUI>().SetIndicator(PixelCrushers.QuestMachine.QuestState.Offered, false);
+            Interactable.GetComponentInChildren<QuestIndicatorUI>().SetIndicator(PixelCrushers.QuestMachine.QuestState.WaitingToStart, false);
         }
     }
 

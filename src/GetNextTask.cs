@@ -85,7 +85,7 @@ class GetNextTask : IState
             _agent.StopDistance = currentActivity.StopDistance;
         }
 
-        if (currentActivity.use == AIUsable.Usable.NONE)
+        if (currentActivity.use == AIUsable.UsableType.NULL)
         {
             // Activities with no usable get a generated target at a random whole-number x, either
             // in the outside boundary or in the given area.

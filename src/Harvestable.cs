@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using MyBox;
 using UnityEngine;
 using UnityEngine.UI;
 using FMODUnity;
@@ -67,7 +66,7 @@ public class Harvestable : Saver, IUsable, IHittable
         }
     }
 
-    public bool IsInteractable() => PlayerController.Instance.CharacterState == CharacterController2D.State.IDLE && !PlayerController.Instance.IsCrouched;
+    public bool IsInteractable() => PlayerController.Instance.CharacterState == CharacterController2D.State.NORMAL && !PlayerController.Instance.IsCrouched;
 
     public void OnInteract()
     {
@@ -362,7 +361,7 @@ public class Harvestable : Saver, IUsable, IHittable
 
     private void AddItem()
     {
-        GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(itemToAdd.item, itemToAdd.quantity, 0, -1, causedByPlayer: true, forceInstantiate: true);
+        GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(itemToAdd.item, itemToAdd.quantity, 0, -1);
     }
 
     public void GetHit(Item hitBy = null, bool strongAttack = false)

@@ -249,7 +249,7 @@ public class ItemRecipient : Saver, IUsable
         // SetIndicator has a visible target.
         if (!myIndicator.gameObject.activeInHierarchy)
             myIndicator.gameObject.SetActive(true);
-        myIndicator.SetIndicator(QuestState.Offered, true);
+        myIndicator.SetIndicator(QuestState.WaitingToStart, true);
     }
 
     #region Save/Load

@@ -266,7 +266,7 @@ public class ItemsCodexManager : SimpleUIWindow
 
     protected override void OpenAnimation()
     {
-        VerticalSlideDown(transform as RectTransform);
+        VerticalSlideDown(transform as RectTransform, true);
     }
 
     protected override void CloseAnimation()

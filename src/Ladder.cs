@@ -1,4 +1,3 @@
-using CodeMonkey.Utils;
 using DG.Tweening;
 using FMODUnity;
 using UnityEngine;

@@ -65,7 +65,7 @@ public class Mailbox : MonoBehaviour, IUsable
         ItemQuantityCombo pair = MailQueue.Peek();
         if (!GameManager.Instance.PlayerInventory.CheckInventoryForSpace(pair.item, pair.quantity))
         {
-            WorldUIManager.Instance.AddAlertToShow(DialogueManager.GetLocalizedText("Inventory_Full_Text"), alertType: Alert.AlertType.ERROR);
+            WorldUIManager.Instance.AddAlertToShow(DialogueManager.GetLocalizedText("Inventory_Full_Text"), type: Alert.AlertType.ERROR);
             return;
         }
 
@@ -78,7 +78,7 @@ public class Mailbox : MonoBehaviour, IUsable
         OnMailReceived?.Invoke();
     }
 
-    public static void EnqueueMail(Item item, int quantity)
+    public static void EnqueueMail(Item item, int quantity = 1)
     {
         //Initial
         if (MailQueue == null)

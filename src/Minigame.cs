@@ -227,7 +227,7 @@ public class Minigame : MonoBehaviour, IUsable
     {
         if (instructionsButtonPrompt != null)
         {
-            instructionsButtonPrompt.AnimateButton();
+            instructionsButtonPrompt.AnimateButton(true);
         }
     }
     

@@ -37,7 +37,7 @@ public class MinigameController : MonoBehaviour
 
     public void OnDirectionalInput(InputValue value)
     {
-        if (currentMinigame == null || !currentMinigame.InProgress || currentMinigame.inputType == Minigame.InputType.Basic)
+        if (currentMinigame == null || !currentMinigame.InProgress || currentMinigame.inputType == Minigame.InputType.Simple)
             return;
 
         currentMinigame.DirectionalInput(value.Get<Vector2>());

@@ -103,7 +103,7 @@ public class MovingPlatform : RaycastController
     /// of the platform should be started right away, or be delayed due to the animation of the boarding space.
     /// </summary>
     /// <param name="lever"> The last lever used to start movement of this platform </param>
-    public void ActivateMovement(PlatformLever lever) // Called by the PlatformLever.cs
+    public void ActivateMovement(PlatformLever lever = null) // Called by the PlatformLever.cs
     {
         //Make sure reference to boardingSpace is obtained
         if (boardingSpace == null) boardingSpace = GetComponentInChildren<BoardingSpace>(); 
@@ -325,7 +325,7 @@ public class MovingPlatform : RaycastController
     /// startImpulses is not read here; rumble starts whenever an impulse source is set and none is
     /// running.
     /// </summary>
-    protected void PlayMovingSFX(bool startImpulses)
+    protected void PlayMovingSFX(bool startImpulses = true)
     {
         //Start impulses generation
         if (impulseSource != null && impulseGenerationCoroutine == null)
@@ -349,7 +349,7 @@ public class MovingPlatform : RaycastController
         sfxInstance.setParameterByName("Elevator", 0);
     }
 
-    protected void StopMovingSFX(bool forceStop)
+    protected void StopMovingSFX(bool forceStop = true)
     {
         //Stop impulses generation
         if (impulseGenerationCoroutine != null)

@@ -69,7 +69,7 @@ public class NPCAnimatorControl : MonoBehaviour
     }
     public void UpdateAnimatorPlaying(string d)
     {
-        UpdateAnimatorPlaying(d.ToLower() == "left" ? CharacterController2D.DirectionFacing.Left : CharacterController2D.DirectionFacing.Right);
+        UpdateAnimatorPlaying(d.ToLower() == "left" ? CharacterController2D.DirectionFacing.LEFT : CharacterController2D.DirectionFacing.RIGHT);
     }
 
     protected virtual void SetDefaultAnimations()
@@ -120,34 +120,34 @@ public class NPCAnimatorControlRotation : NPCAnimatorControl
     {
         get
         {
-            return npc.Facing() != CharacterController2D.DirectionFacing.Left ? defaultAnimationClips : secondAnimations;
+            return npc.Facing() != CharacterController2D.DirectionFacing.LEFT ? defaultAnimationClips : secondAnimations;
         }
     }
     public override AnimationClip CurrentIdle
     {
         get
         {
-            return npc.Facing() != CharacterController2D.DirectionFacing.Left ? defaultAnimator["Idle"] : secondAnimator["Idle"];
+            return npc.Facing() != CharacterController2D.DirectionFacing.LEFT ? defaultAnimator["Idle"] : secondAnimator["Idle"];
         }
     }
     public override AnimationClip CurrentTransitionIn
     {
         get
         {
-            return npc.Facing() != CharacterController2D.DirectionFacing.Left ? defaultAnimator["Default_Transition_In"] : secondAnimator["Default_Transition_In"];
+            return npc.Facing() != CharacterController2D.DirectionFacing.LEFT ? defaultAnimator["Default_Transition_In"] : secondAnimator["Default_Transition_In"];
         }
     }
     public override AnimationClip CurrentTransitionOut
     {
         get
         {
-            return npc.Facing() != CharacterController2D.DirectionFacing.Left ? defaultAnimator["Default_Transition_Out"] : secondAnimator["Default_Transition_Out"];
+            return npc.Facing() != CharacterController2D.DirectionFacing.LEFT ? defaultAnimator["Default_Transition_Out"] : secondAnimator["Default_Transition_Out"];
         }
     }
 
     public override void UpdateAnimatorPlaying(CharacterController2D.DirectionFacing d)
     {
-        npc.Animator.runtimeAnimatorController = d == CharacterController2D.DirectionFacing.Left ? secondAnimator : defaultAnimator;
+        npc.Animator.runtimeAnimatorController = d == CharacterController2D.DirectionFacing.LEFT ? secondAnimator : defaultAnimator;
     }
 
     public void SetNewSecondAnimator(AnimatorOverrideController newAnimator)

@@ -106,7 +106,7 @@ public class NPCItemRecipient : Saver
         GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(withItem, 1);
         if (holdingItem != null)
         {
-            GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(holdingItem);
+            GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(holdingItem, 1);
             holdingItem = null;
         }
         // Runs after the previous item is returned, because SetNewHolding overwrites holdingItem.

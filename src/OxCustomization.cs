@@ -1,4 +1,5 @@
 using PixelCrushers.DialogueSystem;
+using PixelCrushers;
 using UnityEngine;
 
 /// <summary>

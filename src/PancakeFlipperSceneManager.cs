@@ -44,7 +44,7 @@ public class PancakeFlipperSceneManager : MonoBehaviour
 		{
 			new ScheduleDay(new List<ScheduleActivity>()
 			{
-				new ScheduleActivity(AIUsable.UsableType.COOK, 0)
+				new ScheduleActivity(AIUsable.UsableType.COOK, 0, null, null, null)
 			})
 		};
 
@@ -56,6 +56,6 @@ public class PancakeFlipperSceneManager : MonoBehaviour
 		SetFlapjackSchedule();
 
 		// Called from dialogue; consumes the Iron_Spatula along with switching the schedule.
-		GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory("Iron_Spatula");
+		GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory("Iron_Spatula", 1);
 	}
 }

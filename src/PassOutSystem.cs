@@ -59,7 +59,7 @@ public class PassOutSystem : MonoBehaviour
 
         // If quest is in progress, place player somewhere within path to Ritual site
         if (QuestMachine.GetQuestState("SurviveSorrowValley") == QuestState.Active &&
-            QuestMachine.GetQuestNodeState("SurviveSorrowValley", "Take Boat Home") != QuestNodeState.Success)
+            QuestMachine.GetQuestNodeState("SurviveSorrowValley", "Take Boat Home") != QuestNodeState.True)
         {
             // They haven't explored much, place them at the start of the path
             if (PlayerPawn.Instance.CurrentPosition == Vector3Int.zero)

@@ -33,7 +33,7 @@ public class PlatformLever : AIUsable, IUsable
 
     public void OnInteract()
     {
-        if (repairable.GetStatus() == RepairableStatus.BROKEN)
+        if (repairable.GetStatus() == IRepairable.RepairStatus.BROKEN)
         {
             return;
         }

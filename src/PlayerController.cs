@@ -457,7 +457,7 @@ public class PlayerController : CharacterController2D
     {
         // Opening any UI blocks the player and remembers whether they were climbing or dodging so
         // that state can be restored when it closes.
-        if (UIManager.Instance.State != UIManager.UIState.Closed)
+        if (UIManager.Instance.State != UIManager.UIState.NONE)
         {
             wasClimbingBeforeSwitch = state == State.CLIMBING;
             wasJumpingBeforeSwitch = state == State.DODGING;

@@ -313,7 +313,7 @@ public class PlayerInventoryManager : Saver
         {
             // The alert shows the requested quantity, not the amount that actually fit.
             WorldUIManager.Instance.AddAlertToShow(quantity > 1 ? "+" + quantity.ToString() : "+", item.artwork,
-                Alert.AlertType.NEUTRAL, playAlertSFX: playAlertSFX);
+                Alert.AlertType.NEUTRAL, withSound: playAlertSFX);
         }
         if (!item.Discovered)
         {

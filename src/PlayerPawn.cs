@@ -7,6 +7,7 @@ using FMODUnity;
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.QuestMachine;
 using UnityEngine;
+using State = CharacterController2D.State;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.Rendering;
@@ -245,7 +246,7 @@ public class PlayerPawn : PawnController
 
     private void OnMovement(InputValue value)
     {
-        if (UIManager.Instance.State != UIManager.UIState.GAME || State != State.NORMAL || sliding)
+        if (UIManager.Instance.State != UIManager.UIState.NONE || State != State.NORMAL || sliding)
         {
             return;
         }
@@ -347,7 +348,7 @@ public class PlayerPawn : PawnController
     }
     private void OnSceneLeftClick(InputValue value)
     {
-        if (lastPlayerInput != Vector2.zero || DialogueManager.IsConversationActive || UIManager.Instance.State != UIManager.UIState.GAME || (currentMove != null && currentMove.IsActive()))
+        if (lastPlayerInput != Vector2.zero || DialogueManager.IsConversationActive || UIManager.Instance.State != UIManager.UIState.NONE || (currentMove != null && currentMove.IsActive()))
         {
             return;
         }
@@ -400,7 +401,7 @@ public class PlayerPawn : PawnController
             stateOnButtonPress = State;
         }
 
-        if (UIManager.Instance.State != UIManager.UIState.GAME || State != State.NORMAL)
+        if (UIManager.Instance.State != UIManager.UIState.NONE || State != State.NORMAL)
         {
             return;
         }
@@ -698,7 +699,7 @@ public class PlayerPawn : PawnController
                 PlayVerticalAnimation(false, pos).OnComplete(() =>
                 {
                     transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
-                    CameraManager.Instance.SlowlyMoveActiveCameraToPosition(new Vector2(pos.x + 0.5f, pos.y));
+                    CameraManager.Instance.SlowlyMoveActiveCameraToPosition(new Vector2(pos.x + 0.5f, pos.y), 1f);
                     CheckTilesSurroundingPlayer(pos, false);
                     transform.position = new Vector3(pos.x, pos.y, transform.position.z);
 
@@ -842,7 +843,7 @@ public class PlayerPawn : PawnController
         if (Application.isEditor && testCart)
             return true;
 
-        return QuestMachine.GetQuestState("FixingBridge") == QuestState.Success && QuestMachine.GetQuestState("SurviveSorrowValley") != QuestState.Active;
+        return QuestMachine.GetQuestState("FixingBridge") == QuestState.Successful && QuestMachine.GetQuestState("SurviveSorrowValley") != QuestState.Active;
     }
 
     private void CheckLanternLight()

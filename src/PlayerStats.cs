@@ -113,7 +113,7 @@ public class PlayerStats : MonoBehaviour, IMessageHandler
     {
         if (Time.timeScale == 0 || PlayerController.Instance == null 
             || UIManager.Instance.DailyRecap.gameObject.activeInHierarchy
-            || UIManager.Instance != null && UIManager.Instance.State != UIManager.UIState.INGAME) return;
+            || UIManager.Instance != null && UIManager.Instance.State != UIManager.UIState.NONE) return;
 
         var currentSceneName = SceneHandler.GetCurrentScene().name;
 
@@ -140,7 +140,7 @@ public class PlayerStats : MonoBehaviour, IMessageHandler
     void PoisonedExpenditure()
     {
         if (DialogueManager.IsConversationActive ||
-            UIManager.Instance != null && UIManager.Instance.State != UIManager.UIState.INGAME) return;
+            UIManager.Instance != null && UIManager.Instance.State != UIManager.UIState.NONE) return;
 
         // Poison fades by 0.05 per second unless cactus fruit was eaten, and it stays within 0..1.
         // Going from 1 down to below 0.2 takes 16 seconds.

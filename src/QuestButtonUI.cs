@@ -2,6 +2,7 @@ using FMODUnity;
 using PixelCrushers.QuestMachine;
 using System.Collections;
 using System.Collections.Generic;
+using PixelCrushers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

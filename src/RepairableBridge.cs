@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using RepairStatus = IRepairable.RepairStatus;
 
 public class RepairableBridge : RepairableObject
 {

@@ -76,7 +76,7 @@ public class RitualSceneManager : MonoBehaviour
 	public void GoToSorrowValley()
 	{
 		//Change player tile
-		MapCacheManipulation.ChangePlayerTile(sorrowValleyTeleportPos);
+		MapCacheManipulation.ChangePlayerTile(sorrowValleyTeleportPos, false);
 		
 		//Change last safe cache to be here
 		PlayerCampManager.LastSafeMapLocation = SorrowValleyCampManager.LastSorrowValleyCampEntrance = sorrowValleyTeleportPos;

@@ -69,7 +69,12 @@ public static class SceneHandler
         NEWGAME,
         LOADGAME,
         PASSOUT,
-        CLIFFHANGER
+        CLIFFHANGER,
+        OTHER,
+        EndGameGoodScene,
+        EndGameBadScene,
+        RustedMinerLair,
+        DragonLair
     }
 
 
@@ -89,7 +94,7 @@ public static class SceneHandler
 
         if (UIManager.Instance != null)
         {
-            UIManager.Instance.ToggleOnScreenUI(on: false, temporary: false);
+            UIManager.Instance.ToggleOnScreenUI(on: false, partial: false);
         }
 
         if (GameManager.Instance.InputHandler != null)
@@ -138,7 +143,7 @@ public static class SceneHandler
             // During a timeline cutscene or on the start menu the on-screen UI stays hidden.
             if (!OnPlayableDirectorEvents.InTimelineCutscene && !GetCurrentScene().name.Contains("StartMenu"))
             {
-                UIManager.Instance.ToggleOnScreenUI(on: true, temporary: false);
+                UIManager.Instance.ToggleOnScreenUI(on: true, partial: false);
             }
         }
 

@@ -2,6 +2,7 @@ using FMOD.Studio;
 using FMODUnity;
 using PixelCrushers.DialogueSystem;
 using System.Collections.Generic;
+using PixelCrushers;
 using UnityEngine;
 
 [RequireComponent(typeof(CallSaveMethodsOnEvent))]//Required for the secondary storage to be saved and loaded properly

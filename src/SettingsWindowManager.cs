@@ -117,7 +117,7 @@ public class SettingsWindowManager : SimpleUIWindow
 
             var pos = new Vector3[] { scrollRect.transform.parent.GetChild(1).position,
                                             scrollRect.transform.parent.GetChild(2).position};
-            scrollObject.SetScrollToMe(scrollPosition: 1f, scrollRect: scrollRect, lockMarkers: pos);
+            scrollObject.SetScrollToMe(1f, scrollRect, pos);
         }
 
         // Resets the content to its starting scroll position.

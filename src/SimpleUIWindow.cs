@@ -68,9 +68,9 @@ public class SimpleUIWindow : MonoBehaviour, IUIWindow
         if (UIManager.Instance)
         {
             // The previous window is restored only if it is still active; otherwise the UI returns
-            // to Default with no current window.
+            // to NONE with no current window.
             bool previousUIActive = previousActiveWindow != null && previousActiveWindow.GetGameObject().activeInHierarchy;
-            UIManager.Instance.State = previousUIActive ? previousUIState : UIManager.UIState.Default;
+            UIManager.Instance.State = previousUIActive ? previousUIState : UIManager.UIState.NONE;
             UIManager.Instance.CurrentWindow = previousUIActive ? previousActiveWindow : null;
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using MoreMountains.Tools;
 using FMODUnity;
 using FMOD.Studio;
 using TMPro;

@@ -255,7 +255,7 @@ public class StartMenuManager : MonoBehaviour
         
         // Kept on SceneHandler so the next scene can restore the same control scheme.
         SceneHandler.LastControlScheme = GameManager.Instance.InputHandler.currentControlScheme;
-        SceneHandler.loadingFrom = SaveSystem.HasSavedGameInSlot(GameManager.Instance.currentSaveSlot) ? SceneHandler.LoadingFrom.LOADING : SceneHandler.LoadingFrom.NEWGAME;
+        SceneHandler.loadingFrom = SaveSystem.HasSavedGameInSlot(GameManager.Instance.currentSaveSlot) ? SceneHandler.LoadingFrom.LOADGAME : SceneHandler.LoadingFrom.NEWGAME;
         
         if (SceneHandler.loadingFrom == SceneHandler.LoadingFrom.NEWGAME)
         {

@@ -1,4 +1,5 @@
 using System.Collections;
+using PixelCrushers;
 using UnityEngine;
 using DG.Tweening;
 using FMODUnity;

@@ -205,6 +205,6 @@ public class StrengthMinigame : Minigame
                 RuntimeManager.PlayOneShot(OnSuccessSFX);
             }
         }
-        if (hudVisibility != HUDVisibility.NOT_CHANGED) { UIManager.Instance.ToggleOnScreenUI(true); }
+        if (hudVisibility != HUDManager.Visibility.Visible) { UIManager.Instance.ToggleOnScreenUI(true); }
     }
 }

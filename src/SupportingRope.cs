@@ -27,7 +27,7 @@ public class SupportingRope : MonoBehaviour, IUsable
         if (GameManager.Instance.PlayerInventory.ItemsInInventory.FirstOrDefault(x => x.itemSO.itemType == Item.ItemType.BLADE) == null)
         {
             string alert = DialogueManager.GetLocalizedText("Missing_Item_Text").Replace("{TYPE}", DialogueManager.GetLocalizedText("BLADE_Text"));
-            WorldUIManager.Instance.AddAlertToShow(alert, alertType: Alert.AlertType.ERROR);
+            WorldUIManager.Instance.AddAlertToShow(alert, type: Alert.AlertType.ERROR);
             return;
         }
 
@@ -35,7 +35,7 @@ public class SupportingRope : MonoBehaviour, IUsable
         if (!GameManager.Instance.PlayerInventory.CheckInventoryForSpace(itemToAdd.item, itemToAdd.quantity))
         {
             string alert = DialogueManager.GetLocalizedText("Inventory_Full_Error_Text");
-            WorldUIManager.Instance.AddAlertToShow(alert, alertType: Alert.AlertType.ERROR);
+            WorldUIManager.Instance.AddAlertToShow(alert, type: Alert.AlertType.ERROR);
             return;
         }
 

@@ -16,7 +16,7 @@ public class TileSettings : ScriptableObject
     /// <summary>
     /// Selects which interaction the tile offers; NONE means no interaction.
     /// </summary>
-    public enum InteractionFlags { NONE, TERRAFORM, VISIT, TRAP, PORTAL}
+    public enum InteractionFlags { NONE, TERRAFORM, VISIT, TRAP, PORTAL, DONTUSE, NPC }
 
     public bool isInitiallyRevealed;
     public bool authorizeCamp = true;

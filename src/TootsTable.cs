@@ -74,11 +74,11 @@ public class TootsTable : MultiItemRecipient
             // requiredItems.Count places after their correct partner.
             Item oppositeItem = (i_ncorrectParent == incorrectParent) ? possibleItems[itemIndex + requiredItems.Count] : possibleItems[itemIndex];
 
-            GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(oppositeItem);
+            GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(oppositeItem, 1);
             containingItems.Remove(oppositeItem);
         }
 
-        GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(itemSO);
+        GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(itemSO, 1);
         containingItems.Add(itemSO);
     }
 

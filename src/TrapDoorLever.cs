@@ -24,7 +24,7 @@ public class TrapDoorLever : AIUsable, IUsable
     public void OnInteract()
     {
         // A broken lever does nothing, not even its sound or animation.
-        if (repairable.GetStatus() == RepairableObject.Status.Broken)
+        if (repairable.GetStatus() == IRepairable.RepairStatus.BROKEN)
             return;
 
         if(!OnTriggerSFX.IsNull)

@@ -11,7 +11,7 @@ public class UIInputController : MonoBehaviour
 
     void OnMovement(InputValue value)
     {
-        if (UIManager.Instance.State == UIManager.UIState.INGAME ||
+        if (UIManager.Instance.State == UIManager.UIState.NONE ||
             UIManager.Instance.CurrentWindow == null && UIManager.Instance.CurrentItemSelector == null ||
             !UIManager.Instance.Active)
             return;
@@ -102,7 +102,7 @@ public class UIInputController : MonoBehaviour
         if (Keyboard.current.altKey.isPressed || Keyboard.current.ctrlKey.isPressed)
             return;
 
-        if (UIManager.Instance.State == UIManager.UIState.INGAME || !UIManager.Instance.Active)
+        if (UIManager.Instance.State == UIManager.UIState.NONE || !UIManager.Instance.Active)
             return;
 
         if (UIManager.Instance.State == UIManager.UIState.SELECTINGITEM)
@@ -117,7 +117,7 @@ public class UIInputController : MonoBehaviour
 
     void OnSecondInteract(InputValue value)
     {
-        if (UIManager.Instance.State == UIManager.UIState.INGAME ||
+        if (UIManager.Instance.State == UIManager.UIState.NONE ||
             UIManager.Instance.CurrentWindow == null || !UIManager.Instance.Active)
             return;
 
@@ -126,7 +126,7 @@ public class UIInputController : MonoBehaviour
 
     void OnThirdInteract(InputValue value)
     {
-        if (UIManager.Instance.State == UIManager.UIState.INGAME || UIManager.Instance.CurrentWindow == null ||
+        if (UIManager.Instance.State == UIManager.UIState.NONE || UIManager.Instance.CurrentWindow == null ||
             !UIManager.Instance.Active) return;
 
         UIManager.Instance.CurrentWindow.ThirdInteraction(value.isPressed);
@@ -202,7 +202,7 @@ public class UIInputController : MonoBehaviour
         }
 
         // In game and in the normal state, cancel opens storage instead of closing something.
-        if (UIManager.Instance.State == UIManager.UIState.INGAME &&
+        if (UIManager.Instance.State == UIManager.UIState.NONE &&
             characterState == CharacterController2D.State.NORMAL)
         {
             UIManager.Instance.StorageUI.OpenUI();

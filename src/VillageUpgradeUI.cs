@@ -5,6 +5,7 @@ using DG.Tweening;
 using FMOD.Studio;
 using PixelCrushers.DialogueSystem;
 using TMPro;
+using PixelCrushers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.DialogueSystemEvents;
+using PixelCrushers;
 using UnityEngine;
 
 /// <summary>

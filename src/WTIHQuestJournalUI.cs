@@ -176,7 +176,7 @@ public class WTIHQuestJournalUI : UnityUIQuestJournalUI, IUIWindow
             // Statuses with a value of 0 are skipped, so they never get a list entry.
             if (status.Value == 0) continue;
             GameObject statusEntry = Instantiate(activeStatusTemplate, activeStatuses);
-            statusEntry.GetComponent<StatusEffectListItem>().Set(status.Key, status.Value);
+            statusEntry.GetComponent<StatusEffectListItem>().Set(status.Key, status.Value, false);
         }
 
         activeStatusesText.text = DialogueManager.GetLocalizedText("Active_Statuses_Title");

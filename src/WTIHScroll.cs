@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
-using Coffee.UIExtensions;
 
 public class WTIHScroll : MonoBehaviour, ISelectHandler, IScrollHandler
 {

@@ -4,7 +4,6 @@ using PixelCrushers.DialogueSystem;
 using System.Text.RegularExpressions;
 using FMODUnity;
 using UnityEngine.InputSystem;
-using Assets.Scripts.Localization;
 using TMPro;
 
 public class WTIHUIInputField : StandardUIInputField

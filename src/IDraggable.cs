@@ -1,0 +1,7 @@
+/// <summary>
+/// An object the player can hold and drag.
+/// </summary>
+public interface IDraggable
+{
+    void OnRelease();
+}

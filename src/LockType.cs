@@ -1,0 +1,9 @@
+/// <summary>
+/// How a Lock opens. Saved as its int value: keep the order.
+/// </summary>
+public enum LockType
+{
+    NONE,
+    CODE,
+    KEY
+}

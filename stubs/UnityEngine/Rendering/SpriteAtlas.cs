@@ -1,0 +1,16 @@
+// Stand-in for Unity's SpriteAtlas: GetSprite answers a blank sprite of that name, the same one each time.
+using System.Collections.Generic;
+
+namespace UnityEngine.U2D
+{
+    public class SpriteAtlas : Object
+    {
+        private readonly Dictionary<string, Sprite> sprites = new Dictionary<string, Sprite>();
+
+        public Sprite GetSprite(string name)
+        {
+            if (!sprites.TryGetValue(name, out Sprite s)) sprites[name] = s = new Sprite { name = name };
+            return s;
+        }
+    }
+}
