@@ -92,10 +92,11 @@ public class GameManager : Saver
 
     public override void Awake()
     {
-        // Singleton guard. A duplicate created by reloading a scene destroys itself before any
-        // banks load or any Lua functions are registered.
+        // Singleton guard. A duplicate created by reloading a scene is deactivated, so its sibling
+        // components never register their Lua functions, and destroys itself before any banks load.
         if (Instance != null && Instance != this)
         {
+            gameObject.SetActive(false);
             Destroy(gameObject);
             return;
         }
@@ -426,7 +427,8 @@ public class GameManager : Saver
         {
             sceneStr = SceneHandler.Scene.PlayerVillage.ToString();
         }
-        else if (PlayerCampManager.LastSafeMapLocation == SorrowValleyCampManager.LastSorrowValleyCampEntrance ||
+        // A zero location means neither was set (the village clears LastSafeMapLocation), not that they match.
+        else if (PlayerCampManager.LastSafeMapLocation != Vector3Int.zero && PlayerCampManager.LastSafeMapLocation == SorrowValleyCampManager.LastSorrowValleyCampEntrance ||
                  ((QuestMachine.GetQuestState("SurviveSorrowValley") == PixelCrushers.QuestMachine.QuestState.Active) &&
                   (QuestMachine.GetQuestNodeState("SurviveSorrowValley", "Take Boat Home") != PixelCrushers.QuestMachine.QuestNodeState.True)))
         {
@@ -659,7 +661,7 @@ public class GameManager : Saver
         PlayerStats.SetEnergyPercentage(1, animateUI: false);
         PlayerStats.SetMaxEnergy(100);
         Instance.StartCoroutine(SetDiscoveredStatusOfItems(reset: true));
-        BlacksmithKnowledge.NPCsMet = "GILLY;WADE;STERN";
+        BlacksmithKnowledge.NPCsMet = "gilly;wade;stern;";
         LastCampBiome = "";
 
         TutorialManager.ResetTutorials();

@@ -14,7 +14,7 @@ namespace Steamworks
         public static bool IsValid => false;
 
         public static void Init(uint appid, bool asyncCallbacks = true) =>
-            throw new Exception("SteamApi_Init returned false. Steam isn't running, couldn't find Steam, App ID is unreleased, or the App ID isn't owned.");
+            throw new Exception("Steam is not running on this machine.");
 
         public static void RunCallbacks() { }
         public static void Shutdown() { }

@@ -1,0 +1,32 @@
+// Shared test setup: a fresh engine and a temporary data folder per test, as a new process of the game would start.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game keep static state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameFixture : IDisposable
+{
+    public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    public GameFixture()
+    {
+        StandIn.Reset();
+        StandIn.DataFolder = DataFolder;
+        // Unity's test runner runs in the editor: quitting paths stop at their isEditor check.
+        StandIn.IsEditor = true;
+        // Statics a new process starts with.
+        StartMenuManager.PlayedSplashScreen = false;
+    }
+
+    /// <summary>Boots as the program does: the StartMenu scene built, scene loads hooked.</summary>
+    public SceneObjects Boot() => SceneBuilder.Boot();
+
+    public void Dispose()
+    {
+        StandIn.Reset();
+        if (Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);
+    }
+}
