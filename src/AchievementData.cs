@@ -25,7 +25,7 @@ public class AchievementData
     public int oxOutfitsTried;
 
     /// <summary>
-    /// A list rather than an array, so it may be null in data that was never written.
+    /// A list rather than an array; starts empty, as a new game has eaten nothing.
     /// </summary>
-    public List<int> foodIndexEaten;
+    public List<int> foodIndexEaten = new List<int>();
 }

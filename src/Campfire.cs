@@ -15,7 +15,7 @@ public class Campfire : UsableObject
         base.Init();
         lit = startLit;
         if (startLit)
-            PlayerController.Instance.Animator.Play("Campfire_Lit");
+            Animator.Play("Campfire_Lit");
     }
 
     public override void OnInteract()

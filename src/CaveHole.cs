@@ -15,6 +15,7 @@ public class CaveHole : RepairableObject
         base.Awake();
         prowlArea = GetComponent<BoxCollider2D>();
         SpriteRenderer = GetComponent<SpriteRenderer>();
+        animator = GetComponent<Animator>();
     }
 
     #region Monster Prowl

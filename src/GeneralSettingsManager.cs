@@ -175,7 +175,7 @@ public class GeneralSettingsManager : MonoBehaviour
         Screen.fullScreen = modified ? s_data.fullscreen : true;
         CameraManager.CameraZoom = modified ? s_data.cameraZoom : 0;
 
-        FontScale = modified ? s_data.uiScale : 0;
+        SetUIScale(modified ? s_data.uiScale : 0);
 
         ImpulseOverride.allowImpulses = modified ? s_data.screenshake : true;
         Rumbler.allowRumble = modified ? s_data.rumble : true;

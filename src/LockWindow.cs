@@ -82,7 +82,7 @@ public class LockWindow : SimpleUIWindow
     // against the code.
     if (LockDisks == null || LockDisks.Length == 0)
     {
-      LockDisks = lockDisksParent.GetComponentsInChildren<LockRotatingDisk>();
+      LockDisks = lockDisksParent.GetComponentsInChildren<LockRotatingDisk>(true);
     }
 
     foreach (LockRotatingDisk l in LockDisks)

@@ -22,7 +22,7 @@ public class MerchantUI : MonoBehaviour
     public void Open(Merchant merchant)
     {
         if (scrollRect == null)
-            scrollRect = GetComponentInChildren<ScrollRect>();
+            scrollRect = GetComponentInChildren<ScrollRect>(true); // the window is still closed here
 
 
         linkedMerchant = merchant;

@@ -38,6 +38,7 @@ public class NoticeBoardButton : MonoBehaviour, IDeselectHandler
     
     public void SetOfferContent(Quest quest)
     {
+        LinkedQuest = quest;
         // Label layout: 0 is the NPC name, 1 the item, 2 the quantity, 3 the coin reward, 4 the
         // resource count and 5 the resource name. First throws if no NPC matches label 0.
         var agent =

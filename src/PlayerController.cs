@@ -45,7 +45,7 @@ public class PlayerController : CharacterController2D
             }
             if (targetInteract != null)
             {
-                targetInteract.SetBorder(true);
+                targetInteract.SetBorder(true, true);
             }
         }
     }

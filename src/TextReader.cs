@@ -106,7 +106,7 @@ public class TextReader : SimpleUIWindow
 				break;
 		}
 
-		OpenAnimation();
+		OpenUI();
 	}
 
 	/// <summary>

@@ -119,6 +119,12 @@ public class UIManager : MonoBehaviour
         }
     }
 
+    // Every stored setting (general, audio, controls) is applied as the scene starts, before its settings window is opened.
+    void Start()
+    {
+        pauseMenu.Settings.SetInitialSettings();
+    }
+
     public static void SetButtonNavigation(Button button, Navigation.Mode mode)
     {
         button.navigation = new Navigation { mode = mode };

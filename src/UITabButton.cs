@@ -28,6 +28,8 @@ public class UITabButton : MonoBehaviour, ISelectHandler
 		// The lambda passes no argument, so clicks always take the animated, non-init path.
 		GetComponent<Button>().onClick.AddListener(() => Select());
 
+		// Select calls OnEnable too when it runs first, so the handler is removed before it is added again.
+		GeneralSettingsManager.OnChangedLanguage -= SetText;
 		GeneralSettingsManager.OnChangedLanguage += SetText;
 		SetText();
 

@@ -124,6 +124,9 @@ public class UnlimitedStorageManager : StorageManager
         button.UpdateButton();
         if (button.LinkedItem.stackQuantity <= 0)
         {
+            // Taken out of the list first: Destroy waits for the frame's end, and the count and
+            // selection below must not see it.
+            button.transform.SetParent(null);
             Destroy(button.gameObject);
 
             // Moves selection to the first remaining button so navigation keeps a target.

@@ -38,7 +38,7 @@ public static class SceneBuilder
 {
     /// <summary>Fields that hold runtime state, not scene references: never filled.</summary>
     public static readonly HashSet<string> Unset = new HashSet<string> { "ActiveStationUI", "InteractingWithMerchant", "storageOwner", "lastPerkButtonSelected",
-        "lastTargetInteracted", "UsedBy", "CurrentArea", "MinigameInteractable", "camerasInScene" };
+        "lastTargetInteracted", "SecondaryStorage", "UsedBy", "CurrentArea", "MinigameInteractable", "camerasInScene" };
 
     // Objects of the scene being built, linked (not copied) where a field asks for their exact type.
     static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
@@ -143,6 +143,7 @@ public static class SceneBuilder
         s.loaderAnimator.animator = Set(s.cameraManager, "levelLoader", UI<Animator>(loader, "Animator"));
         Fill(s.cameraManager, 1);
         Fill(s.loaderAnimator, 1);
+        ((CanvasGroup)Get(s.loaderAnimator, "coverCanvas")).alpha = 0; // the loader's cover rests clear between its crossfades
         camManager.SetActive(true);
         loader.SetActive(true);
 
@@ -179,7 +180,9 @@ public static class SceneBuilder
         foreach (var c in parts)
         {
             Fill(c, 2);
-            if (c is IUIWindow || c is RepairableItemWindow) c.gameObject.SetActive(false);
+            // The bag stays on (OpenUI shows its panes); the other windows open by being enabled.
+            if (c is StorageUI bag) { bag.PlayerInventory.gameObject.SetActive(false); bag.MerchantUI.gameObject.SetActive(false); }
+            else if (c is IUIWindow || c is RepairableItemWindow) c.gameObject.SetActive(false);
         }
         canvas.SetActive(true);
         return ui;

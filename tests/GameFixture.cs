@@ -19,6 +19,11 @@ public class GameFixture : IDisposable
         StandIn.IsEditor = true;
         // Statics a new process starts with.
         StartMenuManager.PlayedSplashScreen = false;
+        TutorialManager.ShowTutorial = true;
+        RecipePinsManager.ItemsPinned = null;
+        PlayerStats.ActiveStatuses.Clear();
+        foreach (var queue in new[] { "alertsToDisplay", "priorityAlerts" })
+            typeof(WorldUIManager).GetField(queue, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Collections.Generic.Queue<Alert>());
     }
 
     /// <summary>Boots as the program does: the StartMenu scene built, scene loads hooked.</summary>

@@ -67,6 +67,8 @@ namespace DG.Tweening
     {
         public static void Kill(this Tween t, bool complete = false) => t.Kill(complete);
         public static bool IsPlaying(this Tween t) => t.IsPlaying();
+        // As DOTween: false for a null tween too.
+        public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static T Play<T>(this T t) where T : Tween
         {

@@ -126,7 +126,6 @@ namespace DG.Tweening
             if (active) Kill();
         }
 
-        public bool IsActive() => active;
         public bool IsPlaying() => active && playing && !complete;
         public CustomYieldInstruction WaitForCompletion() => new Wait { t = this };
 

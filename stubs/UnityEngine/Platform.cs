@@ -90,22 +90,37 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static Resolution res;
+        static Resolution? res;
         static FullScreenMode mode;
-        internal static void Reset() { res = new Resolution { width = 1920, height = 1080, refreshRate = 60 }; mode = FullScreenMode.FullScreenWindow; mainWindowPosition = Vector2Int.zero; }
+        internal static void Reset() { res = null; mainWindowPosition = Vector2Int.zero; }
         static Screen() { Reset(); }
-        static DisplayInfo Display => new DisplayInfo { width = 1920, height = 1080, refreshRate = 60, name = "Display" };
-        public static int width => res.width;
-        public static int height => res.height;
-        public static Resolution currentResolution => res;
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
-        public static FullScreenMode fullScreenMode { get => mode; set => mode = value; }
-        public static bool fullScreen { get => mode != FullScreenMode.Windowed; set => mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0)
+        // As Unity's player does, the size and mode last set are kept (in PlayerPrefs) for the next launch.
+        static Resolution Res { get { Load(); return res.Value; } }
+        static FullScreenMode Mode { get { Load(); return mode; } }
+        static void Load()
         {
-            res = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : res.refreshRate };
-            mode = fullscreenMode;
+            if (res != null)
+                return;
+            res = new Resolution { width = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920), height = PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080), refreshRate = 60 };
+            mode = (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
         }
+        static void Keep(Resolution r, FullScreenMode m)
+        {
+            res = r;
+            mode = m;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", r.width);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", r.height);
+            PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)m);
+        }
+        static DisplayInfo Display => new DisplayInfo { width = 1920, height = 1080, refreshRate = 60, name = "Display" };
+        public static int width => Res.width;
+        public static int height => Res.height;
+        public static Resolution currentResolution => Res;
+        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
+        public static FullScreenMode fullScreenMode { get => Mode; set => Keep(Res, value); }
+        public static bool fullScreen { get => Mode != FullScreenMode.Windowed; set => Keep(Res, value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate = 0) =>
+            Keep(new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : Res.refreshRate }, fullscreenMode);
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static Vector2Int mainWindowPosition { get; private set; }
         public static DisplayInfo mainWindowDisplayInfo => Display;

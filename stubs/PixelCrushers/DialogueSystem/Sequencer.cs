@@ -168,6 +168,7 @@ namespace PixelCrushers.DialogueSystem
                 c.done = true;
                 return;
             }
+            c.until = float.MaxValue; // held until the text is accepted
             int gen = generation;
             field.StartTextInput(c.args.Length > 1 ? c.args[1] : string.Empty, DialogueLua.GetVariable(variable).asString, (int)Arg(c, 3, 0), text =>
             {

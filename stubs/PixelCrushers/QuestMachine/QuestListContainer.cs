@@ -151,6 +151,8 @@ namespace PixelCrushers.QuestMachine
         public override Quest AddQuest(Quest quest)
         {
             base.AddQuest(quest);
+            // A quest added tracked meets the tracking rule (CheckTrackingToggles decides which quest stays tracked).
+            if (quest != null && quest.showInTrackHUD) CheckTrackingToggles(StringField.GetStringValue(quest.id));
             RepaintUIs();
             return quest;
         }

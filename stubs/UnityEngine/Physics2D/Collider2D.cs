@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Collider2D : Behaviour
+    public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
         public bool isTrigger;

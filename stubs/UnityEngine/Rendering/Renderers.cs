@@ -134,13 +134,16 @@ namespace UnityEngine
             }
         }
 
-        // Placeholder art has no physics shape.
-        public int GetPhysicsShapeCount() => 0;
+        // Placeholder art is opaque: a sprite with a size has one physics shape, its rectangle.
+        public int GetPhysicsShapeCount() => rect.width > 0 && rect.height > 0 ? 1 : 0;
 
         public int GetPhysicsShape(int shapeIdx, List<Vector2> physicsShape)
         {
             physicsShape.Clear();
-            return 0;
+            if (shapeIdx >= GetPhysicsShapeCount()) return 0;
+            Bounds b = bounds;
+            physicsShape.AddRange(new[] { new Vector2(b.min.x, b.min.y), new Vector2(b.max.x, b.min.y), new Vector2(b.max.x, b.max.y), new Vector2(b.min.x, b.max.y) });
+            return 4;
         }
     }
 

@@ -1,11 +1,19 @@
 // Stand-in for Unity's UnityEvent family: runtime listeners added, removed and invoked in order.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public class PersistentCall
+    {
+        public UnityEngine.Object target;
+        public string methodName;
+    }
 
     [Serializable]
     public abstract class UnityEventBase
@@ -21,6 +29,24 @@ namespace UnityEngine.Events
         // A snapshot, so listeners added or removed while invoking take effect on the next Invoke.
         protected Delegate[] Snapshot() => Calls.ToArray();
 
+        // Listeners set in the editor (a scene's or prefab's), by target and method name: Instantiate points a copy's at its copies.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistent(Delegate d) => m_PersistentCalls.Add(new PersistentCall { target = d.Target as UnityEngine.Object, methodName = d.Method.Name });
+
+        // Run before the runtime listeners; a method without parameters takes none of the event's arguments.
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (var p in m_PersistentCalls.ToArray())
+            {
+                if (p.target == null) continue;
+                var m = p.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                    .First(x => x.Name == p.methodName && (x.GetParameters().Length == args.Length || x.GetParameters().Length == 0));
+                try { m.Invoke(p.target, m.GetParameters().Length == 0 ? null : args); }
+                catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(e.InnerException); }
+            }
+        }
+
         public void RemoveAllListeners() => Calls.Clear();
     }
 
@@ -32,6 +58,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (UnityAction a in Snapshot())
                 a();
         }
@@ -45,6 +72,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (UnityAction<T0> a in Snapshot())
                 a(arg0);
         }

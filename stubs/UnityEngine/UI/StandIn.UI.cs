@@ -63,6 +63,9 @@ namespace UnityEngine
                     field.Type(c);
         }
 
+        // A listener as the editor sets it on a scene's or prefab's event (a persistent call), so Instantiate's copy calls its own target.
+        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, System.Delegate call) => unityEvent.AddPersistent(call);
+
         static partial void ResetUI()
         {
             EventSystem.ResetAll();

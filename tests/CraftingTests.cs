@@ -1,0 +1,655 @@
+// Jobs 36–42 (group G, crafting stations): anvil, grindstone, smelter, assembly table, the shared station flow, the alembic, the mage.
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+using B = SceneBuilder;
+
+public class CraftingTests : GameFixture
+{
+    readonly ITestOutputHelper o;
+    public CraftingTests(ITestOutputHelper o) { this.o = o; }
+
+    PlayerController player;
+    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
+    static CraftingManager Crafting => UIManager.Instance.CraftingUI;
+    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
+    static GameObject Sel => EventSystem.current.currentSelectedGameObject;
+    static float Energy => GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
+
+    // The village with the player the side-view scenes hold: input, controller, minigame controller, UI input.
+    void Village()
+    {
+        // Statics a new process starts with: the knowledge loaded from this run's assets, an empty smelter.
+        typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
+        BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
+        Boot();
+        StandIn.Frame(3);
+        SceneHandler.Load("PlayerVillage");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
+        var go = B.Root("Player");
+        go.tag = "Player";
+        B.Input(go);
+        go.AddComponent<SpriteRenderer>(); go.AddComponent<Rigidbody2D>(); go.AddComponent<BoxCollider2D>();
+        var anim = go.AddComponent<Animator>();
+        anim.runtimeAnimatorController = new AnimatorOverrideController();
+        anim.Play("IDLE"); // the player's controller starts in its idle state
+        go.AddComponent<MinigameController>();
+        player = go.AddComponent<PlayerController>();
+        go.AddComponent<UIInputController>();
+        B.Set(player, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
+        B.Set(player, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
+        var ground = B.Root("Ground"); // the floor the player stands on at the stations
+        ground.layer = LayerMask.NameToLayer("Ground");
+        ground.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
+        ground.transform.position = new Vector3(0, -1);
+        ground.SetActive(true);
+        go.SetActive(true);
+        var footer = Get<GameObject>(UIManager.Instance.ModalWindow, "footer"); // the modal window's choice buttons
+        foreach (var n in new[] { "First", "Second", "Third" }) B.UI<TextMeshProUGUI>(B.UI<Button>(footer, n).gameObject, "Text");
+        // The inventory grid's slot and item button prefabs, which the stations' grids copy.
+        var bag = UIManager.Instance.StorageUI.PlayerInventory;
+        var holder = bag.slotPrefab.transform.parent.gameObject;
+        bag.slotPrefab = B.UI<Image>(holder, "Slot").gameObject;
+        bag.slotPrefab.AddComponent<StorageSlot>();
+        bag.itemButtonPrefab = B.UI<Button>(holder, "Item Button").gameObject;
+        var ib = bag.itemButtonPrefab.AddComponent<ItemButton>();
+        ib.buttonGroup = ib.gameObject.AddComponent<CanvasGroup>();
+        ib.itemImage = B.UI<Image>(B.UI<RectTransform>(ib.gameObject, "Image Holder").gameObject, "Item Image");
+        B.Fill(ib, 0);
+        bag.slotSize = 40;
+        StandIn.Frame(2);
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        // A player who has used the stations before: their first-time help does not show again.
+        TutorialTracker.HasUsedAnvil = TutorialTracker.HasUsedGrindstone = TutorialTracker.HasUsedSmelter = TutorialTracker.HasUsedAssembly = true;
+        StandIn.Exceptions.Clear();
+    }
+
+    void Log() { foreach (var e in StandIn.Exceptions) o.WriteLine(e.ToString()); }
+
+    // A world station: the usable object (tagged as the scene tags it), its player position and minigame UI, an interactable where the player stands.
+    static GameObject World(string name, string tag = "Minigame", GameObject parent = null)
+    {
+        var go = parent == null ? B.Root(name) : B.UI<RectTransform>(parent, name).gameObject;
+        go.tag = tag;
+        go.AddComponent<SpriteRenderer>();
+        go.AddComponent<Animator>();
+        B.UI<RectTransform>(go, "Player Position");
+        B.UI<RectTransform>(go, "Minigame UI").gameObject.SetActive(false);
+        var it = B.UI<Interactable>(go, "Interactable");
+        it.InteractionButton = B.UI<RectTransform>(it.gameObject, "Button").gameObject;
+        it.OtherIndicators = B.UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(it.gameObject, "Indicators");
+        it.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        it.gameObject.layer = LayerMask.NameToLayer("Usable");
+        return go;
+    }
+
+    // The minigame on a world station, its UI and player position as the scene links them.
+    static T Game<T>(GameObject go) where T : Minigame
+    {
+        var m = go.AddComponent<T>();
+        B.Set(m, "minigameUI", go.transform.Find("Minigame UI").gameObject);
+        B.Set(m, "playerPosition", go.transform.Find("Player Position"));
+        return m;
+    }
+
+    // A station screen under the crafting UI, closed, with its craft buttons (start, skip) and texts.
+    static T Screen<T>(string name) where T : CraftingStationUI
+    {
+        var go = B.UI<RectTransform>(Crafting.gameObject, name).gameObject;
+        go.SetActive(false);
+        var ui = go.AddComponent<T>();
+        var buttons = B.Set(ui, "craftButtons", B.UI<CanvasGroup>(go, "Craft Buttons"));
+        var start = B.Set(ui, "startButton", B.UI<Button>(buttons.gameObject, "Start"));
+        start.gameObject.AddComponent<WTIHButtonStartCrafting>();
+        B.Set(ui, "craftButtonText", B.UI<TextMeshProUGUI>(start.gameObject, "Text"));
+        var skip = B.Set(ui, "skipButton", B.UI<Button>(buttons.gameObject, "Skip"));
+        skip.gameObject.AddComponent<WTIHButtonSkipCrafting>();
+        skip.onClick.AddListener(ui.SkipMinigame);
+        B.Set(ui, "skipButtonText", B.UI<TextMeshProUGUI>(skip.gameObject, "Text"));
+        return ui;
+    }
+
+    static Image[] Images(GameObject parent, string name, int n) => Enumerable.Range(0, n).Select(i => B.UI<Image>(parent, name + " " + i)).ToArray();
+
+    // The anvil: its hammer minigame in the forge and its design screen.
+    AnvilMinigame Anvil()
+    {
+        var go = World("Anvil");
+        go.AddComponent<Cinemachine.CinemachineImpulseSource>();
+        var ui = go.transform.Find("Minigame UI").gameObject;
+        var m = Game<AnvilMinigame>(go);
+        m.inputType = Minigame.InputType.Dual;
+        B.Set(m, "anvilHitZone", Enumerable.Range(0, 5).Select(i => new AnimationClip { name = "Anvil_Hit_" + i }).ToArray());
+        B.Set(m, "metalSpriteAtlas", Resources.Load<UnityEngine.U2D.SpriteAtlas>("Sprites/Anvil_Metal_Atlas"));
+        B.Set(m, "targetSpriteAtlas", Resources.Load<UnityEngine.U2D.SpriteAtlas>("Sprites/Anvil_Target_Atlas"));
+        B.Set(m, "initialHits", new[] { 4, 4, 3 });
+        B.Set(m, "extraParts", new[] { 2, 3, 4 });
+        B.Set(m, "hammerSpeeds", new[] { 300f, 350f, 400f });
+        var lives = B.Set(m, "livesParent", B.UI<RectTransform>(ui, "Lives"));
+        Images(lives.gameObject, "Life", 8);
+        B.Set(m, "shapesParent", B.UI<RectTransform>(ui, "Shapes"));
+        B.Set(m, "hammer", B.UI<Animator>(ui, "Hammer")).gameObject.AddComponent<AnvilHammer>();
+        foreach (var f in new[] { "aim", "anvilBackground" }) B.Set(m, f, B.UI<Elendow.SpritedowAnimator.UIAnimator>(ui, f)).gameObject.AddComponent<Image>();
+        B.Fill(m, 1);
+
+        var s = Screen<AnvilStationUI>("Anvil");
+        var sg = s.gameObject;
+        B.Set(s, "molds", Images(sg, "Mold", 5));
+        foreach (var mold in (Image[])B.Get(s, "molds")) mold.gameObject.AddComponent<CanvasGroup>();
+        B.Set(s, "sortedMoldImages", System.Enum.GetNames(typeof(AnvilDesign.MoldType)).Select(n => new Sprite { name = n }).ToArray());
+        B.Set(s, "itemNeededForEachMolds", new[] { It("Resource_Iron_Ingot"), It("Resource_Steel_Ingot"), It("Resource_Damascus_Ingot") });
+        B.Set(s, "moldSelector", B.UI<Button>(sg, "Mold Selector").gameObject);
+        B.Set(s, "designLines", Enumerable.Range(0, 3).Select(i => (Transform)B.UI<RectTransform>(sg, "Design Line " + i)).ToArray());
+        var prefabs = B.UI<RectTransform>(sg, "Prefabs").gameObject;
+        prefabs.SetActive(false);
+        var design = B.UI<Button>(prefabs, "Design Button").gameObject;
+        B.Fill(design.AddComponent<AnvilDesignButton>(), 0);
+        B.Set(s, "designButtonPrefab", design);
+        var req = B.UI<RequiredItemSlot>(prefabs, "Required Item");
+        B.Fill(req, 0);
+        B.Set(s, "requiredItemPrefab", req.gameObject);
+        B.Set(s, "initialTimeBetweenIncrease", 0.5f);
+        B.Set(s, "timeDecreaseOverTime", 0.1f);
+        B.Set(s, "timeToMoveArrow", 0.1f);
+        B.Fill(s, 1);
+        go.SetActive(true);
+        return m;
+    }
+
+    // The cancel key closes the window on top.
+    static void Cancel() { StandIn.Tap("<Keyboard>/backspace"); StandIn.Frame(30); }
+
+    // The player presses and releases the interact key on the station in front of them.
+    void Interact()
+    {
+        StandIn.Tap("<Keyboard>/e");
+        StandIn.Frame();
+    }
+
+    // The player's animator as its states' behaviours act: leaving a minigame's start state starts the game, leaving its end state unblocks the player.
+    void AnimationStarts() => ScriptableObject.CreateInstance<StartMinigameOnExit>().OnStateExit(player.Animator, default, 0);
+    void AnimationEnds() => ScriptableObject.CreateInstance<CharacterUnblock>().OnStateExit(player.Animator, default, 0);
+
+    // What the player sees on the anvil: the metal tiles marked as excess (column, row).
+    static System.Collections.Generic.List<(int, int)> Excess(AnvilMinigame anvil) => anvil.transform.Find("Minigame UI/Shapes").Cast<Transform>()
+        .Where(t => t.childCount > 0 && t.GetComponent<Image>().color.a > 0).Select(t => (int.Parse(t.name.Split(';')[0]), int.Parse(t.name.Split(';')[1]))).ToList();
+
+    // The strike's animation events: the hammer meets the metal, the player's swing ends and allows the next hit.
+    void Strike(AnvilMinigame anvil)
+    {
+        anvil.GetComponentInChildren<AnvilHammer>().RegisterMetalHit();
+        player.SendMessage("AnvilHit");
+        player.SendMessage("AnvilAllowHit");
+    }
+
+    // The upgraded forge as the village saved it (its building zone's data), read by each station when it wakes.
+    static void ForgeLevel(int level) => PixelCrushers.SaveSystem.currentSavedGameData.SetData("A0_FORGE", 0, PixelCrushers.SaveSystem.Serialize(new BuildingZoneData { linkedBuildingName = "2_Forge", linkedBuildingLevel = level }));
+
+    // Interact with the anvil, then pick the first design (Iron_Blade_Raw: 3 iron ingots) twice: focus goes to the craft controls.
+    AnvilStationUI OpenAnvil()
+    {
+        Interact();
+        var screen = (AnvilStationUI)Crafting.ActiveStationUI;
+        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
+        Interact();
+        return screen;
+    }
+
+    // The hammer game as the player plays it: move the hammer to the row of a tile to hit (W/S), hit (E) as it sweeps over its column.
+    void Hammer(AnvilMinigame anvil, System.Func<AnvilMinigame, System.Collections.Generic.List<(int, int)>> tiles)
+    {
+        var hammer = (RectTransform)anvil.transform.Find("Minigame UI/Hammer");
+        int Tile(float v) => Mathf.RoundToInt(Mathf.Abs(v) / 112);
+        for (int k = 0; k < 8 && anvil.InProgress && tiles(anvil).Count > 0; k++)
+        {
+            var (c, r) = tiles(anvil)[0];
+            for (int n = 0; n < 3 && Tile(hammer.anchoredPosition.y) != r; n++) { StandIn.Tap(Tile(hammer.anchoredPosition.y) < r ? "<Keyboard>/s" : "<Keyboard>/w"); StandIn.Frame(20); }
+            Assert.True(StandIn.RunUntil(() => Tile(hammer.anchoredPosition.x) == c, 300));
+            StandIn.Tap("<Keyboard>/e");
+            Strike(anvil);
+            StandIn.Frame(2);
+        }
+    }
+
+    [Fact]
+    public void AnvilForgesTheDesignThroughTheHammerGameAtTheQualityItGives()
+    {
+        Village();
+        var anvil = Anvil();
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 4);
+        StandIn.Frame(3);
+        float energy = Energy;
+        var screen = OpenAnvil();
+        Assert.Same(screen.StartCraftingButton, Sel);
+        Assert.False(screen.transform.Find("Craft Buttons/Skip").gameObject.activeSelf);
+        Interact();
+        Assert.Same(anvil, player.MinigameController.CurrentMinigame);
+        Assert.Equal(1, Inv.CheckInventoryForItem(It("Resource_Iron_Ingot")));
+        StandIn.Frame(20);
+        AnimationStarts();
+        Assert.True(anvil.InProgress);
+        Hammer(anvil, Excess);
+        StandIn.Frame(3);
+        AnimationEnds();
+        Assert.Equal(CharacterController2D.State.NORMAL, player.CharacterState);
+        Assert.NotNull(player.TargetInteract);
+
+        Assert.False(anvil.InProgress);
+        Assert.Null(player.MinigameController.CurrentMinigame);
+        var blade = Inv.ItemsInInventory.Single(i => i.itemSO == It("Iron_Blade_Raw"));
+        Assert.Equal((1, 1), (blade.stackQuantity, blade.qualityIndex));
+        Assert.Equal(energy - 1, Energy, 1);
+        Assert.Equal("Player", GameManager.Instance.InputHandler.currentActionMap.name);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AtForgeLevelThreeTheAnvilBulkCraftsAndTheSkipButtonSkipsTheGame()
+    {
+        Village();
+        ForgeLevel(3);
+        var anvil = Anvil();
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 7);
+        StandIn.Frame(3);
+        float energy = Energy;
+        var screen = OpenAnvil();
+        Assert.Equal("Forge", screen.transform.Find("Craft Buttons/Start/Text").GetComponent<TextMeshProUGUI>().text);
+        var skip = screen.transform.Find("Craft Buttons/Skip").gameObject;
+        Assert.True(skip.activeSelf);
+        Assert.Equal("Skip", skip.GetComponentInChildren<TextMeshProUGUI>().text);
+
+        // Focus is on the quantity: right raises it to the two batches the seven ingots cover, then a third press wraps to one and back.
+        Assert.Same(Get<Button>(screen, "quantitySelectorButton").gameObject, Sel);
+        var quantity = Get<TextMeshProUGUI>(screen, "quantityText");
+        StandIn.Press("<Keyboard>/d"); StandIn.Frame(); StandIn.Release("<Keyboard>/d"); StandIn.Frame();
+        Assert.Equal("2", quantity.text);
+        StandIn.Click(skip);
+        Assert.Equal(1, Inv.CheckInventoryForItem(It("Resource_Iron_Ingot")));
+        Assert.True(StandIn.RunUntil(() => Inv.CheckInventoryForItem(It("Iron_Blade_Raw")) > 0, 900));
+        Assert.False(anvil.InProgress);
+
+        // Skipping makes the batch at normal quality for the game's energy.
+        var blade = Inv.ItemsInInventory.Single(i => i.itemSO == It("Iron_Blade_Raw"));
+        Assert.Equal((2, 0), (blade.stackQuantity, blade.qualityIndex));
+        Assert.Equal(energy - 1, Energy, 1);
+        Assert.False(player.MinigameController.hasSkippedCurrentMinigame);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AnvilRefusesMissingIngredientsAndAFullInventoryAndAFailedGameGivesPoorQuality()
+    {
+        Village();
+        var anvil = Anvil();
+        var ingot = It("Resource_Iron_Ingot");
+        Inv.AddItemToPlayerInventory(ingot, 2);
+        StandIn.Frame(3);
+
+        // Two ingots for a three-ingot design: the craft controls stay locked and focus stays on the design.
+        var screen = OpenAnvil();
+        var buttons = Get<CanvasGroup>(screen, "craftButtons");
+        Assert.False(buttons.interactable);
+        Assert.Equal(0.5f, buttons.alpha);
+        Assert.IsType<AnvilDesignButton>(Sel.GetComponent<AnvilDesignButton>());
+        Cancel();
+        Assert.Null(Crafting.ActiveStationUI);
+        Assert.Equal(2, Inv.CheckInventoryForItem(ingot));
+
+        // A third ingot but every slot taken: no room for the blade, the full-inventory message, nothing is taken.
+        Inv.AddItemToPlayerInventory(ingot, 1);
+        Inv.AddItemToPlayerInventory(It("Resource_Wood"), 30 * 23);
+        OpenAnvil();
+        Interact();
+        Assert.True(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+        Assert.Equal("Your inventory is full!", Get<TextMeshProUGUI>(UIManager.Instance.ModalWindow, "verticalText").text);
+        Assert.Equal(3, Inv.CheckInventoryForItem(ingot));
+        Assert.Null(player.MinigameController.CurrentMinigame);
+        StandIn.Frame(30);
+        Cancel();
+        Assert.False(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+        Cancel();
+        Assert.Null(Crafting.ActiveStationUI);
+
+        // Room made (some wood dropped): every strike lands on the design (tool marks), the hits run out, the blade comes out poor.
+        Inv.RemoveItemFromPlayerInventory(It("Resource_Wood"), 30);
+        float energy = Energy;
+        OpenAnvil();
+        Interact();
+        StandIn.Frame(20);
+        AnimationStarts();
+        Hammer(anvil, Targets);
+        AnimationEnds();
+        Assert.False(anvil.InProgress);
+        var blade = Inv.ItemsInInventory.Single(i => i.itemSO == It("Iron_Blade_Raw"));
+        Assert.Equal((1, -1), (blade.stackQuantity, blade.qualityIndex));
+        Assert.Equal(energy - 1, Energy, 1);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    // The tiles of the design the player sees on the anvil (column, row).
+    static System.Collections.Generic.List<(int, int)> Targets(AnvilMinigame anvil) => anvil.transform.Find("Minigame UI/Shapes").Cast<Transform>()
+        .Where((t, i) => i % 2 == 1 && t.GetComponent<Image>().color.a > 0).Select(t => (int.Parse(t.name.Split(';')[0]), int.Parse(t.name.Split(';')[1]))).ToList();
+
+    // The grindstone: its arrow game and its screen over the inventory grid.
+    GrindstoneMinigame Grindstone()
+    {
+        var go = World("Grindstone");
+        var ui = go.transform.Find("Minigame UI").gameObject;
+        var m = Game<GrindstoneMinigame>(go);
+        m.inputType = Minigame.InputType.Directional;
+        var arrows = B.Set(m, "arrows", Images(ui, "Arrow", 4)); // up, left, right, down
+        foreach (var a in arrows) B.UI<Image>(a.gameObject, "Border");
+        Images(B.Set(m, "livesParent", B.UI<RectTransform>(ui, "Lives")).gameObject, "Life", 6);
+        B.Set(m, "lifeAvailable", new[] { 3, 2, 2 });
+        B.Set(m, "eventsToPlay", new[] { 3, 4, 5 });
+        B.Set(m, "secondsPerEvents", new[] { 1.5f, 1.2f, 1f });
+        foreach (var (f, v) in new[] { ("timeToFadeQTE", .2f), ("shakeDuration", .3f), ("shakeStrength", 10f), ("feedbackFlashDuration", .1f), ("timeToMoveToArrow", .15f),
+            ("timeToPauseAtArrow", .1f), ("stretchValue", 1.2f), ("timeToStretch", .05f), ("timeToFlashArrow", .1f) }) B.Set(m, f, v);
+        B.Fill(m, 1);
+        var s = Screen<GrindstoneStationUI>("Grindstone");
+        B.Fill(s, 1);
+        go.SetActive(true);
+        return m;
+    }
+
+    // The arrow game as the player plays it: press the direction of each arrow shown (or, failing, the opposite one).
+    void Arrows(GrindstoneMinigame m, bool right)
+    {
+        var arrows = Get<Image[]>(m, "arrows");
+        string[] keys = { "w", "a", "d", "s" }, wrong = { "s", "d", "a", "w" };
+        for (int k = 0; k < 10 && m.InProgress; k++)
+        {
+            if (!StandIn.RunUntil(() => !m.InProgress || arrows.Any(a => a.color.a > 0.5f), 300) || !m.InProgress) break;
+            int i = System.Array.FindIndex(arrows, a => a.color.a > 0.5f);
+            StandIn.Tap("<Keyboard>/" + (right ? keys : wrong)[i]);
+            StandIn.Frame(2);
+            Assert.True(StandIn.RunUntil(() => !m.InProgress || arrows.All(a => a.color.a < 0.5f), 300));
+        }
+    }
+
+    // Interact with the grindstone; the first part it can grind is selected.
+    GrindstoneStationUI OpenGrindstone()
+    {
+        Interact();
+        var screen = (GrindstoneStationUI)Crafting.ActiveStationUI;
+        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
+        return screen;
+    }
+
+    static ItemButton Button(CraftingStationUI s, string item) => Get<Transform>(s, "buttonParent").GetComponentsInChildren<ItemButton>().Single(b => b.LinkedItem.itemSO.name == item);
+
+    [Fact]
+    public void GrindstoneSharpensTheSelectedPartThroughTheArrowGame()
+    {
+        Village();
+        var stone = Grindstone();
+        Inv.AddItemToPlayerInventory(It("Iron_Blade_Raw"), 2);
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 1);
+        StandIn.Frame(3);
+        float energy = Energy;
+        var screen = OpenGrindstone();
+        Assert.Same(Button(screen, "Iron_Blade_Raw").gameObject, Sel);
+        Assert.False(Button(screen, "Resource_Iron_Ingot").buttonGroup.interactable); // nothing to grind it into
+
+        // One part goes on the stone (below forge level 2 one at a time) and focus moves to the grind button.
+        Interact();
+        Assert.Same(screen.StartCraftingButton, Sel);
+        Assert.Equal("Raw Iron Blade", Get<TextMeshProUGUI>(screen, "inputName").text);
+        Assert.Equal("Grind", Get<TextMeshProUGUI>(screen, "craftButtonText").text);
+        Interact();
+        Assert.Same(stone, player.MinigameController.CurrentMinigame);
+        StandIn.Frame(20);
+        AnimationStarts();
+        Arrows(stone, true);
+        AnimationEnds();
+
+        Assert.False(stone.InProgress);
+        var blade = Inv.ItemsInInventory.Single(i => i.itemSO == It("Iron_Blade"));
+        Assert.Equal((1, 1), (blade.stackQuantity, blade.qualityIndex));
+        Assert.Equal(1, Inv.CheckInventoryForItem(It("Iron_Blade_Raw")));
+        Assert.Equal(energy - 1, Energy, 1);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void GrindstoneRepairsAWornToolAndAFailedGameGivesPoorQuality()
+    {
+        Village();
+        var stone = Grindstone();
+        Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, 0, 20);
+        StandIn.Frame(3);
+        var screen = OpenGrindstone();
+        Interact();
+        Assert.Equal("Repair", Get<TextMeshProUGUI>(screen, "craftButtonText").text);
+        Interact();
+        Assert.Empty(Inv.ItemsInInventory);
+        StandIn.Frame(20);
+        AnimationStarts();
+        Arrows(stone, false);
+        AnimationEnds();
+
+        // Every arrow missed: the lives run out and the axe comes back poor, at the full durability of its quality.
+        Assert.False(stone.InProgress);
+        var axe = Inv.ItemsInInventory.Single();
+        Assert.Equal((It("Iron_Axe"), -1, 50f, 50f), (axe.itemSO, axe.qualityIndex, axe.durability, axe.maxDurability));
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    // The smelter: its fire (the station) and beside it, three steps right, the bellows lever with their pumping game.
+    (SmelterFire, SmelterMinigame) Smelter()
+    {
+        var go = B.Root("Smelter");
+        var fire = World("Fire", "Untagged", go).AddComponent<SmelterFire>();
+        B.Fill(fire, 1);
+        var lever = World("Bellows", "Minigame", go);
+        lever.transform.localPosition = new Vector3(3, 0);
+        var ui = lever.transform.Find("Minigame UI").gameObject;
+        var m = Game<SmelterMinigame>(lever);
+        var bar = B.UI<RectTransform>(ui, "Bar");
+        bar.sizeDelta = new Vector2(400, 20);
+        foreach (var f in new[] { "goodZoneFill", "bullseyeFill", "rhythmicSlider", "leftBoundary" }) B.Set(m, f, B.UI<RectTransform>(bar.gameObject, f));
+        B.Set(m, "rightBoundary", B.UI<RectTransform>(bar.gameObject, "rightBoundary")).anchoredPosition = new Vector2(400, 0);
+        B.Set(m, "zoneSizes", new[] { 80f, 60f, 40f });
+        B.Set(m, "meterSpeeds", new[] { 150f, 200f, 250f });
+        B.Set(m, "timeToAnimateUI", 0.2f);
+        B.Set(m, "bonusEffect", B.UI<CanvasGroup>(ui, "Bonus"));
+        B.Set(m, "smelterParts", new[] { B.UI<Animator>(go, "Smelter Body") });
+        B.Fill(m, 1);
+        var s = Screen<SmelterStationUI>("Smelter");
+        B.Set<Button>(s, "skipButton", null); // the smelter's screen has no skip: its game is the bellows
+        B.Fill(s, 1);
+        go.SetActive(true);
+        return (fire, m);
+    }
+
+    // The bellows as the player pumps them: press (E) each time the slider crosses the marked zone, until the smelter is empty.
+    static void Pump(SmelterMinigame m)
+    {
+        RectTransform slider = Get<RectTransform>(m, "rhythmicSlider"), zone = Get<RectTransform>(m, "goodZoneFill");
+        bool InZone() => Mathf.Abs(slider.anchoredPosition.x - zone.anchoredPosition.x) < zone.sizeDelta.x / 2 - 5;
+        for (int k = 0; k < 10 && m.InProgress; k++)
+        {
+            Assert.True(StandIn.RunUntil(() => !m.InProgress || InZone(), 600));
+            if (!m.InProgress) break;
+            StandIn.Tap("<Keyboard>/e");
+            StandIn.Frame(40);
+        }
+    }
+
+    // The player walks (D or A held) until standing at x.
+    void WalkTo(float x)
+    {
+        string key = x > player.transform.position.x ? "<Keyboard>/d" : "<Keyboard>/a";
+        StandIn.Press(key);
+        Assert.True(StandIn.RunUntil(() => Mathf.Abs(player.transform.position.x - x) < 0.3f, 300));
+        StandIn.Release(key);
+        StandIn.Frame(5);
+    }
+
+    // Interact with the smelter's fire and put the whole stack of the first meltable item in (hold E), focus on the smelt button.
+    SmelterStationUI FillSmelter()
+    {
+        Interact();
+        var screen = (SmelterStationUI)Crafting.ActiveStationUI;
+        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
+        StandIn.Press("<Keyboard>/e");
+        StandIn.RunSeconds(1);
+        StandIn.Release("<Keyboard>/e");
+        StandIn.Frame();
+        Assert.Same(screen.StartCraftingButton, Sel);
+        return screen;
+    }
+
+    static string Shown(Component c, string field) => Get<TextMeshProUGUI>(c, field).text;
+
+    [Fact]
+    public void SmelterTurnsOreIntoIngotsOverTimeAndTheBellowsSpeedItUp()
+    {
+        Village();
+        var (fire, bellows) = Smelter();
+        var ore = It("Resource_Iron_Ore");
+        Inv.AddItemToPlayerInventory(ore, 4);
+        StandIn.Frame(3);
+        var screen = FillSmelter();
+        Assert.Equal("4", Shown(screen, "inputQuantity"));
+        Assert.Equal("Smelt", Shown(screen, "craftButtonText"));
+        Interact();
+        Assert.Equal(0, Inv.CheckInventoryForItem(ore));
+        Assert.Equal(4, BlacksmithManager.ItemInSmelter.stackQuantity);
+
+        // Iron ore takes two seconds each: after one, the fire shows three in and one ingot out.
+        StandIn.RunSeconds(2.1f);
+        Assert.True(Get<GameObject>(fire, "inProgress").activeSelf);
+        Assert.Equal(("3", "1"), (Shown(fire, "itemInQuantityText"), Shown(fire, "itemOutQuantityText")));
+
+        // At the bellows each press in the zone smelts one ore at once: the rest is done well before two seconds each.
+        WalkTo(3);
+        Interact();
+        StandIn.Frame(10);
+        AnimationStarts();
+        Assert.True(bellows.InProgress);
+        int left = BlacksmithManager.ItemInSmelter.stackQuantity;
+        float start = Time.time;
+        Pump(bellows);
+        Assert.Null(BlacksmithManager.ItemInSmelter);
+        Assert.True(Time.time - start < 2f * left - 1f, $"{left} ore took {Time.time - start}s");
+        Assert.False(bellows.InProgress);
+        AnimationEnds();
+
+        // Back at the fire the ingots are collected.
+        Assert.True(Get<GameObject>(fire, "complete").activeSelf);
+        Assert.Equal("4", Shown(fire, "itemCompleteQuantityText"));
+        WalkTo(0);
+        Interact();
+        Assert.Equal(4, Inv.CheckInventoryForItem(It("Resource_Iron_Ingot")));
+        Assert.False(Get<GameObject>(fire, "complete").activeSelf);
+        Assert.Null(Crafting.ActiveStationUI);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void SmelterTakesOnlyOreAtTheFirstForgeLevelAndHandsBackOutputThenInput()
+    {
+        StandIn.IsEditor = false; // the built game: the editor lifts the ore-only rule
+        Village();
+        var (fire, _) = Smelter();
+        Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1);
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ore"), 3);
+        StandIn.Frame(3);
+        var screen = FillSmelter();
+        Assert.False(Button(screen, "Iron_Axe").buttonGroup.interactable); // meltable, but not an ore
+        Interact();
+        StandIn.RunSeconds(2.1f);
+
+        // A full inventory: the made ingot stays in the smelter and an error shows.
+        Inv.AddItemToPlayerInventory(It("Resource_Wood"), 30 * 23);
+        Interact();
+        Assert.Equal(1, BlacksmithManager.ItemOutSmelter.stackQuantity);
+        Assert.True(StandIn.RunUntil(() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Any(w => Shown(w, "errorText") == "Not enough room in your inventory."), 200));
+
+        // With room, the first interaction takes the ingots made, the next takes the unsmelted ore back and opens the screen.
+        Inv.RemoveItemFromPlayerInventory(It("Resource_Wood"), 60);
+        int made = BlacksmithManager.ItemOutSmelter.stackQuantity, left = BlacksmithManager.ItemInSmelter.stackQuantity;
+        Interact();
+        Assert.Equal(made, Inv.CheckInventoryForItem(It("Resource_Iron_Ingot")));
+        Assert.Null(Crafting.ActiveStationUI);
+        Interact();
+        Assert.Equal(left, Inv.CheckInventoryForItem(It("Resource_Iron_Ore")));
+        Assert.Null(BlacksmithManager.ItemInSmelter);
+        Assert.IsType<SmelterStationUI>(Crafting.ActiveStationUI);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    // The assembly table and its screen: the 3×3 assembly grid above the inventory grid.
+    AssemblyTable Assembly()
+    {
+        var go = World("Assembly Table", "Untagged");
+        var table = go.AddComponent<AssemblyTable>();
+        var s = Screen<AssemblyStationUI>("Assembly");
+        var slots = B.Set(s, "assemblySlotParent", B.UI<RectTransform>(s.gameObject, "Assembly Slots"));
+        for (int i = 0; i < 9; i++)
+        {
+            var slot = B.UI<StorageSlot>(slots.gameObject, "Assembly Slot " + i);
+            slot.gameObject.AddComponent<Image>();
+            ((RectTransform)slot.transform).sizeDelta = new Vector2(40, 40);
+            ((RectTransform)slot.transform).anchoredPosition = new Vector2(i % 3 * 40, -(i / 3) * 40);
+        }
+        B.Fill(s, 1);
+        Crafting.FireReveal.gameObject.SetActive(false); // the reveal shows only when an item is made
+        Get<Button>(Crafting.FireReveal, "closeWindowButton").onClick.AddListener(Crafting.FireReveal.FinishReveal);
+        go.SetActive(true);
+        return table;
+    }
+
+    [Fact]
+    public void Scratch()
+    {
+        Village();
+        var table = Assembly();
+        Inv.AddItemToPlayerInventory(It("Iron_Blade"), 1);
+        Inv.AddItemToPlayerInventory(It("Wood_Handle"), 1);
+        StandIn.Frame(3);
+        float energy = Energy;
+        Interact();
+        var screen = (AssemblyStationUI)Crafting.ActiveStationUI;
+        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
+        Place(screen, "Wood_Handle", "w");
+        Place(screen, "Iron_Blade", "w", "w", "d");
+        for (int y = 0; y < 3; y++) o.WriteLine(string.Join(" | ", Enumerable.Range(0, 3).Select(x => screen.AssemblyGrid[y, x].Slot.LinkedItem?.itemSO?.name ?? "-")));
+        o.WriteLine("sel " + Sel + " " + Sel?.transform.parent.name);
+        StandIn.Press("<Keyboard>/q");
+        StandIn.RunSeconds(4);
+        o.WriteLine("reveal " + Crafting.FireReveal.gameObject.activeSelf + " energy " + energy + " " + Energy);
+        StandIn.Release("<Keyboard>/q");
+        StandIn.RunSeconds(3);
+        o.WriteLine("reveal " + Crafting.FireReveal.gameObject.activeSelf);
+        StandIn.Click(Get<Button>(Crafting.FireReveal, "closeWindowButton").gameObject);
+        StandIn.RunSeconds(1);
+        foreach (var i in Inv.ItemsInInventory) o.WriteLine(i.itemSO.name + " x" + i.stackQuantity + " q" + i.qualityIndex);
+        Log();
+    }
+
+    // The player points at an inventory item, picks it up (E), moves it with the keys given, and puts it down (E).
+    void Place(AssemblyStationUI screen, string item, params string[] moves)
+    {
+        StandIn.PointAt(Button(screen, item).gameObject);
+        Interact();
+        Assert.NotNull(StorageUI.ItemHeld);
+        foreach (var k in moves) { StandIn.Tap("<Keyboard>/" + k); StandIn.Frame(10); }
+        Interact();
+        Assert.Null(StorageUI.ItemHeld);
+    }
+
+    static T Get<T>(object o, string field) => (T)B.Get(o, field);
+}
