@@ -20,16 +20,27 @@ public class CraftingTests : GameFixture
     static GameObject Sel => EventSystem.current.currentSelectedGameObject;
     static float Energy => GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
 
-    // The village with the player the side-view scenes hold: input, controller, minigame controller, UI input.
-    void Village()
+    // Boot, then load a side-view scene (the village by default) holding the player (input, controller, minigame controller,
+    // quest journal, UI input) on its ground, and the objects given; the UI's modal buttons and inventory prefabs as the scene has them.
+    void Village(string scene = "PlayerVillage", System.Action objects = null)
     {
         // Statics a new process starts with: the knowledge loaded from this run's assets, an empty smelter.
         typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
         BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
         Boot();
         StandIn.Frame(3);
-        SceneHandler.Load("PlayerVillage");
-        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); UIParts(); objects?.Invoke(); } };
+        SceneHandler.Load(scene);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene && player != null));
+        StandIn.Frame(2);
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        // A player who has used the stations before: their first-time help does not show again.
+        TutorialTracker.HasUsedAnvil = TutorialTracker.HasUsedGrindstone = TutorialTracker.HasUsedSmelter = TutorialTracker.HasUsedAssembly = true;
+        StandIn.Exceptions.Clear();
+    }
+
+    void Player()
+    {
         var go = B.Root("Player");
         go.tag = "Player";
         B.Input(go);
@@ -39,6 +50,7 @@ public class CraftingTests : GameFixture
         anim.Play("IDLE"); // the player's controller starts in its idle state
         go.AddComponent<MinigameController>();
         player = go.AddComponent<PlayerController>();
+        go.AddComponent<WTIHQuestJournal>();
         go.AddComponent<UIInputController>();
         B.Set(player, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
         B.Set(player, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
@@ -48,9 +60,13 @@ public class CraftingTests : GameFixture
         ground.transform.position = new Vector3(0, -1);
         ground.SetActive(true);
         go.SetActive(true);
+    }
+
+    static void UIParts()
+    {
         var footer = Get<GameObject>(UIManager.Instance.ModalWindow, "footer"); // the modal window's choice buttons
         foreach (var n in new[] { "First", "Second", "Third" }) B.UI<TextMeshProUGUI>(B.UI<Button>(footer, n).gameObject, "Text");
-        // The inventory grid's slot and item button prefabs, which the stations' grids copy.
+        // The inventory grid with its slot and item button prefabs, which the stations' grids copy too.
         var bag = UIManager.Instance.StorageUI.PlayerInventory;
         var holder = bag.slotPrefab.transform.parent.gameObject;
         bag.slotPrefab = B.UI<Image>(holder, "Slot").gameObject;
@@ -61,11 +77,11 @@ public class CraftingTests : GameFixture
         ib.itemImage = B.UI<Image>(B.UI<RectTransform>(ib.gameObject, "Image Holder").gameObject, "Item Image");
         B.Fill(ib, 0);
         bag.slotSize = 40;
-        StandIn.Frame(2);
-        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
-        // A player who has used the stations before: their first-time help does not show again.
-        TutorialTracker.HasUsedAnvil = TutorialTracker.HasUsedGrindstone = TutorialTracker.HasUsedSmelter = TutorialTracker.HasUsedAssembly = true;
-        StandIn.Exceptions.Clear();
+        bag.storageType = StorageManager.StorageType.INVENTORY;
+        bag.gridSize = new Vector2(6, 4);
+        var grid = B.UI<RectTransform>(bag.gameObject, "Grid").gameObject;
+        bag.slotParent = B.UI<RectTransform>(grid, "Slot Parent");
+        bag.buttonParent = B.UI<RectTransform>(grid, "Button Parent");
     }
 
     void Log() { foreach (var e in StandIn.Exceptions) o.WriteLine(e.ToString()); }
@@ -164,7 +180,7 @@ public class CraftingTests : GameFixture
     static void Cancel() { StandIn.Tap("<Keyboard>/backspace"); StandIn.Frame(30); }
 
     // The player presses and releases the interact key on the station in front of them.
-    void Interact()
+    static void Interact()
     {
         StandIn.Tap("<Keyboard>/e");
         StandIn.Frame();
@@ -597,7 +613,9 @@ public class CraftingTests : GameFixture
         var go = World("Assembly Table", "Untagged");
         var table = go.AddComponent<AssemblyTable>();
         var s = Screen<AssemblyStationUI>("Assembly");
-        var slots = B.Set(s, "assemblySlotParent", B.UI<RectTransform>(s.gameObject, "Assembly Slots"));
+        var grid = B.UI<RectTransform>(s.gameObject, "Assembly Grid").gameObject;
+        var slots = B.Set(s, "assemblySlotParent", B.UI<RectTransform>(grid, "Slot Parent"));
+        B.Set(s, "assemblyButtonParent", B.UI<RectTransform>(grid, "Button Parent"));
         for (int i = 0; i < 9; i++)
         {
             var slot = B.UI<StorageSlot>(slots.gameObject, "Assembly Slot " + i);
@@ -612,43 +630,99 @@ public class CraftingTests : GameFixture
         return table;
     }
 
+    AssemblyStationUI OpenAssembly()
+    {
+        Interact();
+        var screen = (AssemblyStationUI)Crafting.ActiveStationUI;
+        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
+        return screen;
+    }
+
+    // The player points at an item button, picks its stack up (E), moves it with the keys given, and puts units down (E each).
+    static void Place(ItemButton button, int units, params string[] moves)
+    {
+        StandIn.PointAt(button.gameObject);
+        Interact();
+        Assert.NotNull(StorageUI.ItemHeld);
+        foreach (var k in moves) { StandIn.Tap("<Keyboard>/" + k); StandIn.Frame(10); }
+        for (int i = 0; i < units; i++) Interact();
+        Assert.True(StorageUI.ItemHeld == null);
+    }
+
+    static string[] Grid(AssemblyStationUI s) => Enumerable.Range(0, 9).Select(i => s.AssemblyGrid[i / 3, i % 3].Slot.LinkedItem?.itemSO?.name).ToArray();
+
+    // Holding the second interact key (Q) on the parts puts them together.
+    static void Assemble() { StandIn.Press("<Keyboard>/q"); StandIn.RunSeconds(4); StandIn.Release("<Keyboard>/q"); StandIn.Frame(); }
+
     [Fact]
-    public void Scratch()
+    public void AssemblyTablePutsThePartsLaidOnItsGridTogether()
     {
         Village();
-        var table = Assembly();
+        Assembly();
         Inv.AddItemToPlayerInventory(It("Iron_Blade"), 1);
         Inv.AddItemToPlayerInventory(It("Wood_Handle"), 1);
         StandIn.Frame(3);
         float energy = Energy;
-        Interact();
-        var screen = (AssemblyStationUI)Crafting.ActiveStationUI;
-        Assert.True(StandIn.RunUntil(() => screen.PerformedSetup(), 60));
-        Place(screen, "Wood_Handle", "w");
-        Place(screen, "Iron_Blade", "w", "w", "d");
-        for (int y = 0; y < 3; y++) o.WriteLine(string.Join(" | ", Enumerable.Range(0, 3).Select(x => screen.AssemblyGrid[y, x].Slot.LinkedItem?.itemSO?.name ?? "-")));
-        o.WriteLine("sel " + Sel + " " + Sel?.transform.parent.name);
-        StandIn.Press("<Keyboard>/q");
-        StandIn.RunSeconds(4);
-        o.WriteLine("reveal " + Crafting.FireReveal.gameObject.activeSelf + " energy " + energy + " " + Energy);
-        StandIn.Release("<Keyboard>/q");
+        var screen = OpenAssembly();
+
+        // Up from the inventory's top row is the grid's bottom row: the handle below, the blade above it.
+        Place(Button(screen, "Wood_Handle"), 1, "w");
+        Place(Button(screen, "Iron_Blade"), 1, "w", "w", "d");
+        Assert.Equal(new[] { null, null, null, null, "Iron_Blade", null, null, "Wood_Handle", null }, Grid(screen));
+
+        // A new item: the reveal shows it until the player closes it, then it goes to the inventory.
+        Assemble();
+        var reveal = Crafting.FireReveal;
+        Assert.True(reveal.gameObject.activeSelf);
+        Assert.Equal("Iron Knife", Shown(reveal, "newItemName"));
+        Assert.Equal(energy - 1, Energy, 1);
         StandIn.RunSeconds(3);
-        o.WriteLine("reveal " + Crafting.FireReveal.gameObject.activeSelf);
-        StandIn.Click(Get<Button>(Crafting.FireReveal, "closeWindowButton").gameObject);
-        StandIn.RunSeconds(1);
-        foreach (var i in Inv.ItemsInInventory) o.WriteLine(i.itemSO.name + " x" + i.stackQuantity + " q" + i.qualityIndex);
+        StandIn.Click(Get<Button>(reveal, "closeWindowButton").gameObject);
+        StandIn.Frame(10);
+        Assert.False(reveal.gameObject.activeSelf);
+        var knife = Inv.ItemsInInventory.Single();
+        Assert.Equal((It("Iron_Knife"), 1, 0), (knife.itemSO, knife.stackQuantity, knife.qualityIndex));
+        Assert.True(knife.itemSO.Discovered);
+        Assert.All(Grid(screen), Assert.Null);
         Log();
+        Assert.Empty(StandIn.Exceptions);
     }
 
-    // The player points at an inventory item, picks it up (E), moves it with the keys given, and puts it down (E).
-    void Place(AssemblyStationUI screen, string item, params string[] moves)
+    [Fact]
+    public void AssemblyTableRefusesPartsThatDoNotFitAndBulkCraftsAtForgeLevelTwo()
     {
-        StandIn.PointAt(Button(screen, item).gameObject);
-        Interact();
-        Assert.NotNull(StorageUI.ItemHeld);
-        foreach (var k in moves) { StandIn.Tap("<Keyboard>/" + k); StandIn.Frame(10); }
-        Interact();
-        Assert.Null(StorageUI.ItemHeld);
+        Village();
+        ForgeLevel(2);
+        Assembly();
+        Inv.AddItemToPlayerInventory(It("Iron_Blade"), 2);
+        Inv.AddItemToPlayerInventory(It("Wood_Handle"), 2);
+        StandIn.Frame(3);
+        float energy = Energy;
+        var screen = OpenAssembly();
+        Assert.True(Get<TextMeshProUGUI>(screen, "bulkInstructions").gameObject.activeSelf);
+
+        // Blade beside the handle is no recipe: the message shows and nothing is used.
+        Place(Button(screen, "Wood_Handle"), 2, "w");
+        Place(Button(screen, "Iron_Blade"), 2, "w");
+        Assert.Equal(new[] { null, null, null, null, null, null, "Iron_Blade", "Wood_Handle", null }, Grid(screen));
+        Assemble();
+        Assert.True(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+        Assert.Equal("These parts do not fit together.", Shown(UIManager.Instance.ModalWindow, "verticalText"));
+        Assert.Equal(energy, Energy, 1);
+        Cancel();
+        Assert.False(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+
+        // The blades moved above the handles: two stacks of two make two knives for one energy.
+        Place(Get<Transform>(screen, "assemblyButtonParent").GetComponentsInChildren<ItemButton>().Single(b => b.LinkedItem.itemSO.name == "Iron_Blade"), 2, "w", "d");
+        Assemble();
+        StandIn.RunSeconds(3);
+        StandIn.Click(Get<Button>(Crafting.FireReveal, "closeWindowButton").gameObject);
+        StandIn.Frame(10);
+        Assert.Equal(2, Inv.CheckInventoryForItem(It("Iron_Knife")));
+        Assert.Equal(energy - 1, Energy, 1);
+        Assert.All(Grid(screen), Assert.Null);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
     }
 
     static T Get<T>(object o, string field) => (T)B.Get(o, field);

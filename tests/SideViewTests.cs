@@ -1,7 +1,11 @@
 // Jobs 21–29 (group E, the player in side-view scenes): move and climb, interact, doors and stairs, puzzles, harvest and break, pick up, repair, locks, read and use.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using PixelCrushers.DialogueSystem;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using B = SceneBuilder;
 
@@ -10,6 +14,7 @@ public class SideViewTests : GameFixture
     static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
     static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static LayerMask Mask(string layer) => LayerMask.GetMask(layer);
+    static List<ItemQuantityCombo> Items(params (string item, int n)[] items) => items.Select(i => new ItemQuantityCombo(It(i.item), i.n)).ToList();
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A side-view scene as the mine holds it: the scene's managers, its floors on the Ground layer (one across, unless given) and the player standing on one.
@@ -237,11 +242,10 @@ public class SideViewTests : GameFixture
             l.gameObject.AddComponent<Animator>();
             var r = l.GetComponent<RepairableObject>();
             B.Set(r, "status", IRepairable.RepairStatus.BROKEN);
-            B.Set(r, "items", new System.Collections.Generic.List<ItemQuantityCombo> { new ItemQuantityCombo(It("Iron_Nails"), 2) });
+            B.Set(r, "items", Items(("Iron_Nails", 2)));
         });
         var repairable = lever.GetComponent<RepairableObject>();
         Walk(() => p.TargetInteract == lever.Interactable);
-        NoErrors();
         Assert.True(UIManager.Instance.RepairableItemWindow.gameObject.activeSelf);
         Assert.Equal("0/2", RepairSlotText());
 
@@ -259,18 +263,18 @@ public class SideViewTests : GameFixture
         // An NPC: the interaction starts its conversation.
         var drystan = Usable<Transform>("DRYSTAN", 3, t =>
         {
-            var trigger = t.GetComponentInChildren<Interactable>(true).gameObject.AddComponent<PixelCrushers.DialogueSystem.DialogueSystemTrigger>();
+            var trigger = t.GetComponentInChildren<Interactable>(true).gameObject.AddComponent<DialogueSystemTrigger>();
             trigger.conversation = "Drystan_Tools";
         }, typeof(NPCInteractable));
         Walk(() => p.TargetInteract is NPCInteractable);
         Interact();
-        Assert.True(PixelCrushers.DialogueSystem.DialogueManager.isConversationActive);
-        Assert.Same(drystan, PixelCrushers.DialogueSystem.DialogueManager.currentConversant);
+        Assert.True(DialogueManager.isConversationActive);
+        Assert.Same(drystan, DialogueManager.currentConversant);
         NoErrors();
     }
 
     static string RepairSlotText() =>
-        ((TMPro.TextMeshProUGUI)B.Get(UIManager.Instance.RepairableItemWindow.GetComponentInChildren<RepairableItemSlot>(), "quantityText")).text;
+        ((TextMeshProUGUI)B.Get(UIManager.Instance.RepairableItemWindow.GetComponentInChildren<RepairableItemSlot>(), "quantityText")).text;
 
     // The repair effect prefab as GameManager holds it: a renderer on its root and on its first child.
     static GameObject RepairVfx()
@@ -449,17 +453,17 @@ public class SideViewTests : GameFixture
     static ItemSelector Selector()
     {
         var sel = WorldUIManager.Instance.ItemSelector;
-        var slots = new UnityEngine.UI.Image[5];
-        var bars = new UnityEngine.UI.Image[5];
+        var slots = new Image[5];
+        var bars = new Image[5];
         for (int i = 0; i < 5; i++)
         {
             var frame = B.UI<CanvasGroup>(sel.gameObject, "Slot " + i).gameObject;
-            slots[i] = B.UI<UnityEngine.UI.Image>(frame, "Icon");
-            bars[i] = B.UI<UnityEngine.UI.Image>(B.UI<RectTransform>(frame, "Bar").gameObject, "Fill");
+            slots[i] = B.UI<Image>(frame, "Icon");
+            bars[i] = B.UI<Image>(B.UI<RectTransform>(frame, "Bar").gameObject, "Fill");
         }
         B.Set(sel, "Slots", slots);
         B.Set(sel, "BarFills", bars);
-        B.UI<UnityEngine.UI.Image>(WorldUIManager.Instance.ProgressBar.gameObject, "Fill");
+        B.UI<Image>(WorldUIManager.Instance.ProgressBar.gameObject, "Fill");
         return sel;
     }
 
@@ -478,7 +482,7 @@ public class SideViewTests : GameFixture
             B.Set(h, "itemLevelRequired", 2);
             B.Set(h, "maxHealth", 2);
             h.healthPoint = 2;
-            B.Set(h, "gatherableItems", new System.Collections.Generic.List<ItemQuantityCombo> { new ItemQuantityCombo(It("Resource_Wood"), 4) });
+            B.Set(h, "gatherableItems", Items(("Resource_Wood", 4)));
             B.Set(h, "animations", Clips("Chop"));
         });
         Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1);
@@ -576,7 +580,6 @@ public class SideViewTests : GameFixture
         // A chasm from 2 to 5, deeper than the player may drop.
         var p = Mine(0, (-8, 2), (5, 8));
         B.Set(GameManager.Instance, "repairVFX", RepairVfx());
-        var planks = new ItemQuantityCombo(It("Resource_Wood"), 3);
         var bridge = Usable<RepairableBridge>("Bridge", 2, b =>
         {
             // Its art (3 units long, hanging from its left end at floor level), animator and collider on the Ground layer.
@@ -584,7 +587,7 @@ public class SideViewTests : GameFixture
             b.gameObject.AddComponent<Animator>();
             b.gameObject.AddComponent<PolygonCollider2D>();
             b.gameObject.layer = LayerMask.NameToLayer("Ground");
-            B.Set(b, "items", new System.Collections.Generic.List<ItemQuantityCombo> { planks, new ItemQuantityCombo(It("Iron_Nails"), 2) });
+            B.Set(b, "items", Items(("Resource_Wood", 3), ("Iron_Nails", 2)));
         });
         Walk(() => p.TargetInteract == bridge.GetComponentInChildren<Interactable>());
         Assert.Equal("0/3", RepairSlotText());
@@ -613,7 +616,7 @@ public class SideViewTests : GameFixture
         var hole = Usable<CaveHole>("Cave Hole", 7, h =>
         {
             h.gameObject.AddComponent<Animator>();
-            B.Set(h, "items", new System.Collections.Generic.List<ItemQuantityCombo> { new ItemQuantityCombo(It("Resource_Limestone"), 2) });
+            B.Set(h, "items", Items(("Resource_Limestone", 2)));
         });
         Inv.AddItemToPlayerInventory(It("Resource_Limestone"), 2);
         Walk(() => p.TargetInteract == hole.GetComponentInChildren<Interactable>());
@@ -636,7 +639,7 @@ public class SideViewTests : GameFixture
         {
             var disk = B.UI<LockRotatingDisk>(parent, "Disk " + i);
             foreach (var (part, y) in new[] { ("top", 1f), ("mid", 0f), ("bottom", -1f) })
-                B.Set(disk, part + "Element", B.UI<UnityEngine.UI.Image>(disk.gameObject, part)).transform.localPosition = new Vector3(0, y, 0);
+                B.Set(disk, part + "Element", B.UI<Image>(disk.gameObject, part)).transform.localPosition = new Vector3(0, y, 0);
         }
         return signs;
     }
@@ -700,6 +703,22 @@ public class SideViewTests : GameFixture
         NoErrors();
     }
 
+    // The bag's grid with its slot and item button prefabs, as the UI holds them.
+    static StorageManager Bag()
+    {
+        var bag = UIManager.Instance.StorageUI.PlayerInventory;
+        var holder = bag.slotPrefab.transform.parent.gameObject;
+        bag.slotPrefab = B.UI<Image>(holder, "Slot").gameObject;
+        bag.slotPrefab.AddComponent<StorageSlot>();
+        bag.itemButtonPrefab = B.UI<Button>(holder, "Item Button").gameObject;
+        var ib = bag.itemButtonPrefab.AddComponent<ItemButton>();
+        ib.buttonGroup = ib.gameObject.AddComponent<CanvasGroup>();
+        B.Fill(ib, 1);
+        bag.gridSize = new Vector2(6, 4);
+        bag.storageType = StorageManager.StorageType.INVENTORY;
+        return bag;
+    }
+
     // Job 29: a sign and a letter from the bag are read; the bench, the campfire and the cave bell are used.
     [Fact]
     public void ReadTheSignSitOnTheBenchPutOutTheFireAndRingTheBell()
@@ -718,7 +737,7 @@ public class SideViewTests : GameFixture
         Assert.True(p.Animator.GetBool("IsUsingItem"));
         StandIn.RunSeconds(1);
         Assert.Same(reader, UIManager.Instance.CurrentWindow);
-        Assert.Equal("Abandoned mine. Mind the loose rocks.", ((TMPro.TextMeshProUGUI)B.Get(reader, "noteText")).text);
+        Assert.Equal("Abandoned mine. Mind the loose rocks.", ((TextMeshProUGUI)B.Get(reader, "noteText")).text);
         Assert.Equal(CharacterController2D.State.BLOCKED, p.CharacterState);
         Key("<Keyboard>/backspace");
         StandIn.RunSeconds(1);
@@ -727,24 +746,15 @@ public class SideViewTests : GameFixture
         Assert.Equal(CharacterController2D.State.NORMAL, p.CharacterState);
 
         // A sealed letter in the bag: used, it opens (swapped for the opened one in its cell) and shows.
-        var bag = UIManager.Instance.StorageUI.PlayerInventory;
-        var holder = bag.slotPrefab.transform.parent.gameObject;
-        bag.slotPrefab = B.UI<UnityEngine.UI.Image>(holder, "Slot").gameObject;
-        bag.slotPrefab.AddComponent<StorageSlot>();
-        bag.itemButtonPrefab = B.UI<UnityEngine.UI.Button>(holder, "Item Button").gameObject;
-        var ib = bag.itemButtonPrefab.AddComponent<ItemButton>();
-        ib.buttonGroup = ib.gameObject.AddComponent<CanvasGroup>();
-        B.Fill(ib, 1);
-        bag.gridSize = new Vector2(6, 4);
-        bag.storageType = StorageManager.StorageType.INVENTORY;
+        var bag = Bag();
         Inv.AddItemToPlayerInventory(It("Misc_Sealed_Letter"), 1);
-        PixelCrushers.DialogueSystem.DialogueLua.SetVariable("HasOpenedInventory", true);
+        DialogueLua.SetVariable("HasOpenedInventory", true);
         Key("<Keyboard>/backspace");
         StandIn.PointAt(bag.buttonParent.GetComponentInChildren<ItemButton>().gameObject);
         Key("<Keyboard>/e");
         StandIn.RunSeconds(0.5f);
         Assert.Same(reader, UIManager.Instance.CurrentWindow);
-        Assert.Equal("The council invites the new blacksmith to the town hall.", ((TMPro.TextMeshProUGUI)B.Get(reader, "letterText")).text);
+        Assert.Equal("The council invites the new blacksmith to the town hall.", ((TextMeshProUGUI)B.Get(reader, "letterText")).text);
         Key("<Keyboard>/backspace");
         StandIn.RunSeconds(0.5f);
         Key("<Keyboard>/backspace");
