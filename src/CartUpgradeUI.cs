@@ -72,9 +72,9 @@ public class CartUpgradeUI : SimpleUIWindow
     public override void OpenUI()
     {
         // Buttons are cached on first open, so buttons added under skillsParent later are never
-        // picked up.
+        // picked up. The window is still inactive here, so inactive ones are included.
         if (skillButtons == null)
-            skillButtons = skillsParent.GetComponentsInChildren<CartUpgradeButton>();
+            skillButtons = skillsParent.GetComponentsInChildren<CartUpgradeButton>(true);
 
         //Save the opening position and adjust it
         startingAnchoredPos = (transform as RectTransform).anchoredPosition;

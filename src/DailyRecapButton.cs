@@ -213,6 +213,8 @@ public class DailyRecapButton : MonoBehaviour
             Sprite sprite = isBuff ? stats.bonusesSprites[ (int)effect ] : stats.malusesSprites[ (int)effect ];
             
             bonusFeedbackIcon.sprite = sprite;
+            // Queued in the status window, which plays it as the row shows.
+            statusWindow.AddStatusInRecap(sprite);
 
             if ( bonusText != null )
                   bonusText.text = DialogueManager.GetLocalizedText( effect + ( isBuff ? "_Bonus" : "_Malus" ) + "_Description" );

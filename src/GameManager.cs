@@ -334,9 +334,9 @@ public class GameManager : Saver
             daysCount = 0;
             // The week and month counters are only checked inside the week rollover, never on an
             // ordinary day.
-            if (weeksCount % TimeManager.Instance.weeksPerMonths == 0) return;
+            if (weeksCount % TimeManager.Instance.weeksPerMonths != 0) return;
             monthsCount++;
-            if (monthsCount <= TimeManager.Instance.monthsPerYear) return;
+            if (monthsCount < TimeManager.Instance.monthsPerYear) return;
             yearsCount++;
             monthsCount = 0;
             weeksCount = 0;

@@ -752,7 +752,7 @@ public class MapManager : Saver
 
         // Solely works under the tested circumstances, can be modified at any time
         TileBase camp = TileBeforeCamp != null && !fromInit ? TileBeforeCamp :
-                        TilesData.FirstOrDefault(x => x.Value.interactions == TileSettings.InteractionFlags.VISIT && x.Value.linkedScene == SceneHandler.Scene.WorldMap && x.Value.tileBiome == TilesData[startingTile].tileBiome).Key;
+                        TilesData.FirstOrDefault(x => x.Value.interactions == TileSettings.InteractionFlags.VISIT && x.Value.linkedScene == SceneHandler.Scene.PlayerCamp && x.Value.tileBiome == TilesData[startingTile].tileBiome).Key;
 
         // camp is null when no camp tile exists for the target's biome, and then camping is
         // refused.
@@ -823,14 +823,14 @@ public class MapManager : Saver
             leavingScene = true;
             LastPlayerBiome = TilesData[tileBase].tileBiome;
 
-            if (TilesData[tileBase].linkedScene == SceneHandler.Scene.WorldMap || TilesData[tileBase].linkedScene == SceneHandler.Scene.PlayerVillage)
+            if (TilesData[tileBase].linkedScene == SceneHandler.Scene.PlayerCamp || TilesData[tileBase].linkedScene == SceneHandler.Scene.PlayerVillage)
                 PlayerCampManager.LastSafeMapLocation = PlayerPawn.Instance.CurrentPosition;
             else if (TilesData[tileBase].linkedScene == SceneHandler.Scene.Zone6_SorrowValleyCamp)
                 SorrowValleyCampManager.LastSorrowValleyCampEntrance = PlayerPawn.Instance.CurrentPosition;
 
 
-            // A map-scene link is the camp tile; it is refused when no camp is recorded.
-            if (TilesData[tileBase].linkedScene == SceneHandler.Scene.WorldMap && TileBeforeCamp == null)
+            // A camp-scene link is the camp tile; it is refused when no camp is recorded.
+            if (TilesData[tileBase].linkedScene == SceneHandler.Scene.PlayerCamp && TileBeforeCamp == null)
             {
                 Debug.Log("Trying to access camp at illegal position " + pos + ". Linked tile is: " + tileBase);
             }

@@ -40,7 +40,7 @@ public class PlayerStats : MonoBehaviour, IMessageHandler
     public static readonly int MaxLevel = 300;
     public static int XpToLevelUp(int currentLevel)
     {
-        return (int)(1 + (currentLevel * 0d) 
+        return (int)(base_xp + (currentLevel * scaling_factor) 
             * Math.Log(currentLevel + 1));
     }
     public float PoisonedLevel { get => poisonedLevel; set => poisonedLevel = value; }

@@ -75,11 +75,12 @@ public class VillageUpgradeUI : SimpleUIWindow
 
         public override void OpenUI()
         {
-            InitUI();
             // Stored on open so the shake tween can restore the window to this position when it
             // completes.
             startingAnchoredPos = (transform as RectTransform).anchoredPosition;
             base.OpenUI();
+            // Once shown: the tree's buttons are not found under an inactive window.
+            InitUI();
         }
         protected override void OpenAnimation()
         {

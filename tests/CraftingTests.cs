@@ -2,7 +2,10 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using PixelCrushers.DialogueSystem;
+using PixelCrushers.QuestMachine;
 using UnityEngine.EventSystems;
+using UnityEngine.Playables;
 using UnityEngine.UI;
 using Xunit;
 using Xunit.Abstractions;
@@ -27,6 +30,8 @@ public class CraftingTests : GameFixture
         // Statics a new process starts with: the knowledge loaded from this run's assets, an empty smelter.
         typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
         BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
+        PlayerMage.DayResearchStarted = -1;
+        Mailbox.MailQueue = null;
         Boot();
         StandIn.Frame(3);
         StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); UIParts(); objects?.Invoke(); } };
@@ -34,8 +39,9 @@ public class CraftingTests : GameFixture
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene && player != null));
         StandIn.Frame(2);
         player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
-        // A player who has used the stations before: their first-time help does not show again.
+        // A player who has used the stations and the bag before: their first-time help does not show again.
         TutorialTracker.HasUsedAnvil = TutorialTracker.HasUsedGrindstone = TutorialTracker.HasUsedSmelter = TutorialTracker.HasUsedAssembly = true;
+        DialogueLua.SetVariable("HasOpenedInventory", true);
         StandIn.Exceptions.Clear();
     }
 
@@ -89,15 +95,23 @@ public class CraftingTests : GameFixture
     // A world station: the usable object (tagged as the scene tags it), its player position and minigame UI, an interactable where the player stands.
     static GameObject World(string name, string tag = "Minigame", GameObject parent = null)
     {
-        var go = parent == null ? B.Root(name) : B.UI<RectTransform>(parent, name).gameObject;
+        var go = Usable(name, parent);
         go.tag = tag;
-        go.AddComponent<SpriteRenderer>();
         go.AddComponent<Animator>();
         B.UI<RectTransform>(go, "Player Position");
         B.UI<RectTransform>(go, "Minigame UI").gameObject.SetActive(false);
+        return go;
+    }
+
+    // A usable object in the world: its art and an interactable the player targets when standing at it.
+    static GameObject Usable(string name, GameObject parent = null, float x = 0)
+    {
+        var go = parent == null ? B.Root(name) : B.UI<RectTransform>(parent, name).gameObject;
+        go.transform.position = new Vector3(x, 0);
+        go.AddComponent<SpriteRenderer>();
         var it = B.UI<Interactable>(go, "Interactable");
         it.InteractionButton = B.UI<RectTransform>(it.gameObject, "Button").gameObject;
-        it.OtherIndicators = B.UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(it.gameObject, "Indicators");
+        it.OtherIndicators = B.UI<QuestIndicatorUI>(it.gameObject, "Indicators");
         it.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         it.gameObject.layer = LayerMask.NameToLayer("Usable");
         return go;
@@ -279,7 +293,7 @@ public class CraftingTests : GameFixture
         Assert.True(skip.activeSelf);
         Assert.Equal("Skip", skip.GetComponentInChildren<TextMeshProUGUI>().text);
 
-        // Focus is on the quantity: right raises it to the two batches the seven ingots cover, then a third press wraps to one and back.
+        // Focus is on the quantity: right raises it to the two batches the seven ingots cover; the skip button (clicked) makes them at once.
         Assert.Same(Get<Button>(screen, "quantitySelectorButton").gameObject, Sel);
         var quantity = Get<TextMeshProUGUI>(screen, "quantityText");
         StandIn.Press("<Keyboard>/d"); StandIn.Frame(); StandIn.Release("<Keyboard>/d"); StandIn.Frame();
@@ -419,7 +433,7 @@ public class CraftingTests : GameFixture
         Assert.Same(screen.StartCraftingButton, Sel);
         Assert.Equal("Raw Iron Blade", Get<TextMeshProUGUI>(screen, "inputName").text);
         Assert.Equal("Grind", Get<TextMeshProUGUI>(screen, "craftButtonText").text);
-        Interact();
+        StandIn.Click(screen.StartCraftingButton); // the mouse works the grind button too
         Assert.Same(stone, player.MinigameController.CurrentMinigame);
         StandIn.Frame(20);
         AnimationStarts();
@@ -527,6 +541,9 @@ public class CraftingTests : GameFixture
 
     static string Shown(Component c, string field) => Get<TextMeshProUGUI>(c, field).text;
 
+    // An error alert with that text shows (after the alerts queued before it).
+    static bool Alerted(string error) => StandIn.RunUntil(() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Any(w => Shown(w, "errorText") == error), 300);
+
     [Fact]
     public void SmelterTurnsOreIntoIngotsOverTimeAndTheBellowsSpeedItUp()
     {
@@ -591,7 +608,7 @@ public class CraftingTests : GameFixture
         Inv.AddItemToPlayerInventory(It("Resource_Wood"), 30 * 23);
         Interact();
         Assert.Equal(1, BlacksmithManager.ItemOutSmelter.stackQuantity);
-        Assert.True(StandIn.RunUntil(() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Any(w => Shown(w, "errorText") == "Not enough room in your inventory."), 200));
+        Assert.True(Alerted("Not enough room in your inventory."));
 
         // With room, the first interaction takes the ingots made, the next takes the unsmelted ore back and opens the screen.
         Inv.RemoveItemFromPlayerInventory(It("Resource_Wood"), 60);
@@ -721,6 +738,201 @@ public class CraftingTests : GameFixture
         Assert.Equal(2, Inv.CheckInventoryForItem(It("Iron_Knife")));
         Assert.Equal(energy - 1, Energy, 1);
         Assert.All(Grid(screen), Assert.Null);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    // The alembic test's scene: its manager, the broken alembic (damaged art letting off steam, a fire slot here and a water
+    // slot three steps right) and the repaired alembic with its test cutscene; the manager shows one of the two.
+    void Ritual()
+    {
+        var go = B.Root("Ritual Scene Manager");
+        var m = go.AddComponent<RitualSceneManager>();
+        B.Set(m, "groundRenderer", B.UI<SpriteRenderer>(go, "Ground Art"));
+        B.Set(m, "normalGround", new Sprite { name = "Ground" });
+        B.Set(m, "explodedGround", new Sprite { name = "Exploded Ground" });
+        var broken = B.Set(m, "brokenAlembic", B.UI<RectTransform>(go, "Broken Alembic").gameObject);
+        var art = B.UI<AlembicDamaged>(broken, "Damaged Art");
+        art.gameObject.AddComponent<SpriteRenderer>();
+        for (int i = 0; i < 3; i++) B.UI<RectTransform>(art.gameObject, "Steam " + i);
+        foreach (var (slot, x, item) in new[] { ("Fire Slot", 0f, "Resource_Essence_Fire"), ("Water Slot", 3f, "Resource_Essence_Water") })
+        {
+            var a = Usable(slot, broken, x).AddComponent<AlembicSlot>();
+            a.possibleItems = new System.Collections.Generic.List<Item> { It("Resource_Essence_Fire"), It("Resource_Essence_Water") };
+            a.sprites = B.UI<RectTransform>(a.gameObject, "Contents");
+            foreach (var p in a.possibleItems) B.UI<SpriteRenderer>(a.sprites.gameObject, p.name).gameObject.SetActive(false);
+            B.Set(a, "itemRequired", It(item));
+        }
+        var alembic = Usable("Alembic", go).AddComponent<Alembic>();
+        B.Set(m, "repairedAlembic", alembic.gameObject);
+        B.Set(alembic, "ingredients", It("Glass_Vial"));
+        var cutscene = B.Set(alembic, "alembicCutscene", B.UI<PlayableDirector>(alembic.gameObject, "Test Cutscene"));
+        cutscene.playOnAwake = false;
+        cutscene.playableAsset = new UnityEngine.Timeline.TimelineAsset { name = "Alembic Test", fixedDuration = 20 };
+        go.SetActive(true);
+    }
+
+    // At a slot of the broken alembic: interact, then pick the essence in the bag (point, E).
+    void Donate(string item)
+    {
+        Interact();
+        StandIn.Frame(10);
+        StandIn.PointAt(UIManager.Instance.StorageUI.PlayerInventory.buttonParent.GetComponentsInChildren<ItemButton>().Single(b => b.LinkedItem.itemSO.name == item).gameObject);
+        Interact();
+        StandIn.Frame(30);
+    }
+
+    static QuestNodeState Node(string quest, string node) => QuestMachine.GetQuestNodeState(quest, node);
+
+    [Fact]
+    public void AlembicSlotsRepairTheAlembicAndItsTestTakesTheIngredientOnceConfirmed()
+    {
+        Village("Zone5_Ritual", Ritual);
+        var broken = GameObject.Find("Broken Alembic");
+        QuestMachine.GiveQuestToQuester(Resources.Load<Quest>("Quests/AlchemistsChallenge"), "");
+        Inv.AddItemToPlayerInventory(It("Resource_Essence_Fire"), 1);
+        Inv.AddItemToPlayerInventory(It("Resource_Essence_Water"), 1);
+        StandIn.Frame(3);
+
+        // The damaged alembic lets off one more puff of steam at each frame of its animation.
+        var art = broken.GetComponentInChildren<AlembicDamaged>().GetComponent<SpriteRenderer>();
+        for (int i = 0; i < 3; i++) { art.sprite = new Sprite { name = "Damaged " + i }; StandIn.Frame(); }
+        Assert.Equal(new[] { true, true, false }, art.transform.Cast<Transform>().Select(t => t.gameObject.activeSelf));
+
+        // Each essence in its slot: the slot shows it; with both, the alembic counts as fixed.
+        Donate("Resource_Essence_Fire");
+        var fireSlot = broken.GetComponentsInChildren<AlembicSlot>()[0];
+        Assert.True(fireSlot.Solved);
+        Assert.True(fireSlot.sprites.Find("Resource_Essence_Fire").gameObject.activeSelf);
+        Assert.Equal(QuestNodeState.Active, Node("AlchemistsChallenge", "Fix the Alembic"));
+        WalkTo(3);
+        Donate("Resource_Essence_Water");
+        Assert.Equal(QuestNodeState.True, Node("AlchemistsChallenge", "Fix the Alembic"));
+        Assert.Empty(Inv.ItemsInInventory);
+
+        // Back in the scene the repaired alembic stands; its test needs a vial.
+        QuestMachine.GiveQuestToQuester(Resources.Load<Quest>("Quests/AlembicTest"), "");
+        SceneHandler.Load("Zone5_Ritual");
+        Assert.True(StandIn.RunUntil(() => Object.FindObjectsOfType<AlembicSlot>().Length == 0, 300));
+        var alembic = Object.FindObjectOfType<Alembic>();
+        StandIn.Frame(3);
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        StandIn.Frame(3);
+        Interact();
+        Assert.False(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+        Assert.True(Alerted("You need a tool for this."));
+
+        // With the vial: the confirmation, then the vial is used, the test's cutscene plays and the quest records the test.
+        Inv.AddItemToPlayerInventory(It("Glass_Vial"), 1);
+        Interact();
+        Assert.Equal("Start the alembic test? There is no going back.", Shown(UIManager.Instance.ModalWindow, "verticalText"));
+        StandIn.Frame(30);
+        StandIn.Click(Get<GameObject>(UIManager.Instance.ModalWindow, "footer").transform.GetChild(0).gameObject);
+        StandIn.RunSeconds(1);
+        Assert.Equal(0, Inv.CheckInventoryForItem(It("Glass_Vial")));
+        Assert.Equal(PlayState.Playing, Get<PlayableDirector>(alembic, "alembicCutscene").state);
+        Assert.Equal(QuestNodeState.True, Node("AlembicTest", "Test the Alembic"));
+        Assert.False(alembic.GetComponentInChildren<Interactable>(true).gameObject.activeSelf);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AlembicSlotHoldsAWrongEssenceUnsolvedAndGivesItBack()
+    {
+        Village("Zone5_Ritual", Ritual);
+        QuestMachine.GiveQuestToQuester(Resources.Load<Quest>("Quests/AlchemistsChallenge"), "");
+        Inv.AddItemToPlayerInventory(It("Resource_Essence_Water"), 1);
+        StandIn.Frame(3);
+        var fireSlot = Object.FindObjectsOfType<AlembicSlot>().Single(a => a.name == "Fire Slot");
+        Donate("Resource_Essence_Water");
+        Assert.False(fireSlot.Solved);
+        Assert.True(fireSlot.sprites.Find("Resource_Essence_Water").gameObject.activeSelf);
+        Assert.Empty(Inv.ItemsInInventory);
+        Interact();
+        Assert.Equal(1, Inv.CheckInventoryForItem(It("Resource_Essence_Water")));
+        Assert.False(fireSlot.sprites.Find("Resource_Essence_Water").gameObject.activeSelf);
+        Assert.Equal(QuestNodeState.Active, Node("AlchemistsChallenge", "Fix the Alembic"));
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    // The mage, a villager of the player's village: his body, and the enchanting and research he offers in dialogue.
+    PlayerMage Mage()
+    {
+        var go = Usable("Mage");
+        go.AddComponent<Rigidbody2D>(); go.AddComponent<BoxCollider2D>(); go.AddComponent<Animator>();
+        go.AddComponent<NPCMovementController>();
+        var mage = go.AddComponent<PlayerMage>();
+        B.Set(mage, "requiredBuilding", Resources.Load<Building>("Buildings/5_Mage"));
+        B.Set(mage, "specialEnchantments", new[] { new SpecialEnchantment { itemToEnchant = It("Resource_Wood"), result = It("Resource_Wood_Enchanted") } });
+        go.SetActive(true);
+        return mage;
+    }
+
+    // The bag opened by the mage's dialogue: the player points at an item and gives it (E).
+    static void Give(string item)
+    {
+        StandIn.RunSeconds(0.5f);
+        Assert.Same(UIManager.Instance.StorageUI, UIManager.Instance.CurrentWindow);
+        StandIn.PointAt(UIManager.Instance.StorageUI.PlayerInventory.buttonParent.GetComponentsInChildren<ItemButton>().Single(b => b.LinkedItem.itemSO.name == item).gameObject);
+        Interact();
+        StandIn.Frame(10);
+    }
+
+    static ItemButton InBag(string item) => UIManager.Instance.StorageUI.PlayerInventory.buttonParent.GetComponentsInChildren<ItemButton>().Single(b => b.LinkedItem.itemSO.name == item);
+
+    [Fact]
+    public void MageEnchantsTheGivenToolAndHisResearchMailsARecipeNextMorning()
+    {
+        Village();
+        PixelCrushers.SaveSystem.currentSavedGameData.SetData("A0_PLAYER_BUILDING_0", 0, PixelCrushers.SaveSystem.Serialize(new BuildingZoneData { linkedBuildingName = "5_Mage", linkedBuildingLevel = 2 }));
+        var mage = Mage();
+        Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, 0, 40);
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 1);
+        StandIn.Frame(3);
+        Assert.Equal(2, Lua.Run("return GetMageLevel()").asInt);
+
+        // The dialogue hands the tool over: the bag opens on the tools he can enchant.
+        Lua.Run("GiveItemMage()");
+        StandIn.RunSeconds(0.5f);
+        Assert.False(InBag("Resource_Iron_Ingot").buttonGroup.interactable);
+        Give("Iron_Axe");
+        var axe = Inv.ItemsInInventory.Single(i => i.itemSO == It("Iron_Axe"));
+        Assert.True(axe.enchanted);
+        Assert.Equal(115f, axe.durability, 2); // base 100, enchanted +15%, mended to its new maximum
+        Assert.Equal(115f, axe.maxDurability, 2);
+        Assert.Null(UIManager.Instance.CurrentWindow);
+        Assert.Equal(CharacterController2D.State.CONVERSATION, player.CharacterState);
+
+        // Research started in dialogue ends the next morning with a schematic in the mail.
+        Lua.Run("StartResearchIncantation()");
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(GameManager.Instance.DayOfTheWeek, PlayerMage.DayResearchStarted);
+        GameManager.Instance.IncreaseDaysCount();
+        TimeManager.Instance.SetTimeOfDay(9);
+        StandIn.RunSeconds(1);
+        Assert.Equal(-1, PlayerMage.DayResearchStarted);
+        var mail = Assert.Single(Mailbox.MailQueue);
+        Assert.StartsWith("Recipe_Assembly_", mail.item.name);
+        Log();
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void MageTurnsAWholeStackIntoItsSpecialEnchantmentAndRefusesAnEnchantedTool()
+    {
+        Village();
+        Mage();
+        Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, 0, -1, true);
+        Inv.AddItemToPlayerInventory(It("Resource_Wood"), 5);
+        StandIn.Frame(3);
+        Lua.Run("GiveItemMage()");
+        StandIn.RunSeconds(0.5f);
+        Assert.False(InBag("Iron_Axe").buttonGroup.interactable);
+        Give("Resource_Wood");
+        Assert.Equal(0, Inv.CheckInventoryForItem(It("Resource_Wood")));
+        Assert.Equal(5, Inv.CheckInventoryForItem(It("Resource_Wood_Enchanted")));
         Log();
         Assert.Empty(StandIn.Exceptions);
     }

@@ -1,12 +1,14 @@
 // Group L, jobs 68–76: talking to NPCs, the Lua API of dialogue, quest extensions, cutscenes, zone story scenes, stealth,
 // world minigames, the ending and credits, the debug console.
 using System;
+using Action = System.Action;
 using System.Linq;
 using PixelCrushers;
 using PixelCrushers.DialogueSystem;
 using PixelCrushers.QuestMachine;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Playables;
 using UnityEngine.UI;
 using Xunit;
 using B = SceneBuilder;
@@ -53,7 +55,7 @@ public class StoryTests : GameFixture
         go.AddComponent<WTIHQuestJournal>();
         var actor = go.AddComponent<WTIHPlayerActor>();
         actor.actor = "PLAYER";
-        actor.spritePortrait = Resources.Load<Sprite>("Portraits/PLAYER");
+        actor.spritePortrait = new Sprite { name = "PLAYER" }; // portrait art: a blank stand-in
         var pc = go.AddComponent<PlayerController>();
         go.AddComponent<UIInputController>();
         B.Set(pc, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
@@ -62,6 +64,12 @@ public class StoryTests : GameFixture
         floor.transform.position = new Vector3(0, -0.5f, 0);
         floor.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
         go.SetActive(true);
+        // The scene's main camera, following the player.
+        var cam = B.Root("CM Main");
+        cam.AddComponent<Cinemachine.CinemachineVirtualCamera>();
+        B.Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
+        cam.GetComponent<CMManager>().followPlayer = true;
+        cam.SetActive(true);
     }
 
     // A usable object at x: its sprite on the root and a child on the Usable layer with the trigger, the Interactable (of that
@@ -89,14 +97,19 @@ public class StoryTests : GameFixture
     }
 
     // A villager at x who walks and talks: its controller, actor and portrait, and its conversation on the interactable's trigger.
-    static NPCAgent Villager(string actor, float x, string conversation) => Usable<NPCAgent>(actor, x, a =>
+    static NPCAgent Villager(string actor, float x, string conversation) => Character<NPCAgent>(actor, x, conversation);
+
+    static T Character<T>(string actor, float x, string conversation, Action<T> setup = null) where T : AIAgent => Usable<T>(actor, x, a =>
     {
+        setup?.Invoke(a);
         a.gameObject.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
+        a.gameObject.AddComponent<NPCAnimatorControl>();
         a.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         a.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 1.5f);
+        B.Set(a.GetComponent<NPCMovementController>(), "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
         var d = a.gameObject.AddComponent<DialogueActor>();
         d.actor = actor;
-        d.spritePortrait = Resources.Load<Sprite>("Portraits/" + actor);
+        d.spritePortrait = new Sprite { name = actor };
         a.GetComponentInChildren<Interactable>(true).gameObject.AddComponent<DialogueSystemTrigger>().conversation = conversation;
     }, typeof(NPCInteractable));
 
@@ -131,32 +144,331 @@ public class StoryTests : GameFixture
         Walk(() => player.TargetInteract is NPCInteractable);
         Key("<Keyboard>/e");
 
-        // Both stop for the talk; the HUD and alerts go away; the line types out with Gilly's voice, her name hidden until met.
+        // Both stop for the talk; the HUD and alerts go away; the line types out with Gilly's voice (met on the ship: named).
         Assert.True(DialogueManager.isConversationActive);
         Assert.Equal((CharacterController2D.State.CONVERSATION, CharacterController2D.State.CONVERSATION), (player.CharacterState, gilly.NPCController.CharacterState));
         Assert.False(UIManager.Instance.InSceneHUD.gameObject.activeSelf);
         Assert.False(WorldUIManager.Instance.AllowAlerts);
         Assert.Equal("Ahoy! You must be the new blacksmith everyone talks about.", Line);
-        Assert.Equal("???", NPCPanel.portraitName.text);
+        Assert.Equal("Gilly", NPCPanel.portraitName.text);
         var text = NPCPanel.subtitleText.textMeshProUGUI;
         var typer = text.GetComponent<FMODSubtitleTypeWriterEffect>();
         Assert.True(typer.isPlaying && text.maxVisibleCharacters < Line.Length);
-        // The continue button shows the rest at once; the answers follow.
+        // The continue button shows the rest at once, then goes on to the answers.
         StandIn.Click(NPCPanel.continueButton.gameObject);
         Assert.False(typer.isPlaying);
+        Assert.True(text.maxVisibleCharacters >= Line.Length);
+        StandIn.Click(NPCPanel.continueButton.gameObject);
         Assert.Equal(new[] { "Yes, that's me.", "Who's asking?" }, UnityEngine.Object.FindObjectsOfType<StandardUIResponseButton>().Where(b => b.gameObject.activeInHierarchy).Select(b => b.label.text).ToArray());
         Say("Yes, that's me.");
         Assert.Equal("Up the hill, past the well. Welcome, Brom!", Line);
         Assert.True(DialogueLua.GetVariable("HelpedGilly").asBool);
 
-        // The end gives both back their control and the HUD; Gilly is met, and named the next time.
+        // The end gives both back their control and the HUD.
         Assert.True(StandIn.RunUntil(() => !DialogueManager.isConversationActive));
         StandIn.Frame(2);
         Assert.Equal((CharacterController2D.State.NORMAL, CharacterController2D.State.NORMAL), (player.CharacterState, gilly.NPCController.CharacterState));
         Assert.True(UIManager.Instance.InSceneHUD.gameObject.activeSelf);
-        Assert.True(GameManager.Instance.BlacksmithKnowledge.MetNPC("gilly"));
+        Assert.True(WorldUIManager.Instance.AllowAlerts);
+        NoErrors();
+    }
+
+    [Fact] // Job 68: a speaker not met is "???" until the talk; Lua can keep the player held after it and free the conversant early.
+    public void AStrangerIsUnnamedUntilMetAndDialogueCanHoldThePlayer()
+    {
+        Village();
+        var drystan = Villager("DRYSTAN", 2, "Drystan_Tools");
+        Walk(() => player.TargetInteract is NPCInteractable);
         Key("<Keyboard>/e");
-        Assert.Equal("Gilly", NPCPanel.portraitName.text);
+        Assert.Equal("???", NPCPanel.portraitName.text);
+        // The first line's script hands over the old tools.
+        Assert.Equal((1, 1), (Inv.CheckInventoryForItem("Iron_Axe"), Inv.CheckInventoryForItem("Iron_Pickaxe")));
+        Lua.Run("BlockPlayerAfterConversation(true); FreeConversant()", false, true);
+        Assert.Equal(CharacterController2D.State.NORMAL, drystan.NPCController.CharacterState);
+        Assert.True(StandIn.RunUntil(() => !DialogueManager.isConversationActive));
+        StandIn.Frame(2);
+        Assert.Equal(CharacterController2D.State.CONVERSATION, player.CharacterState);
+        Assert.False(UIManager.Instance.InSceneHUD.gameObject.activeSelf);
+        Assert.True(GameManager.Instance.BlacksmithKnowledge.MetNPC("drystan"));
+        Assert.Contains(DailyRecap.Recap, r => r.Key == RecapCategory.RecapType.Characters);
+        // The next talk names him, and the hold is not carried over.
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        Key("<Keyboard>/e");
+        Assert.Equal("Drystan", NPCPanel.portraitName.text);
+        Assert.True(StandIn.RunUntil(() => !DialogueManager.isConversationActive));
+        StandIn.Frame(2);
+        Assert.Equal(CharacterController2D.State.NORMAL, player.CharacterState);
+        NoErrors();
+    }
+
+    // Job 69: the game's Lua API to dialogue, by registering class: each call and the C# state it changes (or what it returns).
+    static readonly System.Collections.Generic.Dictionary<string, (string lua, Func<object> state, object expected)[]> LuaApi = new()
+    {
+        ["GameManager"] = new (string, Func<object>, object)[] {
+            ("SetLoadingFrom('NEWGAME')", () => SceneHandler.loadingFrom, SceneHandler.LoadingFrom.NEWGAME),
+            ("UpgradeRenown(3.7)", () => GameManager.Instance.PlayerStats.CurrentLevel, 3),
+            ("return MetNPC('stern')", null, "true"),
+            ("return MetNPC('drystan')", null, "false"),
+            ("return CheckPlayerCart('5_Chained_Wheels')", null, "false"),
+            ("TestAchievement()", () => UIManager.Instance.AchievementWindow.gameObject.activeSelf, true) },
+        ["PlayerController"] = new (string, Func<object>, object)[] {
+            ("SwitchPlayerControllerState('BLOCKED')", () => PlayerController.Instance.CharacterState, CharacterController2D.State.BLOCKED),
+            ("return CheckLocation()", null, ""),
+            ("return HasPickaxe()", null, "false"),
+            ("ReceiveOldTools()", () => Inv.CheckInventoryForItem("Iron_Axe"), 1),
+            ("return HasPickaxe()", null, "true"),
+            ("return IsInVillage()", null, "true") },
+        ["TimeManager"] = new (string, Func<object>, object)[] {
+            ("ChangeTime(15.5)", () => Mathf.Round(TimeManager.Instance.TimeOfDay * 10) / 10, 15f),
+            ("return GetTimeOfDay()", null, "15:00 p.m") },
+    };
+
+    [Theory] // Job 69
+    [InlineData("GameManager")]
+    [InlineData("PlayerController")]
+    [InlineData("TimeManager")]
+    public void DialogueLuaCallsChangeWhatTheirMethodsChange(string registeredBy)
+    {
+        Village();
+        foreach (var (lua, state, expected) in LuaApi[registeredBy])
+        {
+            var result = Lua.Run(lua, false, true).asString;
+            StandIn.Frame();
+            Assert.Equal(expected, state == null ? result : state());
+        }
+        NoErrors();
+    }
+
+    static Quest Journal(string id) => PlayerController.Instance.QuestJournal.FindQuest(id);
+    static QuestNodeState Step(string quest, string node) => QuestMachine.GetQuestNodeState(quest, node);
+
+    [Fact] // Job 70
+    public void QuestConditionsTurnTrueAsTheGameMeetsThemAndTheirActionsRun()
+    {
+        Village();
+        Mailbox.MailQueue = null;
+        // The bridge quest from its giver: ten wood, then the repair; its reward goes to the mailbox.
+        var giver = new GameObject("Bridge Quest Giver").AddComponent<GiveQuest>();
+        StandIn.Frame();
+        giver.GiveQuestToPlayer(Resources.Load<Quest>("Quests/FixingBridge"));
+        Lua.Run("AddItem('Resource_Wood', 6)");
+        Assert.Equal(QuestNodeState.Active, Step("FixingBridge", "Gather Wood"));
+        Lua.Run("AddItem('Resource_Wood', 4)");
+        Assert.Equal((QuestNodeState.True, QuestNodeState.Active), (Step("FixingBridge", "Gather Wood"), Step("FixingBridge", "Repair Bridge")));
+        MessageSystem.SendMessage(null, "Repaired", "Bridge");
+        Assert.Equal(QuestState.Successful, Journal("FixingBridge").GetState());
+        Assert.Equal("Coin_Purse", Mailbox.MailQueue.Single().item.name);
+
+        // The snowy field quest from dialogue: a cart already on chained wheels meets its first step at once; the forge's level
+        // comes with the save on the next scene load; the scarves counted when that step starts, then the second one completes it.
+        PlayerPawn.CartUpgrades = "1_Cart;5_Chained_Wheels";
+        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Misc_Wool_Scarf"), 1);
+        Lua.Run("AddSnowyFieldQuest()", false, true);
+        Assert.Equal((QuestNodeState.True, QuestNodeState.Active), (Step("SnowyField", "Chain the Wheels"), Step("SnowyField", "Upgrade the Forge")));
+        SaveSystem.currentSavedGameData.SetData("A0_FORGE", 0, SaveSystem.Serialize(new BuildingZoneData { linkedBuildingName = "2_Forge", linkedBuildingLevel = 2 }));
+        SceneHandler.Load("PlayerCamp");
+        Assert.True(StandIn.RunUntil(() => Step("SnowyField", "Knit Scarves") == QuestNodeState.Active));
+        Assert.Equal(1, Journal("SnowyField").GetCounter("Scarves").currentValue);
+        Lua.Run("AddItem('Misc_Wool_Scarf', 1)");
+        Assert.Equal(QuestState.Successful, Journal("SnowyField").GetState());
+
+        // Drystan's search, given and then deleted by dialogue.
+        Lua.Run("AddFindingDrystanQuest()", false, true);
+        Assert.Equal(QuestState.Active, Journal("FindingDrystan").GetState());
+        Lua.Run("DeleteQuest('FindingDrystan')", false, true);
+        Assert.Null(Journal("FindingDrystan"));
+        NoErrors();
+    }
+
+    // A cutscene of the scene: a timeline of that length, not playing on awake, under the parent.
+    static PlayableDirector Timeline(GameObject parent, string name, float seconds)
+    {
+        var d = B.UI<PlayableDirector>(parent, name);
+        d.playOnAwake = false;
+        var t = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+        t.fixedDuration = seconds;
+        d.playableAsset = t;
+        return d;
+    }
+
+    static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+
+    [Fact] // Job 71
+    public void ACutsceneHoldsThePlayerUnderTheBarsAndDialogueSequencesMoveTheCast()
+    {
+        Village();
+        // The scene's cutscenes under their manager, which hooks each timeline; this one's commands start music, then fade out.
+        var cuts = B.Root("Cutscenes");
+        var arrival = Timeline(cuts, "Arrival", 3);
+        var commands = arrival.gameObject.AddComponent<AnimationCommands>();
+        cuts.AddComponent<CutscenesManager>();
+        cuts.SetActive(true);
+        var events = arrival.GetComponent<OnPlayableDirectorEvents>();
+        events.onPlayAction.AddListener(() => commands.StartMusic("event:/Music/Cutscenes/Arrival"));
+        events.onEndAction.AddListener(() => commands.FadeScreen(true));
+        var ui = UIManager.Instance;
+        arrival.Play();
+        StandIn.RunSeconds(1);
+        Assert.True(OnPlayableDirectorEvents.InTimelineCutscene);
+        Assert.Equal(CharacterController2D.State.BLOCKED, player.CharacterState);
+        Assert.Equal((0f, 0f), (ui.topBarImage.anchoredPosition.y, ui.bottomBarImage.anchoredPosition.y));
+        Assert.Equal(Cinemachine.CinemachineBrain.UpdateMethod.LateUpdate, CameraManager.Instance.CinemachineBrain.m_UpdateMethod);
+        Assert.True(Private<FMOD.Studio.EventInstance>(commands, "musicInstance").isValid());
+        StandIn.RunSeconds(3);
+        Assert.False(OnPlayableDirectorEvents.InTimelineCutscene);
+        Assert.Equal(CharacterController2D.State.NORMAL, player.CharacterState);
+        Assert.Equal((120f, -120f), (ui.topBarImage.anchoredPosition.y, ui.bottomBarImage.anchoredPosition.y));
+        Assert.True(CameraManager.Instance.BlackScreen);
+        // Dialogue's Lua fades back in; disabling the commands stops their music.
+        Lua.Run("FadeScreen(false, 0.5)", false, true);
+        cuts.SetActive(false);
+        StandIn.RunSeconds(1);
+        Assert.Equal(0, CameraManager.Instance.BlackImage.color.a);
+        Assert.False(Private<FMOD.Studio.EventInstance>(commands, "musicInstance").isValid());
+
+        // Gilly's lines walk her to the dock with the waves playing, then jump (as her animator's jump state sets and ends the dodge).
+        var dock = new GameObject("Dock");
+        dock.transform.position = new Vector3(8, 0, 0);
+        var gilly = Villager("GILLY", 2, "Gilly_Dock").NPCController;
+        Walk(() => player.TargetInteract is NPCInteractable);
+        Key("<Keyboard>/e");
+        Assert.Equal("Follow me to the dock!", Line);
+        Assert.True(StandIn.RunUntil(() => Line == "Now hop aboard!", 600));
+        Assert.InRange(gilly.transform.position.x, 7.9f, 8.1f);
+        StandIn.Frame();
+        Assert.True(gilly.Animator.GetBool("Jump") && gilly.InCutsceneSequence);
+        var dodge = ScriptableObject.CreateInstance<SetDodgeState>();
+        dodge.OnStateEnter(gilly.Animator, default, 0);
+        StandIn.Frame(2);
+        dodge.OnStateExit(gilly.Animator, default, 0);
+        Assert.True(StandIn.RunUntil(() => !DialogueManager.isConversationActive));
+        Assert.False(gilly.InCutsceneSequence);
+        NoErrors();
+    }
+
+    void Go(string scene)
+    {
+        SceneHandler.Load(scene);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
+        StandIn.RunSeconds(1);
+        player = PlayerController.Instance;
+        player.Animator.Play("IDLE");
+    }
+
+    // The miners' base camp: Jade, the lift's platform, the entrance cutscenes, the scene's characters and story actions.
+    static void BaseCamp()
+    {
+        var go = B.Root("Base Camp");
+        var m = go.AddComponent<MinerBaseCampSceneManager>();
+        var cast = B.UI<Transform>(go, "Characters");
+        B.Set(m, "jade", B.UI<Transform>(cast.gameObject, "JADE").gameObject);
+        B.Set(m, "liftPlatform", B.UI<Transform>(go, "Lift Platform").gameObject);
+        B.Set(m, "normalEntrance", Timeline(go, "Normal Entrance", 3));
+        B.Set(m, "drystanEntrance", Timeline(go, "Drystan Entrance", 3));
+        B.Set(go.AddComponent<ComplexSceneAction>(), "charactersInScene", cast);
+        go.SetActive(true);
+    }
+
+    static PlayState Entrance(string which) => ((PlayableDirector)B.Get(UnityEngine.Object.FindObjectOfType<MinerBaseCampSceneManager>(), which)).state;
+
+    [Fact] // Job 72
+    public void TheBaseCampSetsItselfUpFromDrystansQuest()
+    {
+        Village(() => { if (SceneHandler.GetCurrentScene().name == "MinersVillage_BaseCamp") BaseCamp(); });
+        Lua.Run("AddFindingDrystanQuest()");
+        // Sent to Jade: the first arrival shows Drystan taking the lift, which stays up; Jade is away.
+        Go("MinersVillage_BaseCamp");
+        Assert.Equal((PlayState.Playing, PlayState.Paused), (Entrance("drystanEntrance"), Entrance("normalEntrance")));
+        Assert.True(DialogueLua.GetVariable("SawDrystanTakingElevator").asBool);
+        Assert.False(GameObject.Find("Base Camp").transform.Find("Characters/JADE").gameObject.activeSelf);
+        Assert.Equal(3.25f, GameObject.Find("Lift Platform").transform.position.y);
+        // Seen once: the normal entrance after that.
+        Go("PlayerVillage");
+        Go("MinersVillage_BaseCamp");
+        Assert.Equal((PlayState.Paused, PlayState.Playing), (Entrance("drystanEntrance"), Entrance("normalEntrance")));
+        // Jade talked to, the lift taken, Drystan found: Jade waits at the camp and the lift is down.
+        foreach (var (message, who) in new[] { ("Finished Conversation", "JADE"), ("Took", "Base Camp Elevator"), ("Finished Conversation", "DRYSTAN") })
+            MessageSystem.SendMessage(null, message, who);
+        Go("PlayerVillage");
+        Go("MinersVillage_BaseCamp");
+        Assert.Equal(QuestNodeState.Active, Step("FindingDrystan", "Return to Jade"));
+        Assert.True(GameObject.Find("Base Camp").transform.Find("Characters/JADE").gameObject.activeSelf);
+        Assert.Equal(0f, GameObject.Find("Lift Platform").transform.position.y);
+
+        // The camp's dialogue trades an enchanted scythe (only) for coins and enchanted wood.
+        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Iron_Scythe"), 1);
+        Lua.Run("UpdateScythe()", false, true);
+        Assert.Equal((1, 0), (Inv.CheckInventoryForItem("Iron_Scythe"), Inv.CoinAmount));
+        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Iron_Scythe"), 1, 0, -1, true);
+        Lua.Run("UpdateScythe()", false, true);
+        Assert.Equal((1, 50, 10), (Inv.CheckInventoryForItem("Iron_Scythe"), Inv.CoinAmount, Inv.CheckInventoryForItem("Resource_Wood_Enchanted")));
+        NoErrors();
+    }
+
+    // The steel cave: its manager (music, the guards' fields of view, the way back out, the bats, the wagon), a bush to hide in,
+    // and a bat guarding at x 6, looking left, who talks to a player it sees.
+    static void SteelCave()
+    {
+        var go = B.Root("Steel Cave");
+        var m = go.AddComponent<SteelCaveSceneManager>();
+        B.Set(m, "musicPlayer", UnityEngine.Object.FindObjectOfType<MusicAndAmbiancePlayer>());
+        B.Set(m, "wagon", B.UI<Transform>(go, "Wagon"));
+        var outside = Usable<DoorwayPoint>("Tunnel Mouth", -8);
+        var exit = Usable<DoorwayPoint>("Cave Exit", -3, d => B.Set(d, "linkedDoorway", outside));
+        B.Set(m, "doorway", exit);
+        var bush = B.UI<BoxCollider2D>(go, "Bush");
+        bush.gameObject.layer = LayerMask.NameToLayer("Hiding Zone");
+        bush.transform.position = new Vector3(3, 0, 0);
+        bush.size = new Vector2(2, 2);
+        bush.isTrigger = true;
+        bush.gameObject.AddComponent<HidingZone>();
+        GameObject fov = null;
+        var bat = Character<PatrolAgent>("BAT", 6, "Steel_Cave_Caught", a =>
+        {
+            var post = B.UI<AIUsable>(a.gameObject, "Post");
+            post.Position = post.gameObject;
+            B.Set(a, "patrolPoints", new[] { post });
+            B.Set(a, "timeRangeAtPoint", new[] { 100f, 100f });
+            fov = B.UI<FieldOfView>(a.gameObject, "Field Of View").gameObject;
+            fov.AddComponent<MeshFilter>();
+            fov.AddComponent<MeshRenderer>();
+            var f = fov.GetComponent<FieldOfView>();
+            B.Set(f, "linkedCharacter", a.GetComponent<SpriteRenderer>());
+            B.Set(f, "offset", new Vector3(0, 0.5f, 0));
+            B.Set(f, "viewDistance", 4f);
+            B.Set(f, "startingAngle", 200f);
+            B.Set(f, "rotatedStartingAngle", 200f);
+            B.Set(f, "blockingLayers", (LayerMask)LayerMask.GetMask("Ground", "Hiding Zone"));
+        });
+        B.Set(m, "FOVs", new[] { fov });
+        B.Set(m, "bats", new[] { bat });
+        go.SetActive(true);
+    }
+
+    [Fact] // Job 73
+    public void AGuardMissesAPlayerHidingButCatchesOneInTheOpenAndTheCaveSendsThemBack()
+    {
+        Village(() => { if (SceneHandler.GetCurrentScene().name == "Zone3_SteelCave_Dungeon") SteelCave(); });
+        FieldOfView.CaughtPlayer = false;
+        Go("Zone3_SteelCave_Dungeon");
+        var bat = UnityEngine.Object.FindObjectOfType<PatrolAgent>();
+        float energy = GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
+        // In the bush, within the bat's sight, the player crouches unseen.
+        Walk(() => player.IsCrouched);
+        StandIn.RunSeconds(1);
+        Assert.False(FieldOfView.CaughtPlayer);
+        // Out of it, the bat sees them: it stops, the player pays energy and hears it out, and is sent back to the tunnel's mouth.
+        Walk(() => FieldOfView.CaughtPlayer);
+        Assert.Equal(CharacterController2D.State.BLOCKED, bat.NPCController.CharacterState);
+        Assert.InRange(GameManager.Instance.PlayerStats.Energy.CurrentEnergy, energy - 10.5f, energy - 9.5f);
+        Assert.True(StandIn.RunUntil(() => DialogueManager.isConversationActive, 30));
+        Assert.Equal("Screech! Out of our cave!", Line);
+        Assert.True(StandIn.RunUntil(() => !FieldOfView.CaughtPlayer, 600));
+        Assert.Equal(-8, player.transform.position.x);
+        Assert.Equal(CharacterController2D.State.NORMAL, bat.NPCController.CharacterState);
+        // Dialogue can put the bats' sight out.
+        Lua.Run("DeactivateSteelCaveFOV()", false, true);
+        Assert.False(bat.transform.Find("Field Of View").gameObject.activeSelf);
         NoErrors();
     }
 }

@@ -3,8 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
+using PixelCrushers.DialogueSystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 using Xunit;
 using static SceneBuilder;
 using Biome = TileSettings.Biome;
@@ -20,8 +23,8 @@ public class WorldMapTests : GameFixture
         "m.......................,m",
         "m.......................,m",
         "m.......O...............,m",
-        "m...tr..................,m",
-        "m..V....f...............,m",
+        "m...rt..................,m",
+        "m..V.....m..............,m",
         "m...M...................,m",
         "m.......................,m",
         "mbbbbbbbbbbbbbbbbbbbbbbbbm",
@@ -33,7 +36,7 @@ public class WorldMapTests : GameFixture
     static readonly Dictionary<char, string> Legend = new Dictionary<char, string>
     {
         ['.'] = "Forest_Grass_1", [','] = "Plain_Grass", ['r'] = "Forest_Rocks", ['t'] = "Forest_Trees_1", ['V'] = "Player_Village",
-        ['M'] = "Abandoned_Mine", ['O'] = "Ancient_Portal", ['f'] = "Plain_Fence", ['b'] = "Beach", ['~'] = "Sea", ['R'] = "Reef", ['m'] = "Mountain",
+        ['M'] = "Abandoned_Mine", ['O'] = "Ancient_Portal", ['b'] = "Beach", ['~'] = "Sea", ['R'] = "Reef", ['m'] = "Mountain",
     };
     static TileBase T(char c) => Resources.Load<TileBase>("Tiles/" + Legend[c]);
 
@@ -54,7 +57,16 @@ public class WorldMapTests : GameFixture
         PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
         SceneHandler.loadingFrom = SceneHandler.LoadingFrom.DEFAULT;
         Boot();
-        StandIn.BuildScene = n => { Build(n); if (n == "WorldMap") Map(); };
+        StandIn.BuildScene = n =>
+        {
+            Build(n);
+            if (n == "StartMenu") return;
+            UIParts();
+            if (n == "WorldMap") Map();
+            else SideViewPlayer();
+            if (n == "PlayerCamp") Camp();
+            if (n == "Zone1_OxCamp") OxCamp();
+        };
         StandIn.Frame(3);
     }
 
@@ -107,6 +119,95 @@ public class WorldMapTests : GameFixture
         Set(pawn, "walkableTiles", new List<Biome> { Biome.FOREST, Biome.SWAMP, Biome.VALLEY, Biome.PLAIN, Biome.FARM, Biome.DESERT, Biome.BEACH, Biome.TROPICAL });
         Fill(pawn, 0);
         p.SetActive(true);
+        // The map's camera follows the pawn.
+        var cam = Root("CM Map");
+        cam.AddComponent<Cinemachine.CinemachineVirtualCamera>();
+        Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
+        cam.GetComponent<CMManager>().followPlayer = true;
+        cam.SetActive(true);
+    }
+
+    // The side-view scenes' player: its input, body, controller, and the UI's input handler.
+    static void SideViewPlayer()
+    {
+        var player = Root("Player");
+        player.tag = "Player";
+        Input(player);
+        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
+        player.AddComponent<MinigameController>();
+        Set(player.AddComponent<PlayerController>(), "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
+        player.AddComponent<UIInputController>();
+        player.SetActive(true);
+    }
+
+    // The camp: its biomes, tent, bed, entrance cutscenes and upgrades.
+    static void Camp()
+    {
+        var go = Root("Camp");
+        var m = go.AddComponent<PlayerCampManager>();
+        var biomes = Set(m, "biomesParent", UI<RectTransform>(go, "Biomes"));
+        foreach (var b in new[] { "FOREST", "PLAIN" }) UI<RectTransform>(biomes.gameObject, b);
+        Fill(m, 0);
+        go.SetActive(true);
+    }
+
+    // The ox's camp: the tied ox (its clips swapped by the manager), the campfire, the make-camp cutscene, the ox's pawn on the map.
+    static void OxCamp()
+    {
+        var go = Root("Ox Camp");
+        var m = go.AddComponent<OxCampManager>();
+        var ox = UI<SpriteRenderer>(go, "Ox").gameObject;
+        ox.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
+        ox.AddComponent<Rigidbody2D>(); ox.AddComponent<BoxCollider2D>();
+        ox.AddComponent<NPCAnimatorControl>();
+        Set(m, "Ox", ox.GetComponent<NPCMovementController>());
+        Set(m, "linkedPawnKey", "Ox Pawn");
+        foreach (var clip in new[] { "tiedLoop", "sleepLoop", "transitionFromSleep" }) Set(m, clip, new AnimationClip { name = clip, length = 0.5f });
+        Fill(m, 0);
+        go.SetActive(true);
+    }
+
+    // A travel sign as a side-view scene holds it: the sign and its interactable, sending the player to a map tile.
+    static TravelSign Sign(Vector3Int tile, bool resetCamp)
+    {
+        var go = Root("Travel Sign");
+        go.AddComponent<SpriteRenderer>();
+        var sign = go.AddComponent<TravelSign>();
+        var zone = UI<BoxCollider2D>(go, "Interactable").gameObject;
+        zone.AddComponent<Interactable>().InteractionButton = UI<SpriteRenderer>(zone, "Button").gameObject;
+        Set(sign, "overrideMapPosition", true);
+        Set(sign, "newMapPosition", tile);
+        sign.ResetCampOnExit = resetCamp;
+        go.SetActive(true);
+        return sign;
+    }
+
+    // The modal window's footer choices and the radial selector's entry prefab (button, background, item image and name, details, durability bar).
+    static void UIParts()
+    {
+        foreach (var n in new[] { "First", "Second", "Third" }) UI<TextMeshProUGUI>(UI<Button>(Footer.gameObject, n).gameObject, "Text");
+        var prefab = (GameObject)Get(UIManager.Instance.RadialItemSelector, "entryPrefab");
+        prefab.AddComponent<Button>();
+        var entry = prefab.AddComponent<RadialMenuEntry>();
+        Set(entry, "durabilityBarFill", UI<Image>(UI<Image>(prefab, "Durability Bar").gameObject, "Fill"));
+        Fill(entry, 0);
+    }
+
+    // A map pawn as the scene holds it: at its tile, with its sprite, walking on the given biomes; pathfinding pawns with their seeker.
+    static T MapPawn<T>(Transform map, string name, int x, int y, params Biome[] walks) where T : PawnController
+    {
+        var go = UI<SpriteRenderer>(map.gameObject, name).gameObject;
+        go.transform.position = new Vector3(x, y, 2);
+        var pawn = go.AddComponent<T>();
+        UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Sprite");
+        Set(pawn, "walkableTiles", walks.ToList());
+        if (pawn is PathfindingPawn pp)
+        {
+            go.AddComponent<Seeker>();
+            pp.obstacles = new List<SingleNodeBlocker>();
+            Set(pp, "retryRate", 1f);
+        }
+        return pawn;
     }
 
     // Nodes on whole tiles, x from -22 to 21, y from -8 to 7.
@@ -119,15 +220,24 @@ public class WorldMapTests : GameFixture
 
     static PlayerPawn Pawn => PlayerPawn.Instance;
     static float Energy => GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
+    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
+    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
+    static TileBase At(int x, int y) => MapManager.GetTile(new Vector3Int(x, y, 0));
+    static Transform Footer => ((GameObject)Get(UIManager.Instance.ModalWindow, "footer")).transform;
+    static string ModalText => ((TextMeshProUGUI)Get(UIManager.Instance.ModalWindow, "verticalText")).text;
+    static string[] Choices => Footer.Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text).ToArray();
+    static void Choose(int i) { StandIn.Click(Footer.GetChild(i).gameObject); StandIn.RunSeconds(1); }
+    static string[] Alerts() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Select(a => a.linkedAlert.message).ToArray();
+    static void Interact() { StandIn.Tap("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
-    // Loads a scene as the game does; on the map, the first visit's tutorial is closed with Cancel.
+    // Loads a scene as the game does; on the map, the first visit's tutorial is closed.
     static void Go(string scene)
     {
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
         StandIn.RunSeconds(1);
-        if (UIManager.Instance.CurrentWindow is HelpWindow) { StandIn.Tap("<Keyboard>/backspace"); StandIn.RunSeconds(1); }
+        if (UIManager.Instance.CurrentWindow is TutorialManager t) { StandIn.Click(((UnityEngine.UI.Button)Get(t, "closeButton")).gameObject); StandIn.RunSeconds(1); }
     }
 
     // Holds a direction key for a while (the pawn keeps stepping while it is held), then lets the last step end.
@@ -147,12 +257,236 @@ public class WorldMapTests : GameFixture
         Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(3, 0, 0)));
         float energy = Energy;
         // East on forest grass until the fence stops the pawn.
+        Console.WriteLine($"DBG {UIManager.Instance.State} {Pawn.State} {UIManager.Instance.CurrentWindow} {string.Join("|", StandIn.Exceptions)} {GameManager.Instance.InputHandler} {GameManager.Instance.InputHandler?.gameObject.name}");
         Hold("d", 1.1f);
+        Console.WriteLine($"DBG {UIManager.Instance.State} {Pawn.State} {Pawn.CurrentPosition} {string.Join("|", StandIn.Exceptions)}");
         Assert.Equal(new Vector3Int(4, 0, 0), Pawn.CurrentPosition);
         Assert.Equal(new Vector3(4, 0, 0), Pawn.transform.position);
         Assert.InRange(energy - Energy, 2, 2.2f);
         Assert.False(CloudCover.Clouds.ContainsKey(new Vector3Int(7, 0, 0)));
         Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(8, 0, 0)));
+        NoErrors();
+    }
+
+    [Fact] // Job 63
+    public void APickaxeChosenOnTheRadialMenuBreaksTheRocksIntoGrassAndOre()
+    {
+        Go("WorldMap");
+        Inv.AddItemToPlayerInventory(It("Iron_Pickaxe"), 1);
+        var pickaxe = Inv.ItemsInInventory.Single();
+        float durability = pickaxe.durability; int coins = Inv.CoinAmount;
+        Hold("w", 0.1f); // turns to the rocks: a step into them is refused
+        Assert.Equal(Vector3Int.zero, Pawn.CurrentPosition);
+        Interact();
+        var radial = UIManager.Instance.RadialItemSelector;
+        Assert.Same(radial, UIManager.Instance.CurrentWindow);
+        var entry = radial.GetComponentInChildren<RadialMenuEntry>();
+        Assert.Same(pickaxe, entry.LinkedItem);
+        float energy = Energy;
+        StandIn.PointAt(entry.gameObject);
+        StandIn.Click(entry.gameObject);
+        StandIn.RunSeconds(1);
+        Assert.False(radial.gameObject.activeSelf);
+        Assert.Same(T('.'), At(0, 1));
+        Assert.Equal(2, Inv.CheckInventoryForItem(It("Resource_Iron_Ore")));
+        Assert.InRange(Inv.CoinAmount - coins, 3, 5);
+        Assert.Equal(durability - 5, pickaxe.durability);
+        Assert.InRange(energy - Energy, 1, 1.1f);
+        // The broken rocks stay grass on the next visit: the map's saved data holds the terraformed tile.
+        Go("WorldMap");
+        Assert.Same(T('.'), At(0, 1));
+        NoErrors();
+    }
+
+    [Fact] // Job 64
+    public void WalkingIntoTheVillageTileAsksThenLoadsTheVillage()
+    {
+        Go("WorldMap");
+        Hold("a", 0.1f);
+        Assert.Equal("Visit this place?", ModalText);
+        Assert.Equal(new[] { "Enter", "Cancel" }, Choices);
+        Assert.Equal(CharacterController2D.State.BLOCKED, Pawn.State);
+        Choose(1);
+        Assert.Equal(CharacterController2D.State.NORMAL, Pawn.State);
+        Assert.Equal("WorldMap", SceneHandler.GetCurrentScene().name);
+        Interact();
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
+        Assert.Equal(Vector3Int.zero, PlayerCampManager.LastSafeMapLocation);
+        Assert.Equal(Biome.PLAIN, MapManager.LastPlayerBiome);
+        NoErrors();
+    }
+
+    [Fact] // Job 65
+    public void HoldingInteractSetsUpCampThatCanBeEnteredAndPackedUp()
+    {
+        PlayerPawn.CartUpgrades = "1_Cart";
+        Go("WorldMap");
+        Hold("d", 0.1f); // one step east, facing the grass beyond
+        Assert.Equal(new Vector3Int(1, 0, 0), Pawn.CurrentPosition);
+        StandIn.Press("<Keyboard>/e");
+        StandIn.RunSeconds(0.7f);
+        StandIn.Release("<Keyboard>/e");
+        StandIn.RunSeconds(1);
+        Assert.Same(T('.'), MapManager.TileBeforeCamp);
+        var camp = Resources.Load<TileBase>("Tiles/Forest_Camp");
+        Assert.Same(camp, At(2, 0));
+        Assert.Equal(new Vector3Int(1, 0, 0), PlayerCampManager.LastSafeMapLocation);
+
+        // The camp tile offers to enter or pack up; entering loads the camp, set in the forest.
+        Interact();
+        Assert.Equal("Enter the camp or pack it up?", ModalText);
+        Assert.Equal(new[] { "Enter", "Pack Up", "Cancel" }, Choices);
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerCamp"));
+        StandIn.RunSeconds(1);
+        var biomes = GameObject.Find("Camp").transform.Find("Biomes");
+        Assert.True(biomes.Find("FOREST").gameObject.activeSelf);
+        Assert.False(biomes.Find("PLAIN").gameObject.activeSelf);
+        Assert.Equal("PlayerCamp", GameManager.GetSceneToSave());
+
+        // Back on the map the camp still stands where it was set; packing it up gives the grass back.
+        Go("WorldMap");
+        Assert.Equal(new Vector3Int(1, 0, 0), Pawn.CurrentPosition);
+        Assert.Same(camp, At(2, 0));
+        Hold("d", 0.1f); // a step into the camp tile is refused and visits it
+        Assert.Equal(3, Choices.Length);
+        Choose(1);
+        Assert.Null(MapManager.TileBeforeCamp);
+        Assert.Same(T('.'), At(2, 0));
+        NoErrors();
+    }
+
+    [Fact] // Job 65, the ox's camp
+    public void TheOxCampFreesTheOxMakesCampAndEndsTheNight()
+    {
+        Go("Zone1_OxCamp");
+        int day = GameManager.Instance.DaysSinceStart;
+        GameManager.Instance.PlayerStats.SpendEnergy(60);
+        Lua.Run("FreeOx()");
+        Lua.Run("MakeCamp()");
+        StandIn.RunSeconds(2);
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 22, 22.1f);
+        var m = UnityEngine.Object.FindObjectOfType<OxCampManager>();
+        Assert.True(((Animator)Get(m, "campfire")).GetCurrentAnimatorStateInfo(0).IsName("Campfire_Lit"));
+        Assert.Contains("Ox Pawn", MapCacheManipulation.PawnsMarkedForDeletion);
+        Lua.Run("EndCamp()");
+        StandIn.RunSeconds(4);
+        Assert.Equal(day + 1, GameManager.Instance.DaysSinceStart);
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 10, 10.1f);
+        Assert.InRange(Energy, 99, 100);
+        Assert.False(((NPCMovementController)Get(m, "Ox")).gameObject.activeSelf);
+        Assert.Equal(CharacterController2D.State.NORMAL, PlayerController.Instance.CharacterState);
+        NoErrors();
+    }
+
+    [Fact] // Job 66
+    public void PortalsTeleportsAndTheFerryMoveThePlayer()
+    {
+        start = new Vector3Int(3, 2, 0);
+        FerryPawn ferry = null;
+        pawns = map => ferry = MapPawn<FerryPawn>(map, "Ferry", 1, -4, Biome.WATER);
+        Go("WorldMap");
+        // Into the portal: out by its linked portal, on the first free tile around it (above and right are mountains).
+        Hold("d", 0.1f);
+        StandIn.RunSeconds(2);
+        Assert.Equal(new Vector3Int(20, 5, 0), Pawn.CurrentPosition);
+        Assert.Equal(new Vector3(20, 5, 0), Pawn.transform.position);
+        Assert.Equal(CharacterController2D.State.NORMAL, Pawn.State);
+        Assert.False(CloudCover.Clouds.ContainsKey(new Vector3Int(18, 4, 0)));
+
+        // Dialogue teleports: to a named place, then to a tile.
+        Lua.Run("TeleportPlayer(\"lumberjacks\")");
+        Assert.Equal(new Vector3(14, 1, 0), Pawn.transform.position);
+        Lua.Run("ChangePlayerPos(1, -3)");
+        Assert.Equal(new Vector3Int(1, -3, 0), Pawn.CurrentPosition);
+
+        // Bumping into the ferry talks to it; its crossing carries the player over the sea to the beach by the landing, then it sails back.
+        Hold("s", 0.1f);
+        Assert.Same(ferry, PlayerPawn.LastTargetPawn);
+        Lua.Run("FerryTransport(\"stal\")");
+        Assert.Equal(CharacterController2D.State.BLOCKED, Pawn.State);
+        Assert.True(StandIn.RunUntil(() => Pawn.State == CharacterController2D.State.NORMAL, 600));
+        Assert.Equal(new Vector3Int(-3, -5, 0), Pawn.CurrentPosition);
+        Assert.Equal(new Vector2(-3, -5), (Vector2)Pawn.transform.position);
+        Assert.True(StandIn.RunUntil(() => ferry.CurrentPosition == new Vector3Int(1, -4, 0), 600));
+        NoErrors();
+    }
+
+    [Fact] // Job 61
+    public void TheTravelSignAndTheBaseCampElevatorLeaveForTheirTilesOnTheMap()
+    {
+        Go("LumberjacksVillage");
+        var sign = Sign(new Vector3Int(14, 1, 0), false);
+        sign.OnInteract();
+        Assert.Equal("Leave for the world map?", ModalText);
+        Assert.Equal(new[] { "Confirm", "Cancel" }, Choices);
+        Choose(1);
+        Assert.Equal("LumberjacksVillage", SceneHandler.GetCurrentScene().name);
+        sign.OnInteract();
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "WorldMap"));
+        StandIn.RunSeconds(1);
+        Assert.Equal(new Vector3(14, 1, 0), Pawn.transform.position);
+        Assert.False(MapCacheManipulation.HasOverridenPlayerPos);
+
+        // The base camp's elevator goes down, then lands the player on its tile of the map.
+        Go("MinersVillage_BaseCamp");
+        var lift = Root("Elevator");
+        lift.AddComponent<SpriteRenderer>();
+        lift.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        lift.AddComponent<BoxCollider2D>().size = new Vector2(2, 0.2f);
+        var elevator = lift.AddComponent<BaseCampElevator>();
+        Set(elevator, "positions", new[] { Vector2.zero, new Vector2(0, -3) });
+        Set(elevator, "posOnMapAfterElevator", new Vector3Int(6, 3, 0));
+        UI<BoxCollider2D>(lift, "Boarding").gameObject.AddComponent<BoardingSpace>();
+        lift.SetActive(true);
+        elevator.OnInteract();
+        StandIn.RunSeconds(1);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "WorldMap"));
+        StandIn.RunSeconds(1);
+        Assert.Equal(new Vector3Int(6, 3, 0), Pawn.CurrentPosition);
+        NoErrors();
+    }
+
+    [Fact] // Job 67
+    public void MapPawnsWalkTheirRoutesAndActWhenBumpedInto()
+    {
+        MerchantPawn merchant = null;
+        pawns = map =>
+        {
+            var wood = MapPawn<GatherablePawn>(map, "Wood Pile", 1, 0);
+            Set(wood, "itemToGather", new ItemQuantityCombo(It("Resource_Wood"), 2));
+            merchant = MapPawn<MerchantPawn>(map, "Merchant", 10, 0, Biome.FOREST);
+            merchant.endPathPositions = new[] { new Vector3Int(3, 0, 0) };
+            var shop = merchant.gameObject.AddComponent<Merchant>();
+            Set(shop, "possibleItems", new[] { new ItemQuantityCombo(It("Misc_Bread"), 5) });
+            Set(shop, "randomStock", false);
+        };
+        Go("WorldMap");
+        // The bag's and the shop's entry prefabs, as the trade tests build them.
+        typeof(TradeTests).GetMethod("Storage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
+        // The merchant's route, found by the pathfinding, takes it step by step round the mountain to its stand.
+        var steps = new List<Vector3Int> { merchant.CurrentPosition };
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            if (steps.Last() != merchant.CurrentPosition) steps.Add(merchant.CurrentPosition);
+            return (Vector2)merchant.transform.position == new Vector2(3, 0);
+        }, 600));
+        Assert.DoesNotContain(new Vector3Int(5, 0, 0), steps);
+        Assert.Contains(steps, s => s.y != 0);
+        Assert.All(steps.Skip(1).Zip(steps), s => Assert.Equal(1, Mathf.Abs(s.First.x - s.Second.x) + Mathf.Abs(s.First.y - s.Second.y)));
+
+        // The wood pile is picked up; then the player walks up to the merchant, whose shop opens.
+        Hold("d", 0.1f);
+        Assert.Equal(2, Inv.CheckInventoryForItem(It("Resource_Wood")));
+        Assert.Null(GameObject.Find("Wood Pile"));
+        Hold("d", 0.7f);
+        Assert.Equal(new Vector3Int(2, 0, 0), Pawn.CurrentPosition);
+        Assert.Same(merchant, PlayerPawn.LastTargetPawn);
+        Assert.Same(merchant.GetComponent<Merchant>(), UIManager.Instance.StorageUI.InteractingWithMerchant);
+        Assert.Equal("Misc_Bread", merchant.GetComponent<Merchant>().ItemsInStock.Single().itemSO.name);
+        Assert.Equal(CharacterController2D.State.BLOCKED, merchant.State);
         NoErrors();
     }
 }

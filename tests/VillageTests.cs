@@ -1,0 +1,553 @@
+// Group I, jobs 49–56: construction, cart upgrades, sleep, the daily recap and level-up, energy, passing out, day and night, achievements.
+using System;
+using System.Linq;
+using Cinemachine;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.UI;
+using Xunit;
+using static SceneBuilder;
+using From = SceneHandler.LoadingFrom;
+
+public class VillageTests : GameFixture
+{
+    public VillageTests()
+    {
+        // Statics a new process starts with.
+        SceneHandler.loadingFrom = From.DEFAULT;
+        PassOutSystem.PassingOut = false;
+        PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
+        DailyRecap.Recap.Clear();
+        PlayerPawn.CartUpgrades = "";
+        // Loaded once a process: this test's assets, not a previous test's.
+        typeof(BlacksmithManager).GetProperty("AllBuildingsInGame").SetValue(null, null);
+        Boot();
+        // Each in-game scene holds the player and the recap's rows; the village its own objects.
+        StandIn.BuildScene = n =>
+        {
+            Build(n);
+            if (n == "StartMenu") return;
+            Player();
+            RecapRows();
+            if (n == "PlayerVillage") VillageScene();
+        };
+        StandIn.Frame(3);
+    }
+
+    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
+    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
+    static PlayerVillageManager Village => PlayerVillageManager.Village;
+    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
+
+    static void Go(string scene, From way = From.DEFAULT)
+    {
+        SceneHandler.loadingFrom = way;
+        SceneHandler.Load(scene);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
+        StandIn.RunSeconds(1);
+    }
+
+    // The side-view player (as SceneFlowTests builds it): input, controller, journal, UI input.
+    static void Player()
+    {
+        var player = Root("Player");
+        player.tag = "Player";
+        Input(player);
+        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
+        player.AddComponent<MinigameController>();
+        var pc = player.AddComponent<PlayerController>();
+        player.AddComponent<WTIHQuestJournal>();
+        player.AddComponent<UIInputController>();
+        Set(pc, "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
+        player.SetActive(true);
+        var cam = Root("CM Main");
+        cam.AddComponent<CinemachineVirtualCamera>();
+        Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
+        cam.SetActive(true);
+    }
+
+    // The recap window's row prefab and scroll content.
+    static void RecapRows()
+    {
+        var recap = UIManager.Instance.DailyRecap;
+        var holder = UI<RectTransform>(recap.gameObject, "Row Prefabs");
+        holder.gameObject.SetActive(false);
+        var row = UI<DailyRecapButton>(holder.gameObject, "Recap Row");
+        Set(row, "button", UI<Button>(row.gameObject, "Button")).gameObject.AddComponent<WTIHScroll>();
+        Fill(row, 1);
+        Set(recap, "simpleXPRecap", row.gameObject);
+        Set(recap, "gridXPRecap", row.gameObject);
+        var scroll = (ScrollRect)Get(recap, "scrollRect");
+        scroll.content = UI<RectTransform>(scroll.gameObject, "Content");
+    }
+
+    // Art with a size (placeholders have none).
+    static Sprite Art(float w, float h) => Sprite.Create(null, new Rect(0, 0, w, h), new Vector2(0.5f, 0), 100);
+
+    static Interactable Interactable(GameObject on, string name = "Interactable")
+    {
+        var it = UI<Interactable>(on, name);
+        it.InteractionButton = UI<SpriteRenderer>(it.gameObject, "Button").gameObject;
+        it.InteractionButton.SetActive(false);
+        return it;
+    }
+
+    // The village scene: its manager over the zones (house, forge, ox house built — the house with its bed —, a plot left empty),
+    // keyed as the game reads them; the travel signs, camera bounds, entrance cutscenes, back layers, villagers, Drystan, the ox and
+    // Bob; the construction fence and smoke; the architect table and the cart.
+    static void VillageScene()
+    {
+        var go = Root("Village");
+        var v = go.AddComponent<PlayerVillageManager>();
+        Zone(go, "A0_PLAYER_HOUSE", "1_Player_House", 0, 1);
+        Zone(go, "A0_FORGE", "2_Forge", 20, 1);
+        Zone(go, "A0_OX_HOUSE", "3_Ox_House", 40, 1);
+        Zone(go, "A0_PLAYER_BUILDING_0", null, 60, -1);
+        Set(v, "travelSigns", new[] { -2f, 70f }.Select(x =>
+        {
+            var s = UI<TravelSign>(go, "Travel Sign");
+            s.transform.position = new Vector3(x, 0, 0);
+            Interactable(s.gameObject);
+            return s;
+        }).ToArray());
+        Set(v, "cameraBoundaries", UI<PolygonCollider2D>(go, "Camera Bounds"));
+        Set(v, "cameraConfiner", UI<CinemachineConfiner>(go, "Confiner"));
+        var cuts = Set(v, "cutscenesParent", UI<RectTransform>(go, "Cutscenes").gameObject);
+        cuts.SetActive(false);
+        foreach (var n in new[] { "Normal Entrance", "Pass Out Drop Off" })
+        {
+            var d = UI<PlayableDirector>(cuts, n);
+            d.playOnAwake = false;
+            var t = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            t.fixedDuration = 3;
+            d.playableAsset = t;
+        }
+        var layers = Set(v, "backLayersParent", UI<RectTransform>(go, "Back Layers"));
+        for (int i = 0; i < 4; i++) UI<SpriteRenderer>(layers.gameObject, "Layer " + i);
+        Set(v, "villagersParent", UI<RectTransform>(go, "Villagers"));
+        Set(v, "drystan", UI<RectTransform>(go, "Drystan").gameObject);
+        var ox = UI<RectTransform>(go, "Ox").gameObject;
+        ox.SetActive(false);
+        Set(v, "ox", ox.AddComponent<OxCustomization>());
+        var bob = UI<RectTransform>(go, "Sneaky Bob").gameObject;
+        bob.SetActive(false);
+        Set(v, "sneakyBob", bob.AddComponent<AIAgent>());
+        var prefabs = UI<RectTransform>(go, "Prefabs").gameObject;
+        prefabs.SetActive(false);
+        v.SmokePrefab = UI<ParticleSystem>(prefabs, "Smoke").gameObject;
+        var fence = UI<ConstructionFence>(prefabs, "Fence");
+        Set(fence, "fenceSprites", new[] { Art(100, 50) });
+        Set(fence, "rightEdgeSprite", Art(100, 50));
+        v.FencePrefab = fence.gameObject;
+        Interactable(UI<ArchitectTable>(go, "Architect Table").gameObject);
+        // The cart: broken or repaired, a sprite per part (named as its upgrade), its chests.
+        var cart = UI<ForgeMobile>(go, "Forge Mobile");
+        Fill(cart, 0);
+        foreach (var u in Resources.LoadAll<CartUpgrade>("Cart Upgrades"))
+            UI<SpriteRenderer>(((Transform)Get(cart, "regularCartSprites")).gameObject, u.name);
+        Interactable(cart.gameObject);
+        go.SetActive(true);
+    }
+
+    // A building zone; a built one holds its building: the exterior (an animator over the sprite animator), the entrance, and the
+    // interior (background, exit; the house's bed).
+    static void Zone(GameObject village, string key, string building, float x, int level)
+    {
+        var zone = UI<BuildingZone>(village, key);
+        zone.transform.position = new Vector3(x, 0, 0);
+        zone.key = key;
+        Set(zone, "buildingLevel", level);
+        if (building == null) return;
+        zone.LinkedBuilding = Resources.Load<Building>("Buildings/" + building);
+        var b = UI<BuildingLocation>(zone.gameObject, building);
+        var outside = UI<Animator>(b.gameObject, "Exterior");
+        var sprite = Set(zone, "OutsideBuilding", UI<Elendow.SpritedowAnimator.SpriteAnimator>(outside.gameObject, "Sprite"));
+        sprite.SpriteRenderer.sprite = Art(800, 600);
+        var inside = b.insideEnvironment = UI<RectTransform>(b.gameObject, "Interior").gameObject;
+        UI<SpriteRenderer>(inside, "Interior Background");
+        var entrance = b.entrance = UI<DoorwayPoint>(b.gameObject, "Entrance");
+        var exit = b.exit = UI<DoorwayPoint>(inside, "Exit");
+        exit.targetLayer = DoorwayPoint.TargetLayer.Outside;
+        Set(entrance, "targetRoom", inside);
+        Set(entrance, "linkedDoorway", exit);
+        Set(exit, "linkedDoorway", entrance);
+        Interactable(entrance.gameObject);
+        Interactable(exit.gameObject);
+        if (building == "1_Player_House")
+        {
+            var bed = UI<Bed>(inside, "Bed");
+            bed.Type = AIUsable.UsableType.BED;
+            bed.transform.position = new Vector3(x + 3, 0, 0);
+            bed.SpriteRenderer = bed.gameObject.AddComponent<SpriteRenderer>();
+            bed.Interactable = Interactable(bed.gameObject, "Bed Interactable");
+        }
+        inside.SetActive(false);
+    }
+
+    // The architect table's window as the scene holds it: one branch per building (title, then its level buttons), the scroll's
+    // arrows and boundaries, the cost slot prefab and the confirm explosion.
+    static void UpgradeTree()
+    {
+        var ui = UIManager.Instance.VillageUpgradeUI;
+        var tree = (ScrollRect)Get(ui, "skillTreeParent");
+        tree.content = UI<RectTransform>(tree.gameObject, "Content");
+        Set(ui, "buildingTitles", new[] { "1_Player_House", "2_Forge" }.Select(b =>
+        {
+            var branch = UI<RectTransform>(tree.content.gameObject, b);
+            var title = UI<RectTransform>(branch.gameObject, "Title");
+            UI<TMPro.TextMeshProUGUI>(title.gameObject, "Text");
+            foreach (var u in Resources.LoadAll<BuildingUpgrade>("Building Upgrades").Where(u => u.building.name == b))
+            {
+                var button = UI<BuildingsTreeButton>(branch.gameObject, u.name);
+                button.gameObject.AddComponent<WTIHScroll>();
+                Set(button, "linkedBuildingUpgrade", u);
+                Fill(button, 1);
+                UnityEngine.Object.DestroyImmediate(((Component)Get(button, "alternatePathButton")).gameObject); // no other path
+            }
+            return (Transform)title;
+        }).ToArray());
+        Set(ui, "arrows", Enumerable.Range(0, 4).Select(i => UI<RectTransform>(ui.gameObject, "Arrow " + i).gameObject).ToArray());
+        Set(ui, "boundaries", Enumerable.Range(0, 4).Select(i => (Transform)UI<RectTransform>(ui.gameObject, "Boundary " + i)).ToArray());
+        Fill(((GameObject)Get(ui, "itemSlotPrefab")).AddComponent<ItemNeededSlot>(), 0);
+        var boom = (GameObject)Get(ui, "confirmExplosionVFX");
+        Fill(boom.AddComponent<UIConfirmExplosion>(), 0);
+    }
+
+    // The cart upgrade window's buttons (one per upgrade, named as it), its cost slot prefab and confirm explosion.
+    static void CartTree()
+    {
+        var ui = UIManager.Instance.CartUpgradeUI;
+        var parent = (Transform)Get(ui, "skillsParent");
+        foreach (var u in Resources.LoadAll<CartUpgrade>("Cart Upgrades"))
+        {
+            var b = UI<CartUpgradeButton>(parent.gameObject, u.name);
+            Set(b, "linkedCartUpgrade", u);
+            Fill(b, 0);
+        }
+        Fill(((GameObject)Get(ui, "itemNeededPrefab")).AddComponent<ItemNeededSlot>(), 0);
+        Fill(((GameObject)Get(ui, "confirmExplosionVFX")).AddComponent<UIConfirmExplosion>(), 0);
+    }
+
+    // The modal window's three choice buttons.
+    static Transform Footer()
+    {
+        var footer = (GameObject)Get(UIManager.Instance.ModalWindow, "footer");
+        if (footer.transform.childCount == 0)
+            foreach (var n in new[] { "First", "Second", "Third" }) UI<TMPro.TextMeshProUGUI>(UI<Button>(footer, n).gameObject, "Text");
+        return footer.transform;
+    }
+
+    // The level-up window's three skill buttons, each with its label and icon.
+    static Button[] SkillButtons()
+    {
+        var ui = UIManager.Instance.LevelUpUI;
+        return Set(ui, "skillButtons", Enumerable.Range(0, 3).Select(i =>
+        {
+            var b = UI<Button>(ui.gameObject, "Skill " + i);
+            UI<TMPro.TextMeshProUGUI>(b.gameObject, "Text");
+            UI<Image>(b.gameObject, "Icon");
+            return b;
+        }).ToArray());
+    }
+
+    static string Text(object owner, string field) => ((TMPro.TextMeshProUGUI)Get(owner, field)).text;
+    static string Line => DialogueManager.dialogueUI.conversationUIElements.defaultNPCSubtitlePanel.subtitleText.text;
+    static EssentialData Saved => SaveSystem.Deserialize<EssentialData>(SaveSystem.storer.RetrieveSavedGameData(0).GetData("ESSENTIAL_DATA"));
+    static DailyRecap Recap => UIManager.Instance.DailyRecap;
+    static Animator PlayerAnimator => PlayerController.Instance.Animator;
+
+    // Holds the main interaction on a window's selected button until its fill completes.
+    static void Hold(string button, float seconds = 2.5f)
+    {
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(GameObject.Find(button));
+        StandIn.Press("<Keyboard>/e");
+        StandIn.RunSeconds(seconds);
+        StandIn.Release("<Keyboard>/e");
+        StandIn.Frame();
+    }
+
+    // Main interact skips the recap's count, then closes it.
+    static void CloseRecap()
+    {
+        Assert.True(StandIn.RunUntil(() => Recap.gameObject.activeSelf && Recap.PerformedSetup(), 900), string.Join("\n", StandIn.Exceptions));
+        StandIn.Tap("<Keyboard>/e");
+        StandIn.Tap("<Keyboard>/e");
+    }
+
+    [Fact] // Job 49
+    public void TheArchitectTableBuildsTheNextLevelWithItsMaterialsAndCoins()
+    {
+        Go("PlayerVillage");
+        UpgradeTree();
+        Inv.SimpleChangeCoinAmount(200);
+        Inv.AddItemToPlayerInventory(It("Resource_Wood"), 12, 0);
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 5, 0);
+        DialogueManager.StartConversation("Drystan_Forge");
+        Assert.Equal("This old forge needs work. Go see the architect table.", Line);
+        DialogueManager.StopConversation();
+        StandIn.Frame();
+        UnityEngine.Object.FindObjectOfType<ArchitectTable>().OnInteract();
+        StandIn.RunSeconds(1);
+        var ui = UIManager.Instance.VillageUpgradeUI;
+        // The house's next level wants 10 wood but has its 100 coins short of nothing... and 12 wood: held, it is built; the forge then.
+        Hold("1_Player_House_3");
+        Assert.Equal(1, Village.Zones[0].BuildingLevel);
+        Hold("2_Forge_2");
+        Assert.Equal("Forge II", Text(ui, "pageTitle"));
+        Assert.Equal(2, Village.Zones[1].BuildingLevel);
+        StandIn.RunSeconds(16);
+        Assert.Equal((50, 2, 0), (Inv.CoinAmount, Inv.CheckInventoryForItem(It("Resource_Wood")), Inv.CheckInventoryForItem(It("Resource_Iron_Ingot"))));
+        Assert.Equal("2_Forge_Level_2", ((Elendow.SpritedowAnimator.SpriteAnimator)Get(Village.Zones[1], "OutsideBuilding")).CurrentAnimation.name);
+        Assert.Equal(1, DailyRecap.Recap[RecapCategory.RecapType.Buildings].count);
+        Assert.True(GameObject.Find("2_Forge_2").GetComponent<BuildingsTreeButton>().Built);
+        // Forge III waits for the house's second level (its condition asks GetBuildingLevel).
+        Assert.False(GameObject.Find("2_Forge_3").GetComponent<BuildingsTreeButton>().Available);
+        DialogueManager.StartConversation("Drystan_Forge");
+        StandIn.Frame();
+        Assert.Equal("The forge has never looked better.", Line);
+        Assert.Equal(2, DialogueLua.GetVariable("ForgeLevelSeen").asInt);
+        NoErrors();
+    }
+
+    [Fact] // Job 50
+    public void TheCartTakesAnUpgradeForItsPartsAndCoinsAndShowsIt()
+    {
+        Go("PlayerVillage");
+        CartTree();
+        // The ox house built, the cart stands repaired.
+        Assert.Equal("1_Cart", PlayerPawn.CartUpgrades);
+        Inv.SimpleChangeCoinAmount(80);
+        var cart = UnityEngine.Object.FindObjectOfType<ForgeMobile>();
+        cart.OnInteract();
+        StandIn.RunSeconds(1);
+        var ui = UIManager.Instance.CartUpgradeUI;
+        Assert.Equal("Cart Upgrades", Text(ui, "title"));
+        // No lantern yet: holding does nothing.
+        Hold("2_Lantern");
+        Assert.Equal("Lantern", Text(ui, "cartName"));
+        Assert.Equal("1_Cart", PlayerPawn.CartUpgrades);
+        Inv.AddItemToPlayerInventory(It("Iron_Lantern"), 1, 0);
+        Hold("2_Lantern");
+        Assert.Equal("1_Cart;2_Lantern", PlayerPawn.CartUpgrades);
+        Assert.Equal((30, 0), (Inv.CoinAmount, Inv.CheckInventoryForItem(It("Iron_Lantern"))));
+        var parts = (Transform)Get(cart, "regularCartSprites");
+        Assert.True(parts.Find("2_Lantern").gameObject.activeSelf);
+        Assert.False(parts.Find("3_Floating_Hull").gameObject.activeSelf);
+        SaveSystem.SaveToSlot(0);
+        Assert.Contains("1_Cart;2_Lantern", SaveSystem.storer.RetrieveSavedGameData(0).GetData(GameManager.Instance.BlacksmithKnowledge.key));
+        NoErrors();
+    }
+
+    [Fact] // Job 51
+    public void SleepingTillMorningAdvancesTheDaySavesAndWakesRestedInAnUpgradedHouse()
+    {
+        Go("PlayerVillage");
+        Lua.Run("UpgradeBuilding(0)"); // the house's second level, as dialogue gives it
+        StandIn.RunSeconds(16);
+        TimeManager.Instance.SetTimeOfDay(21);
+        GameManager.Instance.PlayerStats.SpendEnergy(60, false);
+        var footer = Footer();
+        // In through the house's door, to the bed.
+        Village.Zones[0].GetComponentInChildren<BuildingLocation>().entrance.OnInteract();
+        StandIn.RunSeconds(3);
+        UnityEngine.Object.FindObjectOfType<Bed>().OnInteract();
+        StandIn.Frame();
+        Assert.Equal("Sleep until when?", Text(UIManager.Instance.ModalWindow, "verticalText"));
+        StandIn.Click(footer.GetChild(0).gameObject);
+        Assert.True(PlayerAnimator.GetBool("IsSleeping"));
+        CloseRecap();
+        Assert.Equal(1, GameManager.Instance.DayOfTheWeek);
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 8, 8.2f);
+        StandIn.RunSeconds(4);
+        Assert.False(PlayerAnimator.GetBool("IsSleeping"));
+        Assert.Equal(("PlayerVillage", 1), (Saved.savedScene, Saved.currentDay));
+        // Waking, the sleep state exits (the bed's behaviour on the player's animator): a rested day in the upgraded house.
+        ScriptableObject.CreateInstance<ApplyBedStatusEffect>().OnStateExit(PlayerAnimator, default, 0);
+        Assert.Equal(1, PlayerStats.ActiveStatuses[PlayerStats.StatusEffect.Energy]);
+        Assert.Equal(1, PlayerStats.ActiveStatuses[PlayerStats.StatusEffect.Tiredness]);
+        Assert.Equal(125, GameManager.Instance.PlayerStats.Energy.CurrentEnergy);
+        NoErrors();
+    }
+
+    [Theory] // Jobs 51, 54: the village's arrivals — a loaded game wakes in the house's bed, a pass-out on the floor by the cart
+    [InlineData(From.LOADGAME)]
+    [InlineData(From.PASSOUT)]
+    [InlineData(From.DEFAULT)]
+    public void ArrivingInTheVillageSetsThePlayerWhereTheWayInSays(From way)
+    {
+        Go("PlayerVillage", way);
+        var player = PlayerController.Instance;
+        var director = (string n) => ((GameObject)Get(Village, "cutscenesParent")).transform.Find(n).GetComponent<PlayableDirector>().state;
+        if (way == From.LOADGAME)
+        {
+            Assert.Equal(3f, player.transform.position.x);
+            Assert.Equal("1_Player_House", player.LocatedIn.name);
+        }
+        else if (way == From.PASSOUT) Assert.Equal(PlayState.Playing, director("Pass Out Drop Off"));
+        else Assert.Equal(PlayState.Playing, director("Normal Entrance"));
+        StandIn.RunSeconds(3);
+        Assert.False(player.Animator.GetBool("IsSleeping"));
+        Assert.Equal(From.DEFAULT, SceneHandler.loadingFrom);
+        NoErrors();
+    }
+
+    [Fact] // Job 52
+    public void TheRecapTalliesTheDaysRenownAndALevelGainedOffersASkill()
+    {
+        Go("PlayerVillage");
+        var skills = SkillButtons();
+        GameManager.Instance.PlayerStats.CurrentXP = 40;
+        // A day's work: 6 orders (30 renown, and a money bonus past 5), 7 quests (70), a building (5): 105 more.
+        DailyRecap.AddRecapEntry(RecapCategory.RecapType.Orders, null, 6);
+        DailyRecap.AddRecapEntry(RecapCategory.RecapType.Quests, null, 7);
+        DailyRecap.AddRecapEntry(RecapCategory.RecapType.Buildings);
+        Recap.OpenUI();
+        CloseRecap();
+        // 145 renown: level 0 costs 100, so level 1 and 45 over (level 1 costs 134).
+        var levelUp = UIManager.Instance.LevelUpUI;
+        Assert.True(StandIn.RunUntil(() => levelUp.gameObject.activeSelf && levelUp.PerformedSetup(), 300));
+        Assert.Equal("Level up!", Text(levelUp, "title"));
+        var label = skills[0].GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        StandIn.Click(skills[0].gameObject);
+        StandIn.RunSeconds(4);
+        Assert.Equal(1, GameManager.Instance.PlayerStats.AcquiredSkills.Values.Single());
+        Assert.StartsWith(label, DialogueManager.GetLocalizedText("Level_Up_" + GameManager.Instance.PlayerStats.AcquiredSkills.Keys.Single()));
+        Assert.Equal((1, 45), (GameManager.Instance.PlayerStats.CurrentLevel, GameManager.Instance.PlayerStats.CurrentXP));
+        Assert.Equal((1, 45), (Saved.renownLevel, Saved.currentRenownPoints));
+        Assert.Equal(1, PlayerStats.ActiveStatuses[PlayerStats.StatusEffect.Money]);
+        Assert.Equal("Apprentice II", GameManager.Instance.PlayerStats.RenownTitle);
+        NoErrors();
+    }
+
+    [Fact] // Job 53
+    public void EnergyRunsDownWithTimeAndWorkAndTheHUDShowsItAndTheStatuses()
+    {
+        Go("Zone1_Bridge");
+        var stats = GameManager.Instance.PlayerStats;
+        var hud = UIManager.Instance.InSceneHUD;
+        // A full bar lasts 20 minutes: a minute takes 5.
+        StandIn.RunSeconds(60);
+        Assert.InRange(stats.Energy.CurrentEnergy, 94.9f, 95.1f);
+        Assert.Equal("95/100", Text(hud, "energyCount"));
+        // A tiredness bonus halves the rate, and the HUD shows its icon.
+        PlayerStats.ModifyStatusEffect(PlayerStats.StatusEffect.Tiredness, 1, true);
+        var icon = ((Image[])Get(hud, "effectImages"))[0];
+        Assert.True(icon.gameObject.activeSelf);
+        Assert.Equal("Tiredness Bonus", icon.sprite.name);
+        StandIn.RunSeconds(60);
+        Assert.InRange(stats.Energy.CurrentEnergy, 92.4f, 92.6f);
+        // A failed minigame spends its cost times the failure modifier (its scene event calls the spender).
+        var spender = Root("Minigame").AddComponent<EnergySpender>();
+        Set(spender, "energyExpenditure", 10f);
+        Set(spender, "failureModifier", 1.5f);
+        spender.SpendEnergy(true);
+        Assert.InRange(stats.Energy.CurrentEnergy, 77.4f, 77.6f);
+        Assert.Equal("78/100", Text(hud, "energyCount"));
+        // A window open (the pause menu) stops the drain.
+        StandIn.Tap("<Keyboard>/escape");
+        StandIn.RunSeconds(30);
+        Assert.InRange(stats.Energy.CurrentEnergy, 77.4f, 77.6f);
+        NoErrors();
+    }
+
+    [Fact] // Job 54
+    public void PassingOutInTheVillageEndsTheDayWithItsPenaltiesAndWakesOnTheFloor()
+    {
+        Go("PlayerVillage");
+        Inv.SimpleChangeCoinAmount(120);
+        var stats = GameManager.Instance.PlayerStats;
+        stats.CurrentXP = 30;
+        stats.SpendEnergy(100);
+        CloseRecap();
+        Assert.Equal("You passed out and lost some coins.", Text(Recap, "passOutPenalty"));
+        Assert.True(PlayerAnimator.GetCurrentAnimatorStateInfo(0).IsName("SLEEP ON FLOOR"));
+        Assert.Equal(1, GameManager.Instance.DayOfTheWeek);
+        StandIn.RunSeconds(6);
+        // Still in the village: 10 renown lost and saved, a day of maluses, 10 % of the coins (12, lessened by the money malus to 11).
+        Assert.Equal("PlayerVillage", SceneHandler.GetCurrentScene().name);
+        Assert.Equal(20, Saved.currentRenownPoints);
+        Assert.Equal(new[] { -1, -1, -1 }, new[] { PlayerStats.StatusEffect.Money, PlayerStats.StatusEffect.Energy, PlayerStats.StatusEffect.CraftQuality }.Select(s => PlayerStats.ActiveStatuses[s]));
+        Assert.Equal(109, Inv.CoinAmount);
+        Assert.Equal((75f, 75f), (stats.Energy.MaxEnergy, stats.Energy.CurrentEnergy));
+        Assert.False(PlayerAnimator.GetBool("IsSleeping"));
+        Assert.False(PassOutSystem.PassingOut);
+        Assert.Equal(From.DEFAULT, SceneHandler.loadingFrom);
+        NoErrors();
+    }
+
+    [Fact] // Job 55
+    public void TheClockTurnsTheDayAndNightAndMidnightStartsANewDayAndWeek()
+    {
+        Go("Zone1_Bridge");
+        // The scene's sky: a light and a tint going dark to bright to dark, a sun rising and setting; and its clock set to 23:00.
+        var dayNight = TimeManager.Instance.GetComponentInChildren<DayNightManager>();
+        dayNight.gameObject.SetActive(false);
+        var sky = new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(Color.black, 1) } };
+        var lights = UI<LightColorSetter>(dayNight.gameObject, "Lights");
+        lights.gradient = sky;
+        var light = UI<UnityEngine.Rendering.Universal.Light2D>(lights.gameObject, "Light");
+        var tint = UI<MaterialColorSetter>(dayNight.gameObject, "Tint");
+        tint.gradient = sky;
+        tint.gameObject.AddComponent<SpriteRenderer>();
+        var sun = UI<PositionSetter>(dayNight.gameObject, "Sun");
+        (sun.gradient, sun.curve, sun.finalPosition, sun.finalHeight) = (sky, new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)), 10, 5);
+        dayNight.gameObject.SetActive(true);
+        var clock = Root("Clock");
+        Set(clock.AddComponent<SetTimeOnSceneStart>(), "timeToStartAt", 23);
+        clock.SetActive(true);
+        Set(GameManager.Instance, "daysCount", 6);
+        StandIn.RunSeconds(30);
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 23.4f, 23.6f);
+        Assert.False(TimeManager.Instance.IsDaytime());
+        Assert.InRange(light.color.r, 0.02f, 0.05f);
+        Assert.Equal(light.color, tint.GetComponent<SpriteRenderer>().color);
+        Assert.InRange(sun.transform.localPosition.y, 0.1f, 0.3f);
+        // Past midnight: the seventh day ends the week.
+        StandIn.RunSeconds(60);
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 0.4f, 0.6f);
+        Assert.Equal((0, 1), (GameManager.Instance.DayOfTheWeek, GameManager.Instance.WeekOfTheYear));
+        // Noon is bright, with the sun at its height.
+        TimeManager.Instance.SetTimeOfDay(12);
+        StandIn.Frame(2);
+        Assert.Equal(Color.white, light.color);
+        Assert.Equal((5f, 5f), (sun.transform.localPosition.x, sun.transform.localPosition.y));
+        NoErrors();
+    }
+
+    [Fact] // Job 55: the calendar's rollovers, as each night (bed, pass-out, camp) counts a day
+    public void FourWeeksMakeAMonthAndTwelveMonthsAYearWithoutLosingADay()
+    {
+        var gm = GameManager.Instance;
+        for (int day = 1; day <= 7 * 4 * 12; day++)
+        {
+            gm.IncreaseDaysCount();
+            Assert.Equal(day, gm.DaysSinceStart);
+            if (day == 28) Assert.Equal((0, 4, 1), (gm.DayOfTheWeek, gm.WeekOfTheYear, (int)Get(gm, "monthsCount")));
+        }
+        Assert.Equal((0, 0, 0, 1), (gm.DayOfTheWeek, gm.WeekOfTheYear, (int)Get(gm, "monthsCount"), (int)Get(gm, "yearsCount")));
+    }
+
+    [Fact] // Job 56
+    public void AchievementsAreCountedAndSavedAndGoNoFurtherWithoutSteam()
+    {
+        Go("PlayerVillage");
+        // The ox house's last level (UpgradeBuilding, as dialogue calls it) completes a building; five pets of Milo, counted.
+        Lua.Run("UpgradeBuilding(2)");
+        Assert.Equal(2, Village.Zones[2].BuildingLevel);
+        for (int i = 0; i < 5; i++) Lua.Run("UpdateMiloAchievement()");
+        Lua.Run("TriggerAchievement(\"ACH_MISC_GOODEST_BOY\")");
+        Assert.False(Steamworks.SteamClient.IsValid);
+        // The achievement window announces, sliding in.
+        Lua.Run("TestAchievement()");
+        StandIn.RunSeconds(1);
+        var window = UIManager.Instance.AchievementWindow;
+        Assert.Equal(("Quest completed!", "Testing is life!"), (Text(window, "titleText"), Text(window, "subtitleText")));
+        Assert.True(((CanvasGroup)Get(window, "canvas")).alpha > 0.9f);
+        SaveSystem.SaveToSlot(0);
+        var data = SaveSystem.Deserialize<AchievementData>(SaveSystem.storer.RetrieveSavedGameData(0).GetData(GameManager.Instance.AchievementTracker.key));
+        Assert.Equal((1, 5), (data.buildingsCompleted, data.miloPetsPerformed));
+        NoErrors();
+    }
+}
