@@ -45,13 +45,6 @@ public class AdventurerManager : RecruitableVillager
         Instance = this;
 
         base.OnEnable();
-
-        Lua.RegisterFunction("OpenAdventurerGuildUI", this, SymbolExtensions.GetMethodInfo(() => OpenGuildUI()));
-    }
-
-    private void OpenGuildUI()
-    {
-        UIManager.Instance.AdventurerGuildUI.OpenUI();
     }
 
     protected override void Start()
@@ -70,7 +63,6 @@ public class AdventurerManager : RecruitableVillager
         Instance = null;
 
         BuildingZone.OnUpdatedBuilding -= SetAdventurers;
-        Lua.UnregisterFunction("OpenAdventurerGuildUI");
     }
 
     public override void CheckPresence()

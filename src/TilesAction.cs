@@ -118,8 +118,8 @@ public class TilesAction : MonoBehaviour
         {
             return;
         }
-        // The code is wrapped in parentheses before it runs; null or empty input runs nothing.
-        Lua.Run($"({luaCode})");
+        // Null or empty input runs nothing.
+        Lua.Run($"{luaCode}");
     }
 
     public static void SlidePlayerForward()

@@ -59,6 +59,12 @@ public class TimeManager : MonoBehaviour
         OnNewDay += UpdateCalendar;
     }
 
+    // The event is static: a manager left behind with its scene must not count the days again.
+    private void OnDestroy()
+    {
+        OnNewDay -= UpdateCalendar;
+    }
+
     private void Update()
     {
         SceneHandler.FramesSinceLoad++;

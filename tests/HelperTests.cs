@@ -308,7 +308,7 @@ public class HelperTests : GameFixture
         Assert.Null(PlayerVillageManager.Village.VillagersParent.Find("STERN")); // one adventurer a guild level
         Inv.AddItemToPlayerInventory(It("Damascus_Great_Sword"), 1, 0);
         Inv.AddItemToPlayerInventory(It("Misc_Bread"), 2);
-        Lua.Run("OpenAdventurerGuildUI()");
+        UIManager.Instance.AdventurerGuildUI.OpenUI(); // as the guild NPC's dialogue sequence opens it
         StandIn.RunSeconds(1);
         Assert.Same(GuildUI, UIManager.Instance.CurrentWindow);
         Assert.Equal(("Adventurer Guild", "Kyle"), (Shown(GuildUI, "uiTitle"), Shown(GuildUI, "npcName")));
@@ -349,7 +349,7 @@ public class HelperTests : GameFixture
         Guild(1, "KYLE");
         Inv.AddItemToPlayerInventory(It("Iron_Knife"), 1, 0);
         Inv.AddItemToPlayerInventory(It("Steel_Sword"), 1, 0);
-        Lua.Run("OpenAdventurerGuildUI()");
+        UIManager.Instance.AdventurerGuildUI.OpenUI(); // as the guild NPC's dialogue sequence opens it
         StandIn.RunSeconds(1);
         // A level 1 guild opens two ranks; the third can't be picked.
         Assert.Equal(new[] { true, true, false }, ((Transform)Get(GuildUI, "rankParent")).GetComponentsInChildren<CanvasGroup>().Select(c => c.interactable));
@@ -365,7 +365,7 @@ public class HelperTests : GameFixture
         Send();
 
         // Away for two days: its equipment locked, it can't be sent again.
-        Lua.Run("OpenAdventurerGuildUI()");
+        UIManager.Instance.AdventurerGuildUI.OpenUI(); // as the guild NPC's dialogue sequence opens it
         StandIn.RunSeconds(1);
         Assert.Equal("2 days left", Shown(GuildUI.AdventurerButtons[0], "adventuringText"));
         Assert.All((EquipmentSlot[])Get(GuildUI, "equipmentSlots"), s => Assert.False(s.GetComponent<Button>().interactable));

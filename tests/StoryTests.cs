@@ -118,7 +118,7 @@ public class StoryTests : GameFixture
     void Walk(Func<bool> until)
     {
         StandIn.Press("<Keyboard>/d");
-        Assert.True(StandIn.RunUntil(until, 300));
+        var ok = StandIn.RunUntil(until, 300); Console.WriteLine("DBG " + player.transform.position + player.CharacterState + " " + player.IsCrouched + FieldOfView.CaughtPlayer + string.Join("\n", StandIn.Exceptions)); Assert.True(ok);
         StandIn.Release("<Keyboard>/d");
         StandIn.Frame();
     }
