@@ -72,6 +72,7 @@ public class SteelCaveSceneManager : MonoBehaviour
         doorway.ChangeRoom(PlayerController.Instance.ObjectSprite, 100);
         CameraManager.Instance.FadeBlack(false, 0.5f);
         PlayerController.Instance.ReactivateVerticalGravity();
+        PlayerController.Instance.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
         // Cleared so the next sighting can catch the player again, and patrolling bats are
         // unblocked.
         FieldOfView.CaughtPlayer = false;

@@ -99,26 +99,28 @@ public class StoryTests : GameFixture
     // A villager at x who walks and talks: its controller, actor and portrait, and its conversation on the interactable's trigger.
     static NPCAgent Villager(string actor, float x, string conversation) => Character<NPCAgent>(actor, x, conversation);
 
-    static T Character<T>(string actor, float x, string conversation, Action<T> setup = null) where T : AIAgent => Usable<T>(actor, x, a =>
+    static T Character<T>(string actor, float x, string conversation, Action<T> setup = null, GameObject parent = null) where T : AIAgent => Usable<T>(actor, x, a =>
     {
         setup?.Invoke(a);
         a.gameObject.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
         a.gameObject.AddComponent<NPCAnimatorControl>();
         a.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        a.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 1.5f);
+        var body = a.gameObject.AddComponent<BoxCollider2D>();
+        body.size = new Vector2(0.5f, 1.5f);
+        body.offset = new Vector2(0, 0.75f);
         B.Set(a.GetComponent<NPCMovementController>(), "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
         var d = a.gameObject.AddComponent<DialogueActor>();
         d.actor = actor;
         d.spritePortrait = new Sprite { name = actor };
         a.GetComponentInChildren<Interactable>(true).gameObject.AddComponent<DialogueSystemTrigger>().conversation = conversation;
-    }, typeof(NPCInteractable));
+    }, typeof(NPCInteractable), parent);
 
     static void Key(string key) { StandIn.Tap(key); StandIn.Frame(3); }
 
     void Walk(Func<bool> until)
     {
         StandIn.Press("<Keyboard>/d");
-        var ok = StandIn.RunUntil(until, 300); Console.WriteLine("DBG " + player.transform.position + player.CharacterState + " " + player.IsCrouched + FieldOfView.CaughtPlayer + string.Join("\n", StandIn.Exceptions)); Assert.True(ok);
+        var ok = StandIn.RunUntil(until, 300); Console.WriteLine("DBG " + (UnityEngine.Object.FindObjectOfType<HidingZone>()?.GetComponent<Collider2D>().bounds.ToString() ?? "none") + player.GetComponent<Collider2D>().bounds + player.GetComponent<Collider2D>().attachedRigidbody + player.transform.position + player.CharacterState + " " + player.IsCrouched + FieldOfView.CaughtPlayer + string.Join("\n", StandIn.Exceptions)); Assert.True(ok);
         StandIn.Release("<Keyboard>/d");
         StandIn.Frame();
     }
@@ -421,7 +423,9 @@ public class StoryTests : GameFixture
         bush.transform.position = new Vector3(3, 0, 0);
         bush.size = new Vector2(2, 2);
         bush.isTrigger = true;
-        bush.gameObject.AddComponent<HidingZone>();
+        var hide = bush.gameObject.AddComponent<HidingZone>();
+        B.Set(hide, "playerCrouchedIdle", new AnimationClip { name = "Crouch_Idle" });
+        B.Set(hide, "playerCrouchedWalk", new AnimationClip { name = "Crouch_Walk" });
         GameObject fov = null;
         var bat = Character<PatrolAgent>("BAT", 6, "Steel_Cave_Caught", a =>
         {
@@ -439,7 +443,7 @@ public class StoryTests : GameFixture
             B.Set(f, "startingAngle", 200f);
             B.Set(f, "rotatedStartingAngle", 200f);
             B.Set(f, "blockingLayers", (LayerMask)LayerMask.GetMask("Ground", "Hiding Zone"));
-        });
+        }, B.UI<Transform>(go, "Bats").gameObject);
         B.Set(m, "FOVs", new[] { fov });
         B.Set(m, "bats", new[] { bat });
         go.SetActive(true);
@@ -452,23 +456,68 @@ public class StoryTests : GameFixture
         FieldOfView.CaughtPlayer = false;
         Go("Zone3_SteelCave_Dungeon");
         var bat = UnityEngine.Object.FindObjectOfType<PatrolAgent>();
-        float energy = GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
         // In the bush, within the bat's sight, the player crouches unseen.
-        Walk(() => player.IsCrouched);
+        Walk(() => player.IsCrouched && player.transform.position.x > 2.5f);
         StandIn.RunSeconds(1);
         Assert.False(FieldOfView.CaughtPlayer);
+        float energy = GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
         // Out of it, the bat sees them: it stops, the player pays energy and hears it out, and is sent back to the tunnel's mouth.
         Walk(() => FieldOfView.CaughtPlayer);
         Assert.Equal(CharacterController2D.State.BLOCKED, bat.NPCController.CharacterState);
-        Assert.InRange(GameManager.Instance.PlayerStats.Energy.CurrentEnergy, energy - 10.5f, energy - 9.5f);
+        Assert.InRange(energy - GameManager.Instance.PlayerStats.Energy.CurrentEnergy, 10, 10.5f);
         Assert.True(StandIn.RunUntil(() => DialogueManager.isConversationActive, 30));
         Assert.Equal("Screech! Out of our cave!", Line);
         Assert.True(StandIn.RunUntil(() => !FieldOfView.CaughtPlayer, 600));
         Assert.Equal(-8, player.transform.position.x);
+        Assert.True(CameraManager.Instance.BlackImage.color.a > 0.9f); // moved while the screen is black
+        StandIn.RunSeconds(1);
+        Assert.Equal((CharacterController2D.State.NORMAL, 0f), (player.CharacterState, CameraManager.Instance.BlackImage.color.a));
         Assert.Equal(CharacterController2D.State.NORMAL, bat.NPCController.CharacterState);
         // Dialogue can put the bats' sight out.
         Lua.Run("DeactivateSteelCaveFOV()", false, true);
         Assert.False(bat.transform.Find("Field Of View").gameObject.activeSelf);
+        NoErrors();
+    }
+
+    static void Type(LuaConsole console, string code) { console.input = code; console.RunInput(); StandIn.Frame(); }
+
+    [Fact] // Job 76
+    public void TheLuaConsoleOpensOnlyInDebugModeAndRunsTheCheats()
+    {
+        Village();
+        StandIn.IsEditor = false; // a build: the cheats change the assets only there
+        var console = DialogueManager.Instance.gameObject.AddComponent<WTIHLuaConsole>();
+        var input = GameManager.Instance.InputHandler;
+        // Out of debug mode the console stays shut and runs nothing.
+        console.visible = true;
+        Type(console, "AddCoin(100)");
+        Assert.Equal((false, false, 0), (console.visible, WTIHLuaConsole.IsVisible, Inv.CoinAmount));
+
+        // In debug mode it opens over the game (input off) and runs each cheat.
+        GameManager.Instance.DebugMode = true;
+        console.visible = true;
+        Assert.True(WTIHLuaConsole.IsVisible && !input.inputIsActive);
+        try
+        {
+            foreach (var cheat in new[] { "AddCoin(100)", "UnlockAllCodex(true)", "UpgradeRenown(5)", "MakeBuildingsFree()", "CinematicMode(3)" }) Type(console, cheat);
+            StandIn.Frame(10);
+            Assert.All(BlacksmithManager.AllBuildingUpgradeInGame, u => Assert.Equal(("", 0), (u.requiredCondition, u.upgradeCost.coinAmount)));
+        }
+        finally
+        {
+            // The free buildings are this run's: the next one loads the upgrades afresh.
+            typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
+        }
+        Assert.Equal(100, Inv.CoinAmount);
+        Assert.All(BlacksmithManager.ItemsDatabase.Items, i => Assert.True(i.Discovered));
+        Assert.Equal(5, GameManager.Instance.PlayerStats.CurrentLevel);
+        Assert.False(player.GetComponent<Collider2D>().enabled);
+        Assert.Equal(0, player.SpriteRenderer.color.a);
+        // Closing gives the input back at once; the console counts as shown a moment longer.
+        console.visible = false;
+        Assert.True(input.inputIsActive && WTIHLuaConsole.IsVisible);
+        StandIn.RunSeconds(0.5f);
+        Assert.False(WTIHLuaConsole.IsVisible);
         NoErrors();
     }
 }

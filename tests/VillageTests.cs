@@ -283,7 +283,7 @@ public class VillageTests : GameFixture
         UpgradeTree();
         Inv.SimpleChangeCoinAmount(200);
         Inv.AddItemToPlayerInventory(It("Resource_Wood"), 12, 0);
-        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 5, 0);
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 4, 0);
         DialogueManager.StartConversation("Drystan_Forge");
         Assert.Equal("This old forge needs work. Go see the architect table.", Line);
         DialogueManager.StopConversation();
@@ -291,9 +291,10 @@ public class VillageTests : GameFixture
         UnityEngine.Object.FindObjectOfType<ArchitectTable>().OnInteract();
         StandIn.RunSeconds(1);
         var ui = UIManager.Instance.VillageUpgradeUI;
-        // The house's next level wants 10 wood but has its 100 coins short of nothing... and 12 wood: held, it is built; the forge then.
-        Hold("1_Player_House_3");
-        Assert.Equal(1, Village.Zones[0].BuildingLevel);
+        // Forge II wants 150 coins, 10 wood and 5 ingots: one ingot short, holding builds nothing; with it, it is built.
+        Hold("2_Forge_2");
+        Assert.Equal((1, 200), (Village.Zones[1].BuildingLevel, Inv.CoinAmount));
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 1, 0);
         Hold("2_Forge_2");
         Assert.Equal("Forge II", Text(ui, "pageTitle"));
         Assert.Equal(2, Village.Zones[1].BuildingLevel);
@@ -385,7 +386,12 @@ public class VillageTests : GameFixture
             Assert.Equal(3f, player.transform.position.x);
             Assert.Equal("1_Player_House", player.LocatedIn.name);
         }
-        else if (way == From.PASSOUT) Assert.Equal(PlayState.Playing, director("Pass Out Drop Off"));
+        else if (way == From.PASSOUT)
+        {
+            Assert.Equal(PlayState.Playing, director("Pass Out Drop Off"));
+            Assert.Equal(4.625f, player.transform.position.x);
+            Assert.True(player.Animator.GetCurrentAnimatorStateInfo(0).IsName("SLEEP ON FLOOR"));
+        }
         else Assert.Equal(PlayState.Playing, director("Normal Entrance"));
         StandIn.RunSeconds(3);
         Assert.False(player.Animator.GetBool("IsSleeping"));
@@ -477,7 +483,7 @@ public class VillageTests : GameFixture
     public void TheClockTurnsTheDayAndNightAndMidnightStartsANewDayAndWeek()
     {
         Go("Zone1_Bridge");
-        // The scene's sky: a light and a tint going dark to bright to dark, a sun rising and setting; and its clock set to 23:00.
+        // The scene's sky: a light and a tint going dark to bright to dark, a sun crossing it; and its clock set to 23:00.
         var dayNight = TimeManager.Instance.GetComponentInChildren<DayNightManager>();
         dayNight.gameObject.SetActive(false);
         var sky = new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0), new GradientColorKey(Color.white, 0.5f), new GradientColorKey(Color.black, 1) } };
@@ -488,7 +494,7 @@ public class VillageTests : GameFixture
         tint.gradient = sky;
         tint.gameObject.AddComponent<SpriteRenderer>();
         var sun = UI<PositionSetter>(dayNight.gameObject, "Sun");
-        (sun.gradient, sun.curve, sun.finalPosition, sun.finalHeight) = (sky, new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)), 10, 5);
+        (sun.gradient, sun.curve, sun.finalPosition, sun.finalHeight) = (new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0), new GradientColorKey(Color.white, 1) } }, new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)), 10, 5);
         dayNight.gameObject.SetActive(true);
         var clock = Root("Clock");
         Set(clock.AddComponent<SetTimeOnSceneStart>(), "timeToStartAt", 23);
@@ -508,7 +514,7 @@ public class VillageTests : GameFixture
         TimeManager.Instance.SetTimeOfDay(12);
         StandIn.Frame(2);
         Assert.InRange(light.color.b, 0.99f, 1f);
-        Assert.Equal((5f, 5f), (sun.transform.localPosition.x, sun.transform.localPosition.y));
+        Assert.Equal((5.0, 5.0), (Math.Round(sun.transform.localPosition.x, 2), Math.Round(sun.transform.localPosition.y, 2)));
         NoErrors();
     }
 

@@ -20,7 +20,7 @@ public class WorldMapTests : GameFixture
         "mmmmmmmmmmmmmmmmmmmmmmmmmm",
         "m,,,,,,,,,,,,,,,,,,,,,,,Om",
         "m,,,,,,,,,,,,,,,,,,,,,,,,m",
-        "m.......................,m",
+        "m.........iii...........,m",
         "m.......................,m",
         "m.......O...............,m",
         "m...rt..................,m",
@@ -36,7 +36,7 @@ public class WorldMapTests : GameFixture
     static readonly Dictionary<char, string> Legend = new Dictionary<char, string>
     {
         ['.'] = "Forest_Grass_1", [','] = "Plain_Grass", ['r'] = "Forest_Rocks", ['t'] = "Forest_Trees_1", ['V'] = "Player_Village",
-        ['M'] = "Abandoned_Mine", ['O'] = "Ancient_Portal", ['b'] = "Beach", ['~'] = "Sea", ['R'] = "Reef", ['m'] = "Mountain",
+        ['M'] = "Abandoned_Mine", ['O'] = "Ancient_Portal", ['b'] = "Beach", ['~'] = "Sea", ['R'] = "Reef", ['m'] = "Mountain", ['i'] = "Snow_Ice",
     };
     static TileBase T(char c) => Resources.Load<TileBase>("Tiles/" + Legend[c]);
 
@@ -55,6 +55,7 @@ public class WorldMapTests : GameFixture
         PlayerPawn.LastTargetPawn = null;
         PlayerPawn.InFerry = null;
         PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
+        Gatherer.Goal = "";
         SceneHandler.loadingFrom = SceneHandler.LoadingFrom.DEFAULT;
         Boot();
         StandIn.BuildScene = n =>
@@ -229,6 +230,9 @@ public class WorldMapTests : GameFixture
     static void Choose(int i) { StandIn.Click(Footer.GetChild(i).gameObject); StandIn.RunSeconds(1); }
     static string[] Alerts() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Select(a => a.linkedAlert.message).ToArray();
     static void Interact() { StandIn.Tap("<Keyboard>/e"); StandIn.RunSeconds(1); }
+    static void HoldInteract() { StandIn.Press("<Keyboard>/e"); StandIn.RunSeconds(0.7f); StandIn.Release("<Keyboard>/e"); StandIn.RunSeconds(1); }
+    static void FillBag() { while (Inv.CheckInventoryForSpace(It("Iron_Axe"), 1)) Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, withAlert: false); }
+    static void Reuse(Type tests, string helper) => tests.GetMethod(helper, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // Loads a scene as the game does; on the map, the first visit's tutorial is closed.
@@ -324,10 +328,7 @@ public class WorldMapTests : GameFixture
         Go("WorldMap");
         Hold("d", 0.1f); // one step east, facing the grass beyond
         Assert.Equal(new Vector3Int(1, 0, 0), Pawn.CurrentPosition);
-        StandIn.Press("<Keyboard>/e");
-        StandIn.RunSeconds(0.7f);
-        StandIn.Release("<Keyboard>/e");
-        StandIn.RunSeconds(1);
+        HoldInteract();
         Assert.Same(T('.'), MapManager.TileBeforeCamp);
         var camp = Resources.Load<TileBase>("Tiles/Forest_Camp");
         Assert.Same(camp, At(2, 0));
@@ -465,7 +466,8 @@ public class WorldMapTests : GameFixture
         };
         Go("WorldMap");
         // The bag's and the shop's entry prefabs, as the trade tests build them.
-        typeof(TradeTests).GetMethod("Storage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
+        Reuse(typeof(TradeTests), "Storage");
+        DialogueLua.SetVariable("HasOpenedInventory", true); // the bag's help was seen long ago
         // The merchant's route, found by the pathfinding, takes it step by step round the mountain to its stand.
         var steps = new List<Vector3Int> { merchant.CurrentPosition };
         Assert.True(StandIn.RunUntil(() =>
@@ -485,8 +487,195 @@ public class WorldMapTests : GameFixture
         Assert.Equal(new Vector3Int(2, 0, 0), Pawn.CurrentPosition);
         Assert.Same(merchant, PlayerPawn.LastTargetPawn);
         Assert.Same(merchant.GetComponent<Merchant>(), UIManager.Instance.StorageUI.InteractingWithMerchant);
+        Assert.Same(UIManager.Instance.StorageUI, UIManager.Instance.CurrentWindow);
         Assert.Equal("Misc_Bread", merchant.GetComponent<Merchant>().ItemsInStock.Single().itemSO.name);
         Assert.Equal(CharacterController2D.State.BLOCKED, merchant.State);
+        NoErrors();
+    }
+
+    [Fact] // Job 62 rules: snow needs the chained wheels; ice, a trap tile, runs its Lua and slides the pawn to the first tile past it
+    public void SnowNeedsChainedWheelsAndIceSlidesThePawnAcross()
+    {
+        start = new Vector3Int(5, 4, 0);
+        Go("WorldMap");
+        float energy = Energy;
+        Hold("d", 0.1f);
+        Assert.Equal(start, Pawn.CurrentPosition);
+        Assert.Equal(energy, Energy, 0.1f);
+        Lua.Run("SuperCartUpgrade(true)");
+        Hold("d", 0.1f);
+        StandIn.RunSeconds(1);
+        Assert.Equal(new Vector3Int(9, 4, 0), Pawn.CurrentPosition);
+        Assert.Equal(CharacterController2D.State.NORMAL, Pawn.State);
+        NoErrors();
+    }
+
+    [Fact] // Job 63 rules: the tool the tile asks for, room for what it gives, the cart's diving bell under water
+    public void TerraformingNeedsTheToolRoomForTheSpoilsAndTheDivingBellAtSea()
+    {
+        Go("WorldMap");
+        Hold("w", 0.1f);
+        Interact();
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("You need a pickaxe for this.")));
+        Assert.Same(T('r'), At(0, 1));
+
+        // The trees want an axe; with a full bag the wood has no room and the trees stay.
+        FillBag();
+        Hold("d", 0.1f);
+        Hold("w", 0.1f);
+        Interact();
+        var radial = UIManager.Instance.RadialItemSelector;
+        var entry = radial.GetComponentInChildren<RadialMenuEntry>().gameObject;
+        StandIn.PointAt(entry);
+        StandIn.Click(entry);
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("Your inventory is full!")));
+        Assert.Same(T('t'), At(1, 1));
+        Inv.RemoveItemFromPlayerInventory(It("Iron_Axe"), Inv.CheckInventoryForItem(It("Iron_Axe")) - 1);
+        Interact();
+        entry = radial.GetComponentInChildren<RadialMenuEntry>().gameObject;
+        StandIn.PointAt(entry);
+        StandIn.Click(entry);
+        StandIn.RunSeconds(1);
+        Assert.Same(Resources.Load<TileBase>("Tiles/Forest_Stump"), At(1, 1));
+        Assert.Equal(3, Inv.CheckInventoryForItem(It("Resource_Wood")));
+
+        // The reef off the beach needs the cart's diving bell.
+        Lua.Run("ChangePlayerPos(3, -3)");
+        Hold("s", 0.1f);
+        Interact();
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("Your cart needs an upgrade to go there.")));
+        Assert.Same(T('R'), At(3, -4));
+        NoErrors();
+    }
+
+    [Fact] // Job 64 rules: the mine's condition (a pickaxe) keeps it shut until met
+    public void TheMineOpensOnlyToAPlayerWithAPickaxe()
+    {
+        Go("WorldMap");
+        Interact(); // the pawn faces south, the mine
+        Assert.False(UIManager.Instance.ModalWindow.gameObject.activeSelf);
+        Assert.Equal(CharacterController2D.State.NORMAL, Pawn.State);
+        Inv.AddItemToPlayerInventory(It("Iron_Pickaxe"), 1);
+        Interact();
+        Assert.Equal("Visit this place?", ModalText);
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Zone1_AbandonedMine"));
+        NoErrors();
+    }
+
+    [Fact] // Job 65 rules: no cart, no camp; not on a place; only one camp
+    public void CampNeedsTheCartAnOpenTileAndNoOtherCamp()
+    {
+        Go("WorldMap");
+        HoldInteract(); // facing the mine, without a cart: nothing
+        Assert.Empty(Alerts());
+        PlayerPawn.CartUpgrades = "1_Cart";
+        HoldInteract();
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("You cannot camp here.")));
+        Hold("d", 0.1f);
+        HoldInteract();
+        Assert.Same(Resources.Load<TileBase>("Tiles/Forest_Camp"), At(2, 0));
+        Hold("s", 0.1f);
+        HoldInteract();
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("You already have a camp elsewhere.")));
+        Assert.Same(T('.'), At(1, -2));
+        NoErrors();
+    }
+
+    [Fact] // Job 61 rules: what other scenes leave for the map (a camp to take down, a tile changed, pawns moved or gone) applies on arrival
+    public void ChangesLeftForTheMapApplyOnArrival()
+    {
+        PlayerPawn.CartUpgrades = "1_Cart";
+        NPCPawn wanderer = null;
+        pawns = map => { MapPawn<NPCPawn>(map, "Ox Pawn", 6, 1); wanderer = MapPawn<NPCPawn>(map, "Wanderer", 7, 1); };
+        Go("WorldMap");
+        Hold("d", 0.1f);
+        HoldInteract();
+        Assert.NotNull(MapManager.TileBeforeCamp);
+        Go("LumberjacksVillage");
+        var stump = Resources.Load<TileBase>("Tiles/Forest_Stump");
+        MapCacheManipulation.ExternalTileTerraform(new Vector3Int(3, 3, 0), stump);
+        MapCacheManipulation.SlidePawnToPos("Wanderer", new Vector3Int(7, 3, 0));
+        MapCacheManipulation.PawnsMarkedForDeletion.Add("Ox Pawn");
+        var sign = Sign(new Vector3Int(4, 4, 0), true);
+        sign.OnInteract();
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "WorldMap"));
+        StandIn.RunSeconds(2);
+        Assert.Equal(new Vector3Int(4, 4, 0), Pawn.CurrentPosition);
+        Assert.Null(MapManager.TileBeforeCamp);
+        Assert.Same(T('.'), At(2, 0));
+        Assert.Same(stump, At(3, 3));
+        Assert.Null(GameObject.Find("Ox Pawn"));
+        Assert.Equal(new Vector2(7, 3), (Vector2)wanderer.transform.position);
+        // The stump is the map's own now: it is there on the next visit too.
+        Go("WorldMap");
+        Assert.Same(stump, At(3, 3));
+        NoErrors();
+    }
+
+    [Fact] // Job 67 rules: a full bag leaves the pile; talkers talk, the kid counts itself; the snake shows to the poisoned; the boulder heads for the gatherer's ore; the chest opens; the blocker leads away
+    public void EachMapPawnDoesItsOwnThing()
+    {
+        start = new Vector3Int(2, 3, 0);
+        Gatherer.Goal = "Iron";
+        SorrowSnakePawn snake = null;
+        BoulderPawn boulder = null;
+        ChestPawn chest = null;
+        pawns = map =>
+        {
+            Set(MapPawn<GatherablePawn>(map, "Ore Pile", 3, 3), "itemToGather", new ItemQuantityCombo(It("Resource_Iron_Ore"), 2));
+            var talker = MapPawn<SpeakerPawn>(map, "Traveller", 2, 4, Biome.FOREST);
+            Set(talker, "targetPosition", new Vector3Int(2, 4, 0));
+            talker.gameObject.AddComponent<DialogueSystemTrigger>().conversation = "Drystan_Forge";
+            var kid = MapPawn<EasternRainKidPawn>(map, "Kid", 1, 3, Biome.FOREST);
+            kid.kidIndex = 2;
+            kid.finalPosition = new Vector3Int(9, 1, 0);
+            snake = MapPawn<SorrowSnakePawn>(map, "Sorrow", 12, 5, Biome.PLAIN);
+            Set(snake, "targetPosition", new Vector3Int(12, 5, 0));
+            boulder = MapPawn<BoulderPawn>(map, "Boulder", 8, 2, Biome.FOREST);
+            boulder.ironPositions = new[] { new Vector3Int(11, 2, 0) };
+            Set(boulder, "timeAtDestination", 60f);
+            boulder.obsidianPositions = new[] { new Vector3Int(15, -2, 0), new Vector3Int(16, -2, 0), new Vector3Int(17, -2, 0) };
+            var storage = UI<SecondaryStorage>(map.gameObject, "Chest Storage");
+            storage.type = StorageManager.StorageType.CHEST;
+            storage.gameObject.AddComponent<Animator>();
+            chest = MapPawn<ChestPawn>(map, "Chest", 3, 2);
+            Set(chest, "linkedStorage", storage);
+            Set(MapPawn<BlockerPawn>(map, "Guard", 2, 2), "linkedScene", SceneHandler.Scene.Zone1_Bridge);
+        };
+        Go("WorldMap");
+        Reuse(typeof(InventoryTests), "Storage");
+        FillBag();
+        Hold("d", 0.1f);
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("Not enough room in your inventory.")));
+        Assert.NotNull(GameObject.Find("Ore Pile"));
+        Hold("w", 0.1f);
+        Assert.True(DialogueManager.IsConversationActive);
+        DialogueManager.StopConversation();
+        Hold("a", 0.1f);
+        Assert.Equal(2, DialogueLua.GetVariable("InteractingWithSibling").asInt);
+
+        // Sorrow fades out while the player is clear-headed, and back in once the cactus fruit poisons them.
+        Assert.True(StandIn.RunUntil(() => snake.PawnAnimator.SpriteRenderer.color.a == 0));
+        Lua.Run("SorrowValleyCactus()");
+        Assert.True(StandIn.RunUntil(() => snake.PawnAnimator.SpriteRenderer.color.a == 1, 600));
+        Assert.Equal(new Vector3Int(11, 2, 0), boulder.CurrentPosition);
+
+        Lua.Run("ChangePlayerPos(3, 1)");
+        Hold("w", 0.1f);
+        Assert.Same(chest, PlayerPawn.LastTargetPawn);
+        Assert.Same(chest.GetComponentInParent<Transform>().parent.Find("Chest Storage").GetComponent<SecondaryStorage>(), UIManager.Instance.StorageUI.SecondaryStorage.storageOwner);
+        StandIn.RunSeconds(1);
+        StandIn.Tap("<Keyboard>/backspace");
+        StandIn.RunSeconds(1);
+        Console.WriteLine($"DBG {UIManager.Instance.CurrentWindow} {UIManager.Instance.State} {Pawn.CurrentPosition} {Pawn.State} {UIManager.Instance.CurrentWindow?.InAnimation()} {UIManager.Instance.Active} {string.Join("|", StandIn.Exceptions)}");
+        Hold("a", 0.1f);
+        Console.WriteLine($"DBG {UIManager.Instance.CurrentWindow} {UIManager.Instance.State} {Pawn.CurrentPosition} {Pawn.State}");
+        Hold("w", 0.1f);
+        Assert.Equal("Visit this place?", ModalText);
+        Choose(0);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Zone1_Bridge"));
         NoErrors();
     }
 }
