@@ -20,13 +20,13 @@ public class StoryTests : GameFixture
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A new game in the village (scene: what else the scene holds when it loads), with the player of the side-view scenes.
-    void Village(Action scene = null, string name = "PlayerVillage")
+    void Village(Action scene = null)
     {
         Boot();
         StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); scene?.Invoke(); } };
         StandIn.Frame(3);
-        SaveSystem.RestartGame(name);
-        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == name));
+        SaveSystem.RestartGame("PlayerVillage");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
         StandIn.RunSeconds(1);
         // The quests GameManager hands out through Lua, as the scene's GameManager holds them.
         GameManager.Instance.findingDrystanQuest = Resources.Load<Quest>("Quests/FindingDrystan");
@@ -99,6 +99,7 @@ public class StoryTests : GameFixture
     // A villager at x who walks and talks: its controller, actor and portrait, and its conversation on the interactable's trigger.
     static NPCAgent Villager(string actor, float x, string conversation) => Character<NPCAgent>(actor, x, conversation);
 
+    // A character of the scene (a villager, a guard...) at x, under the parent if any, set up further by setup.
     static T Character<T>(string actor, float x, string conversation, Action<T> setup = null, GameObject parent = null) where T : AIAgent => Usable<T>(actor, x, a =>
     {
         setup?.Invoke(a);
@@ -120,7 +121,7 @@ public class StoryTests : GameFixture
     void Walk(Func<bool> until)
     {
         StandIn.Press("<Keyboard>/d");
-        var ok = StandIn.RunUntil(until, 300); Console.WriteLine("DBG " + (UnityEngine.Object.FindObjectOfType<HidingZone>()?.GetComponent<Collider2D>().bounds.ToString() ?? "none") + player.GetComponent<Collider2D>().bounds + player.GetComponent<Collider2D>().attachedRigidbody + player.transform.position + player.CharacterState + " " + player.IsCrouched + FieldOfView.CaughtPlayer + string.Join("\n", StandIn.Exceptions)); Assert.True(ok);
+        Assert.True(StandIn.RunUntil(until, 300));
         StandIn.Release("<Keyboard>/d");
         StandIn.Frame();
     }
@@ -518,6 +519,173 @@ public class StoryTests : GameFixture
         Assert.True(input.inputIsActive && WTIHLuaConsole.IsVisible);
         StandIn.RunSeconds(0.5f);
         Assert.False(WTIHLuaConsole.IsVisible);
+        NoErrors();
+    }
+
+    // A minigame in the world at x: where the player stands, its UI (closed) with the key's prompt, its interactable's indicators.
+    static T WorldMinigame<T>(string name, float x, Action<T> setup) where T : Minigame => Usable<T>(name, x, m =>
+    {
+        B.UI<Transform>(m.gameObject, "Player Position").position = new Vector3(x - 0.5f, 0, 0);
+        var ui = B.UI<RectTransform>(m.gameObject, "Minigame UI").gameObject;
+        var prompt = B.UI<Image>(ui, "Prompt").gameObject.AddComponent<ButtonPrompt>();
+        prompt.actionReference = UnityEngine.InputSystem.InputActionReference.Create(Resources.Load<UnityEngine.InputSystem.InputActionAsset>("Input/PlayerControls").FindAction("Minigame/BasicInput"));
+        B.Set(prompt, "isWorldPrompt", false);
+        ui.SetActive(false);
+        var it = m.GetComponentInChildren<Interactable>(true);
+        it.OtherIndicators = B.UI<QuestIndicatorUI>(it.gameObject, "Indicators");
+        setup(m);
+    });
+
+    [Fact] // Job 74
+    public void TheStrengthMinigameWantsTheBarHeldHighUntilItGivesWay()
+    {
+        Village();
+        var gate = new GameObject("Gate");
+        var wheel = WorldMinigame<StrengthMinigame>("Rusty Wheel", 3, m =>
+        {
+            var bar = B.Set(m, "strengthBar", B.UI<Image>(m.transform.Find("Minigame UI").gameObject, "Strength Bar"));
+            B.Set(m, "buttonKey", (RectTransform)bar.transform);
+            B.Set(m, "barDecreaseSpeed", 0.3f);
+            B.Set(m, "barIncreaseBump", 0.25f);
+            B.Set(m, "bumpAnimationTime", 0.05f);
+            ((UnityEngine.Events.UnityEvent)B.Get(m, "onSuccess")).AddListener(() => gate.SetActive(false));
+        });
+        var bar = (Image)B.Get(wheel, "strengthBar");
+        Walk(() => player.TargetInteract != null && player.TargetInteract.transform.parent == wheel.transform);
+        Key("<Keyboard>/e");
+        Assert.True(wheel.InProgress);
+        Assert.Same(wheel, player.MinigameController.CurrentMinigame);
+        Assert.Equal(("Minigame", CharacterController2D.State.BLOCKED, 2.5f), (GameManager.Instance.InputHandler.currentActionMap.name, player.CharacterState, player.transform.position.x));
+        // A few taps fill the bar, which drains between them; letting it drop starts the count again.
+        for (int i = 0; i < 4; i++) Key("<Keyboard>/e");
+        Assert.True(bar.fillAmount >= 0.9f);
+        StandIn.RunSeconds(1);
+        Assert.True(bar.fillAmount < 0.9f && wheel.InProgress && gate.activeSelf);
+        // Held high for two seconds, the wheel gives way.
+        for (int i = 0; i < 80 && wheel.InProgress; i++) if (bar.fillAmount < 0.95f) Key("<Keyboard>/e"); else StandIn.Frame(5);
+        Assert.False(wheel.InProgress);
+        Assert.False(gate.activeSelf);
+        Assert.Null(player.MinigameController.CurrentMinigame);
+        Assert.Equal(("Player", CharacterController2D.State.NORMAL), (GameManager.Instance.InputHandler.currentActionMap.name, player.CharacterState));
+        NoErrors();
+    }
+
+    [Fact] // Job 74: the water plunge, started and rewarded by dialogue; running out of air short of the time to beat fails it.
+    public void AWaterPlungeStartedByDialogueFailsWhenTheAirRunsOutEarly()
+    {
+        Village();
+        var plunge = WorldMinigame<WaterPlungeMinigame>("Frozen Pond", 3, m =>
+        {
+            var ui = m.transform.Find("Minigame UI").gameObject;
+            B.Set(m, "airBarFill", B.UI<Image>(ui, "Air"));
+            B.Set(m, "countdownText", B.UI<TextMeshProUGUI>(ui, "Countdown"));
+            B.Set(m, "minAirLostSpeed", 0.5f);
+            B.Set(m, "maxAirLostSpeed", 1f);
+            B.Set(m, "timeMinToMax", 4f);
+            B.Set(m, "timeToBeat", new[] { 10f, 12f, 14f, 16f, 18f });
+            B.Set(m, "lowTierResourceRange", new[] { 2, 4 });
+            B.Set(m, "highTierResourceRange", new[] { 5, 7 });
+            B.Set(m, "possibleResources", new[] { PlayerInventoryManager.GetItemFromName("Resource_Iron_Ore") });
+            B.Set(m, "energyPercentToRecover", 0.2f);
+            B.Set(m, "inWaterIdle", new AnimationClip { name = "In_Water_Idle" });
+        });
+        var wait = DialogueManager.PlaySequence("WaitForMessage(Finished Water Plunge)"); // as the plunge's dialogue line waits
+        Lua.Run("WaterPlungeMinigame()", false, true);
+        StandIn.RunSeconds(1);
+        Assert.Equal(("Minigame", 2.5f, "3"), (GameManager.Instance.InputHandler.currentActionMap.name, player.transform.position.x, ((TextMeshProUGUI)B.Get(plunge, "countdownText")).text));
+        Assert.True(StandIn.RunUntil(() => plunge.InProgress, 300));
+        Assert.True(StandIn.RunUntil(() => !wait.isPlaying, 900));
+        Assert.False(DialogueLua.GetVariable("LastLuaMinigameSuccess").asBool);
+        Assert.InRange(DialogueLua.GetVariable("WaterPlungePR").asFloat, 1, 2.5f);
+        Assert.Equal(0, DialogueLua.GetVariable("BoulderRewardCount").asInt);
+        Assert.Equal(("Player", 0f), (GameManager.Instance.InputHandler.currentActionMap.name, player.transform.position.x));
+        Lua.Run("WaterPlungeReward()", false, true);
+        Assert.InRange(Inv.CheckInventoryForItem("Resource_Iron_Ore"), 2, 4);
+        NoErrors();
+    }
+
+    // The lair's hiding spot: a bed the dragon's dialogue hides the player in (its trigger: the player and the dragon).
+    static DragonHidingSpotBed HidingSpot()
+    {
+        var dragon = new GameObject("Dragon").AddComponent<DialogueActor>();
+        dragon.actor = "DRAGON";
+        dragon.spritePortrait = new Sprite { name = "DRAGON" };
+        return Usable<DragonHidingSpotBed>("Hiding Spot", 2, b =>
+        {
+            b.SpriteRenderer = b.GetComponent<SpriteRenderer>();
+            var t = b.gameObject.AddComponent<DialogueSystemTrigger>();
+            t.conversation = "Dragon_Hiding_Spot";
+            t.conversationActor = PlayerController.Instance.transform;
+            t.conversationConversant = dragon.transform;
+        });
+    }
+
+    // The credits: the dedication, then the scrolling names (one screen and a half), with the scene's input (holding E speeds up).
+    static void Credits()
+    {
+        var go = B.Root("Credits");
+        B.Input(go);
+        var c = go.AddComponent<CreditsManager>();
+        B.Set(c, "dedicationText", B.UI<TextMeshProUGUI>(go, "Dedication"));
+        B.Set(c, "creditMention", B.UI<CanvasGroup>(go, "Mention"));
+        var view = B.Set(c, "creditScrollView", B.UI<CanvasGroup>(go, "Scroll View"));
+        var scroll = B.Set(c, "creditsContent", view.gameObject.AddComponent<ScrollRect>());
+        scroll.content = B.UI<RectTransform>(view.gameObject, "Content");
+        scroll.content.sizeDelta = new Vector2(0, Screen.height / 2 + 400);
+        B.Set(c, "scrollingSpeed", 100f);
+        foreach (var t in new[] { "timeOfInitialFade", "durationOfMention", "timeToFadeMention", "timeToFadeLogo", "durationOfLogo", "timeAfterScrollEnded", "timeToFadeAway" }) B.Set(c, t, 0.5f);
+        go.SetActive(true);
+    }
+
+    [Fact] // Job 75
+    public void HidingFromTheDragonLeadsThroughTheCreditsToTheGoodEnding()
+    {
+        var arrivedAs = SceneHandler.LoadingFrom.DEFAULT;
+        Village(() =>
+        {
+            var n = SceneHandler.GetCurrentScene().name;
+            if (n == "Credits") Credits();
+            if (n == "PlayerVillage") arrivedAs = SceneHandler.loadingFrom;
+        });
+        new GameObject("Miners Quest Giver").AddComponent<GiveQuest>();
+        StandIn.Frame();
+        UnityEngine.Object.FindObjectOfType<GiveQuest>().GiveQuestToPlayer(Resources.Load<Quest>("Quests/MinersChallenge"));
+        QuestMachine.SetQuestNodeState("MinersChallenge", "Leave Mountain", QuestNodeState.Active); // the dragon is back: time to choose
+        var bed = HidingSpot();
+        Walk(() => player.TargetInteract != null && player.TargetInteract.transform.parent == bed.transform);
+        Key("<Keyboard>/e");
+        Assert.Equal("Heavy steps shake the lair. The dragon is coming back!", Line);
+        StandIn.Click(NPCPanel.continueButton.gameObject);
+        StandIn.Click(NPCPanel.continueButton.gameObject);
+        Say("Hide under the bed.");
+        // Hidden: in the bed, no control, the screen going black; three seconds on, the dragon leaves and the player wakes.
+        Assert.True(player.Animator.GetBool("IsSleeping") && !GameManager.Instance.InputHandler.inputIsActive);
+        Assert.Equal(CharacterController2D.State.BLOCKED, player.CharacterState);
+        Assert.False(bed.IsInteractable());
+        Assert.True(StandIn.RunUntil(() => Line == "...and leaves. You crawl out.", 300));
+        StandIn.RunSeconds(2.5f);
+        Assert.False(player.Animator.GetBool("IsSleeping"));
+        Assert.True(GameManager.Instance.InputHandler.inputIsActive);
+        Assert.True(StandIn.RunUntil(() => !DialogueManager.isConversationActive));
+
+        // Having stayed hidden, the credits roll (faster while E is held), save the game and end in the village's good ending.
+        QuestMachine.SetQuestNodeState("MinersChallenge", "Stay Hidden", QuestNodeState.True);
+        SceneHandler.Load("Credits");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Credits"));
+        var credits = UnityEngine.Object.FindObjectOfType<CreditsManager>();
+        StandIn.RunSeconds(0.2f);
+        Assert.Equal("Thank you for playing!", ((TextMeshProUGUI)B.Get(credits, "dedicationText")).text);
+        Assert.Equal((1f, 0f), (((CanvasGroup)B.Get(credits, "creditMention")).alpha, ((CanvasGroup)B.Get(credits, "creditScrollView")).alpha));
+        StandIn.RunSeconds(4);
+        Assert.Equal(1f, ((CanvasGroup)B.Get(credits, "creditScrollView")).alpha);
+        StandIn.Press("<Keyboard>/e");
+        StandIn.Frame(2);
+        Assert.Equal(4, Time.timeScale);
+        Assert.True(StandIn.RunUntil(() => Time.timeScale == 1, 600));
+        StandIn.Release("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage", 900));
+        Assert.Equal(SceneHandler.LoadingFrom.EndGameGoodScene, arrivedAs);
+        Assert.True(SaveSystem.HasSavedGameInSlot(GameManager.Instance.currentSaveSlot));
         NoErrors();
     }
 }

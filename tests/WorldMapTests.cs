@@ -128,7 +128,7 @@ public class WorldMapTests : GameFixture
         cam.SetActive(true);
     }
 
-    // The side-view scenes' player: its input, body, controller, and the UI's input handler.
+    // The side-view scenes' player: its input, body, dialogue actor, controller, and the UI's input handler.
     static void SideViewPlayer()
     {
         var player = Root("Player");
@@ -136,6 +136,7 @@ public class WorldMapTests : GameFixture
         Input(player);
         player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
         player.AddComponent<MinigameController>();
+        player.AddComponent<WTIHPlayerActor>();
         Set(player.AddComponent<PlayerController>(), "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
         player.AddComponent<UIInputController>();
         player.SetActive(true);
@@ -232,7 +233,12 @@ public class WorldMapTests : GameFixture
     static void Interact() { StandIn.Tap("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void HoldInteract() { StandIn.Press("<Keyboard>/e"); StandIn.RunSeconds(0.7f); StandIn.Release("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void FillBag() { while (Inv.CheckInventoryForSpace(It("Iron_Axe"), 1)) Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, withAlert: false); }
-    static void Reuse(Type tests, string helper) => tests.GetMethod(helper, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
+    // The bag's prefabs as another group's tests build them; the bag's help was seen long ago.
+    static void Reuse(Type tests, string helper)
+    {
+        tests.GetMethod(helper, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
+        DialogueLua.SetVariable("HasOpenedInventory", true);
+    }
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // Loads a scene as the game does; on the map, the first visit's tutorial is closed.
@@ -241,7 +247,7 @@ public class WorldMapTests : GameFixture
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
         StandIn.RunSeconds(1);
-        if (UIManager.Instance.CurrentWindow is TutorialManager t) { StandIn.Click(((UnityEngine.UI.Button)Get(t, "closeButton")).gameObject); StandIn.RunSeconds(1); }
+        if (UIManager.Instance.CurrentWindow is TutorialManager t) { StandIn.Click(((Button)Get(t, "closeButton")).gameObject); StandIn.RunSeconds(1); }
     }
 
     // Holds a direction key for a while (the pawn keeps stepping while it is held), then lets the last step end.
@@ -260,13 +266,16 @@ public class WorldMapTests : GameFixture
         Assert.Equal(Vector3Int.zero, Pawn.CurrentPosition);
         Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(3, 0, 0)));
         float energy = Energy;
-        // East on forest grass until the fence stops the pawn.
-        Console.WriteLine($"DBG {UIManager.Instance.State} {Pawn.State} {UIManager.Instance.CurrentWindow} {string.Join("|", StandIn.Exceptions)} {GameManager.Instance.InputHandler} {GameManager.Instance.InputHandler?.gameObject.name}");
+        // East on forest grass until the mountain stops the pawn: each step taken costs the tile's energy, a refused one nothing.
         Hold("d", 1.1f);
-        Console.WriteLine($"DBG {UIManager.Instance.State} {Pawn.State} {Pawn.CurrentPosition} {string.Join("|", StandIn.Exceptions)}");
         Assert.Equal(new Vector3Int(4, 0, 0), Pawn.CurrentPosition);
         Assert.Equal(new Vector3(4, 0, 0), Pawn.transform.position);
         Assert.InRange(energy - Energy, 2, 2.2f);
+        Assert.False(CloudCover.Clouds.ContainsKey(new Vector3Int(7, 0, 0)));
+        Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(8, 0, 0)));
+        // The map's save keeps where the pawn stands and what it has seen.
+        Go("WorldMap");
+        Assert.Equal(new Vector3Int(4, 0, 0), Pawn.CurrentPosition);
         Assert.False(CloudCover.Clouds.ContainsKey(new Vector3Int(7, 0, 0)));
         Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(8, 0, 0)));
         NoErrors();
@@ -443,7 +452,6 @@ public class WorldMapTests : GameFixture
         UI<BoxCollider2D>(lift, "Boarding").gameObject.AddComponent<BoardingSpace>();
         lift.SetActive(true);
         elevator.OnInteract();
-        StandIn.RunSeconds(1);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "WorldMap"));
         StandIn.RunSeconds(1);
         Assert.Equal(new Vector3Int(6, 3, 0), Pawn.CurrentPosition);
@@ -465,9 +473,7 @@ public class WorldMapTests : GameFixture
             Set(shop, "randomStock", false);
         };
         Go("WorldMap");
-        // The bag's and the shop's entry prefabs, as the trade tests build them.
         Reuse(typeof(TradeTests), "Storage");
-        DialogueLua.SetVariable("HasOpenedInventory", true); // the bag's help was seen long ago
         // The merchant's route, found by the pathfinding, takes it step by step round the mountain to its stand.
         var steps = new List<Vector3Int> { merchant.CurrentPosition };
         Assert.True(StandIn.RunUntil(() =>
@@ -622,6 +628,7 @@ public class WorldMapTests : GameFixture
         SorrowSnakePawn snake = null;
         BoulderPawn boulder = null;
         ChestPawn chest = null;
+        SecondaryStorage storage = null;
         pawns = map =>
         {
             Set(MapPawn<GatherablePawn>(map, "Ore Pile", 3, 3), "itemToGather", new ItemQuantityCombo(It("Resource_Iron_Ore"), 2));
@@ -637,7 +644,7 @@ public class WorldMapTests : GameFixture
             boulder.ironPositions = new[] { new Vector3Int(11, 2, 0) };
             Set(boulder, "timeAtDestination", 60f);
             boulder.obsidianPositions = new[] { new Vector3Int(15, -2, 0), new Vector3Int(16, -2, 0), new Vector3Int(17, -2, 0) };
-            var storage = UI<SecondaryStorage>(map.gameObject, "Chest Storage");
+            storage = UI<SecondaryStorage>(map.gameObject, "Chest Storage");
             storage.type = StorageManager.StorageType.CHEST;
             storage.gameObject.AddComponent<Animator>();
             chest = MapPawn<ChestPawn>(map, "Chest", 3, 2);
@@ -665,13 +672,12 @@ public class WorldMapTests : GameFixture
         Lua.Run("ChangePlayerPos(3, 1)");
         Hold("w", 0.1f);
         Assert.Same(chest, PlayerPawn.LastTargetPawn);
-        Assert.Same(chest.GetComponentInParent<Transform>().parent.Find("Chest Storage").GetComponent<SecondaryStorage>(), UIManager.Instance.StorageUI.SecondaryStorage.storageOwner);
+        Assert.Same(storage, UIManager.Instance.StorageUI.SecondaryStorage.storageOwner);
         StandIn.RunSeconds(1);
         StandIn.Tap("<Keyboard>/backspace");
         StandIn.RunSeconds(1);
-        Console.WriteLine($"DBG {UIManager.Instance.CurrentWindow} {UIManager.Instance.State} {Pawn.CurrentPosition} {Pawn.State} {UIManager.Instance.CurrentWindow?.InAnimation()} {UIManager.Instance.Active} {string.Join("|", StandIn.Exceptions)}");
+        Assert.Null(UIManager.Instance.CurrentWindow);
         Hold("a", 0.1f);
-        Console.WriteLine($"DBG {UIManager.Instance.CurrentWindow} {UIManager.Instance.State} {Pawn.CurrentPosition} {Pawn.State}");
         Hold("w", 0.1f);
         Assert.Equal("Visit this place?", ModalText);
         Choose(0);
