@@ -71,7 +71,7 @@ public class WorldMapTests : GameFixture
         StandIn.Frame(3);
     }
 
-    // The world map scene: A* graphs (land, sea) over the map, the map manager with its tilemap, clouds and effects, then the player pawn.
+    // The world map scene: A* graphs (land, sea) over the map, the map manager with its tilemap, clouds and effects, then the player pawn and its camera.
     void Map()
     {
         var a = Root("A*");
@@ -117,6 +117,7 @@ public class WorldMapTests : GameFixture
         Input(p);
         var pawn = p.AddComponent<PlayerPawn>();
         p.AddComponent<UIInputController>();
+        p.AddComponent<WTIHPawnDialogueActor>().actor = "PLAYER";
         Set(pawn, "walkableTiles", new List<Biome> { Biome.FOREST, Biome.SWAMP, Biome.VALLEY, Biome.PLAIN, Biome.FARM, Biome.DESERT, Biome.BEACH, Biome.TROPICAL });
         Fill(pawn, 0);
         p.SetActive(true);
