@@ -59,6 +59,8 @@ public static class SceneBuilder
     {
         var s = new SceneObjects();
         s.dialogueSystem = BuildDialogueSystem();
+        // The save system object's setting: Continue loads the resume scene the essential data names, not the scene saved in.
+        SaveSystem.saveCurrentScene = false;
         var gm = Root("GameManager");
         s.gameManager = gm.AddComponent<GameManager>();
         gm.AddComponent<AchievementTracker>();
@@ -81,6 +83,10 @@ public static class SceneBuilder
         foreach (var (field, faction) in new[] { ("strom", "LUMBERJACKS"), ("vox", "HUNTERS"), ("lupal", "ALCHEMISTS"), ("velhem", "SHIPWRIGHTS"), ("malima", "MINERS") })
             Set(tracker, field, Resources.Load<WTIHFaction>("Factions/" + faction));
         Set(tracker, "foodItems", new[] { "Misc_Bread", "Misc_Meat_Pie", "Misc_Red_Banana" }.Select(n => Resources.Load<Item>("Items/" + n)).ToArray());
+        // The quests GameManager hands out through Lua; the repair effect (a renderer on its root and on its first child).
+        s.gameManager.findingDrystanQuest = Resources.Load<PixelCrushers.QuestMachine.Quest>("Quests/FindingDrystan");
+        s.gameManager.snowyFieldQuest = Resources.Load<PixelCrushers.QuestMachine.Quest>("Quests/SnowyField");
+        UI<SpriteRenderer>(Set(s.gameManager, "repairVFX", UI<SpriteRenderer>(Prefabs(gm), "Repair VFX").gameObject), "Sprite");
         Fill(s.gameManager, 1);
         gm.SetActive(true);
         BuildManagers(s);
@@ -126,7 +132,13 @@ public static class SceneBuilder
         var world = Root("WorldUI");
         s.worldUIManager = world.AddComponent<WorldUIManager>();
         Fill(s.worldUIManager, 2);
-        s.worldUIManager.ItemSelector.gameObject.SetActive(false); // opened by ItemSelector.Open
+        // The tool selector's five slots (frame, icon, durability bar) and the progress bar's fill.
+        var sel = s.worldUIManager.ItemSelector;
+        var slots = Enumerable.Range(0, 5).Select(i => UI<CanvasGroup>(sel.gameObject, "Slot " + i).gameObject).ToArray();
+        Set(sel, "Slots", slots.Select(f => UI<Image>(f, "Icon")).ToArray());
+        Set(sel, "BarFills", slots.Select(f => UI<Image>(UI<RectTransform>(f, "Bar").gameObject, "Fill")).ToArray());
+        UI<Image>(s.worldUIManager.ProgressBar.gameObject, "Fill");
+        sel.gameObject.SetActive(false); // opened by ItemSelector.Open
         world.SetActive(true);
 
         var time = Root("TimeManager");
@@ -184,8 +196,101 @@ public static class SceneBuilder
             if (c is StorageUI bag) { bag.PlayerInventory.gameObject.SetActive(false); bag.MerchantUI.gameObject.SetActive(false); }
             else if (c is IUIWindow || c is RepairableItemWindow) c.gameObject.SetActive(false);
         }
+        // The modal window's three choices, each with its label; the pause menu's frames (art: 100x60 placeholders).
+        foreach (var n in new[] { "First", "Second", "Third" }) UI<TextMeshProUGUI>(UI<Button>((GameObject)Get(ui.ModalWindow, "footer"), n).gameObject, "Text");
+        foreach (var f in new[] { "pauseMenuSmall", "pauseMenuLarge" }) Set(pause, f, new Sprite { name = f, rect = new Rect(0, 0, 100, 60) });
+        var help = (Component)Get(pause, "statusHelpWindow");
+        Fill(Set(help, "shortStatusEffect", UI<StatusEffectListItem>(Prefabs(help), "Status Effect").gameObject).GetComponent<StatusEffectListItem>(), 1);
+        BuildBag(ui.StorageUI);
+        for (int i = 0; i < 9; i++) UI<Image>(((Transform)Get(ui.RecipeReader, "slotsParent")).gameObject, "Slot " + i).gameObject.AddComponent<StorageSlot>();
+        Fill(((GameObject)Get(ui.RepairableItemWindow, "itemSlotPrefab")).AddComponent<RepairableItemSlot>(), 0);
+        // The lock window's three disks (top, middle and bottom images) and its four signs (art).
+        Set(ui.LockUI, "signs", Enumerable.Range(0, 4).Select(i => new Sprite { name = "Sign " + i }).ToArray());
+        for (int i = 0; i < 3; i++)
+        {
+            var disk = UI<LockRotatingDisk>(((Transform)Get(ui.LockUI, "lockDisksParent")).gameObject, "Disk " + i);
+            foreach (var (part, y) in new[] { ("top", 1f), ("mid", 0f), ("bottom", -1f) })
+                Set(disk, part + "Element", UI<Image>(disk.gameObject, part)).transform.localPosition = new Vector3(0, y, 0);
+        }
+        // The radial selector's entry: button, item parts, durability bar.
+        var entry = (GameObject)Get(ui.RadialItemSelector, "entryPrefab");
+        entry.AddComponent<Button>();
+        var e = entry.AddComponent<RadialMenuEntry>();
+        Set(e, "durabilityBarFill", UI<Image>(UI<Image>(entry, "Durability Bar").gameObject, "Fill"));
+        Fill(e, 0);
+        // The HUD: three recipe pins, the help button opening the help window, whose close button closes it.
+        var pins = UI<RecipePinsManager>(ui.InSceneHUD.gameObject, "Recipe Pins");
+        Set(pins, "pins", Enumerable.Range(0, 3).Select(i =>
+        {
+            var b = UI<Button>(pins.gameObject, "Pin " + i);
+            var p = b.gameObject.AddComponent<PinButton>();
+            b.onClick.AddListener(p.HandleButtonPress);
+            AssemblyGrid(p, p.gameObject);
+            Fill(p, 0);
+            return p;
+        }).ToArray());
+        ui.HelpButton.onClick.AddListener(ui.ShowHelpWindow);
+        var helpWindow = (HelpWindow)Get(ui, "helpWindow");
+        ((GameObject)Get(helpWindow, "closeButton")).AddComponent<Button>().onClick.AddListener(helpWindow.CloseUI);
         canvas.SetActive(true);
         return ui;
+    }
+
+    /// <summary>An assembly grid as a pin or the item codex shows it: nine slots and nine images.</summary>
+    public static void AssemblyGrid(Component owner, GameObject parent)
+    {
+        var slots = Set(owner, "gridSlotParent", UI<Transform>(parent, "Slots"));
+        var images = Set(owner, "gridImageParent", UI<Transform>(parent, "Images"));
+        for (int k = 0; k < 9; k++)
+        {
+            UI<Image>(slots.gameObject, "Slot").gameObject.AddComponent<StorageSlot>();
+            UI<Image>(images.gameObject, "Image");
+        }
+    }
+
+    // The bag: the slot and item button prefabs its grids copy; the inventory, chest and wardrobe grids; the delivery and merchant entries.
+    static void BuildBag(StorageUI ui)
+    {
+        var holder = ui.PlayerInventory.slotPrefab.transform.parent.gameObject;
+        var slot = UI<Image>(holder, "Slot").gameObject;
+        slot.AddComponent<StorageSlot>();
+        var button = UI<Button>(holder, "Item Button").gameObject;
+        var ib = button.AddComponent<ItemButton>();
+        ib.buttonGroup = button.AddComponent<CanvasGroup>();
+        ib.itemImage = UI<Image>(UI<RectTransform>(button, "Image Holder").gameObject, "Item Image");
+        Fill(ib, 0);
+        void Grid(StorageManager s, StorageManager.StorageType type, GameObject b)
+        {
+            s.storageType = type;
+            s.slotSize = 40;
+            s.gridSize = new Vector2(5, 4);
+            s.slotPrefab = type == StorageManager.StorageType.UNLIMITED ? null : slot;
+            s.itemButtonPrefab = b;
+            s.slotParent = UI<RectTransform>(s.gameObject, "Slot Parent");
+            s.buttonParent = UI<RectTransform>(s.gameObject, "Button Parent");
+        }
+        Grid(ui.PlayerInventory, StorageManager.StorageType.INVENTORY, button);
+        Grid(ui.chestTemplate.AddComponent<StorageManager>(), StorageManager.StorageType.CHEST, button);
+        var wardrobe = ui.unlimitedStorageTemplate.AddComponent<UnlimitedStorageManager>();
+        var entry = UI<Button>(holder, "Wardrobe Entry").gameObject;
+        entry.AddComponent<WTIHScroll>();
+        Fill(entry.AddComponent<UnlimitedItemButton>(), 0);
+        Grid(wardrobe, StorageManager.StorageType.UNLIMITED, entry);
+        var scroll = Set(wardrobe, "scrollView", UI<ScrollRect>(wardrobe.gameObject, "Scroll View"));
+        wardrobe.buttonParent.SetParent(scroll.transform, false); // the entries scroll
+        scroll.content = (RectTransform)wardrobe.buttonParent;
+        Fill(wardrobe, 1);
+        UI<Image>(ui.DeliverableEntry, "Image");
+        UI<TextMeshProUGUI>(ui.DeliverableEntry, "Text");
+        UI<TextMeshProUGUI>(ui.ConfirmDeliveryButton.gameObject, "Text");
+        var m = ui.MerchantUI;
+        var merchant = (GameObject)Get(m, "merchantButtonPrefab");
+        merchant.AddComponent<Button>();
+        merchant.AddComponent<WTIHScroll>();
+        Fill(merchant.AddComponent<UnlimitedItemButton>(), 0);
+        var view = UI<ScrollRect>(m.gameObject, "Scroll View");
+        view.content = (RectTransform)m.itemsParent;
+        m.itemsParent.SetParent(view.transform, false);
     }
 
     // The settings window: a tab per page (general, audio, controls), each page a scroll view (then the two markers SetScroll reads)
@@ -302,6 +407,7 @@ public static class SceneBuilder
         var p = UI<T>(main.gameObject, name);
         p.portraitImage = Portraits(p);
         Fill(p, 1);
+        p.subtitleText.textMeshProUGUI.gameObject.AddComponent<FMODSubtitleTypeWriterEffect>(); // lines typed with a voice
         return p;
     }
 
@@ -406,15 +512,18 @@ public static class SceneBuilder
     static object Part(GameObject owner, string name, Type t, int depth)
     {
         if (shared.TryGetValue(t, out var existing)) return existing;
-        var parent = owner;
-        if (name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0)
-        {
-            var holder = owner.transform.Find("Prefabs");
-            if (holder == null) { holder = UI<RectTransform>(owner, "Prefabs"); holder.gameObject.SetActive(false); }
-            parent = holder.gameObject;
-        }
-        var c = UI(parent, name.Trim('<').Split('>')[0], t);
+        var prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
+        var c = UI(prefab ? Prefabs(owner) : owner, name.Trim('<').Split('>')[0], t);
         if (depth > 0 && Fillable(t)) Fill(c, depth - 1);
         return t == typeof(GameObject) ? c.gameObject : c;
+    }
+
+    // The inactive holder of an object's prefabs (assets are not live).
+    static GameObject Prefabs(Component owner) => Prefabs(owner.gameObject);
+    static GameObject Prefabs(GameObject owner)
+    {
+        var holder = owner.transform.Find("Prefabs");
+        if (holder == null) { holder = UI<RectTransform>(owner, "Prefabs"); holder.gameObject.SetActive(false); }
+        return holder.gameObject;
     }
 }

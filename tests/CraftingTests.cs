@@ -27,14 +27,9 @@ public class CraftingTests : GameFixture
     // quest journal, UI input) on its ground, and the objects given; the UI's modal buttons and inventory prefabs as the scene has them.
     void Village(string scene = "PlayerVillage", System.Action objects = null)
     {
-        // Statics a new process starts with: the knowledge loaded from this run's assets, an empty smelter.
-        typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
-        BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
-        PlayerMage.DayResearchStarted = -1;
-        Mailbox.MailQueue = null;
         Boot();
         StandIn.Frame(3);
-        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); UIParts(); objects?.Invoke(); } };
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { player = Scenes.Player(); Scenes.Ground(40); objects?.Invoke(); } };
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene && player != null));
         StandIn.Frame(2);
@@ -43,51 +38,6 @@ public class CraftingTests : GameFixture
         TutorialTracker.HasUsedAnvil = TutorialTracker.HasUsedGrindstone = TutorialTracker.HasUsedSmelter = TutorialTracker.HasUsedAssembly = true;
         DialogueLua.SetVariable("HasOpenedInventory", true);
         StandIn.Exceptions.Clear();
-    }
-
-    void Player()
-    {
-        var go = B.Root("Player");
-        go.tag = "Player";
-        B.Input(go);
-        go.AddComponent<SpriteRenderer>(); go.AddComponent<Rigidbody2D>(); go.AddComponent<BoxCollider2D>();
-        var anim = go.AddComponent<Animator>();
-        anim.runtimeAnimatorController = new AnimatorOverrideController();
-        anim.Play("IDLE"); // the player's controller starts in its idle state
-        go.AddComponent<MinigameController>();
-        player = go.AddComponent<PlayerController>();
-        go.AddComponent<WTIHQuestJournal>();
-        go.AddComponent<UIInputController>();
-        B.Set(player, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
-        B.Set(player, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        var ground = B.Root("Ground"); // the floor the player stands on at the stations
-        ground.layer = LayerMask.NameToLayer("Ground");
-        ground.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
-        ground.transform.position = new Vector3(0, -1);
-        ground.SetActive(true);
-        go.SetActive(true);
-    }
-
-    static void UIParts()
-    {
-        var footer = Get<GameObject>(UIManager.Instance.ModalWindow, "footer"); // the modal window's choice buttons
-        foreach (var n in new[] { "First", "Second", "Third" }) B.UI<TextMeshProUGUI>(B.UI<Button>(footer, n).gameObject, "Text");
-        // The inventory grid with its slot and item button prefabs, which the stations' grids copy too.
-        var bag = UIManager.Instance.StorageUI.PlayerInventory;
-        var holder = bag.slotPrefab.transform.parent.gameObject;
-        bag.slotPrefab = B.UI<Image>(holder, "Slot").gameObject;
-        bag.slotPrefab.AddComponent<StorageSlot>();
-        bag.itemButtonPrefab = B.UI<Button>(holder, "Item Button").gameObject;
-        var ib = bag.itemButtonPrefab.AddComponent<ItemButton>();
-        ib.buttonGroup = ib.gameObject.AddComponent<CanvasGroup>();
-        ib.itemImage = B.UI<Image>(B.UI<RectTransform>(ib.gameObject, "Image Holder").gameObject, "Item Image");
-        B.Fill(ib, 0);
-        bag.slotSize = 40;
-        bag.storageType = StorageManager.StorageType.INVENTORY;
-        bag.gridSize = new Vector2(6, 4);
-        var grid = B.UI<RectTransform>(bag.gameObject, "Grid").gameObject;
-        bag.slotParent = B.UI<RectTransform>(grid, "Slot Parent");
-        bag.buttonParent = B.UI<RectTransform>(grid, "Button Parent");
     }
 
     void Log() { foreach (var e in StandIn.Exceptions) o.WriteLine(e.ToString()); }

@@ -24,6 +24,24 @@ public class GameFixture : IDisposable
         PlayerStats.ActiveStatuses.Clear();
         foreach (var queue in new[] { "alertsToDisplay", "priorityAlerts" })
             typeof(WorldUIManager).GetField(queue, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Collections.Generic.Queue<Alert>());
+        // Loaded once a process: this test's assets, not a previous test's.
+        typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
+        BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
+        PlayerMage.DayResearchStarted = -1;
+        Mailbox.MailQueue = null;
+        SceneHandler.loadingFrom = SceneHandler.LoadingFrom.DEFAULT;
+        PassOutSystem.PassingOut = false;
+        PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
+        DailyRecap.Recap.Clear();
+        PlayerPawn.CartUpgrades = "";
+        PlayerPawn.LastTargetPawn = null;
+        PlayerPawn.InFerry = null;
+        BlacksmithApprentice.ItemsQueued = null;
+        BlacksmithApprentice.ApprenticeForgingSequence = null;
+        Gatherer.Goal = "";
+        Gatherer.DayLeft = -1;
+        AdventurerManager.AdventurerInfos = null;
+        AIUsable.AIUsables.Clear();
     }
 
     /// <summary>Boots as the program does: the StartMenu scene built, scene loads hooked.</summary>

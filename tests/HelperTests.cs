@@ -21,35 +21,12 @@ public class HelperTests : GameFixture
     // A new game in the village; each in-game scene holds the player.
     public HelperTests()
     {
-        // Statics a new process starts with.
-        BlacksmithApprentice.ItemsQueued = null;
-        BlacksmithApprentice.ApprenticeForgingSequence = null;
-        Gatherer.Goal = "";
-        Gatherer.DayLeft = -1;
-        AdventurerManager.AdventurerInfos = null;
-        AIUsable.AIUsables.Clear();
         Boot();
-        StandIn.BuildScene = n => { Build(n); if (n != "StartMenu") Player(); };
+        StandIn.BuildScene = n => { Build(n); if (n != "StartMenu") global::Scenes.Player(); };
         StandIn.Frame(3);
         SaveSystem.RestartGame("PlayerVillage");
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
         StandIn.RunSeconds(1);
-    }
-
-    // The side-view player: input ("Send Messages" to the controller and the UI's input handler), controller, journal.
-    static void Player()
-    {
-        var player = Root("Player");
-        player.tag = "Player";
-        Input(player);
-        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
-        player.AddComponent<MinigameController>();
-        var pc = player.AddComponent<PlayerController>();
-        player.AddComponent<WTIHQuestJournal>();
-        player.AddComponent<WTIHPlayerActor>();
-        player.AddComponent<UIInputController>();
-        Set(pc, "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
-        player.SetActive(true);
     }
 
     // Orders taken from the notice board (its generator offering one per villager), as accepting its notes gives them.
@@ -275,12 +252,6 @@ public class HelperTests : GameFixture
         Tabs("typeParent", false, 3);
         Tabs("rankParent", true, 3);
         ((Button)Get(ui, "sendOnQuestButton")).onClick.AddListener(ui.SendAdventurerOnQuest);
-        var radial = UIManager.Instance.RadialItemSelector;
-        var entry = (GameObject)Get(radial, "entryPrefab");
-        entry.AddComponent<Button>();
-        var e = entry.AddComponent<RadialMenuEntry>();
-        Set(e, "durabilityBarFill", UI<Image>(UI<Image>(entry, "Durability Bar").gameObject, "Fill"));
-        Fill(e, 0);
     }
 
     static AdventurerGuildUI GuildUI => UIManager.Instance.AdventurerGuildUI;
@@ -469,8 +440,8 @@ public class HelperTests : GameFixture
         {
             Build(n);
             if (n == "StartMenu") return;
-            Player();
-            if (n == "PlayerVillage") typeof(VillageTests).GetMethod("VillageScene", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            global::Scenes.Player();
+            if (n == "PlayerVillage") global::Scenes.Village();
             if (n != "LumberjacksVillage") return;
             var village = Root("Lumberjacks");
             lumberjacks(village);

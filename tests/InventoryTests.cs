@@ -18,7 +18,7 @@ public class InventoryTests : GameFixture
     public InventoryTests()
     {
         Boot();
-        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") Player(); };
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Scenes.Player(); Scenes.Ground(16); } };
         StandIn.Frame(3);
     }
 
@@ -30,69 +30,7 @@ public class InventoryTests : GameFixture
         StandIn.RunSeconds(1);
     }
 
-    static void Player()
-    {
-        var player = B.Root("Player");
-        player.tag = "Player";
-        B.Input(player);
-        player.AddComponent<SpriteRenderer>(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
-        var animator = player.AddComponent<Animator>();
-        animator.runtimeAnimatorController = new AnimatorOverrideController();
-        animator.Play("IDLE"); // the controller's default state
-        player.AddComponent<MinigameController>();
-        var pc = player.AddComponent<PlayerController>();
-        // The ground the player stands on.
-        var floor = B.Root("Floor").AddComponent<BoxCollider2D>();
-        floor.size = new Vector2(16, 1);
-        floor.transform.position = new Vector3(0, -1, 0);
-        floor.gameObject.layer = LayerMask.NameToLayer("Ground");
-        floor.gameObject.SetActive(true);
-        B.Set(pc, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        player.AddComponent<UIInputController>();
-        player.AddComponent<WTIHQuestJournal>();
-        B.Set(pc, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
-        Storage(Bag);
-        player.SetActive(true);
-    }
-
-    static void Storage(StorageUI ui)
-    {
-        var holder = ui.PlayerInventory.slotPrefab.transform.parent.gameObject;
-        var slot = B.UI<Image>(holder, "Slot").gameObject;
-        slot.AddComponent<StorageSlot>();
-        var button = B.UI<Button>(holder, "Item Button").gameObject;
-        var ib = button.AddComponent<ItemButton>();
-        ib.buttonGroup = button.AddComponent<CanvasGroup>();
-        ib.itemImage = B.UI<Image>(B.UI<RectTransform>(button, "Image Holder").gameObject, "Item Image");
-        B.Fill(ib, 0);
-        Grid(ui.PlayerInventory, StorageManager.StorageType.INVENTORY, slot, button);
-        Grid(ui.chestTemplate.AddComponent<StorageManager>(), StorageManager.StorageType.CHEST, slot, button);
-        var wardrobe = ui.unlimitedStorageTemplate.AddComponent<UnlimitedStorageManager>();
-        var entry = B.UI<Button>(holder, "Wardrobe Entry").gameObject;
-        entry.AddComponent<WTIHScroll>();
-        B.Fill(entry.AddComponent<UnlimitedItemButton>(), 0);
-        Grid(wardrobe, StorageManager.StorageType.UNLIMITED, null, entry);
-        var scroll = B.Set(wardrobe, "scrollView", B.UI<ScrollRect>(wardrobe.gameObject, "Scroll View"));
-        wardrobe.buttonParent.SetParent(scroll.transform, false); // the entries scroll
-        scroll.content = (RectTransform)wardrobe.buttonParent;
-        B.Fill(wardrobe, 1);
-        var reader = UIManager.Instance.RecipeReader;
-        for (int i = 0; i < 9; i++) B.UI<Image>(((Transform)B.Get(reader, "slotsParent")).gameObject, "Slot " + i).gameObject.AddComponent<StorageSlot>();
-        foreach (var n in new[] { "First", "Second", "Third" }) B.UI<TextMeshProUGUI>(B.UI<Button>(Footer.gameObject, n).gameObject, "Text");
-    }
-
     static Transform Footer => ((GameObject)B.Get(UIManager.Instance.ModalWindow, "footer")).transform;
-
-    static void Grid(StorageManager s, StorageManager.StorageType type, GameObject slot, GameObject button)
-    {
-        s.storageType = type;
-        s.slotSize = 40;
-        s.gridSize = new Vector2(5, 4);
-        s.slotPrefab = slot;
-        s.itemButtonPrefab = button;
-        s.slotParent = B.UI<RectTransform>(s.gameObject, "Slot Parent");
-        s.buttonParent = B.UI<RectTransform>(s.gameObject, "Button Parent");
-    }
 
     static void Key(string k, int frames = 3) { StandIn.Tap("<Keyboard>/" + k); StandIn.Frame(frames); }
     static void Point(StorageManager s, int x, int y) { StandIn.PointAt(null); StandIn.PointAt(At(s, x, y).gameObject); }

@@ -25,13 +25,6 @@ public class InGameMenuTests : GameFixture
         Player();
         SceneHandler.Load("PlayerVillage");
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage" && ui != null));
-        foreach (var f in new[] { "pauseMenuSmall", "pauseMenuLarge" }) Set(ui.PauseMenu, f, new Sprite { name = f, rect = new Rect(0, 0, 100, 60) });
-        var footer = (GameObject)Get(ui.ModalWindow, "footer");
-        foreach (var n in new[] { "Confirm", "Cancel" }) UI<TextMeshProUGUI>(UI<Button>(footer, n).gameObject, "Text");
-        var help = (StatusHelpWindow)Get(ui.PauseMenu, "statusHelpWindow");
-        Set(help, "shortStatusEffect", Prefab(help, "Status Effect", typeof(StatusEffectListItem)));
-        var pins = UI<RecipePinsManager>(ui.InSceneHUD.gameObject, "Recipe Pins");
-        Set(pins, "pins", Enumerable.Range(0, 3).Select(i => Pin(pins.gameObject, i)).ToArray());
         Player();
     }
 
@@ -111,29 +104,6 @@ public class InGameMenuTests : GameFixture
         return made;
     }
 
-    // An assembly grid shown by a pin or the item codex: nine slots and nine images.
-    static void Grid(Component owner, GameObject parent)
-    {
-        var slots = Set(owner, "gridSlotParent", UI<Transform>(parent, "Slots"));
-        var images = Set(owner, "gridImageParent", UI<Transform>(parent, "Images"));
-        for (int k = 0; k < 9; k++)
-        {
-            UI<Image>(slots.gameObject, "Slot").gameObject.AddComponent<StorageSlot>();
-            UI<Image>(images.gameObject, "Image");
-        }
-    }
-
-    // A HUD pin: its name and its grid; a click fills the assembly grid, or unpins outside the station.
-    static PinButton Pin(GameObject parent, int i)
-    {
-        var b = UI<Button>(parent, "Pin " + i);
-        var p = b.gameObject.AddComponent<PinButton>();
-        b.onClick.AddListener(p.HandleButtonPress);
-        Grid(p, p.gameObject);
-        Fill(p, 0);
-        return p;
-    }
-
     // The journal window: its panel on itself, the main quests' group, the quest button template, first in the list (a click on
     // its name toggles tracking); and the HUD's tracked-quest list, which the journal repaints.
     UnityUIQuestHUD Journal()
@@ -169,7 +139,7 @@ public class InGameMenuTests : GameFixture
         Set(codex, "leftList", UI<Transform>(lists, "Left"));
         Set(codex, "rightList", UI<Transform>(lists, "Right"));
         UI<TextMeshProUGUI>(Set(codex, "templateItem", Prefab(codex, "Recipe Entry", typeof(Image))), "Text");
-        Grid(codex, Set(codex, "itemsGrid", UI<Transform>(codex.gameObject, "Grid")).gameObject);
+        AssemblyGrid(codex, Set(codex, "itemsGrid", UI<Transform>(codex.gameObject, "Grid")).gameObject);
         return codex;
     }
 
@@ -493,8 +463,6 @@ public class InGameMenuTests : GameFixture
         // The HUD's help button opens the help window; its close button closes it.
         var help = (HelpWindow)Get(ui, "helpWindow");
         var helpClose = (GameObject)Get(help, "closeButton");
-        helpClose.AddComponent<Button>().onClick.AddListener(help.CloseUI);
-        ui.HelpButton.onClick.AddListener(ui.ShowHelpWindow);
         StandIn.Click(ui.HelpButton.gameObject);
         StandIn.Frame(10);
         Assert.Same(help, ui.CurrentWindow);

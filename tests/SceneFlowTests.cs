@@ -25,7 +25,7 @@ public class SceneFlowTests : GameFixture
         {
             Build(n);
             if (n == "StartMenu") return;
-            Player();
+            Scenes.Player();
             RecapRows();
             if (n == "PlayerVillage") Chest("Village Chest");
             if (n == "PlayerCamp") Camp<PlayerCampManager>();
@@ -39,20 +39,6 @@ public class SceneFlowTests : GameFixture
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
         StandIn.RunSeconds(1);
-    }
-
-    // The side-view player: input ("Send Messages" to the controller and the UI's input handler), controller, journal.
-    static void Player()
-    {
-        var player = Root("Player");
-        Input(player);
-        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
-        player.AddComponent<MinigameController>();
-        var pc = player.AddComponent<PlayerController>();
-        player.AddComponent<WTIHQuestJournal>();
-        player.AddComponent<UIInputController>();
-        Set(pc, "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
-        player.SetActive(true);
     }
 
     // The recap window's row prefab and scroll content.

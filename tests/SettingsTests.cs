@@ -91,8 +91,6 @@ public class SettingsTests : GameFixture
         player.SetActive(true);
         StandIn.Frame(3);
         var pause = UIManager.Instance.PauseMenu;
-        foreach (var f in new[] { "pauseMenuSmall", "pauseMenuLarge" })
-            SceneBuilder.Set(pause, f, new Sprite { name = f, rect = new Rect(0, 0, 100, 60) });
         pause.OpenUI();
         StandIn.RunSeconds(0.5f);
 

@@ -54,8 +54,6 @@ public class SideViewTests : GameFixture
         B.Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
         cam.GetComponent<CMManager>().followPlayer = true;
         cam.SetActive(true);
-        // The repair window's slot prefab.
-        B.Fill(((GameObject)B.Get(UIManager.Instance.RepairableItemWindow, "itemSlotPrefab")).AddComponent<RepairableItemSlot>(), 0);
         StandIn.Frame(30);
         return pc;
     }
@@ -235,7 +233,6 @@ public class SideViewTests : GameFixture
     public void InteractRepairsFirstThenUsesAndTalksToNpcs()
     {
         var p = Mine();
-        B.Set(GameManager.Instance, "repairVFX", RepairVfx());
         // A broken lever: its repair (two nails) comes before its use.
         var lever = Usable<PlatformLever>("Lever", 1.5f, l =>
         {
@@ -275,15 +272,6 @@ public class SideViewTests : GameFixture
 
     static string RepairSlotText() =>
         ((TextMeshProUGUI)B.Get(UIManager.Instance.RepairableItemWindow.GetComponentInChildren<RepairableItemSlot>(), "quantityText")).text;
-
-    // The repair effect prefab as GameManager holds it: a renderer on its root and on its first child.
-    static GameObject RepairVfx()
-    {
-        var vfx = B.Root("Repair VFX");
-        vfx.AddComponent<SpriteRenderer>();
-        B.UI<SpriteRenderer>(vfx, "Sprite");
-        return vfx;
-    }
 
     // Job 23: a door into the house's room (camera, layer, location), the stairs up and down, the exit back out.
     [Fact]
@@ -449,30 +437,12 @@ public class SideViewTests : GameFixture
     // The alerts shown above the player.
     static string[] Alerts() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Select(a => a.linkedAlert.message).ToArray();
 
-    // The tool selector's five slots (frame, icon, durability bar) and the progress bar's fill, as the world UI holds them.
-    static ItemSelector Selector()
-    {
-        var sel = WorldUIManager.Instance.ItemSelector;
-        var slots = new Image[5];
-        var bars = new Image[5];
-        for (int i = 0; i < 5; i++)
-        {
-            var frame = B.UI<CanvasGroup>(sel.gameObject, "Slot " + i).gameObject;
-            slots[i] = B.UI<Image>(frame, "Icon");
-            bars[i] = B.UI<Image>(B.UI<RectTransform>(frame, "Bar").gameObject, "Fill");
-        }
-        B.Set(sel, "Slots", slots);
-        B.Set(sel, "BarFills", bars);
-        B.UI<Image>(WorldUIManager.Instance.ProgressBar.gameObject, "Fill");
-        return sel;
-    }
-
     // Job 25: a harvest takes a tool of the required type and level through the selector (too low a level is refused); breaking needs its tool too.
     [Fact]
     public void HarvestTakesAToolOfTheLevelAndBreakingNeedsOne()
     {
         var p = Mine();
-        var selector = Selector();
+        var selector = WorldUIManager.Instance.ItemSelector;
         Assert.False(selector.gameObject.activeSelf);
         // A tree that needs an axe of level 2, giving about 4 wood a pass, twice.
         var tree = Usable<Harvestable>("Tree", 1.5f, h =>
@@ -579,7 +549,6 @@ public class SideViewTests : GameFixture
     {
         // A chasm from 2 to 5, deeper than the player may drop.
         var p = Mine(0, (-8, 2), (5, 8));
-        B.Set(GameManager.Instance, "repairVFX", RepairVfx());
         var bridge = Usable<RepairableBridge>("Bridge", 2, b =>
         {
             // Its art (3 units long, hanging from its left end at floor level), animator and collider on the Ground layer.
@@ -629,21 +598,6 @@ public class SideViewTests : GameFixture
         NoErrors();
     }
 
-    // The lock window's disks (three images each) and its signs (art) as the UI holds them.
-    static Sprite[] LockDisks(int count)
-    {
-        var ui = UIManager.Instance.LockUI;
-        var signs = B.Set(ui, "signs", Enumerable.Range(0, 4).Select(i => new Sprite { name = "Sign " + i }).ToArray());
-        var parent = ((Transform)B.Get(ui, "lockDisksParent")).gameObject;
-        for (int i = 0; i < count; i++)
-        {
-            var disk = B.UI<LockRotatingDisk>(parent, "Disk " + i);
-            foreach (var (part, y) in new[] { ("top", 1f), ("mid", 0f), ("bottom", -1f) })
-                B.Set(disk, part + "Element", B.UI<Image>(disk.gameObject, part)).transform.localPosition = new Vector3(0, y, 0);
-        }
-        return signs;
-    }
-
     static void Key(string path)
     {
         StandIn.Tap(path);
@@ -655,7 +609,7 @@ public class SideViewTests : GameFixture
     public void CodeLockOpensOnItsCodeAndKeyLockTakesItsKey()
     {
         var p = Mine();
-        var signs = LockDisks(3);
+        var signs = UIManager.Instance.LockUI.Signs;
         DoorwayPoint Locked(string name, float x, LockType type) => Usable<DoorwayPoint>(name, x, d =>
         {
             d.entryType = EntryType.DOOR;

@@ -26,24 +26,15 @@ public class StartMenuTests : GameFixture
         foreach (var q in new[] { "alertsToDisplay", "priorityAlerts" })
             ((Queue<Alert>)typeof(WorldUIManager).GetField(q, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         var menu = Boot();
-        ModalButtons();
         StandIn.BuildScene = n =>
         {
             Build(n);
-            ModalButtons();
             if (n == "StartMenu") return;
             if (n != "Intro_TitleScreen") Player();
             if (scenes.TryGetValue(n, out var build)) build();
         };
         Assert.True(StandIn.RunUntil(() => StartMenuManager.PlayedSplashScreen, 900));
         return menu;
-    }
-
-    // The modal window's footer choices, each with its label.
-    static void ModalButtons()
-    {
-        var footer = (GameObject)Get(UIManager.Instance.ModalWindow, "footer");
-        foreach (var n in new[] { "Confirm", "Cancel" }) UI<TextMeshProUGUI>(UI<Button>(footer, n).gameObject, "Text");
     }
 
     // Opens a modal with a click, checks its question and picks a choice.
@@ -53,7 +44,7 @@ public class StartMenuTests : GameFixture
         StandIn.Frame(20);
         var modal = UIManager.Instance.ModalWindow;
         Assert.Equal(question, ((TextMeshProUGUI)Get(modal, "verticalText")).text);
-        StandIn.Click(((GameObject)Get(modal, "footer")).transform.Find(choice).gameObject);
+        StandIn.Click(((GameObject)Get(modal, "footer")).GetComponentsInChildren<TextMeshProUGUI>().Single(t => t.text == choice).transform.parent.gameObject);
         StandIn.Frame(20);
         Assert.False(modal.gameObject.activeSelf);
     }
@@ -421,7 +412,6 @@ public class StartMenuTests : GameFixture
         WaitFor("Intro_Harbor");
         StandIn.RunSeconds(1);
         var pause = UIManager.Instance.PauseMenu;
-        foreach (var f in new[] { "pauseMenuSmall", "pauseMenuLarge" }) Set(pause, f, new Sprite { name = f, rect = new Rect(0, 0, 100, 60) });
         StandIn.Tap("<Keyboard>/escape");
         StandIn.Frame(30);
         Assert.True(pause.gameObject.activeSelf);

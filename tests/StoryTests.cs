@@ -23,53 +23,15 @@ public class StoryTests : GameFixture
     void Village(Action scene = null)
     {
         Boot();
-        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); scene?.Invoke(); } };
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Scenes.Player(go => { var a = go.GetComponent<WTIHPlayerActor>(); a.actor = "PLAYER"; a.spritePortrait = new Sprite { name = "PLAYER" }; }); Scenes.Ground(40); Scenes.MainCamera(true); scene?.Invoke(); } };
         StandIn.Frame(3);
         SaveSystem.RestartGame("PlayerVillage");
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
         StandIn.RunSeconds(1);
-        // The quests GameManager hands out through Lua, as the scene's GameManager holds them.
-        GameManager.Instance.findingDrystanQuest = Resources.Load<Quest>("Quests/FindingDrystan");
-        GameManager.Instance.snowyFieldQuest = Resources.Load<Quest>("Quests/SnowyField");
-        // The dialogue panels type their lines with a voice.
-        foreach (var p in DialogueManager.dialogueUI.conversationUIElements.subtitlePanels)
-            p.subtitleText.textMeshProUGUI.gameObject.AddComponent<FMODSubtitleTypeWriterEffect>();
         player = PlayerController.Instance;
         player.Animator.Play("IDLE"); // the player's controller starts in its idle state
         player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
         StandIn.Exceptions.Clear();
-    }
-
-    // The side-view player: input, controller, journal, its dialogue actor and portrait, on a floor.
-    static void Player()
-    {
-        var go = B.Root("Player");
-        go.tag = "Player";
-        go.layer = LayerMask.NameToLayer("Player");
-        B.Input(go);
-        go.AddComponent<SpriteRenderer>(); go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        var body = go.AddComponent<BoxCollider2D>();
-        body.size = new Vector2(0.5f, 1.5f);
-        body.offset = new Vector2(0, 0.75f);
-        go.AddComponent<MinigameController>();
-        go.AddComponent<WTIHQuestJournal>();
-        var actor = go.AddComponent<WTIHPlayerActor>();
-        actor.actor = "PLAYER";
-        actor.spritePortrait = new Sprite { name = "PLAYER" }; // portrait art: a blank stand-in
-        var pc = go.AddComponent<PlayerController>();
-        go.AddComponent<UIInputController>();
-        B.Set(pc, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
-        B.Set(pc, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
-        floor.transform.position = new Vector3(0, -0.5f, 0);
-        floor.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
-        go.SetActive(true);
-        // The scene's main camera, following the player.
-        var cam = B.Root("CM Main");
-        cam.AddComponent<Cinemachine.CinemachineVirtualCamera>();
-        B.Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
-        cam.GetComponent<CMManager>().followPlayer = true;
-        cam.SetActive(true);
     }
 
     // A usable object at x: its sprite on the root and a child on the Usable layer with the trigger, the Interactable (of that

@@ -26,7 +26,7 @@ public class TradeTests : GameFixture
     void Village(Action scene = null)
     {
         Boot();
-        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); scene?.Invoke(); } };
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Scenes.Player(); Scenes.Ground(16); scene?.Invoke(); } };
         StandIn.Frame(3);
         PixelCrushers.SaveSystem.RestartGame("PlayerVillage");
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
@@ -36,61 +36,6 @@ public class TradeTests : GameFixture
         player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
         DialogueLua.SetVariable("HasOpenedInventory", true);
         StandIn.Exceptions.Clear();
-    }
-
-    static void Player()
-    {
-        var go = B.Root("Player");
-        go.tag = "Player";
-        go.layer = LayerMask.NameToLayer("Player");
-        B.Input(go);
-        go.AddComponent<SpriteRenderer>(); go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        var body = go.AddComponent<BoxCollider2D>();
-        body.size = new Vector2(0.5f, 1.5f);
-        body.offset = new Vector2(0, 0.75f);
-        go.AddComponent<MinigameController>();
-        go.AddComponent<WTIHQuestJournal>();
-        go.AddComponent<WTIHPlayerActor>();
-        var pc = go.AddComponent<PlayerController>();
-        go.AddComponent<UIInputController>();
-        B.Set(pc, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
-        B.Set(pc, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
-        floor.transform.position = new Vector3(0, -0.5f, 0);
-        floor.AddComponent<BoxCollider2D>().size = new Vector2(16, 1);
-        Storage(UIManager.Instance.StorageUI);
-        go.SetActive(true);
-    }
-
-    // The inventory grid's slot and item button prefabs, and the merchant list's entry prefab.
-    static void Storage(StorageUI ui)
-    {
-        var inv = ui.PlayerInventory;
-        var holder = inv.slotPrefab.transform.parent.gameObject;
-        var slot = inv.slotPrefab = B.UI<Image>(holder, "Slot").gameObject;
-        slot.AddComponent<StorageSlot>();
-        var button = inv.itemButtonPrefab = B.UI<Button>(holder, "Item Button").gameObject;
-        var ib = button.AddComponent<ItemButton>();
-        ib.buttonGroup = button.AddComponent<CanvasGroup>();
-        ib.itemImage = B.UI<Image>(B.UI<RectTransform>(button, "Image Holder").gameObject, "Item Image");
-        B.Fill(ib, 0);
-        inv.storageType = StorageManager.StorageType.INVENTORY;
-        inv.slotSize = 40;
-        inv.gridSize = new Vector2(5, 4);
-        inv.slotParent = B.UI<RectTransform>(inv.gameObject, "Slot Parent");
-        inv.buttonParent = B.UI<RectTransform>(inv.gameObject, "Button Parent");
-        var entry0 = ui.DeliverableEntry;
-        B.UI<Image>(entry0, "Image");
-        B.UI<TextMeshProUGUI>(entry0, "Text");
-        B.UI<TextMeshProUGUI>(ui.ConfirmDeliveryButton.gameObject, "Text");
-        var m = ui.MerchantUI;
-        var entry = (GameObject)B.Get(m, "merchantButtonPrefab");
-        entry.AddComponent<Button>();
-        entry.AddComponent<WTIHScroll>();
-        B.Fill(entry.AddComponent<UnlimitedItemButton>(), 0);
-        var view = B.UI<ScrollRect>(m.gameObject, "Scroll View");
-        view.content = (RectTransform)m.itemsParent;
-        m.itemsParent.SetParent(view.transform, false);
     }
 
     // A usable object as the scene holds it, at x on the floor: its sprite on the root and a child on the Usable layer with the

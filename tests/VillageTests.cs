@@ -15,23 +15,16 @@ public class VillageTests : GameFixture
 {
     public VillageTests()
     {
-        // Statics a new process starts with.
-        SceneHandler.loadingFrom = From.DEFAULT;
-        PassOutSystem.PassingOut = false;
-        PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
-        DailyRecap.Recap.Clear();
-        PlayerPawn.CartUpgrades = "";
-        // Loaded once a process: this test's assets, not a previous test's.
-        typeof(BlacksmithManager).GetProperty("AllBuildingsInGame").SetValue(null, null);
         Boot();
         // Each in-game scene holds the player and the recap's rows; the village its own objects.
         StandIn.BuildScene = n =>
         {
             Build(n);
             if (n == "StartMenu") return;
-            Player();
+            Scenes.Player();
+            Scenes.MainCamera();
             RecapRows();
-            if (n == "PlayerVillage") VillageScene();
+            if (n == "PlayerVillage") Scenes.Village();
         };
         StandIn.Frame(3);
     }
@@ -49,25 +42,6 @@ public class VillageTests : GameFixture
         StandIn.RunSeconds(1);
     }
 
-    // The side-view player (as SceneFlowTests builds it): input, controller, journal, UI input.
-    static void Player()
-    {
-        var player = Root("Player");
-        player.tag = "Player";
-        Input(player);
-        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
-        player.AddComponent<MinigameController>();
-        var pc = player.AddComponent<PlayerController>();
-        player.AddComponent<WTIHQuestJournal>();
-        player.AddComponent<UIInputController>();
-        Set(pc, "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
-        player.SetActive(true);
-        var cam = Root("CM Main");
-        cam.AddComponent<CinemachineVirtualCamera>();
-        Set(cam.AddComponent<CMManager>(), "mainSceneCamera", true);
-        cam.SetActive(true);
-    }
-
     // The recap window's row prefab and scroll content.
     static void RecapRows()
     {
@@ -81,109 +55,6 @@ public class VillageTests : GameFixture
         Set(recap, "gridXPRecap", row.gameObject);
         var scroll = (ScrollRect)Get(recap, "scrollRect");
         scroll.content = UI<RectTransform>(scroll.gameObject, "Content");
-    }
-
-    // Art with a size (placeholders have none).
-    static Sprite Art(float w, float h) => Sprite.Create(null, new Rect(0, 0, w, h), new Vector2(0.5f, 0), 100);
-
-    static Interactable Interactable(GameObject on, string name = "Interactable")
-    {
-        var it = UI<Interactable>(on, name);
-        it.InteractionButton = UI<SpriteRenderer>(it.gameObject, "Button").gameObject;
-        it.InteractionButton.SetActive(false);
-        return it;
-    }
-
-    // The village scene: its manager over the zones (house, forge, ox house built — the house with its bed —, a plot left empty),
-    // keyed as the game reads them; the travel signs, camera bounds, entrance cutscenes, back layers, villagers, Drystan, the ox and
-    // Bob; the construction fence and smoke; the architect table and the cart.
-    static void VillageScene()
-    {
-        var go = Root("Village");
-        var v = go.AddComponent<PlayerVillageManager>();
-        Zone(go, "A0_PLAYER_HOUSE", "1_Player_House", 0, 1);
-        Zone(go, "A0_FORGE", "2_Forge", 20, 1);
-        Zone(go, "A0_OX_HOUSE", "3_Ox_House", 40, 1);
-        Zone(go, "A0_PLAYER_BUILDING_0", null, 60, -1);
-        Set(v, "travelSigns", new[] { -2f, 70f }.Select(x =>
-        {
-            var s = UI<TravelSign>(go, "Travel Sign");
-            s.transform.position = new Vector3(x, 0, 0);
-            Interactable(s.gameObject);
-            return s;
-        }).ToArray());
-        Set(v, "cameraBoundaries", UI<PolygonCollider2D>(go, "Camera Bounds"));
-        Set(v, "cameraConfiner", UI<CinemachineConfiner>(go, "Confiner"));
-        var cuts = Set(v, "cutscenesParent", UI<RectTransform>(go, "Cutscenes").gameObject);
-        cuts.SetActive(false);
-        foreach (var n in new[] { "Normal Entrance", "Pass Out Drop Off" })
-        {
-            var d = UI<PlayableDirector>(cuts, n);
-            d.playOnAwake = false;
-            var t = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
-            t.fixedDuration = 3;
-            d.playableAsset = t;
-        }
-        var layers = Set(v, "backLayersParent", UI<RectTransform>(go, "Back Layers"));
-        for (int i = 0; i < 4; i++) UI<SpriteRenderer>(layers.gameObject, "Layer " + i);
-        Set(v, "villagersParent", UI<RectTransform>(go, "Villagers"));
-        Set(v, "drystan", UI<RectTransform>(go, "Drystan").gameObject);
-        var ox = UI<RectTransform>(go, "Ox").gameObject;
-        ox.SetActive(false);
-        Set(v, "ox", ox.AddComponent<OxCustomization>());
-        var bob = UI<RectTransform>(go, "Sneaky Bob").gameObject;
-        bob.SetActive(false);
-        Set(v, "sneakyBob", bob.AddComponent<AIAgent>());
-        var prefabs = UI<RectTransform>(go, "Prefabs").gameObject;
-        prefabs.SetActive(false);
-        v.SmokePrefab = UI<ParticleSystem>(prefabs, "Smoke").gameObject;
-        var fence = UI<ConstructionFence>(prefabs, "Fence");
-        Set(fence, "fenceSprites", new[] { Art(100, 50) });
-        Set(fence, "rightEdgeSprite", Art(100, 50));
-        v.FencePrefab = fence.gameObject;
-        Interactable(UI<ArchitectTable>(go, "Architect Table").gameObject);
-        // The cart: broken or repaired, a sprite per part (named as its upgrade), its chests.
-        var cart = UI<ForgeMobile>(go, "Forge Mobile");
-        Fill(cart, 0);
-        foreach (var u in Resources.LoadAll<CartUpgrade>("Cart Upgrades"))
-            UI<SpriteRenderer>(((Transform)Get(cart, "regularCartSprites")).gameObject, u.name);
-        Interactable(cart.gameObject);
-        go.SetActive(true);
-    }
-
-    // A building zone; a built one holds its building: the exterior (an animator over the sprite animator), the entrance, and the
-    // interior (background, exit; the house's bed).
-    static void Zone(GameObject village, string key, string building, float x, int level)
-    {
-        var zone = UI<BuildingZone>(village, key);
-        zone.transform.position = new Vector3(x, 0, 0);
-        zone.key = key;
-        Set(zone, "buildingLevel", level);
-        if (building == null) return;
-        zone.LinkedBuilding = Resources.Load<Building>("Buildings/" + building);
-        var b = UI<BuildingLocation>(zone.gameObject, building);
-        var outside = UI<Animator>(b.gameObject, "Exterior");
-        var sprite = Set(zone, "OutsideBuilding", UI<Elendow.SpritedowAnimator.SpriteAnimator>(outside.gameObject, "Sprite"));
-        sprite.SpriteRenderer.sprite = Art(800, 600);
-        var inside = b.insideEnvironment = UI<RectTransform>(b.gameObject, "Interior").gameObject;
-        UI<SpriteRenderer>(inside, "Interior Background");
-        var entrance = b.entrance = UI<DoorwayPoint>(b.gameObject, "Entrance");
-        var exit = b.exit = UI<DoorwayPoint>(inside, "Exit");
-        exit.targetLayer = DoorwayPoint.TargetLayer.Outside;
-        Set(entrance, "targetRoom", inside);
-        Set(entrance, "linkedDoorway", exit);
-        Set(exit, "linkedDoorway", entrance);
-        Interactable(entrance.gameObject);
-        Interactable(exit.gameObject);
-        if (building == "1_Player_House")
-        {
-            var bed = UI<Bed>(inside, "Bed");
-            bed.Type = AIUsable.UsableType.BED;
-            bed.transform.position = new Vector3(x + 3, 0, 0);
-            bed.SpriteRenderer = bed.gameObject.AddComponent<SpriteRenderer>();
-            bed.Interactable = Interactable(bed.gameObject, "Bed Interactable");
-        }
-        inside.SetActive(false);
     }
 
     // The architect table's window as the scene holds it: one branch per building (title, then its level buttons), the scroll's
@@ -231,13 +102,7 @@ public class VillageTests : GameFixture
     }
 
     // The modal window's three choice buttons.
-    static Transform Footer()
-    {
-        var footer = (GameObject)Get(UIManager.Instance.ModalWindow, "footer");
-        if (footer.transform.childCount == 0)
-            foreach (var n in new[] { "First", "Second", "Third" }) UI<TMPro.TextMeshProUGUI>(UI<Button>(footer, n).gameObject, "Text");
-        return footer.transform;
-    }
+    static Transform Footer() => ((GameObject)Get(UIManager.Instance.ModalWindow, "footer")).transform;
 
     // The level-up window's three skill buttons, each with its label and icon.
     static Button[] SkillButtons()

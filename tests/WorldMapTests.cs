@@ -51,20 +51,13 @@ public class WorldMapTests : GameFixture
         MapManager.TileBeforeCamp = null;
         MapCacheManipulation.RestartCache();
         MapCacheManipulation.ResetCamp = false;
-        PlayerPawn.CartUpgrades = "";
-        PlayerPawn.LastTargetPawn = null;
-        PlayerPawn.InFerry = null;
-        PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
-        Gatherer.Goal = "";
-        SceneHandler.loadingFrom = SceneHandler.LoadingFrom.DEFAULT;
         Boot();
         StandIn.BuildScene = n =>
         {
             Build(n);
             if (n == "StartMenu") return;
-            UIParts();
             if (n == "WorldMap") Map();
-            else SideViewPlayer();
+            else Scenes.Player();
             if (n == "PlayerCamp") Camp();
             if (n == "Zone1_OxCamp") OxCamp();
         };
@@ -129,20 +122,6 @@ public class WorldMapTests : GameFixture
         cam.SetActive(true);
     }
 
-    // The side-view scenes' player: its input, body, dialogue actor, controller, and the UI's input handler.
-    static void SideViewPlayer()
-    {
-        var player = Root("Player");
-        player.tag = "Player";
-        Input(player);
-        player.AddComponent<SpriteRenderer>(); player.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController(); player.AddComponent<Rigidbody2D>(); player.AddComponent<BoxCollider2D>();
-        player.AddComponent<MinigameController>();
-        player.AddComponent<WTIHPlayerActor>();
-        Set(player.AddComponent<PlayerController>(), "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(player, "Buff VFX"));
-        player.AddComponent<UIInputController>();
-        player.SetActive(true);
-    }
-
     // The camp: its biomes, tent, bed, entrance cutscenes and upgrades.
     static void Camp()
     {
@@ -185,17 +164,6 @@ public class WorldMapTests : GameFixture
         return sign;
     }
 
-    // The modal window's footer choices and the radial selector's entry prefab (button, background, item image and name, details, durability bar).
-    static void UIParts()
-    {
-        foreach (var n in new[] { "First", "Second", "Third" }) UI<TextMeshProUGUI>(UI<Button>(Footer.gameObject, n).gameObject, "Text");
-        var prefab = (GameObject)Get(UIManager.Instance.RadialItemSelector, "entryPrefab");
-        prefab.AddComponent<Button>();
-        var entry = prefab.AddComponent<RadialMenuEntry>();
-        Set(entry, "durabilityBarFill", UI<Image>(UI<Image>(prefab, "Durability Bar").gameObject, "Fill"));
-        Fill(entry, 0);
-    }
-
     // A map pawn as the scene holds it: at its tile, with its sprite, walking on the given biomes; pathfinding pawns with their seeker.
     static T MapPawn<T>(Transform map, string name, int x, int y, params Biome[] walks) where T : PawnController
     {
@@ -234,12 +202,6 @@ public class WorldMapTests : GameFixture
     static void Interact() { StandIn.Tap("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void HoldInteract() { StandIn.Press("<Keyboard>/e"); StandIn.RunSeconds(0.7f); StandIn.Release("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void FillBag() { while (Inv.CheckInventoryForSpace(It("Iron_Axe"), 1)) Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, withAlert: false); }
-    // The bag's prefabs as another group's tests build them; the bag's help was seen long ago.
-    static void Reuse(Type tests, string helper)
-    {
-        tests.GetMethod(helper, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { UIManager.Instance.StorageUI });
-        DialogueLua.SetVariable("HasOpenedInventory", true);
-    }
     static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // Loads a scene as the game does; on the map, the first visit's tutorial is closed.
@@ -474,7 +436,7 @@ public class WorldMapTests : GameFixture
             Set(shop, "randomStock", false);
         };
         Go("WorldMap");
-        Reuse(typeof(TradeTests), "Storage");
+        DialogueLua.SetVariable("HasOpenedInventory", true); // the bag's help was seen long ago
         // The merchant's route, found by the pathfinding, takes it step by step round the mountain to its stand.
         var steps = new List<Vector3Int> { merchant.CurrentPosition };
         Assert.True(StandIn.RunUntil(() =>
@@ -653,7 +615,7 @@ public class WorldMapTests : GameFixture
             Set(MapPawn<BlockerPawn>(map, "Guard", 2, 2), "linkedScene", SceneHandler.Scene.Zone1_Bridge);
         };
         Go("WorldMap");
-        Reuse(typeof(InventoryTests), "Storage");
+        DialogueLua.SetVariable("HasOpenedInventory", true);
         FillBag();
         Hold("d", 0.1f);
         Assert.True(StandIn.RunUntil(() => Alerts().Contains("Not enough room in your inventory.")));

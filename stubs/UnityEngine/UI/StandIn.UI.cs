@@ -13,6 +13,7 @@ namespace UnityEngine
         // with a mouse, pressing where nothing selectable is clears the selection.
         public static void Click(GameObject go)
         {
+            if (go == null || !go.activeInHierarchy) return; // no pointer events reach inactive objects
             EventSystem es = EventSystem.current;
             var data = new PointerEventData(es);
             if (es != null && UIEvents.Handler<ISelectHandler>(go) != es.currentSelectedGameObject)
@@ -26,6 +27,7 @@ namespace UnityEngine
         // reaches, counting parents.
         public static void PointAt(GameObject go)
         {
+            if (go != null && !go.activeInHierarchy) return;
             var data = new PointerEventData(EventSystem.current);
             List<GameObject> before = Chain(hovered), after = Chain(go);
             hovered = go;

@@ -1,0 +1,342 @@
+// Group L in the world: the cave monster and its holes and bell (73), the QTE and lair minigames (74), the mountain's doors (75).
+using System;
+using System.Linq;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
+using PixelCrushers.QuestMachine;
+using UnityEngine;
+using UnityEngine.Playables;
+using Xunit;
+using B = SceneBuilder;
+
+public class StoryWorldTests : GameFixture
+{
+    PlayerController player;
+    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
+    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
+
+    // A new game in the village; scene adds what the loaded scene holds beside the side-view player.
+    void Village(Action<string> scene = null)
+    {
+        Boot();
+        StandIn.BuildScene = n => { B.Build(n); if (n != "StartMenu") { Player(); scene?.Invoke(n); } };
+        StandIn.Frame(3);
+        SaveSystem.RestartGame("PlayerVillage");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "PlayerVillage"));
+        StandIn.RunSeconds(1);
+        Ready();
+    }
+
+    void Ready()
+    {
+        player = PlayerController.Instance;
+        player.Animator.Play("IDLE");
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        StandIn.Exceptions.Clear();
+    }
+
+    // The side-view player on a long floor, with the scene's main camera following it.
+    static void Player()
+    {
+        Scenes.Player();
+        Scenes.Ground(100);
+        Scenes.MainCamera(true);
+    }
+
+    // An object at x with its interactable child (Usable layer, prompt, outline), set up by setup before it wakes.
+    static T Usable<T>(string name, float x, Action<T> setup = null, GameObject parent = null) where T : Component
+    {
+        var go = parent == null ? B.Root(name) : B.UI<Transform>(parent, name).gameObject;
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, 0, 0);
+        go.AddComponent<SpriteRenderer>();
+        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
+        var zone = B.UI<BoxCollider2D>(go, "Interactable");
+        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
+        zone.size = new Vector2(1, 1.5f);
+        zone.offset = new Vector2(0, 0.75f);
+        zone.isTrigger = true;
+        var it = zone.gameObject.AddComponent<Interactable>();
+        it.InteractionButton = B.UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
+        B.UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
+        B.UI<UnityEngine.Rendering.Universal.Light2D>(B.Set(it, "outline", B.UI<SpriteRenderer>(zone.gameObject, "Outline")).gameObject, "Light");
+        it.OtherIndicators = B.UI<QuestIndicatorUI>(zone.gameObject, "Indicators");
+        setup?.Invoke(t);
+        go.SetActive(true);
+        StandIn.Frame(3);
+        return t;
+    }
+
+    static void Key(string key) { StandIn.Tap(key); StandIn.Frame(3); }
+
+    // Walks (d: right, a: left) until the player targets the object.
+    void WalkTo(Component target, string key = "<Keyboard>/d")
+    {
+        StandIn.Press(key);
+        Assert.True(StandIn.RunUntil(() => player.TargetInteract != null && player.TargetInteract.transform.parent == target.transform, 1500));
+        StandIn.Release(key);
+        StandIn.Frame();
+    }
+
+    // ---- Job 73: the monster cave ----
+
+    // A hole at x: its prowl area (x-2..x+6) on the ProwlArea layer, where the monster comes out, stopped with three limestones.
+    static CaveHole Hole(string name, float x) => Usable<CaveHole>(name, x, h =>
+    {
+        h.gameObject.layer = LayerMask.NameToLayer("ProwlArea");
+        h.gameObject.AddComponent<Animator>();
+        var area = h.gameObject.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.size = new Vector2(8, 4);
+        area.offset = new Vector2(2, 1);
+        h.MonsterEntrancePos = B.UI<Transform>(h.gameObject, "Monster Entrance").gameObject;
+        B.Set(h, "status", IRepairable.RepairStatus.BROKEN);
+        B.Set(h, "items", new System.Collections.Generic.List<ItemQuantityCombo> { new ItemQuantityCombo(PlayerInventoryManager.GetItemFromName("Resource_Limestone"), 3) });
+    });
+
+    // The room: its entrance door at -6, hole A far left (the monster's), hole B at 4 with the bell at 8 in its area; the monster
+    // senses the player within 5 units around it.
+    static (MonsterCaveAgent, CaveHole, CaveHole, CaveBell) MonsterCave()
+    {
+        var holeA = Hole("Hole A", -30);
+        var holeB = Hole("Hole B", 4);
+        var bell = Usable<CaveBell>("Cave Bell", 8);
+        var room = B.Root("Monster Cave Room");
+        var manager = room.AddComponent<MonsterCaveRoomManager>();
+        B.Set(manager, "musicPlayer", UnityEngine.Object.FindObjectOfType<MusicAndAmbiancePlayer>());
+        B.Set(manager, "objectToReposition", new PhysicsObject[0]);
+        manager.entranceDoor = Usable<DoorwayPoint>("Cave Entrance", -6);
+        var go = B.UI<Transform>(room, "Monster").gameObject;
+        go.transform.position = new Vector3(-28, 0, 0);
+        go.AddComponent<SpriteRenderer>();
+        go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
+        go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        var body = go.AddComponent<BoxCollider2D>();
+        body.size = new Vector2(1, 1.5f);
+        body.offset = new Vector2(0, 0.75f);
+        B.Set(go.AddComponent<NPCMovementController>(), "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
+        go.AddComponent<NPCAnimatorControl>();
+        var monster = go.AddComponent<MonsterCaveAgent>();
+        monster.InitialArea = holeA;
+        monster.TimeBeforeReturn = 3;
+        monster.TimeToWaitAtProwl = 1;
+        var fov = B.UI<FieldOfView>(go, "Field Of View");
+        fov.gameObject.AddComponent<MeshFilter>();
+        fov.gameObject.AddComponent<MeshRenderer>();
+        B.Set(fov, "linkedCharacter", go.GetComponent<SpriteRenderer>());
+        B.Set(fov, "offset", new Vector3(0, 0.5f, 0));
+        B.Set(fov, "viewDistance", 5f);
+        B.Set(fov, "hardDiscoverDistance", 2f);
+        B.Set(fov, "blockingLayers", (LayerMask)LayerMask.GetMask("Ground"));
+        room.SetActive(true);
+        return (monster, holeA, holeB, bell);
+    }
+
+    static string State(AIAgent a) => ((StateMachine)typeof(AIAgent).GetField("_stateMachine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(a)).GetCurrentState()?.GetType().Name;
+
+    [Fact] // Job 73
+    public void TheBellLuresTheMonsterThroughItsHoleAClogStopsItAndItCatchesThePlayerInItsArea()
+    {
+        Village();
+        FieldOfView.CaughtPlayer = false;
+        CaveHole.closestToLastSound = null;
+        var (monster, holeA, holeB, bell) = MonsterCave();
+        StandIn.RunSeconds(1);
+        Assert.Equal(("Prowl", holeA), (State(monster), monster.CurrentArea));
+        // Without a hammer the bell stays silent.
+        WalkTo(bell);
+        Key("<Keyboard>/e");
+        Assert.Null(CaveHole.closestToLastSound);
+        // Hole B stopped with limestone, then the bell rung: the monster goes in at A and sticks in the clogged hole B...
+        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Iron_Hammer"), 1);
+        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Resource_Limestone"), 3);
+        WalkTo(holeB, "<Keyboard>/a");
+        Key("<Keyboard>/e");
+        Assert.Equal((true, 0), (holeB.IsClogged, Inv.CheckInventoryForItem("Resource_Limestone")));
+        WalkTo(bell);
+        Key("<Keyboard>/e");
+        Assert.Same(holeB, CaveHole.closestToLastSound);
+        Assert.True(StandIn.RunUntil(() => monster.CurrentArea == holeB, 600));
+        StandIn.Frame(2);
+        Assert.Equal(("UseHole", 4f), (State(monster), monster.transform.position.x));
+        Assert.True(monster.NPCController.Animator.GetCurrentAnimatorStateInfo(0).IsName("DEATH") && monster.IsBlind);
+        Assert.False(FieldOfView.CaughtPlayer);
+        // ...until it turns back and comes out at A.
+        Assert.True(StandIn.RunUntil(() => State(monster) == "Prowl", 900));
+        Assert.Equal((holeA, -30f), (monster.CurrentArea, monster.transform.position.x));
+
+        // Unclogged (the limestone back) and rung again: out at B, it senses the player, chases and knocks them out to the entrance.
+        WalkTo(holeB, "<Keyboard>/a");
+        Key("<Keyboard>/e");
+        Assert.Equal((false, 3), (holeB.IsClogged, Inv.CheckInventoryForItem("Resource_Limestone")));
+        WalkTo(bell);
+        float energy = GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
+        Key("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => State(monster) == "Chase", 900));
+        Assert.True(FieldOfView.CaughtPlayer);
+        Assert.True(StandIn.RunUntil(() => player.CharacterState == CharacterController2D.State.DEAD, 600));
+        Assert.True(StandIn.RunUntil(() => State(monster) == "Prowl", 900));
+        Assert.Equal(-6f, player.transform.position.x);
+        Assert.Equal(CharacterController2D.State.NORMAL, player.CharacterState);
+        Assert.InRange(energy - GameManager.Instance.PlayerStats.Energy.CurrentEnergy, 10, 11.5f); // and the time spent
+        Assert.False(FieldOfView.CaughtPlayer);
+        // Away from its own area with its hole open, it goes back after a while.
+        Assert.True(StandIn.RunUntil(() => monster.CurrentArea == holeA, 900));
+        NoErrors();
+    }
+
+    // ---- Job 74: minigames in the world ----
+
+    static UnityEngine.InputSystem.InputActionReference BasicInput => UnityEngine.InputSystem.InputActionReference.Create(Resources.Load<UnityEngine.InputSystem.InputActionAsset>("Input/PlayerControls").FindAction("Minigame/BasicInput"));
+
+    // A minigame at x: where the player stands and its UI (closed), set up further by setup.
+    static T WorldMinigame<T>(string name, float x, Action<T> setup) where T : Minigame => Usable<T>(name, x, m =>
+    {
+        B.UI<Transform>(m.gameObject, "Player Position").position = new Vector3(x - 0.5f, 0, 0);
+        B.UI<RectTransform>(m.gameObject, "Minigame UI").gameObject.SetActive(false);
+        setup(m);
+    });
+
+    // What the scene's event does to start a minigame, then the player's animator leaving the transition-in state (StartMinigameOnExit).
+    static void Start(Minigame m)
+    {
+        m.PrepareForStart();
+        StandIn.Frame();
+        ScriptableObject.CreateInstance<StartMinigameOnExit>().OnStateExit(PlayerController.Instance.Animator, default, 0);
+        StandIn.Frame();
+    }
+
+    static readonly string[] QTEKeys = { "<Keyboard>/e", "<Keyboard>/q", "<Keyboard>/r", "<Keyboard>/f" };
+
+    [Fact] // Job 74
+    public void TheQTEScoresTheShownKeysAndTheLairFallsRockByRockIntoTheBadEnding()
+    {
+        Village();
+        // The QTE: three prompts, each one of the first four keys bound to BasicInput, 60% to pass.
+        QTEEvent keys = null;
+        var qte = WorldMinigame<QTEMinigame>("Stuck Cart", 3, m =>
+        {
+            keys = B.UI<QTEEvent>(m.gameObject, "QTE");
+            B.Set(keys, "actionReference", BasicInput);
+            B.Set(keys, "timer", B.UI<Animator>(m.gameObject, "Timer"));
+            for (int i = 0; i < 4; i++) B.UI<SpriteRenderer>(keys.gameObject, "Key " + i).gameObject.AddComponent<ButtonPrompt>().actionReference = BasicInput;
+            keys.gameObject.SetActive(false); // shown by each prompt
+            B.Set(m, "QTEObject", keys);
+            B.Set(m, "eventsToPlay", new[] { 3 });
+            B.Set(m, "timeToPress", new[] { 2f });
+            B.Set(m, "successRateToAchieve", new[] { 0.6f });
+        });
+        Start(qte);
+        Assert.True(qte.InProgress);
+        Assert.Equal("Minigame", GameManager.Instance.InputHandler.currentActionMap.name);
+        int Shown() => Enumerable.Range(0, 4).First(i => keys.transform.GetChild(i).gameObject.activeSelf);
+        for (int n = 0; n < 3; n++)
+        {
+            Assert.True(StandIn.RunUntil(() => keys.gameObject.activeSelf, 300));
+            Key(QTEKeys[(Shown() + (n == 2 ? 1 : 0)) % 4]); // the last one missed with the wrong key
+            StandIn.RunSeconds(0.5f);
+        }
+        var result = typeof(Minigame).GetField("result", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Equal(1, result.GetValue(qte));
+        Assert.True(player.Animator.GetBool("EndMinigame"));
+
+        // The lair: each press plays the hit, whose animation event drops the next rock; the last one ends it in the bad ending.
+        GameManager.Instance.InputHandler.SwitchCurrentActionMap("Player");
+        var rocks = new GameObject[2];
+        PlayableDirector badEnding = null;
+        var lair = WorldMinigame<LairDestructionMinigame>("Lair Pillar", 6, m =>
+        {
+            B.Set(m, "buttonPrompt", B.UI<Transform>(m.gameObject, "Prompt").gameObject);
+            foreach (var c in new[] { "transitionInAnimation", "actionAnimation", "transitionOutAnimation" }) B.Set(m, c, new AnimationClip { name = c });
+            for (int i = 0; i < 2; i++) { rocks[i] = B.UI<Transform>(m.gameObject, "Rock Fall " + i).gameObject; rocks[i].SetActive(false); }
+            B.Set(m, "rockFalls", rocks);
+            B.Set(m, "rockShakes", rocks.Select(r => r.AddComponent<Cinemachine.CinemachineImpulseSource>()).ToArray());
+            B.Set(m, "dragonShake", m.gameObject.AddComponent<Cinemachine.CinemachineImpulseSource>());
+            badEnding = B.Set(m, "badEndingCutscene", B.UI<PlayableDirector>(m.gameObject, "Bad Ending"));
+            badEnding.playOnAwake = false;
+            var t = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            t.fixedDuration = 10;
+            badEnding.playableAsset = t;
+        });
+        Start(lair);
+        Assert.Equal("actionAnimation", player.OverrideAnimator["Minigame_Generic_Action"].name);
+        foreach (var rock in rocks)
+        {
+            Key("<Keyboard>/e");
+            player.PerformHit(); // the hit clip's animation event
+            Assert.True(rock.activeSelf);
+            StandIn.RunSeconds(2.1f);
+        }
+        Assert.False(lair.InProgress);
+        Assert.Equal("Player", GameManager.Instance.InputHandler.currentActionMap.name);
+        Assert.True(StandIn.RunUntil(() => badEnding.state == PlayState.Playing, 300));
+        NoErrors();
+    }
+
+    // ---- Job 75: the mountain's doors ----
+
+    void Go(string scene)
+    {
+        SceneHandler.Load(scene);
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene, 600));
+        StandIn.RunSeconds(1);
+        Ready();
+    }
+
+    static MalimaMountainDoor MountainDoor(EntryType type, bool top, string layer = null) => Usable<MalimaMountainDoor>("Mountain Door", 3, d =>
+    {
+        d.entryType = type;
+        B.Set(d, "topDoor", top);
+        B.UI<SpriteRenderer>(d.gameObject, "Door Sprite");
+        if (layer != null) foreach (var r in d.GetComponentsInChildren<SpriteRenderer>(true)) r.sortingLayerName = layer;
+    });
+
+    [Fact] // Job 75
+    public void TheMountainDoorsLeadIntoTheLairAndOutAsTheChoiceWasMade()
+    {
+        DoorwayPoint lairSide = null;
+        Village(n =>
+        {
+            if (n == "MinersVillage") MountainDoor(EntryType.Entrance, true);
+            if (n != "Zone9_DragonMountain_Dungeon") return;
+            // The lair's side: on the Outside layer, where the hiding spot's door puts the player.
+            MountainDoor(EntryType.Exit, false, "Outside");
+            lairSide = Usable<DoorwayPoint>("Lair Side", 0.5f);
+            Usable<DragonHidingSpotDoor>("Hiding Spot Door", 6, d => { B.Set(d, "linkedDoorway", lairSide); d.targetLayer = DoorwayPoint.TargetLayer.Outside; B.UI<SpriteRenderer>(d.gameObject, "Door Sprite"); });
+            B.Set(lairSide, "linkedDoorway", UnityEngine.Object.FindObjectOfType<DragonHidingSpotDoor>());
+        });
+        new GameObject("Miners Quest Giver").AddComponent<GiveQuest>();
+        StandIn.Frame();
+        UnityEngine.Object.FindObjectOfType<GiveQuest>().GiveQuestToPlayer(Resources.Load<Quest>("Quests/MinersChallenge"));
+        // The top door of the village takes the player up into the dungeon.
+        Go("MinersVillage");
+        WalkTo(UnityEngine.Object.FindObjectOfType<MalimaMountainDoor>());
+        Key("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Zone9_DragonMountain_Dungeon", 600));
+        StandIn.RunSeconds(1);
+        Ready();
+        // The choice to leave made, the hiding spot's door leads straight back to the lair's side...
+        QuestMachine.SetQuestNodeState("MinersChallenge", "Leave Mountain", QuestNodeState.Active);
+        WalkTo(UnityEngine.Object.FindObjectOfType<DragonHidingSpotDoor>());
+        Key("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => player.CharacterState == CharacterController2D.State.NORMAL && player.transform.position.x == 0.5f, 600));
+        // ...and the exit door leaves the mountain for the village, arriving from the rusted miners' lair.
+        WalkTo(UnityEngine.Object.FindObjectOfType<MalimaMountainDoor>());
+        Key("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "MinersVillage", 600));
+        Assert.Equal(SceneHandler.LoadingFrom.RustedMinerLair, SceneHandler.loadingFrom);
+        StandIn.RunSeconds(1);
+        Ready();
+        // Hidden from the dragon, the door is not offered: standing at it, E does nothing.
+        QuestMachine.SetQuestNodeState("MinersChallenge", "Stay Hidden", QuestNodeState.True);
+        StandIn.Press("<Keyboard>/d");
+        Assert.True(StandIn.RunUntil(() => player.transform.position.x > 3, 1500));
+        StandIn.Release("<Keyboard>/d");
+        StandIn.Frame(3);
+        Assert.Null(player.TargetInteract);
+        Key("<Keyboard>/e");
+        StandIn.RunSeconds(3);
+        Assert.Equal(("MinersVillage", CharacterController2D.State.NORMAL), (SceneHandler.GetCurrentScene().name, player.CharacterState));
+        NoErrors();
+    }
+}
