@@ -1,6 +1,10 @@
 // Shared test setup: a fresh engine and a temporary data folder per test, as a new process of the game would start.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,31 +21,28 @@ public class GameFixture : IDisposable
         StandIn.DataFolder = DataFolder;
         // Unity's test runner runs in the editor: quitting paths stop at their isEditor check.
         StandIn.IsEditor = true;
-        // Statics a new process starts with.
-        StartMenuManager.PlayedSplashScreen = false;
-        TutorialManager.ShowTutorial = true;
-        RecipePinsManager.ItemsPinned = null;
-        PlayerStats.ActiveStatuses.Clear();
-        foreach (var queue in new[] { "alertsToDisplay", "priorityAlerts" })
-            typeof(WorldUIManager).GetField(queue, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Collections.Generic.Queue<Alert>());
-        // Loaded once a process: this test's assets, not a previous test's.
-        typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
-        BlacksmithManager.ItemInSmelter = BlacksmithManager.ItemOutSmelter = null;
-        PlayerMage.DayResearchStarted = -1;
-        Mailbox.MailQueue = null;
-        SceneHandler.loadingFrom = SceneHandler.LoadingFrom.DEFAULT;
-        PassOutSystem.PassingOut = false;
-        PlayerCampManager.LastSafeMapLocation = Vector3Int.zero;
-        DailyRecap.Recap.Clear();
-        PlayerPawn.CartUpgrades = "";
-        PlayerPawn.LastTargetPawn = null;
-        PlayerPawn.InFerry = null;
-        BlacksmithApprentice.ItemsQueued = null;
-        BlacksmithApprentice.ApprenticeForgingSequence = null;
-        Gatherer.Goal = "";
-        Gatherer.DayLeft = -1;
-        AdventurerManager.AdventurerInfos = null;
-        AIUsable.AIUsables.Clear();
+        // Statics a new process starts with: the game's static fields back to their first values.
+        Statics.Restore();
+    }
+
+    /// <summary>The game's static fields as the process started with them; collections that started empty start empty again.</summary>
+    static class Statics
+    {
+        static readonly List<(FieldInfo field, object value)> first = typeof(GameManager).Assembly.GetTypes()
+            .Where(t => !t.IsGenericTypeDefinition && !t.Name.StartsWith("<"))
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => !f.IsLiteral && (!f.Name.Contains("<") || f.Name.EndsWith("k__BackingField")))
+            .Select(f => (f, f.GetValue(null) is Array a ? a.Clone() : f.GetValue(null))).ToList();
+
+        public static void Restore()
+        {
+            foreach (var (field, value) in first)
+            {
+                bool empty = value is IEnumerable e && !(value is string || value is Array) && !e.Cast<object>().Any();
+                if (field.IsInitOnly) { if (empty) value.GetType().GetMethod("Clear")?.Invoke(value, null); }
+                else field.SetValue(null, empty ? Activator.CreateInstance(value.GetType()) : value is Array a ? a.Clone() : value);
+            }
+        }
     }
 
     /// <summary>Boots as the program does: the StartMenu scene built, scene loads hooked.</summary>
