@@ -434,6 +434,78 @@ public class SideViewTests : GameFixture
         NoErrors();
     }
 
+    // Job 24: the trap door lever opens and shuts its doors, the wheel turns half round, the rope (cut with a blade) drops its crate.
+    [Fact]
+    public void TrapDoorLeverWheelAndRopeDoWhatTheyShould()
+    {
+        var p = Mine();
+        var trapDoor = Box(null, "Trap Door", new Vector2(9, -0.5f), new Vector2(1, 1), "Ground");
+        var doorAnimator = trapDoor.gameObject.AddComponent<Animator>();
+        doorAnimator.Play("TrapDoor_Locked");
+        var lever = Usable<TrapDoorLever>("Trap Lever", 1.5f, l =>
+        {
+            l.gameObject.AddComponent<Animator>();
+            B.Set(l.GetComponent<RepairableObject>(), "status", IRepairable.RepairStatus.WORKING);
+            B.Set(l, "linkedTrapDoors", new[] { trapDoor.gameObject });
+        });
+        Walk(() => p.TargetInteract == lever.Interactable);
+        Interact();
+        Assert.True(lever.GetComponent<Animator>().GetBool("Activate"));
+        Assert.True(doorAnimator.GetBool("Unlock"));
+        Assert.False(trapDoor.enabled);
+        doorAnimator.Play("TrapDoor_Unlocked"); // the trigger's transition
+        Interact();
+        Assert.True(doorAnimator.GetBool("Lock"));
+        Assert.True(trapDoor.enabled);
+
+        // The wheel: hidden while it turns for two seconds, then 180° round and usable again.
+        var wheel = Usable<RotatingObject>("Wheel", 3.5f);
+        int turned = 0;
+        RotatingObject.ObjectRotated heard = () => turned++;
+        RotatingObject.OnFinishedRotation += heard;
+        Walk(() => p.TargetInteract == wheel.Interactable);
+        Interact();
+        Assert.False(wheel.Interactable.gameObject.activeSelf);
+        StandIn.RunSeconds(2.2f);
+        RotatingObject.OnFinishedRotation -= heard;
+        Assert.Equal(180f, wheel.transform.eulerAngles.z, 1);
+        Assert.True(wheel.Interactable.gameObject.activeSelf);
+        Assert.Equal(1, turned);
+
+        // A crate hanging from a rope: without a blade the rope holds; cut, it gives its rope and the crate drops.
+        var crate = Usable<DraggableObject>("Crate", 7.5f, c =>
+        {
+            c.gameObject.layer = LayerMask.NameToLayer("Draggable");
+            var box = c.gameObject.AddComponent<BoxCollider2D>();
+            box.size = Vector2.one;
+            box.offset = new Vector2(0, 0.5f);
+            c.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            B.Set(c, "mainCollisionMask", Mask("Ground"));
+            B.Set(c, "wallCollisionMask", Mask("Ground"));
+            B.Set(c, "disableVerticalGravity", true);
+        }, y: 2.5f);
+        var rope = Usable<SupportingRope>("Rope", 5.5f, r =>
+        {
+            r.itemToAdd = new ItemQuantityCombo(It("Resource_Rope"), 1);
+            B.Set(r, "supportingObject", (PhysicsObject)crate);
+        });
+        StandIn.Frame(10);
+        Assert.Equal(2.5f, crate.transform.position.y, 2);
+        Walk(() => p.TargetInteract == rope.GetComponentInChildren<Interactable>());
+        Interact();
+        Assert.True(StandIn.RunUntil(() => Alerts().Contains("You need a blade for this.")));
+        Inv.AddItemToPlayerInventory(It("Iron_Knife"), 1);
+        Interact();
+        Assert.True(p.Animator.GetBool("PickUp"));
+        StandIn.RunSeconds(2);
+        Assert.Equal(1, Inv.CheckInventoryForItem(It("Resource_Rope")));
+        Assert.True(rope == null);
+        Assert.False(crate.NotImpactedByGravity);
+        Assert.InRange(crate.transform.position.y, -0.05f, 0.05f);
+        Assert.Equal(1f, p.Animator.speed);
+        NoErrors();
+    }
+
     // The alerts shown above the player.
     static string[] Alerts() => WorldUIManager.Instance.GetComponentsInChildren<AlertWindow>().Select(a => a.linkedAlert.message).ToArray();
 
@@ -595,6 +667,72 @@ public class SideViewTests : GameFixture
         Interact();
         Assert.False(hole.IsClogged);
         Assert.Equal(2, Inv.CheckInventoryForItem(It("Resource_Limestone")));
+        NoErrors();
+    }
+
+    // A minigame as the scene holds it (inactive until wanted): its player position and its UI with the instructions prompt.
+    static T SceneMinigame<T>(string name, float x, bool active = true) where T : Minigame
+    {
+        var go = B.Root(name);
+        B.UI<Transform>(go, "Player Position").position = new Vector3(x, 0, 0);
+        var ui = B.UI<RectTransform>(go, "Minigame UI").gameObject;
+        var prompt = B.UI<Image>(ui, "Prompt").gameObject.AddComponent<ButtonPrompt>();
+        prompt.actionReference = UnityEngine.InputSystem.InputActionReference.Create(Resources.Load<UnityEngine.InputSystem.InputActionAsset>("Input/PlayerControls").FindAction("Minigame/BasicInput"));
+        B.Set(prompt, "isWorldPrompt", false);
+        ui.SetActive(false);
+        var m = go.AddComponent<T>();
+        go.SetActive(active);
+        return m;
+    }
+
+    // Job 27: the ballista, repaired through its window, is wound up in the strength minigame, then fires its spear: the rope it leaves is a balancing minigame.
+    [Fact]
+    public void TheRepairedBallistaIsWoundUpAndFiresTheRope()
+    {
+        var p = Mine();
+        var winch = SceneMinigame<StrengthMinigame>("Ballista Windup", 1.5f, false);
+        var bar = B.Set(winch, "strengthBar", B.UI<Image>(winch.transform.Find("Minigame UI").gameObject, "Strength Bar"));
+        B.Set(winch, "buttonKey", (RectTransform)bar.transform);
+        B.Set(winch, "barDecreaseSpeed", 0.3f);
+        B.Set(winch, "barIncreaseBump", 0.25f);
+        B.Set(winch, "bumpAnimationTime", 0.05f);
+        winch.gameObject.SetActive(true);
+        var rope = SceneMinigame<BalancingMinigame>("Spear Rope", 3, false);
+        var ballista = Usable<Ballista>("Ballista", 2, b =>
+        {
+            b.gameObject.AddComponent<Animator>();
+            B.Set(b, "status", IRepairable.RepairStatus.BROKEN);
+            B.Set(b, "items", Items(("Resource_Wood", 2)));
+            B.Set(b, "windUpMinigame", (Minigame)winch);
+            B.Set(b, "balancingMinigame", (Minigame)rope);
+        });
+        var animator = ballista.GetComponent<Animator>();
+        Walk(() => p.TargetInteract == ballista.GetComponentInChildren<Interactable>());
+        Assert.Equal("0/2", RepairSlotText());
+        Inv.AddItemToPlayerInventory(It("Resource_Wood"), 2);
+        Interact();
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(IRepairable.RepairStatus.WORKING, ballista.GetStatus());
+        Assert.True(animator.GetBool("Load"));
+        Assert.Equal(0, Inv.CheckInventoryForItem(It("Resource_Wood")));
+
+        // Wound up: the bar is tapped high and held there until the minigame ends.
+        Interact();
+        Assert.True(winch.InProgress);
+        Assert.Equal(("Minigame", CharacterController2D.State.BLOCKED), (GameManager.Instance.InputHandler.currentActionMap.name, p.CharacterState));
+        for (int i = 0; i < 80 && winch.InProgress; i++) if (bar.fillAmount < 0.95f) Key("<Keyboard>/e"); else StandIn.Frame(5);
+        Assert.False(winch.InProgress);
+        Assert.True(bar.fillAmount >= 0.9f);
+        Assert.Equal(("Player", CharacterController2D.State.NORMAL), (GameManager.Instance.InputHandler.currentActionMap.name, p.CharacterState));
+
+        // Fired: the spear's rope is up, the ballista is ground to walk on and no longer used.
+        StandIn.Frame();
+        Interact();
+        Assert.True(animator.GetBool("Fire"));
+        Assert.False(ballista.GetComponentInChildren<Interactable>(true).gameObject.activeSelf);
+        Assert.Equal(LayerMask.NameToLayer("Ground"), ballista.gameObject.layer);
+        Assert.Same(rope, BalancingMinigame.CurrentBalancingMinigame);
+        Assert.False(ballista.IsInteractable());
         NoErrors();
     }
 

@@ -1,4 +1,4 @@
-// Group L in the world: the cave monster and its holes and bell (73), the QTE and lair minigames (74), the mountain's doors (75).
+// Group L in the world: the cave monster and its holes and bell (73), the QTE, lair and rope minigames (74), the mountain's doors (75), the narrator and screaming panels (68).
 using System;
 using System.Linq;
 using PixelCrushers;
@@ -273,6 +273,68 @@ public class StoryWorldTests : GameFixture
         NoErrors();
     }
 
+    // The rope from x to x+6: its trigger over the span, the balance UI (arrow between ±100, safe window 80 wide).
+    static BalancingMinigame Rope(float x) => WorldMinigame<BalancingMinigame>("Rope", x, m =>
+    {
+        m.inputType = Minigame.InputType.Directional;
+        var span = m.gameObject.AddComponent<BoxCollider2D>();
+        span.isTrigger = true;
+        span.size = new Vector2(7, 2);
+        span.offset = new Vector2(3, 1);
+        B.Set(m, "secondPosition", B.UI<Transform>(m.gameObject, "Second Position")).position = new Vector3(x + 6, 0, 0);
+        var ui = m.transform.Find("Minigame UI").gameObject;
+        var balance = B.Set(m, "balance", B.UI<RectTransform>(ui, "Balance"));
+        B.Set(m, "balancedWindow", B.UI<RectTransform>(balance.gameObject, "Window")).sizeDelta = new Vector2(80, 10);
+        B.Set(m, "arrow", B.UI<RectTransform>(balance.gameObject, "Arrow"));
+        B.Set(m, "leftBoundary", B.UI<RectTransform>(balance.gameObject, "Left")).localPosition = new Vector3(-100, 0, 0);
+        B.Set(m, "rightBoundary", B.UI<RectTransform>(balance.gameObject, "Right")).localPosition = new Vector3(100, 0, 0);
+        foreach (var (f, v) in new[] { ("playerCrossingSpeed", 2f), ("pressureAmount", 20f), ("playerPressureAmount", 40f), ("angleLimit", 20f), ("arrowSpeed", 100f), ("timeBeforeNextFailLevel", 0.3f), ("level1Shake", 1f) }) B.Set(m, f, v);
+        B.Set(m, "pressureDurationRange", new[] { 0.5f, 1f });
+        B.Set(m, "leftInstructionText", B.UI<TMPro.TextMeshProUGUI>(ui, "Left Text"));
+        B.Set(m, "rightInstructionText", B.UI<TMPro.TextMeshProUGUI>(ui, "Right Text"));
+        B.Set(m, "balancingIdleAnimation", new AnimationClip { name = "Balancing_Idle" });
+        B.Set(m, "balancingWalkAnimation", new AnimationClip { name = "Balancing_Walk" });
+    });
+
+    [Fact] // Job 74
+    public void OnTheRopeSteeringAgainstTheTiltCrossesItAndLettingTheArrowOutStopsTheCrossing()
+    {
+        Village();
+        var rope = Rope(1.5f); // on screen: the camera stays at 0
+        var arrow = (Transform)B.Get(rope, "arrow");
+        string walk = player.OverrideAnimator["Walk"]?.name;
+        // Walking onto the rope starts the crossing on the Minigame map; a/d steer against the arrow's drift until the far end.
+        StandIn.Press("<Keyboard>/d");
+        Assert.True(StandIn.RunUntil(() => rope.InProgress, 600));
+        StandIn.Release("<Keyboard>/d");
+        Assert.Equal(("Minigame", "Balancing_Walk"), (GameManager.Instance.InputHandler.currentActionMap.name, player.OverrideAnimator["Walk"].name));
+        string held = null;
+        float widest = 0;
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            var key = arrow.localPosition.x > 0 ? "<Keyboard>/a" : "<Keyboard>/d";
+            if (key != held) { if (held != null) StandIn.Release(held); StandIn.Press(held = key); }
+            widest = Math.Max(widest, Math.Abs(arrow.localPosition.x));
+            return !rope.InProgress;
+        }, 1500));
+        StandIn.Release(held);
+        Assert.InRange(widest, 0.01f, 40); // never out of the window
+        Assert.True(player.transform.position.x > 8);
+        Assert.Equal(("Player", CharacterController2D.State.NORMAL), (GameManager.Instance.InputHandler.currentActionMap.name, player.CharacterState));
+        // Back from the far end with d held: the arrow runs out of the window, the player stops and the rope lets go of them.
+        StandIn.RunSeconds(0.5f);
+        StandIn.Press("<Keyboard>/a");
+        Assert.True(StandIn.RunUntil(() => rope.InProgress, 600));
+        StandIn.Release("<Keyboard>/a");
+        StandIn.Press("<Keyboard>/d");
+        Assert.True(StandIn.RunUntil(() => !rope.InProgress, 600));
+        StandIn.Release("<Keyboard>/d");
+        Assert.True(arrow.localPosition.x > 40 && player.transform.position.x is > 1.5f and < 7.5f);
+        Assert.Equal((false, walk), (player.IsBalancing, player.OverrideAnimator["Walk"]?.name));
+        Assert.Equal(("Player", CharacterController2D.State.NORMAL), (GameManager.Instance.InputHandler.currentActionMap.name, player.CharacterState));
+        NoErrors();
+    }
+
     // ---- Job 75: the mountain's doors ----
 
     void Go(string scene)
@@ -337,6 +399,21 @@ public class StoryWorldTests : GameFixture
         Key("<Keyboard>/e");
         StandIn.RunSeconds(3);
         Assert.Equal(("MinersVillage", CharacterController2D.State.NORMAL), (SceneHandler.GetCurrentScene().name, player.CharacterState));
+        NoErrors();
+    }
+
+    [Fact] // Job 68
+    public void TheNarratorAndScreamingPanelsShowTheLinesTaggedForThem()
+    {
+        Village();
+        var panels = DialogueManager.dialogueUI.conversationUIElements.subtitlePanels;
+        var (narrator, screaming) = ((WTIHNarratorUIPanel)panels[2], (WTIHScreamingUIPanel)panels[3]);
+        DialogueManager.StartConversation("Dragon_Lair_Wakes");
+        Assert.True(StandIn.RunUntil(() => narrator.isOpen && narrator.subtitleText.text == "A rumble rolls through the lair.", 300));
+        Assert.Equal(TMPro.TextAlignmentOptions.Center, narrator.subtitleText.textMeshProUGUI.alignment); // no portrait
+        Assert.True(StandIn.RunUntil(() => screaming.isOpen && screaming.subtitleText.text == "WHO DARES ENTER MY LAIR?!", 900));
+        Assert.False(narrator.isOpen);
+        Assert.Equal(new Vector3(1.3f, 1.3f, 1.3f), screaming.portraitImage.rectTransform.localScale);
         NoErrors();
     }
 }

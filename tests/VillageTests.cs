@@ -264,6 +264,54 @@ public class VillageTests : GameFixture
         NoErrors();
     }
 
+    [Fact] // Jobs 19, 51: a new game starts in the house's bed at 11 o'clock, the tutorial cutscene playing, Drystan waiting on the bench, bed and signs shut until he is spoken to
+    public void ANewGameArrivesInTheVillageForTheTutorial()
+    {
+        var build = StandIn.BuildScene;
+        StandIn.BuildScene = n => { build(n); if (n == "PlayerVillage") Tutorial(); };
+        Go("PlayerVillage", From.NEWGAME);
+        var player = PlayerController.Instance;
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 11, 11.1f);
+        Assert.Equal(3f, player.transform.position.x);
+        Assert.Equal("1_Player_House", player.LocatedIn.name);
+        var tutorial = ((GameObject)Get(Village, "tutorialCutscenes")).transform;
+        Assert.Equal(PlayState.Playing, tutorial.GetChild(0).GetComponent<PlayableDirector>().state);
+        var drystan = ((GameObject)Get(Village, "drystan")).GetComponent<NPCAgent>();
+        Assert.Same(GameObject.Find("Player House Bench"), drystan.Target);
+        Assert.False(drystan.GetComponentInChildren<Interactable>(true).gameObject.activeSelf);
+        Assert.False(Village.transform.Find("A0_PLAYER_HOUSE/1_Player_House/Interior/Bed/Bed Interactable").gameObject.activeSelf);
+        Assert.All((TravelSign[])Get(Village, "travelSigns"), s => Assert.False(s.interactable.activeSelf));
+        Assert.Equal(From.DEFAULT, SceneHandler.loadingFrom);
+        NoErrors();
+    }
+
+    // What the village holds for a new game: the tutorial cutscenes (off until needed), Drystan as a villager with his sitting clips, the house's bench.
+    static void Tutorial()
+    {
+        var v = Village;
+        var cuts = Set(v, "tutorialCutscenes", UI<RectTransform>(v.gameObject, "Tutorial Cutscenes").gameObject);
+        cuts.SetActive(false);
+        var d = UI<PlayableDirector>(cuts, "Tutorial Intro");
+        d.playOnAwake = false;
+        var t = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+        t.fixedDuration = 3;
+        d.playableAsset = t;
+        var drystan = (GameObject)Get(v, "drystan");
+        drystan.SetActive(false); // woken with all its parts, as a scene object is
+        drystan.AddComponent<SpriteRenderer>();
+        drystan.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
+        drystan.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        drystan.AddComponent<BoxCollider2D>();
+        drystan.AddComponent<NPCAnimatorControl>();
+        Scenes.Interactable(drystan);
+        drystan.AddComponent<NPCAgent>();
+        drystan.SetActive(true);
+        Set(v, "drystanSittingAnimations", new[] { "Sit Down", "Sitting", "Stand Up" }.Select(n => new AnimationClip { name = n, length = 0.5f }).ToArray());
+        var bench = UI<AIUsable>(v.gameObject, "Player House Bench");
+        bench.Type = AIUsable.UsableType.BENCH;
+        bench.transform.position = new Vector3(6, 0, 0);
+    }
+
     [Fact] // Job 52
     public void TheRecapTalliesTheDaysRenownAndALevelGainedOffersASkill()
     {

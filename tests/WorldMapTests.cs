@@ -517,6 +517,38 @@ public class WorldMapTests : GameFixture
         NoErrors();
     }
 
+    [Fact] // Job 55
+    public void MapCellsChangeTilesAsTheTimeOfDayPassesTheirEntries()
+    {
+        TileBase grass = Resources.Load<TileBase>("Tiles/Forest_Grass_2"), trees = Resources.Load<TileBase>("Tiles/Forest_Trees_2");
+        var cells = new[] { new Vector3Int(2, 2, 0), new Vector3Int(3, 2, 0) };
+        // The scene's modifier: each cell grass from 9 o'clock, trees from 20 o'clock.
+        pawns = map => Set(UI<TimeBasedTileModification>(map.gameObject, "Timed Tiles"), "tileModifications", cells.Select(c => new TileModification
+        {
+            position = c,
+            tiles = new[] { new TileModification.TimedTile { tile = grass, appearTime = 9 }, new TileModification.TimedTile { tile = trees, appearTime = 20 } },
+        }).ToArray());
+        Go("WorldMap");
+        // The day starts at 8:30, before the first entry: the last one (trees) still applies.
+        Assert.InRange(TimeManager.Instance.TimeOfDay, 8.5f, 9);
+        Assert.All(cells, c => Assert.Same(trees, At(c.x, c.y)));
+        // The clock passes 9: the round-robin turns each cell to grass, one per frame.
+        TimeManager.Instance.SetTimeOfDay(8.98f);
+        StandIn.RunSeconds(3);
+        Assert.All(cells, c => Assert.Same(grass, At(c.x, c.y)));
+        // Back on the map at night: the save data applied on arrival sets at once the cell the round-robin has not reached yet (the first,
+        // already mid-animation, is left to it); the scene's grass is trees either way.
+        Go("LumberjacksVillage");
+        TimeManager.Instance.SetTimeOfDay(21);
+        var onApplied = new List<TileBase>();
+        var build = StandIn.BuildScene;
+        StandIn.BuildScene = n => { build(n); if (n == "WorldMap") PixelCrushers.SaveSystem.saveDataApplied += () => onApplied.AddRange(cells.Select(c => At(c.x, c.y))); };
+        Go("WorldMap");
+        Assert.Equal(new[] { T('.'), trees }, onApplied);
+        Assert.All(cells, c => Assert.Same(trees, At(c.x, c.y)));
+        NoErrors();
+    }
+
     [Fact] // Job 64 rules: the mine's condition (a pickaxe) keeps it shut until met
     public void TheMineOpensOnlyToAPlayerWithAPickaxe()
     {
