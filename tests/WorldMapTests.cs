@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
 using PixelCrushers.DialogueSystem;
+using PixelCrushers.QuestMachine;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -677,6 +678,68 @@ public class WorldMapTests : GameFixture
         Assert.Equal("Visit this place?", ModalText);
         Choose(0);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Zone1_Bridge"));
+        NoErrors();
+    }
+    [Fact] // Job 68 on the map: talking to a pawn locks the player and the pawn, and frees them after unless the dialogue's Lua keeps the player
+    public void APawnsConversationLocksBothAndFreesThemAfter()
+    {
+        start = new Vector3Int(2, 3, 0);
+        SpeakerPawn talker = null;
+        pawns = map =>
+        {
+            talker = MapPawn<SpeakerPawn>(map, "Traveller", 2, 4, Biome.FOREST);
+            Set(talker, "targetPosition", new Vector3Int(2, 4, 0));
+            talker.gameObject.AddComponent<DialogueSystemTrigger>().conversation = "Drystan_Forge";
+        };
+        Go("WorldMap");
+        foreach (bool keep in new[] { false, true })
+        {
+            Hold("w", 0.1f);
+            Assert.True(DialogueManager.IsConversationActive);
+            Assert.Equal(CharacterController2D.State.CONVERSATION, Pawn.State);
+            Assert.Equal(CharacterController2D.State.CONVERSATION, talker.State);
+            Assert.False(WorldUIManager.Instance.AllowAlerts);
+            if (keep) Lua.Run("BlockPlayerAfterConversation(true)");
+            DialogueManager.StopConversation();
+            StandIn.RunSeconds(0.5f);
+            Assert.Equal(keep ? CharacterController2D.State.CONVERSATION : CharacterController2D.State.NORMAL, Pawn.State);
+            Assert.Equal(CharacterController2D.State.NORMAL, talker.State);
+            Assert.True(WorldUIManager.Instance.AllowAlerts);
+        }
+        NoErrors();
+    }
+
+    [Fact] // Job 67: in their quests, the chicken flees the player into its pen's gate and walks home; a found kid walks back to the others
+    public void TheHerdedChickenWalksHomeAndTheFoundKidWalksBack()
+    {
+        ChickenPawn chicken = null;
+        EasternRainKidPawn kid = null;
+        pawns = map =>
+        {
+            chicken = MapPawn<ChickenPawn>(map, "Chicken", 2, 0, Biome.FOREST);
+            chicken.positionGoals = new[] { new Vector3Int(4, 0, 0) };
+            Set(chicken, "targetPosition", new Vector3Int(4, -2, 0));
+            kid = MapPawn<EasternRainKidPawn>(map, "Kid", 0, 2, Biome.FOREST);
+            kid.finalPosition = new Vector3Int(3, 4, 0);
+            kid.gameObject.AddComponent<DialogueSystemTrigger>().conversation = "Drystan_Forge";
+        };
+        Go("WorldMap");
+        DialogueLua.SetVariable("HasOpenedInventory", true);
+        var give = (string q) => QuestMachine.GiveQuestToQuester(Resources.Load<Quest>("Quests/" + q), "");
+        give("ChickenHerder");
+        give("HideAndSeek");
+        Hold("d", 1.5f);
+        Assert.True(StandIn.RunUntil(() => chicken.CurrentPosition == new Vector3Int(4, -2, 0), 600));
+        Assert.Equal(QuestState.Successful, QuestMachine.GetQuestState("ChickenHerder"));
+
+        DialogueLua.SetVariable("KidsHidden", 3);
+        Lua.Run("ChangePlayerPos(0, 1)");
+        Hold("w", 0.1f);
+        Assert.True(DialogueManager.IsConversationActive);
+        DialogueManager.StopConversation();
+        Assert.True(StandIn.RunUntil(() => kid.CurrentPosition == kid.finalPosition, 600));
+        Assert.Equal(2, DialogueLua.GetVariable("KidsHidden").asInt);
+        Assert.Equal(QuestState.Successful, QuestMachine.GetQuestState("Hide-and-Seek"));
         NoErrors();
     }
 }
