@@ -416,4 +416,108 @@ public class StoryWorldTests : GameFixture
         Assert.Equal(new Vector3(1.3f, 1.3f, 1.3f), screaming.portraitImage.rectTransform.localScale);
         NoErrors();
     }
+
+    // ---- Job 72: zone story scenes ----
+
+    static Item It(string n) => PlayerInventoryManager.GetItemFromName(n);
+    static void Give(Quest q) { new GameObject("Quest Giver").AddComponent<GiveQuest>(); StandIn.Frame(); UnityEngine.Object.FindObjectOfType<GiveQuest>().GiveQuestToPlayer(q); }
+    static bool On(string path) => GameObject.Find("Lumberjacks").transform.Find(path).gameObject.activeSelf;
+
+    // The lumberjacks' village: its entrance cutscenes, both notice boards, Feldspar and Porgy (away).
+    static void Lumberjacks()
+    {
+        var go = B.Root("Lumberjacks");
+        var m = go.AddComponent<LumberjackVillageManager>();
+        var cuts = B.Set(m, "cutscenesParent", B.UI<Transform>(go, "Cutscenes"));
+        foreach (var n in new[] { "First Time Entrance", "Normal Entrance" })
+        {
+            var d = B.UI<PlayableDirector>(cuts.gameObject, n);
+            d.playOnAwake = false;
+            d.playableAsset = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            ((UnityEngine.Timeline.TimelineAsset)d.playableAsset).fixedDuration = 30;
+        }
+        foreach (var f in new[] { "brokenNoticeBoard", "repairedNoticeBoard", "feldspar", "porgyAppears" }) B.Set(m, f, B.UI<Transform>(go, f).gameObject);
+        go.SetActive(true);
+    }
+
+    [Fact] // Job 72
+    public void TheLumberjacksLighthouseAndTootsTableFollowTheirQuestsAndItems()
+    {
+        Village(n => { if (n == "LumberjacksVillage") Lumberjacks(); });
+        PlayState Cut(string n) => GameObject.Find("Lumberjacks").transform.Find("Cutscenes/" + n).GetComponent<PlayableDirector>().state;
+        // Toots' table: a wrong dish sits apart; the right one for its place sends it back to the bag; with every place right and
+        // the chair in place, Toots shows and the cabin opens (the riddle solved).
+        var door = Usable<TootsCabinDoor>("Toots Cabin Door", -8, d => B.UI<SpriteRenderer>(d.gameObject, "Door Sprite"));
+        var table = Usable<TootsTable>("Toots Table", 3, t =>
+        {
+            B.Set(t, "requiredItems", new[] { "Misc_Bread", "Misc_Red_Banana" }.Select(It).ToList());
+            B.Set(t, "possibleItems", new[] { "Misc_Bread", "Misc_Red_Banana", "Misc_Meat_Pie", "Iron_Knife" }.Select(It).ToList());
+            B.Set(t, "containingItems", new System.Collections.Generic.List<Item>());
+            foreach (var f in new[] { "correspondingWorldSprite", "incorrectParent" })
+            {
+                var places = B.Set(t, f, B.UI<Transform>(t.gameObject, f));
+                foreach (var n in new[] { "Plate", "Bowl" }) B.UI<SpriteRenderer>(places.gameObject, n).gameObject.SetActive(false);
+            }
+            B.Set(t, "tootsChair", B.UI<Transform>(t.gameObject, "Chair"));
+            B.Set(t, "chairFinalPlacement", B.UI<Transform>(t.gameObject, "Chair Place"));
+            B.Set(t, "toots", B.UI<Transform>(t.gameObject, "TOOTS").gameObject).SetActive(false);
+            B.Set(t, "tootsCabinDoor", door);
+        });
+        foreach (var i in new[] { "Misc_Meat_Pie", "Misc_Bread", "Misc_Red_Banana" }) Inv.AddItemToPlayerInventory(It(i), 1);
+        DialogueLua.SetVariable("SolvedTootsRiddle", true);
+        DialogueLua.SetVariable("HasOpenedInventory", true); // past the bag's tutorial
+        Assert.True(Lua.Run("return CabinIsLocked()").asBool);
+        void Put(string item)
+        {
+            WalkTo(table, table.transform.position.x > player.transform.position.x ? "<Keyboard>/d" : "<Keyboard>/a");
+            Key("<Keyboard>/e");
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(UIManager.Instance.StorageUI.PlayerInventory.buttonParent.GetComponentsInChildren<ItemButton>().First(b => b.LinkedItem.itemSO == It(item)).gameObject);
+            Key("<Keyboard>/e");
+        }
+        Put("Misc_Meat_Pie");
+        Assert.Equal((true, 0), (table.transform.Find("incorrectParent/Plate").gameObject.activeSelf, Inv.CheckInventoryForItem("Misc_Meat_Pie")));
+        Put("Misc_Bread");
+        Assert.Equal((false, true, 1), (table.transform.Find("incorrectParent/Plate").gameObject.activeSelf, table.transform.Find("correspondingWorldSprite/Plate").gameObject.activeSelf, Inv.CheckInventoryForItem("Misc_Meat_Pie")));
+        Assert.False(table.Solved);
+        Put("Misc_Red_Banana");
+        Assert.True(table.Solved && table.transform.Find("TOOTS").gameObject.activeSelf);
+        Assert.False(Lua.Run("return CabinIsLocked()").asBool);
+        // The lumberjacks: the normal entrance and a broken board before their quest; the first-time entrance while travelling there;
+        // the board repaired once the quest is done.
+        Go("LumberjacksVillage");
+        Assert.Equal((PlayState.Paused, PlayState.Playing, true, false), (Cut("First Time Entrance"), Cut("Normal Entrance"), On("brokenNoticeBoard"), On("repairedNoticeBoard")));
+        Give(Resources.Load<Quest>("Quests/MeetingLumberjacks"));
+        Go("PlayerVillage");
+        Go("LumberjacksVillage");
+        Assert.Equal((PlayState.Playing, PlayState.Paused), (Cut("First Time Entrance"), Cut("Normal Entrance")));
+        MessageSystem.SendMessage(null, "Finished Conversation", "LUMBERJACK");
+        MessageSystem.SendMessage(null, "Repaired", "Notice Board");
+        Go("PlayerVillage");
+        Go("LumberjacksVillage");
+        Assert.Equal((PlayState.Playing, false, true, false), (Cut("Normal Entrance"), On("brokenNoticeBoard"), On("repairedNoticeBoard"), On("feldspar")));
+
+        // The lighthouse: dark while the light is undelivered, lit (fading in) once delivered, spinning once the gears are oiled.
+        var lighthouse = B.Root("Lighthouse");
+        lighthouse.SetActive(false);
+        var light = lighthouse.AddComponent<LighthouseLight>();
+        var anim = B.Set(light, "spriteAnimator", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(lighthouse, "Light Sprite"));
+        var (dark, lit, spin) = (new Sprite { name = "Dark" }, new Sprite { name = "Lit" }, ScriptableObject.CreateInstance<Elendow.SpritedowAnimator.SpriteAnimation>());
+        B.Set(light, "noLightSprite", dark);
+        B.Set(light, "lightSprite", lit);
+        B.Set(light, "spinningAnimation", spin);
+        var top = B.Set(light, "topLight", B.UI<UnityEngine.Rendering.Universal.Light2D>(lighthouse, "Top Light"));
+        top.intensity = 1;
+        lighthouse.SetActive(true);
+        Give(Resources.Load<Quest>("Quests/KeeperAssistant"));
+        StandIn.RunSeconds(1.2f);
+        Assert.Equal((dark, 0f), (anim.SpriteRenderer.sprite, top.intensity));
+        MessageSystem.SendMessage(null, "Delivered", "Lighthouse Light");
+        StandIn.RunSeconds(1.2f);
+        Assert.Equal((lit, 1f), (anim.SpriteRenderer.sprite, top.intensity));
+        MessageSystem.SendMessage(null, "Greased", "Lighthouse Gears");
+        StandIn.Frame();
+        Assert.True(anim.IsPlaying && anim.CurrentAnimation == spin);
+
+        NoErrors();
+    }
 }

@@ -111,6 +111,7 @@ public class WorldMapTests : GameFixture
         Input(p);
         var pawn = p.AddComponent<PlayerPawn>();
         p.AddComponent<UIInputController>();
+        p.AddComponent<WTIHQuestJournal>();
         p.AddComponent<WTIHPawnDialogueActor>().actor = "PLAYER";
         Set(pawn, "walkableTiles", new List<Biome> { Biome.FOREST, Biome.SWAMP, Biome.VALLEY, Biome.PLAIN, Biome.FARM, Biome.DESERT, Biome.BEACH, Biome.TROPICAL });
         Fill(pawn, 0);
@@ -728,16 +729,16 @@ public class WorldMapTests : GameFixture
         var give = (string q) => QuestMachine.GiveQuestToQuester(Resources.Load<Quest>("Quests/" + q), "");
         give("ChickenHerder");
         give("HideAndSeek");
-        Hold("d", 1.5f);
-        Assert.True(StandIn.RunUntil(() => chicken.CurrentPosition == new Vector3Int(4, -2, 0), 600));
-        Assert.Equal(QuestState.Successful, QuestMachine.GetQuestState("ChickenHerder"));
+        for (int k = 0; k < 4; k++) Hold("d", 0.1f); // each step the player takes at it, the chicken runs on, into the gate at (4, 0)
+        Assert.True(StandIn.RunUntil(() => QuestMachine.GetQuestState("ChickenHerder") == QuestState.Successful, 600)); // rescued on reaching home
+        Assert.Equal(new Vector3Int(4, -2, 0), chicken.CurrentPosition);
 
         DialogueLua.SetVariable("KidsHidden", 3);
         Lua.Run("ChangePlayerPos(0, 1)");
         Hold("w", 0.1f);
         Assert.True(DialogueManager.IsConversationActive);
         DialogueManager.StopConversation();
-        Assert.True(StandIn.RunUntil(() => kid.CurrentPosition == kid.finalPosition, 600));
+        Assert.True(StandIn.RunUntil(() => (Vector2)kid.transform.position == new Vector2(3, 4), 600));
         Assert.Equal(2, DialogueLua.GetVariable("KidsHidden").asInt);
         Assert.Equal(QuestState.Successful, QuestMachine.GetQuestState("Hide-and-Seek"));
         NoErrors();
