@@ -26,7 +26,7 @@ public class SceneFlowTests : GameFixture
             Build(n);
             if (n == "StartMenu") return;
             Scenes.Player();
-            RecapRows();
+            Scenes.RecapRows();
             if (n == "PlayerVillage") Chest("Village Chest");
             if (n == "PlayerCamp") Camp<PlayerCampManager>();
             if (n == "Zone6_SorrowValleyCamp") Camp<SorrowValleyCampManager>();
@@ -39,21 +39,6 @@ public class SceneFlowTests : GameFixture
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
         StandIn.RunSeconds(1);
-    }
-
-    // The recap window's row prefab and scroll content.
-    static void RecapRows()
-    {
-        var recap = UIManager.Instance.DailyRecap;
-        var holder = UI<RectTransform>(recap.gameObject, "Row Prefabs");
-        holder.gameObject.SetActive(false);
-        var row = UI<DailyRecapButton>(holder.gameObject, "Recap Row");
-        Set(row, "button", UI<Button>(row.gameObject, "Button")).gameObject.AddComponent<WTIHScroll>();
-        Fill(row, 1);
-        Set(recap, "simpleXPRecap", row.gameObject);
-        Set(recap, "gridXPRecap", row.gameObject);
-        var scroll = (ScrollRect)Get(recap, "scrollRect");
-        scroll.content = UI<RectTransform>(scroll.gameObject, "Content");
     }
 
     static void Chest(string name)

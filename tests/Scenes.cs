@@ -4,6 +4,7 @@ using System.Linq;
 using Cinemachine;
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityEngine.UI;
 using static SceneBuilder;
 
 internal static class Scenes
@@ -165,5 +166,45 @@ internal static class Scenes
             bed.Interactable = Interactable(bed.gameObject, "Bed Interactable");
         }
         inside.SetActive(false);
+    }
+
+    // The recap window's row prefab and scroll content.
+    public static void RecapRows()
+    {
+        var recap = UIManager.Instance.DailyRecap;
+        var holder = UI<RectTransform>(recap.gameObject, "Row Prefabs");
+        holder.gameObject.SetActive(false);
+        var row = UI<DailyRecapButton>(holder.gameObject, "Recap Row");
+        Set(row, "button", UI<Button>(row.gameObject, "Button")).gameObject.AddComponent<WTIHScroll>();
+        Fill(row, 1);
+        Set(recap, "simpleXPRecap", row.gameObject);
+        Set(recap, "gridXPRecap", row.gameObject);
+        var scroll = (ScrollRect)Get(recap, "scrollRect");
+        scroll.content = UI<RectTransform>(scroll.gameObject, "Content");
+    }
+
+    // A usable object at x: its sprite on the root and a child on the Usable layer with the trigger, the Interactable (of that
+    // type), its outline and button prompt.
+    public static T Usable<T>(string name, float x, Action<T> setup = null, Type interactable = null, GameObject parent = null, bool indicators = false) where T : Component
+    {
+        var go = parent == null ? Root(name) : UI<Transform>(parent, name).gameObject;
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, 0, 0);
+        go.AddComponent<SpriteRenderer>();
+        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
+        var zone = UI<BoxCollider2D>(go, "Interactable");
+        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
+        zone.size = new Vector2(1, 1.5f);
+        zone.offset = new Vector2(0, 0.75f);
+        zone.isTrigger = true;
+        var it = (Interactable)zone.gameObject.AddComponent(interactable ?? typeof(Interactable));
+        it.InteractionButton = UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
+        UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
+        UI<UnityEngine.Rendering.Universal.Light2D>(Set(it, "outline", UI<SpriteRenderer>(zone.gameObject, "Outline")).gameObject, "Light");
+        if (indicators) it.OtherIndicators = UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(zone.gameObject, "Indicators");
+        setup?.Invoke(t);
+        go.SetActive(true);
+        StandIn.Frame(3);
+        return t;
     }
 }

@@ -34,35 +34,11 @@ public class StoryTests : GameFixture
         StandIn.Exceptions.Clear();
     }
 
-    // A usable object at x: its sprite on the root and a child on the Usable layer with the trigger, the Interactable (of that
-    // type), its outline and button prompt.
-    static T Usable<T>(string name, float x, Action<T> setup = null, Type interactable = null, GameObject parent = null) where T : Component
-    {
-        var go = parent == null ? B.Root(name) : B.UI<Transform>(parent, name).gameObject;
-        go.SetActive(false);
-        go.transform.position = new Vector3(x, 0, 0);
-        go.AddComponent<SpriteRenderer>();
-        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
-        var zone = B.UI<BoxCollider2D>(go, "Interactable");
-        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
-        zone.size = new Vector2(1, 1.5f);
-        zone.offset = new Vector2(0, 0.75f);
-        zone.isTrigger = true;
-        var it = (Interactable)zone.gameObject.AddComponent(interactable ?? typeof(Interactable));
-        it.InteractionButton = B.UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(B.Set(it, "outline", B.UI<SpriteRenderer>(zone.gameObject, "Outline")).gameObject, "Light");
-        setup?.Invoke(t);
-        go.SetActive(true);
-        StandIn.Frame(3);
-        return t;
-    }
-
     // A villager at x who walks and talks: its controller, actor and portrait, and its conversation on the interactable's trigger.
     static NPCAgent Villager(string actor, float x, string conversation) => Character<NPCAgent>(actor, x, conversation);
 
     // A character of the scene (a villager, a guard...) at x, under the parent if any, set up further by setup.
-    static T Character<T>(string actor, float x, string conversation, Action<T> setup = null, GameObject parent = null) where T : AIAgent => Usable<T>(actor, x, a =>
+    static T Character<T>(string actor, float x, string conversation, Action<T> setup = null, GameObject parent = null) where T : AIAgent => Scenes.Usable<T>(actor, x, a =>
     {
         setup?.Invoke(a);
         a.gameObject.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
@@ -378,8 +354,8 @@ public class StoryTests : GameFixture
         var m = go.AddComponent<SteelCaveSceneManager>();
         B.Set(m, "musicPlayer", UnityEngine.Object.FindObjectOfType<MusicAndAmbiancePlayer>());
         B.Set(m, "wagon", B.UI<Transform>(go, "Wagon"));
-        var outside = Usable<DoorwayPoint>("Tunnel Mouth", -8);
-        var exit = Usable<DoorwayPoint>("Cave Exit", -3, d => B.Set(d, "linkedDoorway", outside));
+        var outside = Scenes.Usable<DoorwayPoint>("Tunnel Mouth", -8);
+        var exit = Scenes.Usable<DoorwayPoint>("Cave Exit", -3, d => B.Set(d, "linkedDoorway", outside));
         B.Set(m, "doorway", exit);
         var bush = B.UI<BoxCollider2D>(go, "Bush");
         bush.gameObject.layer = LayerMask.NameToLayer("Hiding Zone");
@@ -485,7 +461,7 @@ public class StoryTests : GameFixture
     }
 
     // A minigame in the world at x: where the player stands, its UI (closed) with the key's prompt, its interactable's indicators.
-    static T WorldMinigame<T>(string name, float x, Action<T> setup) where T : Minigame => Usable<T>(name, x, m =>
+    static T WorldMinigame<T>(string name, float x, Action<T> setup) where T : Minigame => Scenes.Usable<T>(name, x, m =>
     {
         B.UI<Transform>(m.gameObject, "Player Position").position = new Vector3(x - 0.5f, 0, 0);
         var ui = B.UI<RectTransform>(m.gameObject, "Minigame UI").gameObject;
@@ -572,7 +548,7 @@ public class StoryTests : GameFixture
         var dragon = new GameObject("Dragon").AddComponent<DialogueActor>();
         dragon.actor = "DRAGON";
         dragon.spritePortrait = new Sprite { name = "DRAGON" };
-        return Usable<DragonHidingSpotBed>("Hiding Spot", 2, b =>
+        return Scenes.Usable<DragonHidingSpotBed>("Hiding Spot", 2, b =>
         {
             b.SpriteRenderer = b.GetComponent<SpriteRenderer>();
             var t = b.gameObject.AddComponent<DialogueSystemTrigger>();

@@ -43,30 +43,6 @@ public class StoryWorldTests : GameFixture
         Scenes.MainCamera(true);
     }
 
-    // An object at x with its interactable child (Usable layer, prompt, outline), set up by setup before it wakes.
-    static T Usable<T>(string name, float x, Action<T> setup = null, GameObject parent = null) where T : Component
-    {
-        var go = parent == null ? B.Root(name) : B.UI<Transform>(parent, name).gameObject;
-        go.SetActive(false);
-        go.transform.position = new Vector3(x, 0, 0);
-        go.AddComponent<SpriteRenderer>();
-        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
-        var zone = B.UI<BoxCollider2D>(go, "Interactable");
-        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
-        zone.size = new Vector2(1, 1.5f);
-        zone.offset = new Vector2(0, 0.75f);
-        zone.isTrigger = true;
-        var it = zone.gameObject.AddComponent<Interactable>();
-        it.InteractionButton = B.UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(B.Set(it, "outline", B.UI<SpriteRenderer>(zone.gameObject, "Outline")).gameObject, "Light");
-        it.OtherIndicators = B.UI<QuestIndicatorUI>(zone.gameObject, "Indicators");
-        setup?.Invoke(t);
-        go.SetActive(true);
-        StandIn.Frame(3);
-        return t;
-    }
-
     static void Key(string key) { StandIn.Tap(key); StandIn.Frame(3); }
 
     // Walks (d: right, a: left) until the player targets the object.
@@ -81,6 +57,9 @@ public class StoryWorldTests : GameFixture
     // ---- Job 73: the monster cave ----
 
     // A hole at x: its prowl area (x-2..x+6) on the ProwlArea layer, where the monster comes out, stopped with three limestones.
+    // An object at x with its interactable child (Usable layer, prompt, outline, quest indicators), set up by setup before it wakes.
+    static T Usable<T>(string name, float x, Action<T> setup = null, GameObject parent = null) where T : Component => Scenes.Usable(name, x, setup, null, parent, indicators: true);
+
     static CaveHole Hole(string name, float x) => Usable<CaveHole>(name, x, h =>
     {
         h.gameObject.layer = LayerMask.NameToLayer("ProwlArea");

@@ -23,7 +23,7 @@ public class VillageTests : GameFixture
             if (n == "StartMenu") return;
             Scenes.Player();
             Scenes.MainCamera();
-            RecapRows();
+            Scenes.RecapRows();
             if (n == "PlayerVillage") Scenes.Village();
         };
         StandIn.Frame(3);
@@ -40,21 +40,6 @@ public class VillageTests : GameFixture
         SceneHandler.Load(scene);
         Assert.True(StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == scene));
         StandIn.RunSeconds(1);
-    }
-
-    // The recap window's row prefab and scroll content.
-    static void RecapRows()
-    {
-        var recap = UIManager.Instance.DailyRecap;
-        var holder = UI<RectTransform>(recap.gameObject, "Row Prefabs");
-        holder.gameObject.SetActive(false);
-        var row = UI<DailyRecapButton>(holder.gameObject, "Recap Row");
-        Set(row, "button", UI<Button>(row.gameObject, "Button")).gameObject.AddComponent<WTIHScroll>();
-        Fill(row, 1);
-        Set(recap, "simpleXPRecap", row.gameObject);
-        Set(recap, "gridXPRecap", row.gameObject);
-        var scroll = (ScrollRect)Get(recap, "scrollRect");
-        scroll.content = UI<RectTransform>(scroll.gameObject, "Content");
     }
 
     // The architect table's window as the scene holds it: one branch per building (title, then its level buttons), the scroll's
