@@ -101,7 +101,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!mb.gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{mb.name}' is inactive!");
+                Debug.LogError($"StartCoroutine on inactive {mb.name}: not started.");
                 return null;
             }
             var co = new Coroutine { owner = mb, root = routine };
@@ -191,7 +191,7 @@ namespace UnityEngine
                 if (t.frame >= Time.frameCount || Time.now < t.due - 1e-6) continue;
                 if (t.repeat > 0) t.due += t.repeat; else timers.Remove(t);
                 if (!EngineCore.Call(t.owner, t.name, null, false))
-                    Debug.LogError($"Trying to Invoke method: {t.owner.GetType().Name}.{t.name} couldn't be called.");
+                    Debug.LogError($"Invoke: {t.owner.GetType().Name} has no method {t.name}.");
             }
         }
     }

@@ -169,7 +169,7 @@ namespace UnityEngine
         internal static void Destroy(Object o, float t)
         {
             if (!Object.Alive(o)) return;
-            if (o is Transform) { Debug.LogError("Destroying the transform component is not permitted."); return; }
+            if (o is Transform) { Debug.LogError("A Transform goes only with its GameObject: not destroyed."); return; }
             doomed.Add((o, Time.now + t));
         }
 

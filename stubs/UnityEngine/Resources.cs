@@ -143,7 +143,7 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("JsonUtility.FromJson can't make a " + type.Name + "; use FromJsonOverwrite.");
             var o = Activator.CreateInstance(type, true);
             FromJsonOverwrite(json, o);
             return o;

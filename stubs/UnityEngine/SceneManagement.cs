@@ -33,7 +33,7 @@ namespace UnityEngine
         {
             var g = target is Component c ? c.gameObject : target as GameObject;
             if (g == null) return;
-            if (g.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            if (g.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad: " + g.name + " is not a root object; it stays in its scene."); return; }
             g.sceneData = keep;
         }
 
@@ -121,7 +121,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var n = NameOf(sceneBuildIndex);
-            if (n == null) Debug.LogError($"Scene with build index {sceneBuildIndex} couldn't be loaded: not in StandIn.BuildScenes");
+            if (n == null) Debug.LogError($"No scene has build index {sceneBuildIndex} in StandIn.BuildScenes.");
             else LoadScene(n, mode);
         }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => SceneRegistry.Request(sceneName, mode, true);
@@ -129,7 +129,7 @@ namespace UnityEngine.SceneManagement
         {
             var n = NameOf(sceneBuildIndex);
             if (n != null) return LoadSceneAsync(n, mode);
-            Debug.LogError($"Scene with build index {sceneBuildIndex} couldn't be loaded: not in StandIn.BuildScenes");
+            Debug.LogError($"No scene has build index {sceneBuildIndex} in StandIn.BuildScenes.");
             return null;
         }
     }

@@ -109,7 +109,7 @@ namespace UnityEngine
     {
         internal static Object Instantiate(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? pose)
         {
-            if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!Object.Alive(original)) throw new ArgumentException("Instantiate: the original is null or destroyed.");
             if (original is GameObject || original is Component)
             {
                 var srcGo = original is Component oc ? oc.gameObject : (GameObject)original;

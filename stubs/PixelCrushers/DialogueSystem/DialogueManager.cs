@@ -196,13 +196,13 @@ namespace PixelCrushers.DialogueSystem
         {
             if (isConversationActive && !allowSimultaneousConversations)
             {
-                Debug.LogWarning("Dialogue System: Another conversation is already active. Not starting '" + title + "'.");
+                Debug.LogWarning("StartConversation(" + title + "): a conversation is already running.");
                 return;
             }
             var model = new ConversationModel(masterDatabase, title, actor != null ? actor : transform, conversant != null ? conversant : transform, initialDialogueEntryID);
             if (model.conversation == null)
             {
-                Debug.LogWarning("Dialogue System: Conversation '" + title + "' not found in database.");
+                Debug.LogWarning("StartConversation: no conversation " + title + " in the database.");
                 return;
             }
             if (!model.hasValidEntry) return;

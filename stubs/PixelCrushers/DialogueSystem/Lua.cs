@@ -73,7 +73,7 @@ namespace PixelCrushers.DialogueSystem
             if (string.IsNullOrEmpty(luaCode)) return Result.noResult;
             try
             {
-                if (debug) Debug.Log("Dialogue System: Lua(" + luaCode + ")");
+                if (debug) Debug.Log("Lua: " + luaCode);
                 var r = environment.DoString(luaCode);
                 if (r.Type == DataType.Tuple) r = r.Tuple.Length > 0 ? r.Tuple[0] : DynValue.Nil;
                 return new Result(r);
@@ -81,7 +81,7 @@ namespace PixelCrushers.DialogueSystem
             catch (Exception e) when (!allowExceptions)
             {
                 var message = e is InterpreterException ie ? ie.DecoratedMessage ?? ie.Message : e.Message;
-                Debug.LogError("Dialogue System: Lua code '" + luaCode + "' threw exception '" + message + "'");
+                Debug.LogError("Lua: " + luaCode + " failed: " + message);
                 return Result.noResult;
             }
         }
@@ -95,7 +95,7 @@ namespace PixelCrushers.DialogueSystem
         {
             if (method == null)
             {
-                Debug.LogWarning("Dialogue System: Can't register Lua function " + functionName + ": no method");
+                Debug.LogWarning("Lua: no method to register as " + functionName);
                 return;
             }
             var ps = method.GetParameters();
@@ -200,7 +200,7 @@ namespace PixelCrushers.DialogueSystem
     public static class SymbolExtensions
     {
         public static MethodInfo GetMethodInfo(Expression<Action> expression) => (expression.Body as MethodCallExpression)?.Method
-            ?? throw new ArgumentException("Invalid Expression. Expression should consist of a Method call only.");
+            ?? throw new ArgumentException("GetMethodInfo needs a lambda that calls one method.");
     }
 
     public static class DialogueLua

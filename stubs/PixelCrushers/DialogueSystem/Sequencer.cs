@@ -139,7 +139,7 @@ namespace PixelCrushers.DialogueSystem
                     var type = FindCommandType(c.name);
                     if (type == null)
                     {
-                        Debug.LogWarning("Dialogue System: Can't find any built-in sequencer command " + c.name + "() or a sequencer command component named SequencerCommand" + c.name + "()");
+                        Debug.LogWarning("Sequencer: no command " + c.name + " (neither built in nor a SequencerCommand" + c.name + " class).");
                         c.done = true;
                         return;
                     }

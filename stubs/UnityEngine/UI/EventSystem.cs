@@ -54,7 +54,7 @@ namespace UnityEngine.EventSystems
         {
             if (selecting)
             {
-                Debug.LogError("Attempting to select " + go + " while already selecting an object.");
+                Debug.LogError("SetSelectedGameObject(" + go + ") refused: called from inside a selection change.");
                 return;
             }
             selecting = true;
