@@ -26,28 +26,13 @@ public class SideViewTests : GameFixture
         StandIn.RunUntil(() => SceneHandler.GetCurrentScene().name == "Zone1_AbandonedMine");
         foreach (var (from, to) in floors.Length > 0 ? floors : new[] { (-8f, 8f) })
             Box(null, "Floor", new Vector2((from + to) / 2, -0.5f), new Vector2(to - from, 1), "Ground");
-        var go = B.Root("Player");
-        go.tag = "Player";
-        go.layer = LayerMask.NameToLayer("Player");
-        go.transform.position = new Vector3(x, 0.5f, 0);
-        B.Input(go);
-        go.AddComponent<SpriteRenderer>().sortingLayerName = "Outside";
-        go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
-        go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        var body = go.AddComponent<BoxCollider2D>();
-        body.size = new Vector2(0.5f, 1.5f);
-        body.offset = new Vector2(0, 0.75f);
-        go.AddComponent<MinigameController>();
-        go.AddComponent<WTIHQuestJournal>();
-        var pc = go.AddComponent<PlayerController>();
-        go.AddComponent<UIInputController>();
-        B.Set(pc, "buffVFX", B.UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
-        B.Set(pc, "mainCollisionMask", Mask("Ground"));
-        B.Set(pc, "wallCollisionMask", Mask("Ground"));
-        B.Set(pc, "walkSpeed", 1.5f);
-        B.Set(pc, "runSpeed", 3f);
-        go.SetActive(true);
-        pc.Animator.Play("IDLE"); // the controller's default state
+        var pc = Scenes.Player(go =>
+        {
+            go.transform.position = new Vector3(x, 0.5f, 0);
+            go.GetComponent<SpriteRenderer>().sortingLayerName = "Outside";
+            B.Set(go.GetComponent<PlayerController>(), "walkSpeed", 1.5f);
+            B.Set(go.GetComponent<PlayerController>(), "runSpeed", 3f);
+        });
         // The scene's main camera, following the player.
         var cam = B.Root("CM Main");
         cam.AddComponent<Cinemachine.CinemachineVirtualCamera>();
@@ -70,6 +55,19 @@ public class SideViewTests : GameFixture
         c.isTrigger = trigger;
         return c;
     }
+
+    // A crate the player can drag: on the Draggable layer, its box and kinematic body colliding with the ground.
+    static DraggableObject Crate(float x, Action<DraggableObject> setup, float y = 0) => Usable<DraggableObject>("Crate", x, c =>
+    {
+        c.gameObject.layer = LayerMask.NameToLayer("Draggable");
+        var box = c.gameObject.AddComponent<BoxCollider2D>();
+        box.size = Vector2.one;
+        box.offset = new Vector2(0, 0.5f);
+        c.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        B.Set(c, "mainCollisionMask", Mask("Ground"));
+        B.Set(c, "wallCollisionMask", Mask("Ground"));
+        setup(c);
+    }, y: y);
 
     // An object the player can use as the scene holds it: its sprite and parts on the root, and a child on the Usable layer with the trigger, the Interactable, its outline and its button prompt.
     static T Usable<T>(string name, float x, Action<T> setup = null, Type interactable = null, GameObject parent = null, float y = 0, string layer = "Outside") where T : Component
@@ -386,17 +384,7 @@ public class SideViewTests : GameFixture
         Assert.InRange(p.transform.position.y, -0.05f, 0.05f);
 
         // A crate, a pressure plate and the gate it opens.
-        var crate = Usable<DraggableObject>("Crate", 1.5f, c =>
-        {
-            c.gameObject.layer = LayerMask.NameToLayer("Draggable");
-            var box = c.gameObject.AddComponent<BoxCollider2D>();
-            box.size = Vector2.one;
-            box.offset = new Vector2(0, 0.5f);
-            c.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            B.Set(c, "mainCollisionMask", Mask("Ground"));
-            B.Set(c, "wallCollisionMask", Mask("Ground"));
-            B.Set(c, "xOffset", 0.8f);
-        });
+        var crate = Crate(1.5f, c => B.Set(c, "xOffset", 0.8f));
         var plate = B.Root("Plate");
         plate.transform.position = new Vector3(3.5f, 0.1f, 0);
         plate.AddComponent<SpriteRenderer>();
@@ -473,17 +461,7 @@ public class SideViewTests : GameFixture
         Assert.Equal(1, turned);
 
         // A crate hanging from a rope: without a blade the rope holds; cut, it gives its rope and the crate drops.
-        var crate = Usable<DraggableObject>("Crate", 7.5f, c =>
-        {
-            c.gameObject.layer = LayerMask.NameToLayer("Draggable");
-            var box = c.gameObject.AddComponent<BoxCollider2D>();
-            box.size = Vector2.one;
-            box.offset = new Vector2(0, 0.5f);
-            c.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            B.Set(c, "mainCollisionMask", Mask("Ground"));
-            B.Set(c, "wallCollisionMask", Mask("Ground"));
-            B.Set(c, "disableVerticalGravity", true);
-        }, y: 2.5f);
+        var crate = Crate(7.5f, c => B.Set(c, "disableVerticalGravity", true), y: 2.5f);
         var rope = Usable<SupportingRope>("Rope", 5.5f, r =>
         {
             r.itemToAdd = new ItemQuantityCombo(It("Resource_Rope"), 1);

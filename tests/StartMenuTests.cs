@@ -30,7 +30,7 @@ public class StartMenuTests : GameFixture
         {
             Build(n);
             if (n == "StartMenu") return;
-            if (n != "Intro_TitleScreen") Player();
+            if (n != "Intro_TitleScreen") Scenes.Player(go => go.GetComponent<DialogueActor>().actor = "PLAYER");
             if (scenes.TryGetValue(n, out var build)) build();
         };
         Assert.True(StandIn.RunUntil(() => StartMenuManager.PlayedSplashScreen, 900));
@@ -47,28 +47,6 @@ public class StartMenuTests : GameFixture
         StandIn.Click(((GameObject)Get(modal, "footer")).GetComponentsInChildren<TextMeshProUGUI>().Single(t => t.text == choice).transform.parent.gameObject);
         StandIn.Frame(20);
         Assert.False(modal.gameObject.activeSelf);
-    }
-
-    // The side-view player standing on the Ground layer.
-    static void Player()
-    {
-        var go = Root("Player");
-        go.tag = "Player";
-        go.layer = LayerMask.NameToLayer("Player");
-        Input(go);
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorOverrideController();
-        go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        Body(go, 0.5f);
-        go.AddComponent<MinigameController>();
-        go.AddComponent<WTIHQuestJournal>();
-        var pc = go.AddComponent<PlayerController>();
-        go.AddComponent<UIInputController>();
-        go.AddComponent<DialogueActor>().actor = "PLAYER";
-        Set(pc, "buffVFX", UI<Elendow.SpritedowAnimator.SpriteAnimator>(go, "Buff VFX"));
-        Set(pc, "mainCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        Set(pc, "wallCollisionMask", (LayerMask)LayerMask.GetMask("Ground"));
-        go.SetActive(true);
     }
 
     static BoxCollider2D Body(GameObject go, float width, float height = 1.5f)
