@@ -339,6 +339,7 @@ public static class SceneBuilder
         Dropdown(g, "resolution", 0, "Resolution", _ => g.ChangeResolution());
         Dropdown(g, "refreshRate", 0, "Refresh Rate", _ => g.ChangeRefreshRate());
         Dropdown(g, "fullscreenMode", 0, "Fullscreen Mode", _ => g.ChangeFullscreenMode());
+        Row<Slider>(g, null, 0, "Zoom").onValueChanged.AddListener(g.SetZoom);
         var scale = Row<Slider>(g, "uiScale", 0, "UI Scale");
         scale.maxValue = 10;
         scale.wholeNumbers = true;

@@ -38,6 +38,7 @@ public class SettingsTests : GameFixture
     {
         StandIn.Reset();
         StartMenuManager.PlayedSplashScreen = false;
+        CameraManager.CameraZoom = 1;
         ImpulseOverride.allowImpulses = Rumbler.allowRumble = TutorialManager.ShowTutorial = ButtonPrompt.ShowWorldPrompts = true;
         typeof(GeneralSettingsManager).GetField("FontScale", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
     }
@@ -79,8 +80,8 @@ public class SettingsTests : GameFixture
         Assert.Empty(StandIn.Exceptions);
     }
 
-    [Fact]
-    public void SettingsOpenedFromThePauseMenuGoBackToIt()
+    // Boots into the village (its player and main virtual camera) and opens the settings from the pause menu.
+    PauseMenuManager OpenInGame()
     {
         Boot();
         StandIn.Frame(3);
@@ -89,6 +90,7 @@ public class SettingsTests : GameFixture
         var player = SceneBuilder.Root("Player");
         SceneBuilder.Input(player);
         player.SetActive(true);
+        Scenes.MainCamera();
         StandIn.Frame(3);
         var pause = UIManager.Instance.PauseMenu;
         pause.OpenUI();
@@ -96,6 +98,13 @@ public class SettingsTests : GameFixture
 
         StandIn.Click(pause.transform.Find("Buttons/Settings").gameObject);
         Assert.True(StandIn.RunUntil(() => Window.PerformedSetup() && !pause.gameObject.activeSelf));
+        return pause;
+    }
+
+    [Fact]
+    public void SettingsOpenedFromThePauseMenuGoBackToIt()
+    {
+        var pause = OpenInGame();
         Assert.Equal(0, Time.timeScale);
         // What Pause or Cancel does to the current window.
         UIManager.Instance.CurrentWindow.CloseUI();
@@ -152,6 +161,23 @@ public class SettingsTests : GameFixture
         Close();
         saved = JsonUtility.FromJson<GeneralSettingsData>(PlayerPrefs.GetString("GENERAL_SETTINGS"));
         Assert.Equal(("Default", 0f, true), (saved.language, saved.uiScale, saved.showTutorial));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void CameraZoomSetInGameIsRecordedAndAppliedAtAFreshStart()
+    {
+        OpenInGame();
+        Control<Slider>("General", "Zoom").value = 0.5f;
+        Assert.Equal(0.5f, CameraManager.CameraZoom);
+        UIManager.Instance.CurrentWindow.CloseUI();
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(0.5f, JsonUtility.FromJson<GeneralSettingsData>(PlayerPrefs.GetString("GENERAL_SETTINGS")).cameraZoom);
+
+        Restart();
+        Boot();
+        StandIn.Frame();
+        Assert.Equal(0.5f, CameraManager.CameraZoom);
         Assert.Empty(StandIn.Exceptions);
     }
 
