@@ -131,23 +131,11 @@ public class InventoryTests : GameFixture
         Assert.Empty(StandIn.Exceptions);
     }
 
-    // Something the player stands at, as the scene holds it: its parts on the root, a trigger on the Usable layer with its Interactable and button prompt.
+    // Something with an animator that the player stands at and targets.
     static T Usable<T>(System.Action<T> setup = null) where T : Component
     {
-        var go = B.Root(typeof(T).Name);
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<Animator>();
-        var t = go.AddComponent<T>();
-        setup?.Invoke(t);
-        var zone = B.UI<BoxCollider2D>(go, "Interactable");
-        zone.isTrigger = true;
-        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
-        var it = zone.gameObject.AddComponent<Interactable>();
-        it.InteractionButton = B.UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
-        go.SetActive(true);
-        StandIn.Frame(3);
-        Assert.Same(it, PlayerController.Instance.TargetInteract);
+        var t = Scenes.Usable<T>(typeof(T).Name, 0, u => { u.gameObject.AddComponent<Animator>(); setup?.Invoke(u); });
+        Assert.Same(t.GetComponentInChildren<Interactable>(), PlayerController.Instance.TargetInteract);
         return t;
     }
 

@@ -185,7 +185,7 @@ internal static class Scenes
 
     // A usable object at x: its sprite on the root and a child on the Usable layer with the trigger, the Interactable (of that
     // type), its outline and button prompt.
-    public static T Usable<T>(string name, float x, Action<T> setup = null, Type interactable = null, GameObject parent = null, bool indicators = false) where T : Component
+    public static T Usable<T>(string name, float x, Action<T> setup = null, Type interactable = null, GameObject parent = null, bool indicators = false, int frames = 3) where T : Component
     {
         var go = parent == null ? Root(name) : UI<Transform>(parent, name).gameObject;
         go.SetActive(false);
@@ -204,7 +204,7 @@ internal static class Scenes
         if (indicators) it.OtherIndicators = UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(zone.gameObject, "Indicators");
         setup?.Invoke(t);
         go.SetActive(true);
-        StandIn.Frame(3);
+        StandIn.Frame(frames);
         return t;
     }
 }

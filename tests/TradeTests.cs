@@ -38,31 +38,9 @@ public class TradeTests : GameFixture
         StandIn.Exceptions.Clear();
     }
 
-    // A usable object as the scene holds it, at x on the floor: its sprite on the root and a child on the Usable layer with the
-    // trigger, the Interactable, its outline and its button prompt. (frames: none while the scene loads.)
+    // The shared usable object (frames: none while the scene loads).
     static T Usable<T>(string name, Action<T> setup = null, Type interactable = null, int frames = 3, float x = 0) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.position = new Vector3(x, 0, 0);
-        go.AddComponent<SpriteRenderer>();
-        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
-        var zone = new GameObject("Interactable");
-        zone.transform.SetParent(go.transform, false);
-        zone.layer = LayerMask.NameToLayer("Usable");
-        var c = zone.AddComponent<BoxCollider2D>();
-        c.size = new Vector2(1, 1.5f);
-        c.offset = new Vector2(0, 0.75f);
-        c.isTrigger = true;
-        var it = (Interactable)zone.AddComponent(interactable ?? typeof(Interactable));
-        it.InteractionButton = B.UI<SpriteRenderer>(zone, "Button").gameObject;
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
-        B.UI<UnityEngine.Rendering.Universal.Light2D>(B.Set(it, "outline", B.UI<SpriteRenderer>(zone, "Outline")).gameObject, "Light");
-        setup?.Invoke(t);
-        go.SetActive(true);
-        StandIn.Frame(frames);
-        return t;
-    }
+        => Scenes.Usable(name, x, setup, interactable, frames: frames);
 
     static void Key(string key) { StandIn.Tap(key); StandIn.Frame(3); }
 
