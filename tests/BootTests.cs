@@ -25,7 +25,7 @@ public class BootTests : GameFixture
 
         // Lua functions answer from the game's state.
         Assert.False(Lua.Run("return Discovered('Resource_Iron_Ingot')").asBool);
-        PlayerInventoryManager.GetItemFromName("Resource_Iron_Ingot").Discovered = true;
+        It("Resource_Iron_Ingot").Discovered = true;
         Assert.True(Lua.Run("return Discovered('Resource_Iron_Ingot')").asBool);
         Assert.Equal(0, Lua.Run("return GetBuildingLevel('No_Such_Building')").asInt);
 
@@ -47,7 +47,7 @@ public class BootTests : GameFixture
     {
         var first = Boot();
         Assert.True(StandIn.RunUntil(() => StartMenuManager.PlayedSplashScreen, 900));
-        GameManager.Instance.PlayerInventory.ChangeCoinAmount(10, false, false);
+        Inv.ChangeCoinAmount(10, false, false);
 
         SceneHandler.Load("StartMenu");
         Assert.True(StandIn.RunUntil(() => SceneBuilder.Current != first && SceneBuilder.Current.playerInput.inputIsActive, 10));

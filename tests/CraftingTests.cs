@@ -17,9 +17,7 @@ public class CraftingTests : GameFixture
     public CraftingTests(ITestOutputHelper o) { this.o = o; }
 
     PlayerController player;
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
     static CraftingManager Crafting => UIManager.Instance.CraftingUI;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static GameObject Sel => EventSystem.current.currentSelectedGameObject;
     static float Energy => GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
 

@@ -48,6 +48,10 @@ public class GameFixture : IDisposable
     /// <summary>Boots as the program does: the StartMenu scene built, scene loads hooked.</summary>
     public SceneObjects Boot() => SceneBuilder.Boot();
 
+    protected static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
+    protected static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
+    protected static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
+
     public void Dispose()
     {
         StandIn.Reset();

@@ -13,10 +13,7 @@ using static SceneBuilder;
 
 public class HelperTests : GameFixture
 {
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static string[] Mail => Mailbox.MailQueue.Select(m => m.item.name + " " + m.quantity).ToArray();
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A new game in the village; each in-game scene holds the player.
     public HelperTests()

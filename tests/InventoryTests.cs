@@ -9,9 +9,7 @@ using B = SceneBuilder;
 
 public class InventoryTests : GameFixture
 {
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
     static StorageUI Bag => UIManager.Instance.StorageUI;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static ItemButton At(StorageManager s, int x, int y) => s.buttonParent.GetComponentsInChildren<ItemButton>().FirstOrDefault(b => b.GridPos == new Vector2(x, y));
 
     // Each in-game scene holds the player (its input object with UIInputController) and the storage UI's prefabs and templates.

@@ -214,7 +214,7 @@ public class InGameMenuTests : GameFixture
     {
         Village();
         Lua.Run("ActivateStatusEffect(true)");
-        RecipePinsManager.ItemsPinned.Add(PlayerInventoryManager.GetItemFromName("Iron_Sword"));
+        RecipePinsManager.ItemsPinned.Add(It("Iron_Sword"));
         MapCacheManipulation.PawnsMarkedForDeletion.Add("Boulder");
         CodexLists(ui.PauseMenu.Codex, "Discovered", "Undiscovered", "ALL");
         OpenPause();

@@ -85,8 +85,8 @@ public class SceneFlowTests : GameFixture
     {
         Go("PlayerVillage");
         DialogueLua.SetVariable("PlayerName", "Ada");
-        VillageChest.ItemsInside.Add(new ItemObject(PlayerInventoryManager.GetItemFromName("Resource_Iron_Ingot"), 3));
-        var ingot = PlayerInventoryManager.GetItemFromName("Resource_Iron_Ingot");
+        var ingot = It("Resource_Iron_Ingot");
+        VillageChest.ItemsInside.Add(new ItemObject(ingot, 3));
         ingot.Discovered = true;
         // As the bed's sleep ends: a new day, then the recap.
         GameManager.Instance.IncreaseDaysCount();
@@ -122,7 +122,7 @@ public class SceneFlowTests : GameFixture
     public void ASceneChangeCarriesTheSaversDataAndSetsUpTheSceneByArrival(From way)
     {
         Go("PlayerVillage");
-        VillageChest.ItemsInside.Add(new ItemObject(PlayerInventoryManager.GetItemFromName("Resource_Iron_Ingot"), 3));
+        VillageChest.ItemsInside.Add(new ItemObject(It("Resource_Iron_Ingot"), 3));
         TimeManager.Instance.SetTimeOfDay(15);
         SceneHandler.loadingFrom = way;
         Go("PlayerCamp");

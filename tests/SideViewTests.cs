@@ -11,11 +11,8 @@ using B = SceneBuilder;
 
 public class SideViewTests : GameFixture
 {
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static LayerMask Mask(string layer) => LayerMask.GetMask(layer);
     static List<ItemQuantityCombo> Items(params (string item, int n)[] items) => items.Select(i => new ItemQuantityCombo(It(i.item), i.n)).ToList();
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A side-view scene as the mine holds it: the scene's managers, its floors on the Ground layer (one across, unless given) and the player standing on one.
     PlayerController Mine(float x = 0, params (float from, float to)[] floors)

@@ -16,8 +16,6 @@ using B = SceneBuilder;
 public class StoryTests : GameFixture
 {
     PlayerController player;
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A new game in the village (scene: what else the scene holds when it loads), with the player of the side-view scenes.
     void Village(Action scene = null)
@@ -203,7 +201,7 @@ public class StoryTests : GameFixture
         // The snowy field quest from dialogue: a cart already on chained wheels meets its first step at once; the forge's level
         // comes with the save on the next scene load; the scarves counted when that step starts, then the second one completes it.
         PlayerPawn.CartUpgrades = "1_Cart;5_Chained_Wheels";
-        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Misc_Wool_Scarf"), 1);
+        Inv.AddItemToPlayerInventory(It("Misc_Wool_Scarf"), 1);
         Lua.Run("AddSnowyFieldQuest()", false, true);
         Assert.Equal((QuestNodeState.True, QuestNodeState.Active), (Step("SnowyField", "Chain the Wheels"), Step("SnowyField", "Upgrade the Forge")));
         SaveSystem.currentSavedGameData.SetData("A0_FORGE", 0, SaveSystem.Serialize(new BuildingZoneData { linkedBuildingName = "2_Forge", linkedBuildingLevel = 2 }));
@@ -337,10 +335,10 @@ public class StoryTests : GameFixture
         Assert.Equal(0f, GameObject.Find("Lift Platform").transform.position.y);
 
         // The camp's dialogue trades an enchanted scythe (only) for coins and enchanted wood.
-        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Iron_Scythe"), 1);
+        Inv.AddItemToPlayerInventory(It("Iron_Scythe"), 1);
         Lua.Run("UpdateScythe()", false, true);
         Assert.Equal((1, 0), (Inv.CheckInventoryForItem("Iron_Scythe"), Inv.CoinAmount));
-        Inv.AddItemToPlayerInventory(PlayerInventoryManager.GetItemFromName("Iron_Scythe"), 1, 0, -1, true);
+        Inv.AddItemToPlayerInventory(It("Iron_Scythe"), 1, 0, -1, true);
         Lua.Run("UpdateScythe()", false, true);
         Assert.Equal((1, 50, 10), (Inv.CheckInventoryForItem("Iron_Scythe"), Inv.CoinAmount, Inv.CheckInventoryForItem("Resource_Wood_Enchanted")));
         NoErrors();
@@ -523,7 +521,7 @@ public class StoryTests : GameFixture
             B.Set(m, "timeToBeat", new[] { 10f, 12f, 14f, 16f, 18f });
             B.Set(m, "lowTierResourceRange", new[] { 2, 4 });
             B.Set(m, "highTierResourceRange", new[] { 5, 7 });
-            B.Set(m, "possibleResources", new[] { PlayerInventoryManager.GetItemFromName("Resource_Iron_Ore") });
+            B.Set(m, "possibleResources", new[] { It("Resource_Iron_Ore") });
             B.Set(m, "energyPercentToRecover", 0.2f);
             B.Set(m, "inWaterIdle", new AnimationClip { name = "In_Water_Idle" });
         });

@@ -12,8 +12,6 @@ using B = SceneBuilder;
 public class StoryWorldTests : GameFixture
 {
     PlayerController player;
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A new game in the village; scene adds what the loaded scene holds beside the side-view player.
     void Village(Action<string> scene = null)
@@ -398,7 +396,6 @@ public class StoryWorldTests : GameFixture
 
     // ---- Job 72: zone story scenes ----
 
-    static Item It(string n) => PlayerInventoryManager.GetItemFromName(n);
     static void Give(Quest q) { new GameObject("Quest Giver").AddComponent<GiveQuest>(); StandIn.Frame(); UnityEngine.Object.FindObjectOfType<GiveQuest>().GiveQuestToPlayer(q); }
     static bool On(string path) => GameObject.Find("Lumberjacks").transform.Find(path).gameObject.activeSelf;
 

@@ -15,11 +15,8 @@ using B = SceneBuilder;
 public class TradeTests : GameFixture
 {
     PlayerController player;
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
     static StorageUI Bag => UIManager.Instance.StorageUI;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static GameObject Sel { get => EventSystem.current.currentSelectedGameObject; set => EventSystem.current.SetSelectedGameObject(value); }
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // A new game in the village, with the player the side-view scenes hold and the storage UI's prefabs.
     // (scene: what else the village holds when it loads.)

@@ -29,10 +29,7 @@ public class VillageTests : GameFixture
         StandIn.Frame(3);
     }
 
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static PlayerVillageManager Village => PlayerVillageManager.Village;
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     static void Go(string scene, From way = From.DEFAULT)
     {

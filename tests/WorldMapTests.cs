@@ -193,8 +193,6 @@ public class WorldMapTests : GameFixture
 
     static PlayerPawn Pawn => PlayerPawn.Instance;
     static float Energy => GameManager.Instance.PlayerStats.Energy.CurrentEnergy;
-    static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
-    static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
     static TileBase At(int x, int y) => MapManager.GetTile(new Vector3Int(x, y, 0));
     static Transform Footer => ((GameObject)Get(UIManager.Instance.ModalWindow, "footer")).transform;
     static string ModalText => ((TextMeshProUGUI)Get(UIManager.Instance.ModalWindow, "verticalText")).text;
@@ -204,7 +202,6 @@ public class WorldMapTests : GameFixture
     static void Interact() { StandIn.Tap("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void HoldInteract() { StandIn.Press("<Keyboard>/e"); StandIn.RunSeconds(0.7f); StandIn.Release("<Keyboard>/e"); StandIn.RunSeconds(1); }
     static void FillBag() { while (Inv.CheckInventoryForSpace(It("Iron_Axe"), 1)) Inv.AddItemToPlayerInventory(It("Iron_Axe"), 1, withAlert: false); }
-    static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     // Loads a scene as the game does; on the map, the first visit's tutorial is closed.
     static void Go(string scene)
