@@ -51,13 +51,12 @@ public class CaveHole : RepairableObject
     }
 
     /// <summary>
-    /// The hole is left unchanged if any needed item is missing. Only a count of zero or less
-    /// counts as missing, so the quantity is not checked before removing it.
+    /// The hole is left unchanged unless the player holds the full quantity of every needed item.
     /// </summary>
     public void ClogHole()
     {
         foreach(ItemQuantityCombo combo in items)
-            if(GameManager.Instance.PlayerInventory.CheckInventoryForItem(combo.item) <= 0)
+            if(GameManager.Instance.PlayerInventory.CheckInventoryForItem(combo.item) < combo.quantity)
                 return;
         foreach (ItemQuantityCombo combo in items)
             GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(combo.item, combo.quantity, false);

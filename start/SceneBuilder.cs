@@ -204,6 +204,9 @@ public static class SceneBuilder
         BuildBag(ui.StorageUI);
         for (int i = 0; i < 9; i++) UI<Image>(((Transform)Get(ui.RecipeReader, "slotsParent")).gameObject, "Slot " + i).gameObject.AddComponent<StorageSlot>();
         Fill(((GameObject)Get(ui.RepairableItemWindow, "itemSlotPrefab")).AddComponent<RepairableItemSlot>(), 0);
+        // The book's two pages, which the reader writes to.
+        var book = (GameObject)Get(ui.TextReader, "bookParent");
+        Set(ui.TextReader, "bookTexts", new[] { "Left Page", "Right Page" }.Select(n => UI<TextMeshProUGUI>(book, n)).ToArray());
         // The lock window's three disks (top, middle and bottom images) and its four signs (art).
         Set(ui.LockUI, "signs", Enumerable.Range(0, 4).Select(i => new Sprite { name = "Sign " + i }).ToArray());
         for (int i = 0; i < 3; i++)

@@ -632,16 +632,20 @@ public class SideViewTests : GameFixture
         var hole = Usable<CaveHole>("Cave Hole", 7, h =>
         {
             h.gameObject.AddComponent<Animator>();
-            B.Set(h, "items", Items(("Resource_Limestone", 2)));
+            B.Set(h, "items", Items(("Resource_Limestone", 3)));
         });
         Inv.AddItemToPlayerInventory(It("Resource_Limestone"), 2);
         Walk(() => p.TargetInteract == hole.GetComponentInChildren<Interactable>());
+        Interact();
+        Assert.False(hole.IsClogged);
+        Assert.Equal(2, Inv.CheckInventoryForItem(It("Resource_Limestone")));
+        Inv.AddItemToPlayerInventory(It("Resource_Limestone"), 1);
         Interact();
         Assert.True(hole.IsClogged);
         Assert.Equal(0, Inv.CheckInventoryForItem(It("Resource_Limestone")));
         Interact();
         Assert.False(hole.IsClogged);
-        Assert.Equal(2, Inv.CheckInventoryForItem(It("Resource_Limestone")));
+        Assert.Equal(3, Inv.CheckInventoryForItem(It("Resource_Limestone")));
         NoErrors();
     }
 
@@ -828,6 +832,19 @@ public class SideViewTests : GameFixture
         Assert.Null(UIManager.Instance.CurrentWindow);
         Assert.Equal(1, Inv.CheckInventoryForItem(It("Misc_Sealed_Letter_Opened")));
         Assert.Equal(0, Inv.CheckInventoryForItem(It("Misc_Sealed_Letter")));
+
+        // A book from the bag: its text shows on the first of its two pages.
+        Inv.AddItemToPlayerInventory(It("Misc_Smithing_Book"), 1);
+        Key("<Keyboard>/backspace");
+        StandIn.PointAt(bag.buttonParent.GetComponentsInChildren<ItemButton>().First(b => b.LinkedItem.itemSO == It("Misc_Smithing_Book")).gameObject);
+        Key("<Keyboard>/e");
+        StandIn.RunSeconds(0.5f);
+        Assert.Same(reader, UIManager.Instance.CurrentWindow);
+        Assert.Equal("Chapter one: heat the metal until it glows, then strike while it is hot.", ((TextMeshProUGUI[])B.Get(reader, "bookTexts"))[0].text);
+        Key("<Keyboard>/backspace");
+        StandIn.RunSeconds(0.5f);
+        Key("<Keyboard>/backspace");
+        Assert.Null(UIManager.Instance.CurrentWindow);
 
         // A bench: the player sits (the loop state holds them in USING) until interact gets them up.
         var bench = Usable<UsableObject>("Bench", 0.5f, u => B.Set(u, "animations", Clips("Sit")));
