@@ -376,7 +376,7 @@ public static class SceneBuilder
         Set(r, "resetButton", content[2].Find("Reset").gameObject);
     }
 
-    // The Dialogue Manager (kept across scenes): database, text table, the game's dialogue UI with its panels closed.
+    // The Dialogue Manager (kept across scenes): database, text table, the game's Lua console, its dialogue UI with the panels closed.
     static DialogueSystemController BuildDialogueSystem()
     {
         var go = Root("Dialogue Manager");
@@ -384,6 +384,7 @@ public static class SceneBuilder
         d.initialDatabase = Resources.Load<DialogueDatabase>("DialogueDatabase");
         d.displaySettings.localizationSettings.textTable = Resources.Load<TextTable>("TextTable");
         go.AddComponent<UILocalizationManager>().textTable = d.displaySettings.localizationSettings.textTable;
+        go.AddComponent<WTIHLuaConsole>();
         var ui = d.dialogueUI = UI<WTIHDialogueUI>(go, "Dialogue UI");
         var c = ui.conversationUIElements;
         c.mainPanel = UI<UIPanel>(ui.gameObject, "Main Panel");

@@ -416,27 +416,30 @@ public class StoryTests : GameFixture
         NoErrors();
     }
 
-    static void Type(LuaConsole console, string code) { console.input = code; console.RunInput(); StandIn.Frame(); }
+    // The console's key combination: the toggle key tapped while the modifier is held.
+    static void ToggleConsole(LuaConsole console) { StandIn.Press(console.modifierKey); Key(console.toggleKey); StandIn.Release(console.modifierKey); StandIn.Frame(); }
+    // A line typed into the console, then its run key.
+    static void Type(LuaConsole console, string code) { StandIn.Type(code); Key(console.runKey); }
 
     [Fact] // Job 76
     public void TheLuaConsoleOpensOnlyInDebugModeAndRunsTheCheats()
     {
         Village();
         StandIn.IsEditor = false; // a build: the cheats change the assets only there
-        var console = DialogueManager.Instance.gameObject.AddComponent<WTIHLuaConsole>();
+        var console = DialogueManager.Instance.GetComponent<WTIHLuaConsole>();
         var input = GameManager.Instance.InputHandler;
-        // Out of debug mode the console stays shut and runs nothing.
-        console.visible = true;
-        Type(console, "AddCoin(100)");
-        Assert.Equal((false, false, 0), (console.visible, WTIHLuaConsole.IsVisible, Inv.CoinAmount));
+        // Out of debug mode (as the shipped scene holds it) the keys open nothing and nothing typed runs.
+        ToggleConsole(console);
+        Type(console, "AddCoin(40)");
+        Assert.Equal((false, false, 0, true), (console.visible, WTIHLuaConsole.IsVisible, Inv.CoinAmount, input.inputIsActive));
 
         // In debug mode it opens over the game (input off) and runs each cheat.
         GameManager.Instance.DebugMode = true;
-        console.visible = true;
-        Assert.True(WTIHLuaConsole.IsVisible && !input.inputIsActive);
+        ToggleConsole(console);
+        Assert.True(console.visible && WTIHLuaConsole.IsVisible && !input.inputIsActive);
         try
         {
-            foreach (var cheat in new[] { "AddCoin(100)", "UnlockAllCodex(true)", "UpgradeRenown(5)", "MakeBuildingsFree()", "CinematicMode(3)" }) Type(console, cheat);
+            foreach (var cheat in new[] { "AddCoin(40)", "AddItem('Resource_Wood', 3)", "UnlockAllCodex(true)", "UpgradeRenown(5)", "MakeBuildingsFree()", "CinematicMode(3)" }) Type(console, cheat);
             StandIn.Frame(10);
             Assert.All(BlacksmithManager.AllBuildingUpgradeInGame, u => Assert.Equal(("", 0), (u.requiredCondition, u.upgradeCost.coinAmount)));
         }
@@ -445,14 +448,14 @@ public class StoryTests : GameFixture
             // The free buildings are this run's: the next one loads the upgrades afresh.
             typeof(BlacksmithManager).GetProperty(nameof(BlacksmithManager.AllBuildingsInGame)).SetValue(null, null);
         }
-        Assert.Equal(100, Inv.CoinAmount);
+        Assert.Equal((40, 3), (Inv.CoinAmount, Inv.CheckInventoryForItem(It("Resource_Wood"))));
         Assert.All(BlacksmithManager.ItemsDatabase.Items, i => Assert.True(i.Discovered));
         Assert.Equal(5, GameManager.Instance.PlayerStats.CurrentLevel);
         Assert.False(player.GetComponent<Collider2D>().enabled);
         Assert.Equal(0, player.SpriteRenderer.color.a);
         // Closing gives the input back at once; the console counts as shown a moment longer.
-        console.visible = false;
-        Assert.True(input.inputIsActive && WTIHLuaConsole.IsVisible);
+        ToggleConsole(console);
+        Assert.True(!console.visible && input.inputIsActive && WTIHLuaConsole.IsVisible);
         StandIn.RunSeconds(0.5f);
         Assert.False(WTIHLuaConsole.IsVisible);
         NoErrors();

@@ -45,6 +45,9 @@ namespace UnityEngine.InputSystem
         public static Keyboard current => InputSystem.Find<Keyboard>();
         public ButtonControl altKey => (ButtonControl)Child("alt");
         public ButtonControl ctrlKey => (ButtonControl)Child("ctrl");
+        // Characters typed on the keyboard, one event each.
+        public event Action<char> onTextInput;
+        internal void SendText(string text) { foreach (char c in text) onTextInput?.Invoke(c); }
 
         internal Keyboard() : base("Keyboard", "", "")
         {

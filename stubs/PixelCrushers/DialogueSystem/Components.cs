@@ -1,9 +1,10 @@
-// Stand-in for the Dialogue System's scene components: actor, trigger, events, idle bark, typewriter, Lua console.
+// Stand-in for the Dialogue System's scene components: actor, trigger, events, idle bark, typewriter, Lua console (keys and typed text from the simulated keyboard).
 using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.InputSystem;
 
 namespace PixelCrushers.DialogueSystem
 {
@@ -196,12 +197,40 @@ namespace PixelCrushers.DialogueSystem
     }
 
     // A console that runs typed Lua while visible; each run adds the code and its result to the output.
+    // The toggle key pressed while the modifier is held opens or closes it; while open, typed text goes
+    // into its input and the run key runs that line.
     public class LuaConsole : MonoBehaviour
     {
+        public string modifierKey = "<Keyboard>/ctrl";
+        public string toggleKey = "<Keyboard>/backquote";
+        public string runKey = "<Keyboard>/enter";
         public string input = string.Empty;
         public List<string> output = new List<string>();
 
-        bool m_visible;
+        bool m_visible, toggleHeld, runHeld;
+
+        void OnEnable() => Keyboard.current.onTextInput += OnTextInput;
+
+        void OnDisable() => Keyboard.current.onTextInput -= OnTextInput;
+
+        void OnTextInput(char c)
+        {
+            if (m_visible && !char.IsControl(c)) input += c;
+        }
+
+        void Update()
+        {
+            if (Down(toggleKey, ref toggleHeld) && InputSystem.Resolve(modifierKey).IsPressed()) visible = !visible;
+            if (Down(runKey, ref runHeld)) RunInput();
+        }
+
+        // True on the frame the key goes down.
+        static bool Down(string path, ref bool held)
+        {
+            bool was = held;
+            held = InputSystem.Resolve(path).IsPressed();
+            return held && !was;
+        }
 
         public bool visible
         {

@@ -55,9 +55,10 @@ namespace UnityEngine
                 UIEvents.Send<ISubmitHandler>(es.currentSelectedGameObject, h => h.OnSubmit(new BaseEventData(es)));
         }
 
-        // Characters typed into the focused input field on the current selection.
+        // Characters typed on the keyboard: its text events, and the focused input field on the current selection.
         public static void Type(string chars)
         {
+            InputSystem.Keyboard.current.SendText(chars);
             GameObject go = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
             TMP_InputField field = go == null ? null : go.GetComponent<TMP_InputField>();
             if (field != null && field.focused && field.isActiveAndEnabled)
