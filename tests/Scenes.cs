@@ -67,17 +67,22 @@ internal static class Scenes
     // Art with a size (placeholders have none).
     public static Sprite Art(float w, float h) => Sprite.Create(null, new Rect(0, 0, w, h), new Vector2(0.5f, 0), 100);
 
-    /// <summary>An interactable child with its (hidden) button prompt.</summary>
+    /// <summary>An interactable child with its trigger zone on the Usable layer and its (hidden) button prompt.</summary>
     public static Interactable Interactable(GameObject on, string name = "Interactable")
     {
         var it = UI<Interactable>(on, name);
+        it.gameObject.layer = LayerMask.NameToLayer("Usable");
+        var zone = it.gameObject.AddComponent<BoxCollider2D>();
+        zone.size = new Vector2(1, 1.5f);
+        zone.offset = new Vector2(0, 0.75f);
+        zone.isTrigger = true;
         it.InteractionButton = UI<SpriteRenderer>(it.gameObject, "Button").gameObject;
         it.InteractionButton.SetActive(false);
         return it;
     }
 
     // The village scene: its manager over the zones (house, forge, ox house built — the house with its bed —, a plot left empty),
-    // keyed as the game reads them; the travel signs, camera bounds, entrance cutscenes, back layers, villagers, Drystan, the ox and
+    // keyed as the game reads them; the travel signs, main camera and its bounds, the floor, entrance cutscenes, back layers, villagers, Drystan, the ox and
     // Bob; the construction fence and smoke; the architect table and the cart.
     public static void Village()
     {
@@ -94,8 +99,11 @@ internal static class Scenes
             Interactable(s.gameObject);
             return s;
         }).ToArray());
-        Set(v, "cameraBoundaries", UI<PolygonCollider2D>(go, "Camera Bounds"));
-        Set(v, "cameraConfiner", UI<CinemachineConfiner>(go, "Confiner"));
+        // The main camera follows the player inside the camera bounds (the scene's shape until the village sets it); a floor across.
+        var bounds = Set(v, "cameraBoundaries", UI<PolygonCollider2D>(go, "Camera Bounds"));
+        bounds.SetPath(0, new[] { new Vector2(30, 14), new Vector2(-1, 14), new Vector2(-1, -1), new Vector2(30, -1) });
+        Set(v, "cameraConfiner", MainCamera(true).gameObject.AddComponent<CinemachineConfiner>()).m_BoundingShape2D = bounds;
+        Ground(200);
         var cuts = Set(v, "cutscenesParent", UI<RectTransform>(go, "Cutscenes").gameObject);
         cuts.SetActive(false);
         foreach (var n in new[] { "Normal Entrance", "Pass Out Drop Off" })
@@ -155,14 +163,18 @@ internal static class Scenes
         Set(entrance, "targetRoom", inside);
         Set(entrance, "linkedDoorway", exit);
         Set(exit, "linkedDoorway", entrance);
-        Interactable(entrance.gameObject);
-        Interactable(exit.gameObject);
+        foreach (var door in new[] { entrance, exit })
+        {
+            door.gameObject.AddComponent<SpriteRenderer>().sortingLayerName = door == exit ? "Inside" : "Outside";
+            door.Interactable = Interactable(door.gameObject);
+        }
         if (building == "1_Player_House")
         {
             var bed = UI<Bed>(inside, "Bed");
             bed.Type = AIUsable.UsableType.BED;
             bed.transform.position = new Vector3(x + 3, 0, 0);
             bed.SpriteRenderer = bed.gameObject.AddComponent<SpriteRenderer>();
+            bed.SpriteRenderer.sortingLayerName = "Inside";
             bed.Interactable = Interactable(bed.gameObject, "Bed Interactable");
         }
         inside.SetActive(false);

@@ -21,10 +21,10 @@ public class VillageTests : GameFixture
         {
             Build(n);
             if (n == "StartMenu") return;
-            Scenes.Player();
-            Scenes.MainCamera();
+            Scenes.Player(go => go.GetComponent<SpriteRenderer>().sortingLayerName = "Outside");
             Scenes.RecapRows();
             if (n == "PlayerVillage") Scenes.Village();
+            else Scenes.MainCamera();
         };
         StandIn.Frame(3);
     }
@@ -121,6 +121,37 @@ public class VillageTests : GameFixture
         Assert.True(StandIn.RunUntil(() => Recap.gameObject.activeSelf && Recap.PerformedSetup(), 900), string.Join("\n", StandIn.Exceptions));
         StandIn.Tap("<Keyboard>/e");
         StandIn.Tap("<Keyboard>/e");
+    }
+
+    [Fact] // Job 21: the camera follows the player across the village, inside the village's camera bounds
+    public void ThePlayerWalksFromTheHouseToTheForgeAndBackWithTheCamera()
+    {
+        Go("PlayerVillage");
+        StandIn.RunSeconds(3);
+        var player = PlayerController.Instance;
+        player.Animator.Play("IDLE");
+        player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
+        var cam = Camera.main.transform;
+        var doors = Village.Zones.Select(z => z.GetComponentInChildren<BuildingLocation>(true)).ToArray();
+        void Walk(string key, Func<bool> until) { StandIn.Press(key); Assert.True(StandIn.RunUntil(until, 1800)); StandIn.Release(key); StandIn.Frame(); }
+
+        // Left of the house the bounds hold the camera, and the player stops at the screen's edge.
+        StandIn.Press("<Keyboard>/a");
+        StandIn.RunSeconds(2);
+        StandIn.Release("<Keyboard>/a");
+        Assert.Equal(-1 + 5 * 16 / 9f, cam.position.x, 2);
+        Assert.Equal(cam.position.x - 5 * 16 / 9f, player.Collider2D.bounds.min.x, 1);
+        // Right to the forge's door, the camera keeping the player at its centre, and in.
+        Walk("<Keyboard>/d", () => player.TargetInteract == doors[1].entrance.interactable);
+        Assert.Equal(player.transform.position.x, cam.position.x, 2);
+        StandIn.Tap("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => player.LocatedIn == doors[1] && player.CharacterState == CharacterController2D.State.NORMAL));
+        // Out again and back left to the house's door.
+        StandIn.Tap("<Keyboard>/e");
+        Assert.True(StandIn.RunUntil(() => player.LocatedIn == null && player.CharacterState == CharacterController2D.State.NORMAL));
+        Walk("<Keyboard>/a", () => player.TargetInteract == doors[0].entrance.interactable);
+        Assert.Equal(-1 + 5 * 16 / 9f, cam.position.x, 2);
+        NoErrors();
     }
 
     [Fact] // Job 49

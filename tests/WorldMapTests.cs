@@ -232,6 +232,7 @@ public class WorldMapTests : GameFixture
         Hold("d", 1.1f);
         Assert.Equal(new Vector3Int(4, 0, 0), Pawn.CurrentPosition);
         Assert.Equal(new Vector3(4, 0, 0), Pawn.transform.position);
+        Assert.Equal(new Vector2(4, 0), (Vector2)Camera.main.transform.position); // the map's camera follows the pawn
         Assert.InRange(energy - Energy, 2, 2.2f);
         Assert.False(CloudCover.Clouds.ContainsKey(new Vector3Int(7, 0, 0)));
         Assert.True(CloudCover.Clouds.ContainsKey(new Vector3Int(8, 0, 0)));

@@ -1,4 +1,5 @@
-// Stand-in for Cinemachine 2: virtual cameras, brain, pipeline components, impulse and confiner kept as set.
+// Stand-in for Cinemachine 2: the brain puts the camera where the live virtual camera is (following its target, inside its
+// confiner); pipeline components and impulse kept as set.
 using UnityEngine;
 
 namespace Cinemachine
@@ -41,6 +42,23 @@ namespace Cinemachine
     {
         public LensSettings m_Lens = new LensSettings { OrthographicSize = 5f };
 
+        // Moves to keep the Follow target at the centre (plus the body's offset, x and y), then inside the confiner's shape.
+        internal void UpdatePosition()
+        {
+            Vector3 p = transform.position;
+            if (Follow != null)
+            {
+                CinemachineFramingTransposer framing = GetComponent<CinemachineFramingTransposer>();
+                CinemachineTransposer transposer = GetComponent<CinemachineTransposer>();
+                Vector3 offset = framing != null ? framing.m_TrackedObjectOffset : transposer != null ? transposer.m_FollowOffset : Vector3.zero;
+                p = new Vector3(Follow.position.x + offset.x, Follow.position.y + offset.y, p.z);
+            }
+            CinemachineConfiner confiner = GetComponent<CinemachineConfiner>();
+            if (confiner != null && confiner.enabled && confiner.m_BoundingShape2D != null)
+                p = confiner.Confine(p, m_Lens.OrthographicSize * Screen.width / Screen.height, m_Lens.OrthographicSize);
+            transform.position = p;
+        }
+
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase => GetComponent<T>();
 
         public T AddCinemachineComponent<T>() where T : CinemachineComponentBase
@@ -78,6 +96,16 @@ namespace Cinemachine
                 return best;
             }
         }
+
+        // After every Update, the camera takes the live virtual camera's place and lens.
+        void LateUpdate()
+        {
+            if (!(ActiveVirtualCamera is CinemachineVirtualCamera live)) return;
+            live.UpdatePosition();
+            transform.position = live.transform.position;
+            Camera cam = GetComponent<Camera>();
+            if (cam != null) cam.orthographicSize = live.m_Lens.OrthographicSize;
+        }
     }
 
     public class CinemachineComponentBase : MonoBehaviour
@@ -109,9 +137,19 @@ namespace Cinemachine
     {
         public Collider2D m_BoundingShape2D;
 
+        // The shape is read afresh each frame, so there is no cached path to drop.
         public void InvalidatePathCache()
         {
         }
+
+        // The view's centre moved so that the view (half width, half height) stays inside the shape's box; centred where it is smaller.
+        internal Vector3 Confine(Vector3 p, float halfWidth, float halfHeight)
+        {
+            Bounds b = m_BoundingShape2D.bounds;
+            return new Vector3(Within(p.x, b.min.x + halfWidth, b.max.x - halfWidth), Within(p.y, b.min.y + halfHeight, b.max.y - halfHeight), p.z);
+        }
+
+        static float Within(float v, float lo, float hi) => lo > hi ? (lo + hi) / 2 : Mathf.Clamp(v, lo, hi);
     }
 
     public class CinemachineImpulseSource : MonoBehaviour
