@@ -70,14 +70,21 @@ internal static class Scenes
     /// <summary>An interactable child with its trigger zone on the Usable layer and its (hidden) button prompt.</summary>
     public static Interactable Interactable(GameObject on, string name = "Interactable")
     {
-        var it = UI<Interactable>(on, name);
-        it.gameObject.layer = LayerMask.NameToLayer("Usable");
-        var zone = it.gameObject.AddComponent<BoxCollider2D>();
+        var it = InteractableZone(on, name, typeof(Interactable));
+        it.InteractionButton.SetActive(false);
+        return it;
+    }
+
+    // A child on the Usable layer: its trigger zone, the Interactable (of that type) and its button prompt.
+    static Interactable InteractableZone(GameObject on, string name, Type type)
+    {
+        var zone = UI<BoxCollider2D>(on, name);
+        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
         zone.size = new Vector2(1, 1.5f);
         zone.offset = new Vector2(0, 0.75f);
         zone.isTrigger = true;
-        it.InteractionButton = UI<SpriteRenderer>(it.gameObject, "Button").gameObject;
-        it.InteractionButton.SetActive(false);
+        var it = (Interactable)zone.gameObject.AddComponent(type);
+        it.InteractionButton = UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
         return it;
     }
 
@@ -204,16 +211,10 @@ internal static class Scenes
         go.transform.position = new Vector3(x, 0, 0);
         go.AddComponent<SpriteRenderer>();
         var t = go.GetComponent<T>() ?? go.AddComponent<T>();
-        var zone = UI<BoxCollider2D>(go, "Interactable");
-        zone.gameObject.layer = LayerMask.NameToLayer("Usable");
-        zone.size = new Vector2(1, 1.5f);
-        zone.offset = new Vector2(0, 0.75f);
-        zone.isTrigger = true;
-        var it = (Interactable)zone.gameObject.AddComponent(interactable ?? typeof(Interactable));
-        it.InteractionButton = UI<SpriteRenderer>(zone.gameObject, "Button").gameObject;
+        var it = InteractableZone(go, "Interactable", interactable ?? typeof(Interactable));
         UI<UnityEngine.Rendering.Universal.Light2D>(it.InteractionButton, "Light");
-        UI<UnityEngine.Rendering.Universal.Light2D>(Set(it, "outline", UI<SpriteRenderer>(zone.gameObject, "Outline")).gameObject, "Light");
-        if (indicators) it.OtherIndicators = UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(zone.gameObject, "Indicators");
+        UI<UnityEngine.Rendering.Universal.Light2D>(Set(it, "outline", UI<SpriteRenderer>(it.gameObject, "Outline")).gameObject, "Light");
+        if (indicators) it.OtherIndicators = UI<PixelCrushers.QuestMachine.QuestIndicatorUI>(it.gameObject, "Indicators");
         setup?.Invoke(t);
         go.SetActive(true);
         StandIn.Frame(frames);

@@ -133,14 +133,15 @@ public class VillageTests : GameFixture
         player.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
         var cam = Camera.main.transform;
         var doors = Village.Zones.Select(z => z.GetComponentInChildren<BuildingLocation>(true)).ToArray();
+        float halfView = 5 * 16 / 9f, leftStop = -1 + halfView; // the camera stops at the bounds' left edge plus half the view's width
         void Walk(string key, Func<bool> until) { StandIn.Press(key); Assert.True(StandIn.RunUntil(until, 1800)); StandIn.Release(key); StandIn.Frame(); }
 
         // Left of the house the bounds hold the camera, and the player stops at the screen's edge.
         StandIn.Press("<Keyboard>/a");
         StandIn.RunSeconds(2);
         StandIn.Release("<Keyboard>/a");
-        Assert.Equal(-1 + 5 * 16 / 9f, cam.position.x, 2);
-        Assert.Equal(cam.position.x - 5 * 16 / 9f, player.Collider2D.bounds.min.x, 1);
+        Assert.Equal(leftStop, cam.position.x, 2);
+        Assert.Equal(cam.position.x - halfView, player.Collider2D.bounds.min.x, 1);
         // Right to the forge's door, the camera keeping the player at its centre, and in.
         Walk("<Keyboard>/d", () => player.TargetInteract == doors[1].entrance.interactable);
         Assert.Equal(player.transform.position.x, cam.position.x, 2);
@@ -150,7 +151,7 @@ public class VillageTests : GameFixture
         StandIn.Tap("<Keyboard>/e");
         Assert.True(StandIn.RunUntil(() => player.LocatedIn == null && player.CharacterState == CharacterController2D.State.NORMAL));
         Walk("<Keyboard>/a", () => player.TargetInteract == doors[0].entrance.interactable);
-        Assert.Equal(-1 + 5 * 16 / 9f, cam.position.x, 2);
+        Assert.Equal(leftStop, cam.position.x, 2);
         NoErrors();
     }
 
