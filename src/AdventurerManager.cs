@@ -57,6 +57,9 @@ public class AdventurerManager : RecruitableVillager
 
     protected override void OnDisable()
     {
+        // A duplicate never registered anything, so it leaves the live manager untouched.
+        if (Instance != this) { return; }
+
         base.OnDisable();
 
         // Cleared so SetSuccessRate, which reads Instance, cannot reach a disabled manager.
