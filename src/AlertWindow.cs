@@ -69,9 +69,9 @@ public class AlertWindow : MonoBehaviour
             PlayAlertSFX(alert);
         }
 
-        // activeInHierarchy is false when the window or a parent is inactive, so on a first Show
-        // the image block can be skipped even with an image set.
-        if (imageMask.gameObject.activeInHierarchy)
+        // activeSelf follows the image flag set above, so the image block runs even while the
+        // window itself is still inactive.
+        if (imageMask.gameObject.activeSelf)
         {
             if (alert.background == null)
             {
