@@ -30,8 +30,9 @@ public class AnimationCommands : MonoBehaviour
 
     public void StartMusic(string path)
     {
-        // A second StartMusic call replaces the stored handle, so the earlier instance can no
-        // longer be stopped from here.
+        // A second StartMusic call stops and releases the earlier instance before replacing the
+        // stored handle.
+        StopMusic();
         musicInstance = RuntimeManager.CreateInstance(path);
         musicInstance.start();
     }
