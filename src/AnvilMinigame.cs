@@ -228,10 +228,10 @@ public class AnvilMinigame : Minigame
 
         int counter;
 
-        // Adds up to extraPartsToHammer excess tiles, stopping once the count passes availableHits
-        // so the player never gets more excess than hits, plus one. Each new tile must touch the
+        // Adds up to extraPartsToHammer excess tiles, stopping once the count reaches availableHits
+        // so the player never gets more excess than hits. Each new tile must touch the
         // shape orthogonally, so the excess grows outward from the target.
-        for (counter = 0; counter < extraPartsToHammer && counter <= availableHits; counter++)
+        for (counter = 0; counter < extraPartsToHammer && counter < availableHits; counter++)
         {
             List<Vector2Int> hitablePart = new List<Vector2Int>();
 
