@@ -458,7 +458,7 @@ public class AnvilStationUI : KnowledgeBasedStationUI
 
     public void ChangeQuantityByOne(int direction)
     {
-        selectedQuantity = Mathf.Clamp(selectedQuantity + direction, 0, maxQuantity);
+        selectedQuantity = Mathf.Clamp(selectedQuantity + direction, 1, maxQuantity);
         UpdateQuantityUI();
     }
 
@@ -610,6 +610,8 @@ public class AnvilStationUI : KnowledgeBasedStationUI
         // Defaults the recipe to the first button in the first design line. This expects that line
         // to have at least one child.
         recipeSelected = designLines[0].GetChild(0).GetComponent<AnvilDesignButton>().LinkedDesign;
+        selectedQuantity = 1;
+        maxQuantity = GetMaxQuantity();
         UpdateSelection();
     }
 
