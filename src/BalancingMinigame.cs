@@ -59,6 +59,7 @@ public class BalancingMinigame : Minigame
     private Sequence playerMovement;
     private Sequence uiShake;
     private Coroutine failWarning;
+    private bool failing;
 
     public override void OnInteract() { }
     public override void OnCancel() { }
@@ -147,6 +148,7 @@ public class BalancingMinigame : Minigame
         // attempt left running.
         ShakeUI(-1f);
         failWarning = null;
+        failing = false;
         canMove = true;
 
         leftInstructionText.text = DialogueManager.GetLocalizedText("Balancing_Left_Instruction_Text");
@@ -183,7 +185,7 @@ public class BalancingMinigame : Minigame
             {
                 failWarning = StartCoroutine(DelayBeforeFail());
             }
-            else if (!outside && failWarning != null)
+            else if (!outside && failWarning != null && !failing)
             {
                 ShakeUI(-1f);
                 StopCoroutine(failWarning);
@@ -354,6 +356,7 @@ public class BalancingMinigame : Minigame
         yield return new WaitForSeconds(timeBeforeNextFailLevel);
         
         // FailMinigame runs on its own, so stopping failWarning later does not cancel the fall.
+        failing = true;
         StartCoroutine(FailMinigame());
         ShakeUI(-1f);
     }
