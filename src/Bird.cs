@@ -63,8 +63,8 @@ public class Bird : MonoBehaviour
     
     private void OnTriggerEnter2D(Collider2D col)
     {
-        // Any non-bird collider startles it, but only when afraidOfNPC is set.
-        if (afraidOfNPC && !col.CompareTag("Bird"))
+        // The player always startles it; other non-bird colliders only when afraidOfNPC is set.
+        if (col.CompareTag("Player") || (afraidOfNPC && !col.CompareTag("Bird")))
         {
             flyingAway = true;
             velocity = speed + new Vector2(0, Random.Range(-0.5f, 0.5f));
@@ -78,8 +78,8 @@ public class Bird : MonoBehaviour
         // Yaw above 90 means the sprite faces left, so movement is mirrored; y is mirrored too.
         var direction = transform.eulerAngles.y > 90 ? -1 : 1;
         
-        var newX = transform.position.x + (velocity.x * Time.fixedDeltaTime * direction);
-        var newY = transform.position.y + (velocity.y * Time.fixedDeltaTime * direction);
+        var newX = transform.position.x + (velocity.x * Time.deltaTime * direction);
+        var newY = transform.position.y + (velocity.y * Time.deltaTime * direction);
         
         transform.position = new Vector3(newX, horizontalFlight ? transform.position.y : newY, transform.position.z);
     }
