@@ -89,6 +89,8 @@ public class BlacksmithManager : Saver
         itemsDiscovered = new List<string>();
 
         PlayerPawn.CartUpgrades = "";
+        SmeltingSequence?.Kill();
+        SmeltingSequence = null;
         ItemOutSmelter = null;
         ItemInSmelter = null;
         
