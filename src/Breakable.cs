@@ -183,7 +183,10 @@ public class Breakable : AIUsable, IUsable, IHittable, IHidingSpot
     {
         // gatheringCoroutine is only set by OnConfirm, so cancelling before any confirm passes
         // null.
-        StopCoroutine(gatheringCoroutine);
+        if (gatheringCoroutine != null)
+        {
+            StopCoroutine(gatheringCoroutine);
+        }
         barFilling?.Kill(true);
         // The health point taken at the start of the interrupted round is given back, capped at
         // maxHealth.
@@ -194,6 +197,7 @@ public class Breakable : AIUsable, IUsable, IHittable, IHidingSpot
         }
 
         objectInteractable.gameObject.SetActive(healthPoint > 0);
+        objectInteractable.InteractionButton.SetActive(healthPoint > 0);
         if (indicators != null)
         {
             indicators.SetActive(healthPoint > 0);
@@ -273,6 +277,7 @@ public class Breakable : AIUsable, IUsable, IHittable, IHidingSpot
             //NOTE: Each hit by the player decreases the bar by 1
             healthPoint--;
             barFilling?.Kill(true);
+            progressBar.gameObject.SetActive(true);
             barFilling = DOTween.Sequence();
             //NOTE: Fill Bar is thrust here
             barFilling.Append(barFill.DOFillAmount(1,
