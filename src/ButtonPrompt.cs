@@ -286,6 +286,7 @@ public class ButtonPrompt : MonoBehaviour
         // Stopping kills with completion so OnComplete snaps back to the rest height; starting
         // kills without it and begins a new endless loop.
         buttonSmash?.Kill(!start);
+        if (!start) return;
         buttonSmash = DOTween.Sequence()
             .Append(transform.DOLocalMoveY(originalYPos - 0.05f, 0.1f))
             .Append(transform.DOLocalMoveY(originalYPos, 0.1f))
