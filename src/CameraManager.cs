@@ -194,6 +194,7 @@ public class CameraManager : MonoBehaviour
         Vector3 cameraDestination = new Vector3(destination.x, destination.y + distanceFromCamPosAndFollow, cameraManager.transform.position.z);
         // Follow is cleared first; otherwise Cinemachine would keep pulling the camera back to the
         // target during the tween.
+        Transform originalFollow = cinemachineCam.Follow;
         cinemachineCam.Follow = null;
 
         cameraMovementSequence = DOTween.Sequence();
@@ -201,6 +202,8 @@ public class CameraManager : MonoBehaviour
         cameraMovementSequence.OnComplete(() => {
             if (cameraManager.followPlayer)
                 cinemachineCam.Follow = PlayerController.Instance != null ? (Transform)PlayerController.Instance.transform : PlayerPawn.Instance.transform;
+            else
+                cinemachineCam.Follow = originalFollow;
             cameraManager.transform.position = cameraDestination;
         });
     }
