@@ -22,8 +22,8 @@ public class Chase : IState
         if (!reachedPlayer) {
             reachedPlayer = _agent.NPCController.MoveTowards(PlayerController.Instance.gameObject, 1f, -1f);
         } else {
-            // Tick keeps running while reachedPlayer stays true, so this starts a new
-            // AttackCoroutine on every tick until the state machine leaves Chase.
+            // The coroutine blocks the monster at once, and the state machine only ticks a NORMAL
+            // character, so this starts one AttackCoroutine per catch.
             _agent.StartCoroutine(AttackCoroutine());
         }
     }
@@ -53,9 +53,10 @@ public class Chase : IState
 
     IEnumerator AttackCoroutine()
     {
+        bool wasUsing = PlayerController.Instance.CharacterState == CharacterController2D.State.USING;
         PlayerController.Instance.SwitchCharacterControllerState(CharacterController2D.State.DEAD);
         UIManager.Instance.ToggleOnScreenUI(false);
-        if (PlayerController.Instance.CharacterState == CharacterController2D.State.USING || PlayerController.Instance.Dragging != null) {
+        if (wasUsing || PlayerController.Instance.Dragging != null) {
             // Any action in progress is cancelled before the catch so the usable is not left half
             // used.
             PlayerController.Instance.lastTargetInteracted.GetComponent<IUsable>().OnCancel();
