@@ -36,6 +36,7 @@ public class ChickenPawn : PathfindingPawn
     {
         base.OnEnable();
 
+        PlayerPawn.OnPlayerStartedMove -= Flee;
         PlayerPawn.OnPlayerStartedMove += Flee;
         // Re-enabling resets the herding state, so a chicken disabled mid-herd starts unsecured
         // again.
