@@ -233,8 +233,7 @@ public class CodexManager : SimpleUIWindow {
 
 	private IEnumerator InstantiateEntriesCoroutine() {
 		// The dictionary is replaced before the first yield, so UpdateList running in between only
-		// sees the buttons made so far; later buttons keep the active state their prefab gives
-		// them until the next UpdateList.
+		// sees the buttons made so far; later buttons apply the current filters as they are made.
 		entries = new Dictionary<Object, CodexButton>();
 		
 		//delete old codex buttons
@@ -255,6 +254,7 @@ public class CodexManager : SimpleUIWindow {
 			button.SetButton(unlockable);
 			
 			entries.Add(unlockable, button);
+			b.SetActive(CheckFilters(unlockable));
 
 			// Yields after every 18th button past the first, so a long list is built over several
 			// frames instead of stalling one. Example: 40 entries yield after indexes 18 and 36,
