@@ -192,10 +192,10 @@ public class CollectorUI : SimpleUIWindow
             SimpleItemShowcase itemButton = buttonsShown.ContainsKey(itemSO) ? buttonsShown[itemSO] : null;
             if (itemButton == null)
             {
-                Instantiate(itemButtonTemplate, itemsDonationScrollView.content);
-                // Relies on child i being the newly instantiated button, which holds only while
-                // the content has exactly one child per earlier item.
-                itemButton = itemsDonationScrollView.content.GetChild(i).gameObject.GetComponent<SimpleItemShowcase>();
+                GameObject newButton = Instantiate(itemButtonTemplate, itemsDonationScrollView.content);
+                // Uses the newly instantiated button directly rather than looking it up by child
+                // index.
+                itemButton = newButton.GetComponent<SimpleItemShowcase>();
             }
 
             itemButton.SetButton(itemSO);
