@@ -288,9 +288,9 @@ public partial class CraftingStationUI : MonoBehaviour, IUIWindow {
         } else {
             // The tap only counts if the same button is still selected, so moving the cursor
             // between press and release selects nothing.
-            if (!hasPerformedFirstHold && selectableOnStart == EventSystem.current.currentSelectedGameObject) {
+            if (!hasPerformedFirstHold) {
                 if (firstHoldInteraction != null) StopCoroutine(firstHoldInteraction);
-                SelectItem(EventSystem.current.currentSelectedGameObject, false, true);
+                if (selectableOnStart == EventSystem.current.currentSelectedGameObject) SelectItem(EventSystem.current.currentSelectedGameObject, false, true);
             }
         }
     }
