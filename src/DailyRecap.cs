@@ -122,6 +122,7 @@ public class DailyRecap : SimpleUIWindow
 
         xpFillSequence?.Kill(true);
         
+        currentXP = finalXP;
         nextLevelXP = PlayerStats.XpToLevelUp(finalLevel);
         bool maxLevelNotReached = finalLevel < PlayerStats.MaxLevel;
         // At MaxLevel there is no next threshold to divide by, so the bar is shown full instead.
@@ -130,6 +131,7 @@ public class DailyRecap : SimpleUIWindow
         StopXPLoopSFX();
         
         currentLevelDisplayed = finalLevel;
+        levelsGoneThrough?.Clear();
         UpdateLevelDisplayed();
         
         scrollRect.vertical = true;
@@ -476,8 +478,9 @@ public class DailyRecap : SimpleUIWindow
             
             accumulativeXP -= levelUpXP;
             levelUpXP = PlayerStats.XpToLevelUp(currentLevelDisplayed);
+            nextLevelXP = currentLevelDisplayed < PlayerStats.MaxLevel ? Mathf.RoundToInt(levelUpXP) : 0;
             
-            while (accumulativeXP >= levelUpXP)
+            while (accumulativeXP >= levelUpXP && currentLevelDisplayed < PlayerStats.MaxLevel)
             {
                 // Level up with full bar
                 accumulativeXP -= levelUpXP;
@@ -502,13 +505,13 @@ public class DailyRecap : SimpleUIWindow
                 levelUpXP = PlayerStats.XpToLevelUp(currentLevelDisplayed);
                 // This keeps the "/next" part of the label on the cost of the level being shown.
                 // It has to happen at the same time as the level-up.
-                nextLevelXP = Mathf.RoundToInt(levelUpXP);
+                nextLevelXP = currentLevelDisplayed < PlayerStats.MaxLevel ? Mathf.RoundToInt(levelUpXP) : 0;
                 
                 loopRunned++;
             }
             
             // Expand box for the remaining xp.
-            float fillToReachXP = accumulativeXP / levelUpXP;
+            float fillToReachXP = nextLevelXP > 0 ? accumulativeXP / levelUpXP : 1;
             float timeToTillThatXP = timeToFillFullBar * fillToReachXP;
             
             xpFillSequence.Append( DOTween.To(x => xpBarFill.fillAmount = x, 0,  fillToReachXP, timeToTillThatXP));
