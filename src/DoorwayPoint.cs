@@ -122,7 +122,7 @@ public class DoorwayPoint : AIUsable, IUsable
     /// </summary>
     protected virtual void OnTriggerExit2D(Collider2D collision)
     {
-        if (collision.CompareTag("Player") && PlayerController.Instance.ObjectSprite.sortingLayerName == SpriteRenderer.sortingLayerName && entryType == EntryType.Exit && gameObject.activeInHierarchy)
+        if (collision.CompareTag("Player") && SpriteRenderer != null && PlayerController.Instance.ObjectSprite.sortingLayerName == SpriteRenderer.sortingLayerName && entryType == EntryType.Exit && gameObject.activeInHierarchy)
         {
             FadeDoor(false);
         }
