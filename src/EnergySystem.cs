@@ -11,6 +11,7 @@ public class EnergySystem
 
     public EnergySystem(float maxEnergy)
     {
+        this.maxEnergy = maxEnergy;
         this.currentEnergy = maxEnergy;
     }
 
