@@ -213,9 +213,9 @@ public class FieldOfView : MonoBehaviour
 
         Vector3 dirToTarget = ((Vector3)PlayerController.Instance.MiddleRaycastOrigin - transform.position).normalized;
 
-        // Seen inside fov degrees of the start direction, or sensed when the normalized horizontal
+        // Seen inside the cone sweeping fov degrees clockwise from the start direction, or sensed when the normalized horizontal
         // direction is below hardDiscoverDistance; a value of 0 or less disables sensing.
-        if (Vector3.Angle(GetVectorFromAngle(realStartingAngle), dirToTarget) < fov || // Can see player
+        if (Vector3.Angle(GetVectorFromAngle(realStartingAngle - fov / 2), dirToTarget) < fov / 2 || // Can see player
            (hardDiscoverDistance > 0 && Mathf.Abs(dirToTarget.x) < hardDiscoverDistance)) // Can sense player
         {
             // The ray includes the Player layer so the first hit tells whether a blocker stands in
