@@ -51,6 +51,15 @@ public class FireRevealUI : MonoBehaviour {
     private ItemObject itemShowing;
 
     public void ShowItem(ItemObject itemToShow) { 
+        // Killing with completion snaps any earlier reveal to its end state before the new one
+        // begins.
+        if (revealSequence != null) {
+            revealSequence.Kill(true);
+        }
+        if (alertSequence != null) {
+            alertSequence.Kill(true);
+        }
+
         EventSystem.current.SetSelectedGameObject(null);
 
         // The FMOD parameter gets 0 for known items and 1 for new ones, so the sound can differ.
@@ -67,12 +76,6 @@ public class FireRevealUI : MonoBehaviour {
         gameObject.SetActive(true);
 
         itemShowing = itemToShow;
-
-        // Killing with completion snaps any earlier reveal to its end state before the new one
-        // begins.
-        if (revealSequence != null) {
-            revealSequence.Kill(true);
-        }
 
         // Uses the flag before the reveal changes it; RevealNewItem sets Discovered only when its
         // animation completes.
