@@ -22,6 +22,9 @@ public class ForgeMobile : MonoBehaviour, IUsable
     void OnEnable()
     {
         village = GetComponentInParent<PlayerVillageManager>();
+        CartUpgradeUI.OnCartUpdated -= UpdateCart;
+        BuildingZone.OnUpdatedBuilding -= CheckCartRepaired;
+        SaveSystem.saveDataApplied -= CheckCartRepaired;
         CartUpgradeUI.OnCartUpdated += UpdateCart;
         BuildingZone.OnUpdatedBuilding += CheckCartRepaired;
         SaveSystem.saveDataApplied += CheckCartRepaired;
