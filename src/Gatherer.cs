@@ -109,10 +109,10 @@ public class Gatherer : RecruitableVillager
         foreach (ItemQuantityCombo resource in GetProperResult())
         {
             // Example: quantity 4 with modifier 3 gives 12; Random.Range on ints excludes the
-            // upper bound, so with range 3 the mail holds 9 to 14. A small base can go to zero or
-            // below.
+            // upper bound, so with range 3 the mail holds 9 to 14. A small base is raised to at
+            // least one.
             int quantity = Mathf.RoundToInt(resultModifier * resource.quantity);
-            Mailbox.EnqueueMail(resource.item, Random.Range(quantity - randomRange, quantity + randomRange));
+            Mailbox.EnqueueMail(resource.item, Mathf.Max(1, Random.Range(quantity - randomRange, quantity + randomRange)));
         }
 
         // Cleared after mailing so LateUpdate does not send the resources again.
