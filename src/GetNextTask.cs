@@ -124,8 +124,9 @@ class GetNextTask : IState
             if (TemporaryTarget.TargetsActive != null)  {
                 // Steps right past x values already taken by other temporary targets, wrapping at
                 // the rounded maximum and clamping to the left bound, so no two walkers share a
-                // spot.
-                while (TemporaryTarget.TargetsActive.ContainsValue(targetPos)){
+                // spot while a free one can be reached.
+                int attempts = 0;
+                while (TemporaryTarget.TargetsActive.ContainsValue(targetPos) && attempts++ < TemporaryTarget.TargetsActive.Count){
                     targetPos = (targetPos + 1) % (int)newMaximum;
                     if (targetPos < cityOutskirtsPosition) {
                         targetPos = Mathf.CeilToInt(cityOutskirtsPosition);
