@@ -163,7 +163,10 @@ public class Harvestable : Saver, IUsable, IHittable
     public void OnCancel()
     {
         Debug.Log("lll");
-        StopCoroutine(gatheringCoroutine);
+        if (gatheringCoroutine != null)
+        {
+            StopCoroutine(gatheringCoroutine);
+        }
         barFilling?.Kill(true);
 
         // Gives back the health taken at the start of the current pass, capped at maxHealth.
@@ -174,6 +177,7 @@ public class Harvestable : Saver, IUsable, IHittable
         }
 
         objectInteractable.gameObject.SetActive(healthPoint > 0);
+        objectInteractable.InteractionButton.SetActive(healthPoint > 0);
         if(indicators != null)
         {
             indicators.SetActive(healthPoint > 0);
