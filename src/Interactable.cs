@@ -386,8 +386,8 @@ public class Interactable : MonoBehaviour
             {
                 OtherIndicators.gameObject.SetActive(false);
             }
-            // This compares with the parent GameObject, not with this component.
-            if (PlayerController.Instance.TargetInteract == transform.parent.gameObject)
+            // This compares with this component, which is what the player stores as its target.
+            if (PlayerController.Instance.TargetInteract == this)
             {
                 PlayerController.Instance.TargetInteract = null;
             }
