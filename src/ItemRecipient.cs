@@ -134,6 +134,8 @@ public class ItemRecipient : Saver, IUsable
         if (withItem == null)
             return;
 
+        if (itemContained != null)
+            GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(itemContained, 1, sendSurplusToMailbox: true);
         itemContained = withItem.itemSO;
         if (!onlyAcceptRequirement)
             UIManager.Instance.CurrentWindow.CloseUI();
@@ -170,7 +172,7 @@ public class ItemRecipient : Saver, IUsable
     {
         // When deactivateInteractableOnSolved is set, an unsolved recipient reactivates its
         // interactable again.
-        Interactable interactable = GetComponentInChildren<Interactable>();
+        Interactable interactable = GetComponentInChildren<Interactable>(true);
 
         if (interactable && deactivateInteractableOnSolved)
             interactable.gameObject.SetActive(!Solved);
@@ -283,10 +285,12 @@ public class ItemRecipient : Saver, IUsable
     }
     protected virtual void LoadItemsContained()
     {
-        // An empty string leaves itemContained at its current or inspector value instead of
-        // clearing it.
+        // A saved empty string clears itemContained; missing data leaves the current or inspector
+        // value.
         if (string.IsNullOrEmpty(a_data.ItemContained))
         {//The slot is empty
+            if (a_data.ItemContained != null)
+                itemContained = null;
             return;
         }
 
