@@ -140,9 +140,9 @@ public class ItemsCodexManager : SimpleUIWindow
     }
     IEnumerator InstantiateEntriesCoroutine()
     {
-        // Once entries exist the buttons are kept, and a later change to elementsToShow does not
+        // Once all entries exist the buttons are kept, and a later change to elementsToShow does not
         // rebuild them.
-        if (entries != null && entries.Count > 0) yield break;
+        if (entries != null && entries.Count > 0 && entries.Count >= elementsToShow.Length) yield break;
 
         entries = new Dictionary<Item, CodexButton>();
 
@@ -251,6 +251,7 @@ public class ItemsCodexManager : SimpleUIWindow
     {
         backgroundFading?.Kill(false);
         backgroundFading = DOTween.Sequence();
+        backgroundFading.SetUpdate(true);
 
         // Showing the background pauses the game with timeScale 0; hiding it restores 1.
         Time.timeScale = show ? 0 : 1;
