@@ -14,10 +14,10 @@ public class MainWindowSnap : MonoBehaviour
             var moveDelta = new Vector2Int(0, 0);
             if (Screen.fullScreenMode != FullScreenMode.ExclusiveFullScreen)
             {
-                // Outside exclusive fullscreen the offset is half the display size, so a 1920x1080
-                // display moves the window by (960, 540).
-                moveDelta.x += display.width / 2;
-                moveDelta.y += display.height / 2;
+                // Outside exclusive fullscreen the offset centres the window, so a 1280x720 window
+                // on a 1920x1080 display moves by (320, 180).
+                moveDelta.x += (display.width - Screen.width) / 2;
+                moveDelta.y += (display.height - Screen.height) / 2;
             }
             else if (Screen.width > display.width || Screen.height > display.height)
                 Screen.SetResolution(display.width, display.height, Screen.fullScreenMode);
