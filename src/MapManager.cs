@@ -469,10 +469,10 @@ public class MapManager : Saver
             TileBase RightTile = GetTile(new Vector3Int(currentNodePos.x + 1 - gridSize.x / 2, currentNodePos.y - gridSize.y / 2, 0));
             TileBase DownTile = GetTile(new Vector3Int(currentNodePos.x - gridSize.x / 2, currentNodePos.y - 1 - gridSize.y / 2, 0));
 
-            if (!TilesData.ContainsKey(tile) || !TilesData.ContainsKey(tile) || !TilesData.ContainsKey(tile) || !TilesData.ContainsKey(tile))
+            if (UpTile == null || LeftTile == null || RightTile == null || DownTile == null || !TilesData.ContainsKey(UpTile) || !TilesData.ContainsKey(LeftTile) || !TilesData.ContainsKey(RightTile) || !TilesData.ContainsKey(DownTile))
             {
                 if (GameManager.Instance.DebugMode)
-                    Debug.Log("One of those is not present in the Tiles Data dictionary: \n- " + UpTile.name + "\n- " + LeftTile.name + "\n- " + RightTile.name + "\n- " + DownTile.name);
+                    Debug.Log("One of those is not present in the Tiles Data dictionary: \n- " + UpTile?.name + "\n- " + LeftTile?.name + "\n- " + RightTile?.name + "\n- " + DownTile?.name);
                 return false;
             }
 
