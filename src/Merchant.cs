@@ -91,6 +91,7 @@ public class Merchant : Saver, IUsable
             return;
         }
         m_data = data;
+        lastDayGenerated = m_data.lastDayGenerated;
         // A lastDayGenerated of 0 means never generated, so that stock is restored rather than
         // regenerated.
         if (m_data.lastDayGenerated != 0 && m_data.lastDayGenerated != GameManager.Instance.DayOfTheWeek)
