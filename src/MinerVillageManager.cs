@@ -81,10 +81,10 @@ public class MinerVillageManager : WTIHSceneManager
             bool isOpalTalkCompleted = minersChallenge == QuestState.Successful;
             
             // If they have gone to lair and then save again before dragon encounter, reset to post opal talk
-            if (!isOpalTalkCompleted && SceneHandler.loadingFrom == SceneHandler.LoadingFrom.NEWGAME)
+            if (!isOpalTalkCompleted && SceneHandler.loadingFrom == SceneHandler.LoadingFrom.LOADGAME)
             {
-                // The third clause can never hold here, because the outer condition already
-                // requires loadingFrom to be NEWGAME.
+                // The loadingFrom check in the third clause always holds here, because the outer
+                // condition already requires loadingFrom to be LOADGAME.
                 if (exploreLair == QuestNodeState.Active || 
                     (confrontDragon == QuestNodeState.Active) && stayHidden == QuestNodeState.Active ||
                     (confrontDragon == QuestNodeState.True) && SceneHandler.loadingFrom != SceneHandler.LoadingFrom.NEWGAME)
