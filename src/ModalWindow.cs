@@ -131,7 +131,7 @@ public class ModalWindow : SimpleUIWindow
         //Depending on the EventSystem selected GameObject, player either clicked 'X' or used controller's 'A'/speciffic button
         //Play FMOD SFX cue according to it
         if ((EventSystem.current.currentSelectedGameObject == closeButton.gameObject
-            || EventSystem.current.currentSelectedGameObject == secondaryCancelButton.gameObject)
+            || (secondaryCancelButton != null && EventSystem.current.currentSelectedGameObject == secondaryCancelButton.gameObject))
             && OnCloseSFX.IsNull == false)
             RuntimeManager.PlayOneShot(OnCloseSFX);
         else if (OnClickSFX.IsNull == false)
