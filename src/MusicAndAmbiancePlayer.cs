@@ -81,6 +81,9 @@ public class MusicAndAmbiancePlayer : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (Instance != this)
+            return;
+
         Instance = null;
         PlayerPawn.OnPlayerStartedMove -= UpdateMapSFX;
         PlayMusicAndAmbiance(false);
