@@ -152,8 +152,9 @@ public class NPCAnimatorControlRotation : NPCAnimatorControl
 
     public void SetNewSecondAnimator(AnimatorOverrideController newAnimator)
     {
-        // Re-read because the active controller may be the second one, depending on facing.
-        defaultAnimator = npc.Animator.runtimeAnimatorController as AnimatorOverrideController;
+        // Re-read unless the active controller is the second one, which depends on facing.
+        if (npc.Animator.runtimeAnimatorController != secondAnimator)
+            defaultAnimator = npc.Animator.runtimeAnimatorController as AnimatorOverrideController;
         secondAnimator = newAnimator;
         SetDefaultAnimations();
         UpdateAnimatorPlaying(npc.Facing());
