@@ -55,7 +55,7 @@ public class NoticeBoardPlanToQuestBuilder : PlanToQuestBuilder
         }
         else
         {
-            base.AddStepNodeText(questBuilder, conditionNode, state, targetEntity, targetDescriptor, domainName, counterName, requiredCounterValue, step, actionStateText);
+            base.AddStepNodeText(questBuilder, conditionNode, state, targetEntity, targetDescriptor, domainName, counterName, requiredCounterValue, step, actionStateText, isLastStepCompletion);
         }
     }
 }
