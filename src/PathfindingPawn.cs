@@ -92,6 +92,20 @@ public class PathfindingPawn : NPCPawn
 	{
 	}
 
+	public override void OnEnable()
+	{
+		base.OnEnable();
+
+		// Start subscribes on the first enable; seeker is still null then.
+		if (seeker == null)
+		{
+			return;
+		}
+
+		seeker.pathCallback += OnPathFound;
+		PlayerPawn.OnPlayerStartedMove += DoubleCheckPathValidity;
+	}
+
 	public override void OnDisable()
 	{
 		base.OnDisable();
