@@ -41,6 +41,7 @@ public class PauseMenuManager : SimpleUIWindow
     private Sequence backgroundFading;
 
     private CursorLockMode lastCursorMode;
+    private bool cursorRestorePending;
     #endregion
 
     #region UISimpleWindow functions
@@ -108,7 +109,9 @@ public class PauseMenuManager : SimpleUIWindow
 
         // Saved here and restored in OnDisable only when the menu closes without a sub-window
         // open.
-        lastCursorMode = Cursor.lockState;
+        if (!cursorRestorePending)
+            lastCursorMode = Cursor.lockState;
+        cursorRestorePending = true;
         Cursor.lockState = CursorLockMode.None;
     }
 
@@ -121,6 +124,7 @@ public class PauseMenuManager : SimpleUIWindow
             UIManager.Instance.State = UIManager.UIState.NONE;
             UIManager.Instance.CurrentWindow = null;
             Cursor.lockState = lastCursorMode;
+            cursorRestorePending = false;
         }
     }
     #endregion
@@ -143,7 +147,7 @@ public class PauseMenuManager : SimpleUIWindow
     public void FadeBlackBackground(bool show)
     {
         backgroundFading?.Kill();
-        backgroundFading = DOTween.Sequence();
+        backgroundFading = DOTween.Sequence().SetUpdate(true);
 
         // Time is paused at once; a tween driven by scaled time would not advance while the scale
         // is 0.
