@@ -16,6 +16,7 @@ internal class PerformAction : IState
         private AIUsable usableOnEnter;
         private bool originalChangeSortingOrderDuringConversation;
         private bool previousInteractableState;
+        private bool interactableBlocked;
         private ScheduleActivity currentActivity;
         private bool playingAnimation;
         private Vector3 positionOnEnter;
@@ -53,6 +54,7 @@ internal class PerformAction : IState
             {
                 _agent.BroadcastMessage("OnUse", _agent.transform, SendMessageOptions.DontRequireReceiver);
                 _agent.state = AIAgent.AgentState.PASSIVE;
+                usableOnEnter = null;
                 _agent.ClearTarget();
 
                 return;
@@ -109,6 +111,7 @@ internal class PerformAction : IState
             {
                 previousInteractableState = _agent.Interactable.gameObject.activeInHierarchy;
                 _agent.Interactable.gameObject.SetActive(false);
+                interactableBlocked = true;
             }
 
             if (_agent.state != AIAgent.AgentState.WAITAT) // don't do this for the forest man
@@ -137,16 +140,16 @@ internal class PerformAction : IState
                         }
                     }
 
-                    if (currentActivity.blockInteractionDuringAction && _agent.Interactable != null)
+                    if (!interactableBlocked && currentActivity.blockInteractionDuringAction && _agent.Interactable != null)
                     {
                         previousInteractableState = _agent.Interactable.gameObject.activeInHierarchy;
                         _agent.Interactable.gameObject.SetActive(false);
                     }
                 }
 
-                // Without a usable or activity idle the NPC just loiters for a random time;
-                // otherwise it stays until the activity's end hour.
-                if (usableOnEnter == null && _npc.OverrideAnimator["Idle"] == _npc.DefaultIdle)
+                // Without a usable or activity idle, or without a schedule, the NPC just loiters
+                // for a random time; otherwise it stays until the activity's end hour.
+                if ((usableOnEnter == null && _npc.OverrideAnimator["Idle"] == _npc.DefaultIdle) || _agent.schedule.Length == 0)
                 {
                     timeBeforeNextAction = Random.Range(_agent.WaitingTimeRange[0], _agent.WaitingTimeRange[1]);
                 }
@@ -182,8 +185,9 @@ internal class PerformAction : IState
             _agent.Replan = false;
             _npc.ObjectSprite.sortingOrder = _npc.DefaultSortingOrder;
             _npc.changeSortingOrderDuringConversation = originalChangeSortingOrderDuringConversation;
-            // Only restores when OnEnter disabled it, per the activity's flag.
-            if (currentActivity?.blockInteractionDuringAction == true && _agent.Interactable != null) _agent.Interactable.gameObject.SetActive(previousInteractableState);
+            // Only restores when OnEnter disabled it.
+            if (interactableBlocked && _agent.Interactable != null) _agent.Interactable.gameObject.SetActive(previousInteractableState);
+            interactableBlocked = false;
             currentActivity = null;
 
             if (usableOnEnter == null) return;
