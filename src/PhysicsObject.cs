@@ -80,6 +80,7 @@ public class PhysicsObject : RaycastController
             velocity = inputVelocity;
             inputVelocity = Vector2.zero;
             hasImpulse = false;
+            inImpulseMovement = true;
         }
         else
         {
@@ -357,6 +358,7 @@ public class PhysicsObject : RaycastController
 
                     float displacementOffset = hit.distance - skinWidth;
                     displacement.x = directionX * displacementOffset;
+                    distance = hit.distance;
 
                     if (collisions.onSlope)
                         displacement.y = Mathf.Tan(collisions.slopeAngle * Mathf.Deg2Rad) * Mathf.Abs(displacement.x);
@@ -368,6 +370,7 @@ public class PhysicsObject : RaycastController
 
                     float displacementOffset = hit.distance - skinWidth;
                     displacement.x = directionX * displacementOffset;
+                    distance = hit.distance;
 
                     if (collisions.onSlope)
                         displacement.y = Mathf.Tan(collisions.slopeAngle * Mathf.Deg2Rad) * Mathf.Abs(displacement.x);
