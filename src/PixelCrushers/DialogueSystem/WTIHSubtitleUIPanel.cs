@@ -145,7 +145,7 @@ namespace PixelCrushers.DialogueSystem
             //Psuedo Hide name temp, the main reason is how hard it is to see if its off 
             if (portraitName != null)
             {
-                savedName = subtitle.speakerInfo.nameInDatabase.ToLower();
+                savedName = (subtitle.speakerInfo.isPlayer ? subtitle.listenerInfo : subtitle.speakerInfo).nameInDatabase.ToLower();
                 // Stores the NPC side of the exchange whoever speaks, for Close to record.
                 lastNPCTalkedTo = subtitle.speakerInfo.IsPlayer ? subtitle.listenerInfo.portrait : subtitle.speakerInfo.portrait;
                 portraitName.text = (
