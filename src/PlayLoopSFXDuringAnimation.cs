@@ -30,6 +30,7 @@ public class PlayLoopSFXDuringAnimation : StateMachineBehaviour
         if (LoopEventSFX.IsNull)
             return;
 
+        StopLoopingSFX();
         loopSFXPlaying = RuntimeManager.CreateInstance(LoopEventSFX);
         RuntimeManager.AttachInstanceToGameObject(loopSFXPlaying, t, false);
         loopSFXPlaying.start();
