@@ -82,10 +82,8 @@ public class PlayerController : CharacterController2D
         if (instance != null && instance != this)
         {
             // When a second player appears, the older instance's object is destroyed and this one
-            // returns without becoming the instance or running base setup; the next Awake after
-            // that reassigns the instance.
+            // becomes the instance and runs its setup.
             Destroy(instance.gameObject);
-            return;
         }
         instance = this;
         
@@ -491,6 +489,7 @@ public class PlayerController : CharacterController2D
             {
                 state = State.NORMAL;
             }
+            wasJumpingBeforeSwitch = false;
             UIManager.Instance.ToggleOnScreenUI(true);
         }
     }
