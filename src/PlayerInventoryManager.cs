@@ -155,8 +155,8 @@ public class PlayerInventoryManager : Saver
         {
             Item item = BlacksmithManager.ItemsDatabase.Items[i];
             int itemIndex = BlacksmithManager.ItemsDatabase.LookupIndex(item);
-            // With no saved donation data, every item is marked as donated, not none.
-            item.donatedToCollector = p_data == null || p_data.itemIndexDonated == null ||
+            // With no saved donation data, no item is marked as donated.
+            item.donatedToCollector = p_data != null && p_data.itemIndexDonated != null &&
                 p_data.itemIndexDonated.Contains(itemIndex);
             if (i != 0 && i % 30 == 0)
             {
@@ -202,7 +202,7 @@ public class PlayerInventoryManager : Saver
             {
                 float durability = p_data.durability[i];
                 // Saves without quality or enchantment arrays load as quality 0 and not enchanted.
-                int quality = p_data.qualityIndex == null || p_data.qualityIndex.Length == 0 ? 0 : p_data.qualityIndex[i];
+                int quality = p_data.qualityIndex == null || p_data.qualityIndex.Length <= i ? 0 : p_data.qualityIndex[i];
                 bool enchanted = p_data.enchantedItems != null && i < p_data.enchantedItems.Length && p_data.enchantedItems[i];
                 ItemsInInventory.Add(new ItemObject(item, p_data.quantity[i], quality, durability, false) { enchanted = enchanted });
                 ItemsInInventory[i].gridPos = new Vector2(p_data.posX[i], p_data.posY[i]);

@@ -108,6 +108,8 @@ public class StartMenuTests : GameFixture
         Assert.Equal(120, inventory.CoinAmount);
         Assert.Equal("Resource_Iron_Ingot x3", string.Join(",", inventory.ItemsInInventory.Select(i => i.itemSO.name + " x" + i.stackQuantity)));
         Assert.Equal("Brom", DialogueLua.GetVariable("PlayerName").asString);
+        // Nothing was given to the collector in that run.
+        Assert.DoesNotContain(BlacksmithManager.ItemsDatabase.Items, i => i.donatedToCollector);
         Assert.Empty(StandIn.Exceptions);
     }
 
