@@ -229,6 +229,7 @@ public class PlayerPawn : PawnController
         // CurrentBiome and lastBiome are taken from the saved tile, so the first move after
         // loading applies the water and landing rules from the real start tile.
         CurrentBiome = lastBiome = MapManager.TilesData[MapManager.GetTile(CurrentPosition)].tileBiome;
+        lastAuthorizeLanding = MapManager.TilesData[MapManager.GetTile(CurrentPosition)].authorizeLanding;
         MusicAndAmbiancePlayer.UpdateMapSFX();
     }
 
