@@ -23,7 +23,7 @@ public class PlayerQuestDomain : QuestDomain
 
     private void SetEntities()
     {
-        var potentialEntities = GetComponentsInChildren<UnlockableObject>();
+        var potentialEntities = GetComponentsInChildren<UnlockableObject>(true);
         foreach (var entity in potentialEntities)
         {
             // Presence is checked before collecting, so GetComponentsInChildren sees only the
