@@ -474,7 +474,7 @@ public class PlayerVillageManager : WTIHSceneManager
         MessageSystem.SendMessage(GameManager.Instance, "Expanded", "Player Village");
         
         // Counts one more building in the dialogue variable each time the village expands.
-        DialogueLua.SetVariable("BuildingsBuilt", DialogueLua.GetVariable("BuildingsBuilt").AsInt + 1);
+        DialogueLua.SetVariable("BuildingsBuilt", DialogueLua.GetVariable("BuildingsBuilt").asInt + 1);
 
         zoneAdded.InstantiateCharacters();
         yield return null; // need a generation pass before dragging player if done inbetween fade
