@@ -126,12 +126,13 @@ public class PressureGate : MonoBehaviour
     private void MoveGate(int pos)
     {
         //Animate
-        if (doorMovement == null)
+        if (doorMovement != null && doorMovement.IsActive())
         {
-            // Moves are appended to one sequence, so quick button changes queue up and play in
-            // order instead of jumping.
-            doorMovement = DOTween.Sequence();
+            // Each move starts a fresh sequence from the current position, so quick button changes
+            // redirect the gate instead of jumping.
+            doorMovement.Kill();
         }
+        doorMovement = DOTween.Sequence();
         
         if (!OnMovementSFX.IsNull)
         {
