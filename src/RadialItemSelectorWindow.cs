@@ -285,6 +285,7 @@ public class RadialItemSelectorWindow : SimpleUIWindow
         SFX.setParameterByNameWithLabel("RadialTool", itemType.ToString());
 
         SFX.start();
+        SFX.release();
 
     }
 
