@@ -188,9 +188,8 @@ public class RebindingUI : MonoBehaviour
                     }
 
                     StartCoroutine(EndRebinding(prompt, waitingForInput));
-                    // Passes the already-shifted index, so FindRealBindingIndex shifts it again;
-                    // the restart relies on that second offset.
-                    StartRebinding(action, bindingIndexToUse, prompt, waitingForInput);
+                    // Passes the reference index, so FindRealBindingIndex applies the device offset once.
+                    StartRebinding(action, bindingIndex, prompt, waitingForInput);
                     return;
                 }
 
