@@ -238,14 +238,15 @@ public class RepairableObject : Saver, IRepairable
             {
                 interactable = GetComponentInChildren<Interactable>();
             }
-            // Requires an Interactable child; the object stays interactable only if it also has an
+            // If an Interactable child exists, the object stays interactable only if it also has an
             // IUsable component.
-            interactable.gameObject.SetActive(usable != null); //However, if it is usable, the interactable remains
+            if (interactable != null)
+                interactable.gameObject.SetActive(usable != null); //However, if it is usable, the interactable remains
         }
 
         //Start foreground animation
         if (foregroundAnimator != null)
-            foregroundAnimator.Play(animator.gameObject.name.Replace(" ", "_") + "_Repaired");
+            foregroundAnimator.Play((animator != null ? animator.gameObject : gameObject).name.Replace(" ", "_") + "_Repaired");
 
         //Update interactable border and interactability if an interactable is attached
         if (GetComponent<IUsable>() != null)
@@ -276,7 +277,7 @@ public class RepairableObject : Saver, IRepairable
 
         //Start foreground animation
         if (foregroundAnimator != null)
-            foregroundAnimator.Play(animator.gameObject.name.Replace(" ", "_") + "_Broken");
+            foregroundAnimator.Play((animator != null ? animator.gameObject : gameObject).name.Replace(" ", "_") + "_Broken");
 
         //Update interactable border and interactability if an interactable is attached
         if (GetComponent<IUsable>() != null)
