@@ -8,15 +8,15 @@ public class RequiredItemSlot : MonoBehaviour
     [SerializeField] private TextMeshProUGUI countText;
 
     /// <summary>
-    /// Values are cached so later calls can pass only selectedQuantity. Non-positive arguments keep
-    /// the previous value.
+    /// Values are cached so later calls can pass only selectedQuantity. A negative count or a
+    /// non-positive required quantity keeps the previous value.
     /// </summary>
     private int lastCountShown = 0;
     private int lastRequiredQuantity = 1;
 
     public void SetSlot(int selectedQuantity, Sprite itemSprite = null, int countInPlayerInventory = -1, int requiredQuantity = -1)
     {
-        if(countInPlayerInventory > 0) { lastCountShown = countInPlayerInventory; }
+        if(countInPlayerInventory >= 0) { lastCountShown = countInPlayerInventory; }
         if(requiredQuantity > 0) { lastRequiredQuantity = requiredQuantity; }
         if(null != itemSprite) { itemImage.sprite = itemSprite; }
 
