@@ -76,5 +76,7 @@ public class ScytheSceneManager : MonoBehaviour
 		// The reward is 50 coins and 10 enchantedWood.
 		GameManager.Instance.PlayerInventory.ChangeCoinAmount(50);
 		GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(enchantedWood, 10);
+		
+		SetScytheWithItem();
 	}
 }
