@@ -167,8 +167,8 @@ public class SecondaryStorage : Saver, IUsable
 
                 // The quality and enchanted arrays may be absent in older saves, and absent
                 // entries load as 0 and false.
-                int quality = c_data.quality == null || c_data.quantity.Length < i ? 0 : c_data.quality[i];
-                bool isEnchanted = c_data.enchanted != null && c_data.enchanted.Length >= i ? c_data.enchanted[i] : false;
+                int quality = c_data.quality == null || c_data.quality.Length <= i ? 0 : c_data.quality[i];
+                bool isEnchanted = c_data.enchanted != null && c_data.enchanted.Length > i ? c_data.enchanted[i] : false;
                 ItemObject loadedItem = new ItemObject(item, c_data.quantity[i], quality, c_data.durability[i], isEnchanted);
                 // The saved grid position is reused; StorageManager places the item in the first
                 // empty slot when that position has no slot.
