@@ -13,6 +13,7 @@ public class SetPositionBasedOnQuestState : MonoBehaviour
 
     public void OnEnable()
     {
+        PixelCrushers.SaveSystem.saveDataApplied -= SetObjects;
         PixelCrushers.SaveSystem.saveDataApplied += SetObjects;
 
         // In the editor the test flag is always cleared, so positions are set only after save data
