@@ -81,7 +81,7 @@ public class StatusHelpWindow : MonoBehaviour
 
 		// Closing slides back to minus the panel width over a quarter second, and the window is
 		// disabled only when that tween completes.
-		animationSequence.Append(rectTransform.DOAnchorPosX(show ? rectTransform.anchoredPosition.y : -rectTransform.sizeDelta.x, 0.25f));
+		animationSequence.Append(rectTransform.DOAnchorPosX(show ? 0f : -rectTransform.sizeDelta.x, 0.25f));
 
 		if (!show)
 			animationSequence.OnComplete(() => gameObject.SetActive(false));
