@@ -31,6 +31,7 @@ public class StorageManager : MonoBehaviour
     private bool init;
     protected StorageSlot[,] grid;
     public SecondaryStorage storageOwner;
+    private readonly List<ItemObject> unplacedItems = new List<ItemObject>();
 
     public virtual void Init(SecondaryStorage owner = null)
     {
@@ -148,6 +149,7 @@ public class StorageManager : MonoBehaviour
 
         // With no owner, the player inventory is used.
         List<ItemObject> linkedItems = storageOwner == null ? GameManager.Instance.PlayerInventory.ItemsInInventory : storageOwner.ItemsInside;
+        unplacedItems.Clear();
 
         foreach (ItemObject item in linkedItems)
         {
@@ -165,6 +167,7 @@ public class StorageManager : MonoBehaviour
                 if (emptySlot == null)
                 {
                     Debug.Log("No empty slot found");
+                    unplacedItems.Add(item);
                     continue;
                 }
 
@@ -253,6 +256,18 @@ public class StorageManager : MonoBehaviour
                 {
                     owner.storageOwner.ItemsInside.Add(item.LinkedItem);
                 }
+            }
+        }
+
+        // Items that found no slot have no button, so they are carried over as they are.
+        if (owner != null)
+        {
+            foreach (ItemObject unplaced in owner.unplacedItems)
+            {
+                if (usePlayerInventory)
+                    GameManager.Instance.PlayerInventory.ItemsInInventory.Add(unplaced);
+                else
+                    owner.storageOwner.ItemsInside.Add(unplaced);
             }
         }
     }
