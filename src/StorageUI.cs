@@ -856,8 +856,10 @@ public sealed class StorageUI : MonoBehaviour, IUIWindow
                 break; //the full item'stack has been transferred
             }
 
-            // Partial stacking matches only on item asset, ignoring quality and enchantment.
-            if (button.LinkedItem.itemSO == toSwap.LinkedItem.itemSO)
+            // Partial stacking matches on item asset, quality index and enchanted flag.
+            if (button.LinkedItem.itemSO == toSwap.LinkedItem.itemSO
+                && button.LinkedItem.qualityIndex == toSwap.LinkedItem.qualityIndex
+                && button.LinkedItem.enchanted == toSwap.LinkedItem.enchanted)
             {
                 //don't subtract the max stack quantity from the current quantity of the item, because that would be negative
                 int openSpace = button.LinkedItem.itemSO.maxStackQuantity - button.LinkedItem.stackQuantity;

@@ -184,6 +184,13 @@ public class InventoryTests : GameFixture
         Key("backspace");
         Assert.Empty(Inv.ItemsInInventory);
         Assert.Equal(new[] { "Misc_Bread 2", "Resource_Iron_Ingot 3", "Resource_Iron_Ore 10" }, Names(chest.ItemsInside));
+        // Ingots of another quality go across as a stack of their own.
+        Inv.AddItemToPlayerInventory(It("Resource_Iron_Ingot"), 2, qualityIndex: 1);
+        Open("e");
+        Point(Bag.PlayerInventory, 0, 0);
+        Key("q");
+        Key("backspace");
+        Assert.Equal(new[] { (0, 3), (1, 2) }, chest.ItemsInside.Where(i => i.itemSO == It("Resource_Iron_Ingot")).Select(i => (i.qualityIndex, i.stackQuantity)).OrderBy(q => q));
         Assert.Empty(StandIn.Exceptions);
     }
 
