@@ -80,12 +80,14 @@ public class TimeManager : MonoBehaviour
     private void OnEnable()
     {
         // Exposes time functions to dialogue Lua while enabled; OnDisable removes them.
+        if (instance != this) { return; }
         Lua.RegisterFunction("ChangeTime", this, SymbolExtensions.GetMethodInfo(() => ChangeTime(0)));
         Lua.RegisterFunction("GetTimeOfDay", this, SymbolExtensions.GetMethodInfo(() => GetTimeOfDay()));
     }
 
     private void OnDisable()
     {
+        if (instance != this) { return; }
         Lua.UnregisterFunction("ChangeTime");
         Lua.UnregisterFunction("GetTimeOfDay");
     }
