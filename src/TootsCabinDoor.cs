@@ -57,7 +57,11 @@ public class TootsCabinDoor : Door
 
         // While locked, the door leads back into the cabin itself, and UsedTootsDoor runs after
         // each use to replay OnUse.
-        if (CabinIsLocked()) OnUsedDoor += this.UsedTootsDoor;
+        if (CabinIsLocked())
+        {
+            OnUsedDoor -= this.UsedTootsDoor;
+            OnUsedDoor += this.UsedTootsDoor;
+        }
         targetLayer = CabinIsLocked() ? TargetLayer.Inside : TargetLayer.Outside;
         // tootsCabinBuilding must exist in a parent, or this line throws.
         targetRoom = CabinIsLocked() ? tootsCabinBuilding.insideEnvironment : null;
