@@ -109,7 +109,7 @@ public class UseDoor : IState
         if (character.enabled) character.DOFade(1f, 0.5f);
         else character.color = Color.white;
 
-        if (door.entryType == EntryType.Exit) door.DoorAnimator.SetBool("Open", false);
+        if (door.entryType == EntryType.Exit && door.DoorAnimator != null) door.DoorAnimator.SetBool("Open", false);
     }
 
     public void OnExit()
