@@ -27,6 +27,7 @@ public class VirtualKeyboard : MonoBehaviour
 
     private GameObject shiftButton;
     private string alphabet = "abcdefghijklmnopqrstuvwxyz";
+    private bool started;
     
     public void Show()
     {
@@ -66,6 +67,17 @@ public class VirtualKeyboard : MonoBehaviour
         // Gives the controller a focused key from the first frame; this needs GenerateKeyboard to
         // have filled the upper-case set first.
         EventSystem.current.SetSelectedGameObject(upperCaseParent.transform.GetChild(0).gameObject);
+        started = true;
+    }
+
+    private void OnEnable()
+    {
+        if (!started) return;
+        ActiveKeyboard = this;
+        GenerateKeyboard();
+        upperCaseParent.SetActive(true);
+        lowerCaseParent.SetActive(false);
+        EventSystem.current.SetSelectedGameObject(upperCaseParent.transform.GetChild(0).gameObject);
     }
 
     /// <summary>
@@ -100,7 +112,7 @@ public class VirtualKeyboard : MonoBehaviour
     }
 
     /// <summary>
-    /// Buttons are destroyed on disable and rebuilt in Start, so each activation does not stack a
+    /// Buttons are destroyed on disable and rebuilt in Start or on re-enable, so each activation does not stack a
     /// second set of keys.
     /// </summary>
     private void OnDisable()
