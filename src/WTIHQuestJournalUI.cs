@@ -85,9 +85,10 @@ public class WTIHQuestJournalUI : UnityUIQuestJournalUI, IUIWindow
         // quests and ungrouped ones.
         AddQuestsToUI(quests, null, container, true);
 
-        // With onlyAddActive false the main group name is not applied as a filter, because the
-        // group check below only compares names. Inactive quests from any group can land here.
+        // With onlyAddActive false, these two passes add non-active main quests and then every
+        // other non-active quest.
         AddQuestsToUI(quests, mainQuestsGroup.value, container, false);
+        AddQuestsToUI(quests, null, container, false);
     }
 
     /// <summary>
