@@ -301,7 +301,7 @@ public class WTIHRewardSystem : RewardSystem
 
     /// <summary>
     /// Items tied to a challenge quest are allowed only once that quest succeeded; all other items
-    /// are rejected, so only gated items can pass the loop's check.
+    /// are allowed.
     /// </summary>
     private bool CheckAgainstWorldState(Item item)
     {
@@ -316,7 +316,7 @@ public class WTIHRewardSystem : RewardSystem
         else if (shipwrightItem.Contains(item))
             return  shipwrightsQuest == QuestState.Successful;
 
-        return false;
+        return true;
     }
 
     private void SetWorldState()
