@@ -28,7 +28,7 @@ public class WTIHScroll : MonoBehaviour, ISelectHandler, IScrollHandler
     {
         // A rect assigned in the inspector is kept; only an empty field falls back to the nearest
         // parent ScrollRect.
-        if(scrollRect is null) //In the Adventurer Guild, we manually set the rect
+        if(scrollRect == null) //In the Adventurer Guild, we manually set the rect
         {
             scrollRect = GetComponentInParent<ScrollRect>();
         }
