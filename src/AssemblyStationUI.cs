@@ -476,11 +476,16 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			}
 			firstHoldInteraction = StartCoroutine(FirstHoldInteraction());
 		}
-		else if (!hasPerformedFirstHold && selectableOnStart == EventSystem.current.currentSelectedGameObject)
+		else if (!hasPerformedFirstHold)
 		{
 			if (firstHoldInteraction != null)
 			{
 				StopCoroutine(firstHoldInteraction);
+			}
+			// The tap only counts if the same button is still selected.
+			if (selectableOnStart != EventSystem.current.currentSelectedGameObject)
+			{
+				return;
 			}
 			// A short press takes the full stack from the inventory and one unit inside the
 			// assembly grid.
