@@ -1,4 +1,4 @@
-using Cynobex.SpritedowAnimator;
+using Elendow.SpritedowAnimator;
 using UnityEngine;
 
 public class RandomStartAnimation : MonoBehaviour

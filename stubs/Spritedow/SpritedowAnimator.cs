@@ -116,14 +116,3 @@ namespace Elendow.SpritedowAnimator
         protected override void SetSprite(Sprite sprite) => ImageRenderer.sprite = sprite;
     }
 }
-
-namespace Cynobex.SpritedowAnimator
-{
-    public class SpriteAnimator : Elendow.SpritedowAnimator.SpriteAnimator
-    {
-    }
-
-    public class UIAnimator : Elendow.SpritedowAnimator.UIAnimator
-    {
-    }
-}
