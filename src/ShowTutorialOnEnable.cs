@@ -21,7 +21,7 @@ public class ShowTutorialOnEnable : MonoBehaviour
                 if (!string.IsNullOrEmpty(tutorialCondition.luaCondition))
                 {
                     // A non-empty Lua condition must evaluate true for the tutorial to open.
-                    if (!Lua.Run(tutorialCondition.luaCondition).AsBool) { continue; }
+                    if (!Lua.Run(tutorialCondition.luaCondition).asBool) { continue; }
                 }
                     
                     

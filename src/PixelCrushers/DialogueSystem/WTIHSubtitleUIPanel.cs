@@ -147,7 +147,7 @@ namespace PixelCrushers.DialogueSystem
             {
                 savedName = (subtitle.speakerInfo.isPlayer ? subtitle.listenerInfo : subtitle.speakerInfo).nameInDatabase.ToLower();
                 // Stores the NPC side of the exchange whoever speaks, for Close to record.
-                lastNPCTalkedTo = subtitle.speakerInfo.IsPlayer ? subtitle.listenerInfo.portrait : subtitle.speakerInfo.portrait;
+                lastNPCTalkedTo = subtitle.speakerInfo.isPlayer ? subtitle.listenerInfo.portrait : subtitle.speakerInfo.portrait;
                 portraitName.text = (
                     subtitle.speakerInfo.isPlayer 
                     || GameManager.Instance.BlacksmithKnowledge.MetNPC(savedName) 

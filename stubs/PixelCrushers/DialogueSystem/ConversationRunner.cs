@@ -16,8 +16,6 @@ namespace PixelCrushers.DialogueSystem
         public Transform transform;
         public Sprite portrait;
 
-        public bool IsPlayer => isPlayer;
-
         public CharacterInfo(int id, string nameInDatabase, Transform transform, bool isPlayer)
         {
             this.id = id;

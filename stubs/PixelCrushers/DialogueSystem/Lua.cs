@@ -42,10 +42,8 @@ namespace PixelCrushers.DialogueSystem
             public bool isString => V.Type == DataType.String;
             public string asString => ToText(V);
             public bool asBool => ToBool(V);
-            public bool AsBool => asBool;
             public float asFloat => (float)ToNumber(V);
             public int asInt => (int)ToNumber(V);
-            public int AsInt => asInt;
         }
 
         static Script NewEnvironment()
