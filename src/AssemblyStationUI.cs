@@ -89,7 +89,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 	public override void OnEnable()
 	{
 		base.OnEnable();
-		((Graphic)animationParent).color = new Color(((Graphic)animationParent).color.r, ((Graphic)animationParent).color.g, ((Graphic)animationParent).color.b, 0f);
+		animationParent.color = new Color(animationParent.color.r, animationParent.color.g, animationParent.color.b, 0f);
 		// The grid array is created once, but its slots are relinked on every enable.
 		if (AssemblyGrid == null)
 		{
@@ -106,9 +106,9 @@ public class AssemblyStationUI : InventoryBasedStationUI
 				AssemblyGrid[i, j] = component;
 			}
 		}
-		((TMP_Text)assemblyInstructions).text = DialogueManager.GetLocalizedText("Assembly_Instructions_Short_Text");
-		((TMP_Text)bulkInstructions).text = DialogueManager.GetLocalizedText("Assembly_Bulk_Instructions_Text");
-		((Component)bulkInstructions).gameObject.SetActive(currentForgeLevel >= levelToBulk);
+		assemblyInstructions.text = DialogueManager.GetLocalizedText("Assembly_Instructions_Short_Text");
+		bulkInstructions.text = DialogueManager.GetLocalizedText("Assembly_Bulk_Instructions_Text");
+		bulkInstructions.gameObject.SetActive(currentForgeLevel >= levelToBulk);
 		linkedCodexInstruction.SetActive(true);
 		UpdateItemNameText(null);
 	}
@@ -129,7 +129,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			return;
 		}
 		// Closing is ignored while the crafted item is being revealed.
-		if (((Component)UIManager.Instance.CraftingUI.FireReveal).gameObject.activeInHierarchy)
+		if (UIManager.Instance.CraftingUI.FireReveal.gameObject.activeInHierarchy)
 		{
 			return;
 		}
@@ -144,13 +144,13 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		// Inventory buttons are synced before the grid items are added back to the player
 		// inventory.
 		StorageManager.SyncItemsToList(null, buttonParent);
-		ItemButton[] componentsInChildren = ((Component)assemblyButtonParent).GetComponentsInChildren<ItemButton>();
+		ItemButton[] componentsInChildren = assemblyButtonParent.GetComponentsInChildren<ItemButton>();
 		foreach (ItemButton itemButton in componentsInChildren)
 		{
 			ItemObject linkedItem = itemButton.LinkedItem;
 			// Surplus goes to the mailbox, so grid items are not lost when the inventory is full.
 			GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(linkedItem.itemSO, linkedItem.stackQuantity, linkedItem.qualityIndex, linkedItem.durability, linkedItem.enchanted, sendSurplusToMailbox: true);
-			UnityEngine.Object.Destroy(((Component)itemButton).gameObject);
+			UnityEngine.Object.Destroy(itemButton.gameObject);
 		}
 		if (withGridReload)
 		{
@@ -163,7 +163,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		Vector2 gridPos = StorageUI.ItemHeld.GridPos;
 		// A held button that came from the assembly grid has no inventory slot of its own, so null
 		// forces the search for an empty slot.
-		StorageSlot storageSlot = ((((Component)StorageUI.ItemHeld).transform.parent == assemblyButtonParent) ? null : InventoryGrid[(int)gridPos.y, (int)gridPos.x]);
+		StorageSlot storageSlot = ((StorageUI.ItemHeld.transform.parent == assemblyButtonParent) ? null : InventoryGrid[(int)gridPos.y, (int)gridPos.x]);
 		if (storageSlot == null || (storageSlot.Slot.LinkedItem != null && !storageSlot.Slot.CanStack(StorageUI.ItemHeld.LinkedItem)))
 		{
 			storageSlot = StorageItemManipulation.FindEmptySlot(InventoryGrid);
@@ -196,14 +196,14 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		}
 		foreach (Transform item in assemblyButtonParent)
 		{
-			UnityEngine.Object.Destroy(((Component)item).gameObject);
+			UnityEngine.Object.Destroy(item.gameObject);
 		}
 		linkedCodexInstruction.SetActive(false);
 	}
 
 	public void MoveItemHeld(Vector2 input)
 	{
-		StorageSlot[,] targetGrid = (((Component)EventSystem.current.currentSelectedGameObject.transform).transform.parent == AssemblyButtonParent) ? AssemblyGrid : InventoryGrid;
+		StorageSlot[,] targetGrid = (EventSystem.current.currentSelectedGameObject.transform.parent == AssemblyButtonParent) ? AssemblyGrid : InventoryGrid;
 		int rowCount = targetGrid.GetLength(0);
 		bool inInventory = targetGrid == InventoryGrid;
 		Vector2 startPos = StorageUI.ItemHeld.GridPos;
@@ -216,7 +216,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			Vector2Int gridSize = new Vector2Int(targetGrid.GetLength(1), targetGrid.GetLength(0));
 			targetPos = new Vector2(Mathf.Clamp(StorageUI.ItemHeld.GridPos.x, 0f, gridSize.x - 1), gridSize.y - 1);
 		}
-		else if (input.y < 0f && targetPos.y >= (float)(rowCount - 1) && !inInventory)
+		else if (input.y < 0f && targetPos.y >= rowCount - 1 && !inInventory)
 		{
 			targetGrid = InventoryGrid;
 			targetPos = new Vector2(Mathf.Clamp(StorageUI.ItemHeld.GridPos.x, 0f, targetGrid.GetLength(0) - 1), 0f);
@@ -241,7 +241,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			return;
 		}
 		Vector2 gridPos = itemButton.GridPos;
-		bool inAssemblyGrid = ((Component)itemButton).transform.parent == assemblyButtonParent;
+		bool inAssemblyGrid = itemButton.transform.parent == assemblyButtonParent;
 		// Grids are indexed [row, column], that is [y, x].
 		StorageSlot storageSlot = (inAssemblyGrid ? AssemblyGrid : InventoryGrid)[(int)gridPos.y, (int)gridPos.x];
 		if (StorageUI.ItemHeld == null)
@@ -280,7 +280,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		}
 		if (StorageUI.ItemHeld != null)
 		{
-			((Component)StorageUI.ItemHeld).transform.SetAsLastSibling();
+			StorageUI.ItemHeld.transform.SetAsLastSibling();
 		}
 		UIManager.Instance.StorageUI.SetUISetup(isSetup: true);
 	}
@@ -288,13 +288,13 @@ public class AssemblyStationUI : InventoryBasedStationUI
 	protected override void DeselectItem(bool fullStack = false)
 	{
 		UIManager.Instance.StorageUI.SetUISetup(isSetup: false);
-		ItemButton itemButton = ((StorageUI.ItemHeld != null) ? StorageUI.ItemHeld : ((Component)EventSystem.current.currentSelectedGameObject.transform).GetComponent<ItemButton>());
+		ItemButton itemButton = ((StorageUI.ItemHeld != null) ? StorageUI.ItemHeld : EventSystem.current.currentSelectedGameObject.transform.GetComponent<ItemButton>());
 		if (itemButton == null || FillingGrid || IsPuttingItemTogether)
 		{
 			return;
 		}
 		Vector2 gridPos = itemButton.GridPos;
-		bool inAssemblyGrid = ((Component)itemButton).transform.parent == assemblyButtonParent;
+		bool inAssemblyGrid = itemButton.transform.parent == assemblyButtonParent;
 		StorageSlot storageSlot = (inAssemblyGrid ? AssemblyGrid : InventoryGrid)[(int)gridPos.y, (int)gridPos.x];
 		if (StorageUI.ItemHeld == null)
 		{
@@ -320,7 +320,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		}
 		if (StorageUI.ItemHeld != null)
 		{
-			((Component)StorageUI.ItemHeld).transform.SetAsLastSibling();
+			StorageUI.ItemHeld.transform.SetAsLastSibling();
 		}
 		UIManager.Instance.StorageUI.SetUISetup(isSetup: true);
 	}
@@ -345,9 +345,9 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			{
 				// When the slot stack is emptied, the other button at the held button's position
 				// is destroyed.
-				UnityEngine.Object.Destroy(((Component)(from x in ((Component)((Component)StorageUI.ItemHeld).transform.parent).GetComponentsInChildren<ItemButton>()
+				UnityEngine.Object.Destroy((from x in StorageUI.ItemHeld.transform.parent.GetComponentsInChildren<ItemButton>()
 					where x.GridPos == StorageUI.ItemHeld.GridPos && x != StorageUI.ItemHeld
-					select x).First()).gameObject);
+					select x).First().gameObject);
 			}
 			FMODUnity.RuntimeManager.PlayOneShot("event:/UI/Inventory/Bag and Chest/Pick Up Item");
 		}
@@ -360,10 +360,10 @@ public class AssemblyStationUI : InventoryBasedStationUI
 				StorageUI.PickObjectFromSlot(highlighted, resetSlot: true, default(Vector2));
 				return;
 			}
-			GameObject newButton = UnityEngine.Object.Instantiate(UIManager.Instance.StorageUI.PlayerInventory.itemButtonPrefab, ((Component)highlighted).transform.parent);
+			GameObject newButton = UnityEngine.Object.Instantiate(UIManager.Instance.StorageUI.PlayerInventory.itemButtonPrefab, highlighted.transform.parent);
 			newButton.transform.localScale = Vector3.one;
-			(newButton.transform as RectTransform).sizeDelta = (((Component)highlighted).transform as RectTransform).sizeDelta;
-			(newButton.transform as RectTransform).anchoredPosition = (((Component)highlighted).transform as RectTransform).anchoredPosition;
+			(newButton.transform as RectTransform).sizeDelta = (highlighted.transform as RectTransform).sizeDelta;
+			(newButton.transform as RectTransform).anchoredPosition = (highlighted.transform as RectTransform).anchoredPosition;
 			ItemButton component = newButton.GetComponent<ItemButton>();
 			component.SetButton(highlighted.LinkedSlot, newItem: true, 1);
 			newButton.name = component.LinkedItem.itemSO.objectName;
@@ -372,7 +372,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			EventSystem.current.SetSelectedGameObject(newButton);
 			if (highlighted.LinkedItem.stackQuantity <= 0)
 			{
-				UnityEngine.Object.Destroy(((Component)highlighted).gameObject);
+				UnityEngine.Object.Destroy(highlighted.gameObject);
 			}
 			StorageUI.PickObjectFromSlot(component, resetSlot: false, default(Vector2));
 		}
@@ -382,7 +382,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 	private void SwapItem(StorageSlot slot)
 	{
 		// The button already in the target position becomes the new held item after the drop.
-		ItemButton component = (from x in ((Component)((Component)StorageUI.ItemHeld).transform.parent).GetComponentsInChildren<ItemButton>()
+		ItemButton component = (from x in StorageUI.ItemHeld.transform.parent.GetComponentsInChildren<ItemButton>()
 			where x.GridPos == StorageUI.ItemHeld.GridPos && x != StorageUI.ItemHeld
 			select x).First();
 		StorageUI.DropObjectInSlot(StorageUI.ItemHeld, slot);
@@ -395,31 +395,31 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		{
 			return;
 		}
-		object buttonMovementAnimation = StorageUI.ItemHeld.ButtonMovementAnimation;
+		Sequence buttonMovementAnimation = StorageUI.ItemHeld.ButtonMovementAnimation;
 		if (buttonMovementAnimation != null)
 		{
 			// Any running move tween is killed first so it cannot pull the button away from the
 			// slot position set next.
-			TweenExtensions.Kill((Tween)buttonMovementAnimation);
+			TweenExtensions.Kill(buttonMovementAnimation);
 		}
-		(((Component)StorageUI.ItemHeld).transform as RectTransform).anchoredPosition = (((Component)slot).transform as RectTransform).anchoredPosition;
-		RectTransform rectTransform = ((Component)slot).transform as RectTransform;
+		(StorageUI.ItemHeld.transform as RectTransform).anchoredPosition = (slot.transform as RectTransform).anchoredPosition;
+		RectTransform rectTransform = slot.transform as RectTransform;
 		// The button size is rounded down to a multiple of 8. A 100-wide slot gives a 96×96
 		// button.
 		int size = Mathf.RoundToInt(rectTransform.sizeDelta.x - rectTransform.sizeDelta.x % 8f);
-		(((Component)StorageUI.ItemHeld).transform as RectTransform).sizeDelta = new Vector2(size, size);
+		(StorageUI.ItemHeld.transform as RectTransform).sizeDelta = new Vector2(size, size);
 		if (slot.Slot.LinkedItem == null || slot.Slot.LinkedItem.itemSO == null)
 		{
 			if (max)
 			{
 				StorageUI.DropObjectInSlot(StorageUI.ItemHeld, slot);
-				RuntimeManager.PlayOneShot((((Component)EventSystem.current.currentSelectedGameObject.transform).transform.parent == assemblyButtonParent) ? OnDropInAssemblySFX : OnDropInInventorySFX);
+				RuntimeManager.PlayOneShot((EventSystem.current.currentSelectedGameObject.transform.parent == assemblyButtonParent) ? OnDropInAssemblySFX : OnDropInInventorySFX);
 				return;
 			}
-			GameObject newButton = UnityEngine.Object.Instantiate(UIManager.Instance.StorageUI.PlayerInventory.itemButtonPrefab, ((Component)StorageUI.ItemHeld).transform.parent);
+			GameObject newButton = UnityEngine.Object.Instantiate(UIManager.Instance.StorageUI.PlayerInventory.itemButtonPrefab, StorageUI.ItemHeld.transform.parent);
 			newButton.transform.localScale = Vector3.one;
-			(newButton.transform as RectTransform).sizeDelta = (((Component)StorageUI.ItemHeld).transform as RectTransform).sizeDelta;
-			(newButton.transform as RectTransform).anchoredPosition = (((Component)StorageUI.ItemHeld).transform as RectTransform).anchoredPosition;
+			(newButton.transform as RectTransform).sizeDelta = (StorageUI.ItemHeld.transform as RectTransform).sizeDelta;
+			(newButton.transform as RectTransform).anchoredPosition = (StorageUI.ItemHeld.transform as RectTransform).anchoredPosition;
 			ItemButton component = newButton.GetComponent<ItemButton>();
 			// Only one unit is placed, as a new object carrying the held item's quality,
 			// durability and enchantment. The held stack keeps the rest.
@@ -439,25 +439,25 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		// position before the held button is destroyed.
 		if (StorageUI.ItemHeld.LinkedItem.stackQuantity <= 0)
 		{
-			ItemButton itemButton = (from x in ((Component)((Component)StorageUI.ItemHeld).transform.parent).GetComponentsInChildren<ItemButton>()
+			ItemButton itemButton = (from x in StorageUI.ItemHeld.transform.parent.GetComponentsInChildren<ItemButton>()
 				where x.GridPos == StorageUI.ItemHeld.GridPos && x != StorageUI.ItemHeld
 				select x).First();
-			EventSystem.current.SetSelectedGameObject(((Component)itemButton).gameObject);
-			UnityEngine.Object.Destroy(((Component)StorageUI.ItemHeld).gameObject);
+			EventSystem.current.SetSelectedGameObject(itemButton.gameObject);
+			UnityEngine.Object.Destroy(StorageUI.ItemHeld.gameObject);
 			UIManager.Instance.State = UIManager.UIState.UI;
 		}
 		slot.UpdateSlotColor();
-		RuntimeManager.PlayOneShot((((Component)EventSystem.current.currentSelectedGameObject.transform).transform.parent == assemblyButtonParent) ? OnDropInAssemblySFX : OnDropInInventorySFX);
+		RuntimeManager.PlayOneShot((EventSystem.current.currentSelectedGameObject.transform.parent == assemblyButtonParent) ? OnDropInAssemblySFX : OnDropInInventorySFX);
 	}
 
 	public void UpdateItemNameText(Item item)
 	{
-		((TMP_Text)itemNameText).text = ((item == null) ? "" : item.objectName);
+		itemNameText.text = ((item == null) ? "" : item.objectName);
 	}
 
 	public override void MainInteraction(bool start)
 	{
-		if (((Component)UIManager.Instance.CraftingUI.FireReveal).gameObject.activeInHierarchy || EventSystem.current.currentSelectedGameObject == null || (start && FillingGrid))
+		if (UIManager.Instance.CraftingUI.FireReveal.gameObject.activeInHierarchy || EventSystem.current.currentSelectedGameObject == null || (start && FillingGrid))
 		{
 			return;
 		}
@@ -532,7 +532,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			hasPerformedSecondHold = false;
 			FadeAnimationBackground();
 			PlayAssemblingSFX(start: false);
-			ItemButton[] componentsInChildren = ((Component)assemblyButtonParent).GetComponentsInChildren<ItemButton>();
+			ItemButton[] componentsInChildren = assemblyButtonParent.GetComponentsInChildren<ItemButton>();
 			foreach (ItemButton itemButton in componentsInChildren)
 			{
 				itemButton.ResetButtonPosition();
@@ -574,11 +574,11 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		}
 		PlayAssemblingSFX(start: true);
 		yield return new WaitForSeconds(0.5f);
-		ItemButton[] buttons = ((Component)assemblyButtonParent).GetComponentsInChildren<ItemButton>();
+		ItemButton[] buttons = assemblyButtonParent.GetComponentsInChildren<ItemButton>();
 		float radius = 150f;
 		// The ingredients are spread evenly on a circle. Four buttons give π/2 radians between
 		// neighbours.
-		float radiansOfSeparation = (float)Math.PI * 2f / (float)buttons.Length;
+		float radiansOfSeparation = (float)Math.PI * 2f / buttons.Length;
 		int entryCount = 0;
 		for (int y = 0; y < 3; y++)
 		{
@@ -592,16 +592,16 @@ public class AssemblyStationUI : InventoryBasedStationUI
 				ItemButton itemButton = buttons.First((ItemButton c) => c.GridPos == slot.Slot.gridPos);
 				if (!(itemButton == null))
 				{
-					float animationTime = itemButton.ButtonAssemblyAnimation(entryCount, radius, radiansOfSeparation, ((Component)animationParent).transform);
+					float animationTime = itemButton.ButtonAssemblyAnimation(entryCount, radius, radiansOfSeparation, animationParent.transform);
 					entryCount++;
-					if (buttonFillSequence == null || !TweenExtensions.IsPlaying((Tween)buttonFillSequence))
+					if (buttonFillSequence == null || !TweenExtensions.IsPlaying(buttonFillSequence))
 					{
 						// The fill and fade run for one button's animation time multiplied by the
 						// number of grid buttons. They are only started when no sequence is
 						// already playing.
-						float fillDuration = animationTime * (float)assemblyButtonParent.childCount;
+						float fillDuration = animationTime * assemblyButtonParent.childCount;
 						float finishFillValue = 1f;
-						buttonFillSequence = DOTween.Sequence().Insert(0f, (Tween)DOTweenModuleUI.DOFillAmount(confirmFillImage, finishFillValue, fillDuration)).Insert(0f, (Tween)DOTweenModuleUI.DOFade(animationParent, animationBackgroundFade, fillDuration));
+						buttonFillSequence = DOTween.Sequence().Insert(0f, DOTweenModuleUI.DOFillAmount(confirmFillImage, finishFillValue, fillDuration)).Insert(0f, DOTweenModuleUI.DOFade(animationParent, animationBackgroundFade, fillDuration));
 					}
 					yield return new WaitForSeconds(animationTime);
 				}
@@ -633,7 +633,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		yield return new WaitForSeconds(collapseTime - 0.05f);
 		PlayAssemblingSFX(start: false);
 		UIManager.Instance.CraftingUI.FireReveal.ShowItem(itemsToCraft[0]);
-		GameManager.Instance.AchievementTracker.UpdateCraftedItemsCount(itemsToCraft[0].stackQuantity, ((UnityEngine.Object)itemsToCraft[0].itemSO).name);
+		GameManager.Instance.AchievementTracker.UpdateCraftedItemsCount(itemsToCraft[0].stackQuantity, itemsToCraft[0].itemSO.name);
 		yield return new WaitForSeconds(0.075f);
 		// The flag is cleared before StartCrafting. IsPuttingItemTogether then reads false again,
 		// and a later StopSecondHoldInteraction does not replay the cancel.
@@ -658,13 +658,13 @@ public class AssemblyStationUI : InventoryBasedStationUI
 
 	public void FadeAnimationBackground(float timeToFade = 0.25f)
 	{
-		object currentSequence = buttonFillSequence;
+		Sequence currentSequence = buttonFillSequence;
 		if (currentSequence != null)
 		{
-			TweenExtensions.Kill((Tween)currentSequence);
+			TweenExtensions.Kill(currentSequence);
 		}
 		float finishFillValue = 0f;
-		buttonFillSequence = DOTween.Sequence().Insert(0f, (Tween)DOTweenModuleUI.DOFillAmount(confirmFillImage, finishFillValue, timeToFade)).Insert(0f, (Tween)DOTweenModuleUI.DOFade(animationParent, 0f, timeToFade));
+		buttonFillSequence = DOTween.Sequence().Insert(0f, DOTweenModuleUI.DOFillAmount(confirmFillImage, finishFillValue, timeToFade)).Insert(0f, DOTweenModuleUI.DOFade(animationParent, 0f, timeToFade));
 	}
 
 	protected override bool CanStartCrafting()
@@ -684,7 +684,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		GameManager.Instance.PlayerStats.SpendEnergy(1f, true);
 		StorageManager.SyncItemsToList(null, InventoryButtonParent);
 		RemoveItems();
-		ItemButton[] componentsInChildren = ((Component)assemblyButtonParent).GetComponentsInChildren<ItemButton>();
+		ItemButton[] componentsInChildren = assemblyButtonParent.GetComponentsInChildren<ItemButton>();
 		foreach (ItemButton itemButton in componentsInChildren)
 		{
 			itemButton.ResetButtonPosition();
@@ -694,7 +694,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 
 	protected override void RemoveItems()
 	{
-		ItemButton[] componentsInChildren = ((Component)assemblyButtonParent).GetComponentsInChildren<ItemButton>();
+		ItemButton[] componentsInChildren = assemblyButtonParent.GetComponentsInChildren<ItemButton>();
 		foreach (ItemButton button in componentsInChildren)
 		{
 			// Every ingredient stack loses the crafted quantity. In bulk mode that quantity is the
@@ -705,7 +705,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 				// The slot link is cleared before the colour refresh so the slot shows as empty.
 				button.LinkedSlot.LinkedItem = null;
 				AssemblyGrid[(int)button.LinkedItem.gridPos.y, (int)button.LinkedItem.gridPos.x].UpdateSlotColor();
-				UnityEngine.Object.Destroy(((Component)button).gameObject);
+				UnityEngine.Object.Destroy(button.gameObject);
 			}
 		}
 	}
@@ -752,7 +752,7 @@ public class AssemblyStationUI : InventoryBasedStationUI
 		}
 		yield return new WaitForSeconds(0.1f);
 		GameManager.Instance.InputHandler.DeactivateInput();
-		List<ItemButton> buttons = ((Component)InventoryButtonParent).GetComponentsInChildren<ItemButton>(includeInactive: true).ToList();
+		List<ItemButton> buttons = InventoryButtonParent.GetComponentsInChildren<ItemButton>(includeInactive: true).ToList();
 		for (int i = 0; i < result.recipeToAssemble.Length; i++)
 		{
 			if (result.recipeToAssemble[i] == null)
@@ -761,11 +761,11 @@ public class AssemblyStationUI : InventoryBasedStationUI
 			}
 			// Recipe index to grid cell: index 5 gives row 1, column 2.
 			int column = i % 3;
-			int row = Mathf.FloorToInt((float)i / 3f);
+			int row = Mathf.FloorToInt(i / 3f);
 			foreach (ItemButton item in buttons)
 			{
 				// Only buttons still in the inventory with units left are used.
-				if (item.LinkedItem.stackQuantity > 0 && ((Component)item).transform.parent == InventoryButtonParent && item.LinkedItem.itemSO == result.recipeToAssemble[i])
+				if (item.LinkedItem.stackQuantity > 0 && item.transform.parent == InventoryButtonParent && item.LinkedItem.itemSO == result.recipeToAssemble[i])
 				{
 					StorageSlot storageSlot = InventoryGrid[(int)item.LinkedSlot.gridPos.y, (int)item.LinkedSlot.gridPos.x];
 					StorageSlot finalSlot = AssemblyGrid[row, column];
@@ -821,19 +821,19 @@ public class AssemblyStationUI : InventoryBasedStationUI
 					else
 					{
 						qualitySum += linkedItem.qualityIndex;
-						string itemName = ((UnityEngine.Object)linkedItem.itemSO).name;
+						string itemName = linkedItem.itemSO.name;
 						// An enchanted ingredient still matches its plain recipe entry, because
 						// the suffix is stripped unless the recipe itself asks for the enchanted
 						// item. Either way the result is marked enchanted.
 						if (itemName.Contains("_Enchanted"))
 						{
 							enchanted = true;
-							if (!((UnityEngine.Object)recipeItem).name.Contains("_Enchanted"))
+							if (!recipeItem.name.Contains("_Enchanted"))
 							{
 								itemName = itemName.Replace("_Enchanted", "");
 							}
 						}
-						matches = itemName == ((UnityEngine.Object)recipeItem).name;
+						matches = itemName == recipeItem.name;
 						// Once a name has marked the result enchanted, a later plain ingredient
 						// must not reset it, so the flag is only ever raised here.
 						if (!enchanted)
@@ -907,20 +907,20 @@ public class AssemblyStationUI : InventoryBasedStationUI
 	private void SetButtonSelection()
 	{
 		// The help button is the fallback when neither grid holds a selectable button.
-		GameObject toSelect = ((Component)UIManager.Instance.HelpButton).gameObject;
+		GameObject toSelect = UIManager.Instance.HelpButton.gameObject;
 		if (assemblyButtonParent.childCount > 0)
 		{
-			toSelect = ((Component)assemblyButtonParent.GetChild(0)).gameObject;
+			toSelect = assemblyButtonParent.GetChild(0).gameObject;
 		}
 		else if (buttonParent.childCount > 0)
 		{
-			ItemButton[] componentsInChildren = ((Component)buttonParent).GetComponentsInChildren<ItemButton>();
+			ItemButton[] componentsInChildren = buttonParent.GetComponentsInChildren<ItemButton>();
 			foreach (ItemButton itemButton in componentsInChildren)
 			{
 				// The first interactable inventory button is chosen.
 				if (itemButton.buttonGroup.interactable)
 				{
-					toSelect = ((Component)itemButton).gameObject;
+					toSelect = itemButton.gameObject;
 					break;
 				}
 			}
