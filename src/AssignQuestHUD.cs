@@ -21,9 +21,9 @@ public class AssignQuestHUD : MonoBehaviour
         QuestJournal qJournal = QuestMachine.GetQuestJournal();
         if (qJournal != null)
         {
-            // Points the journal at this object's HUD; if it has no UnityUIQuestHUD the cast
+            // Points the journal at this object's HUD; if it has no UnityUIQuestHUD the lookup
             // yields null.
-            qJournal.questHUD = GetComponent<UnityUIQuestHUD>() as IQuestHUD;
+            qJournal.questHUD = GetComponent<UnityUIQuestHUD>();
             
         }
 

@@ -27,7 +27,7 @@ public class BaseCampElevator : MovingPlatform, IUsable
     /// </summary>
     protected override void CheckStop()
     {
-        Vector3 target = (Vector3)positions[currentStage];
+        Vector3 target = positions[currentStage];
         Vector3 mypos = transform.localPosition;
         Vector3 difference = target - mypos;
         if (Mathf.Abs(difference.x) < 0.05f)

@@ -35,7 +35,7 @@ public class CMManager : MonoBehaviour
             confiner = cinemachineCam.GetComponent<CinemachineConfiner>();
 
         if (followPlayer)
-            cinemachineCam.Follow = PlayerController.Instance == null ? PlayerPawn.Instance.transform : (Transform)PlayerController.Instance.transform;
+            cinemachineCam.Follow = PlayerController.Instance == null ? PlayerPawn.Instance.transform : PlayerController.Instance.transform;
 
 		defaultOrthoSize = cinemachineCam.m_Lens.OrthographicSize;
 

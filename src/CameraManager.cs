@@ -201,7 +201,7 @@ public class CameraManager : MonoBehaviour
         cameraMovementSequence.Insert(delay, cameraManager.transform.DOMove(cameraDestination, timeToMove));
         cameraMovementSequence.OnComplete(() => {
             if (cameraManager.followPlayer)
-                cinemachineCam.Follow = PlayerController.Instance != null ? (Transform)PlayerController.Instance.transform : PlayerPawn.Instance.transform;
+                cinemachineCam.Follow = PlayerController.Instance != null ? PlayerController.Instance.transform : PlayerPawn.Instance.transform;
             else
                 cinemachineCam.Follow = originalFollow;
             cameraManager.transform.position = cameraDestination;

@@ -220,7 +220,7 @@ public class FieldOfView : MonoBehaviour
         {
             // The ray includes the Player layer so the first hit tells whether a blocker stands in
             // between.
-            LayerMask mask = (LayerMask)blockingLayers + LayerMask.GetMask("Player");
+            LayerMask mask = blockingLayers + LayerMask.GetMask("Player");
             RaycastHit2D hit = Physics2D.Raycast(transform.position, dirToTarget, viewDistance, mask);
 
             Debug.DrawRay(transform.position, dirToTarget * viewDistance, Color.cyan);

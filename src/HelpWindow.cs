@@ -36,7 +36,7 @@ public class HelpWindow : SimpleUIWindow
         frameBufferBeforeSetup = 5;
         // Last sibling draws on top of other windows.
         transform.SetAsLastSibling();
-        ((transform as RectTransform)).localScale = Vector3.one;
+        transform.localScale = Vector3.one;
     }
     protected override void OnDisable()
     {

@@ -254,7 +254,7 @@ public class ItemSelector : Saver
             if(barNotNull)
             {
                 // The durability bar is shown only for real items; the empty hand has none.
-                BarFills[i].fillAmount = (float)itemsInSelector[index].durability / itemsInSelector[index].maxDurability;
+                BarFills[i].fillAmount = itemsInSelector[index].durability / itemsInSelector[index].maxDurability;
             }
 
             if(itemsInSelector[index] != null && itemsInSelector[index].itemSO != null)

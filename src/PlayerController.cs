@@ -194,7 +194,7 @@ public class PlayerController : CharacterController2D
         // 0.615 above the feet.
         float stepOffset = .615f;
         castPosition += new Vector2(direction * .125f, stepOffset);
-        RaycastHit2D climbable = Physics2D.Raycast(castPosition, Vector2.down, .25f, (int)mainCollisionMask);
+        RaycastHit2D climbable = Physics2D.Raycast(castPosition, Vector2.down, .25f, mainCollisionMask);
 
         if (climbable)
         {
@@ -413,7 +413,7 @@ public class PlayerController : CharacterController2D
         // priority, then NPC dialogue, then the normal interaction.
         if (objectDragged != null)
         {
-            ((IDraggable) objectDragged.GetComponent<IDraggable>()).OnRelease();
+            objectDragged.GetComponent<IDraggable>().OnRelease();
         }
         else if (repairableScript != null && repairableScript.PrioritizeInteraction())
         {

@@ -479,7 +479,7 @@ public class PlayerVillageManager : WTIHSceneManager
         zoneAdded.InstantiateCharacters();
         yield return null; // need a generation pass before dragging player if done inbetween fade
         
-        PlayerController.Instance.transform.position = new Vector3(correctX + ((float)zoneAdded.zoneSize / 2), PlayerController.Instance.transform.position.y, PlayerController.Instance.transform.position.z);
+        PlayerController.Instance.transform.position = new Vector3(correctX + (zoneAdded.zoneSize / 2), PlayerController.Instance.transform.position.y, PlayerController.Instance.transform.position.z);
         CameraManager.Instance.FadeBlack(false, 2f, false);
         
         yield return new WaitForSeconds(1f);

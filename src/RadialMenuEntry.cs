@@ -67,7 +67,7 @@ public class RadialMenuEntry : MonoBehaviour, ISelectHandler, IDeselectHandler, 
             durabilityBarFill.transform.parent.gameObject.SetActive(true);
 
             // Fraction of base durability; a zero base durability divides by zero.
-            durabilityBarFill.fillAmount = item.durability / (float)item.itemSO.baseDurability;
+            durabilityBarFill.fillAmount = item.durability / item.itemSO.baseDurability;
         }
         else
         {

@@ -19,7 +19,7 @@ public class SpecialUsableLock : Lock, IUsable
 
   public void OnInteract()
   {
-    UIManager.Instance.LockUI.Open(this as Object, lockCode);
+    UIManager.Instance.LockUI.Open(this, lockCode);
   }
 
   public virtual bool IsInteractable()

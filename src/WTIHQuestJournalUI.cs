@@ -170,7 +170,7 @@ public class WTIHQuestJournalUI : UnityUIQuestJournalUI, IUIWindow
         float maxExperience = PlayerStats.XpToLevelUp(GameManager.Instance.PlayerStats.CurrentLevel);
         // A zero or negative XP threshold shows a full bar instead of dividing by zero. For
         // example, 30 XP of 120 gives 0.25.
-        experienceBarFill.fillAmount = (maxExperience <= 0) ? 1 : (float)currentExperience / maxExperience;
+        experienceBarFill.fillAmount = (maxExperience <= 0) ? 1 : currentExperience / maxExperience;
 
         foreach(var status in PlayerStats.ActiveStatuses)
         {
