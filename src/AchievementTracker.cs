@@ -185,8 +185,7 @@ public class AchievementTracker : Saver
   #region Saver methods
   public override string RecordData()
   {
-    string data = SaveSystem.Serialize(a_data);
-    return data;
+    return SaveSystem.Serialize(a_data);
   }
 
   public override void ApplyData(string s)

@@ -338,8 +338,7 @@ public class AnvilMinigame : Minigame
                 go.sizeDelta = new Vector2(112, 112);
                 Vector2 pivot = new Vector2(0, 1);
                 go.pivot = pivot;
-                RectTransform rt = go;
-                rt.anchorMax = rt.anchorMin = pivot;
+                go.anchorMax = go.anchorMin = pivot;
                 go.anchoredPosition = Vector3.zero;
 
                 anvilGO.AddComponent<Image>().sprite = targetAnvilSprite;
@@ -488,10 +487,8 @@ public class AnvilMinigame : Minigame
 
         matched = false;
 
-        RectTransform rt = hammerRect;
-        RectTransform rectTransform = aimRect;
         Vector2 anchorPos = new Vector2(224, -112);
-        rectTransform.anchoredPosition = anchorPos; rt.anchoredPosition = anchorPos;
+        aimRect.anchoredPosition = anchorPos; hammerRect.anchoredPosition = anchorPos;
         // Start position 224, -112 is tile (2, 1), the grid centre.
         hammerTile = aimTile = new Vector2Int(Mathf.RoundToInt(Mathf.Abs(hammerRect.anchoredPosition.x / 112)), Mathf.RoundToInt(Mathf.Abs(hammerRect.anchoredPosition.y / 112)));
         

@@ -190,14 +190,11 @@ public class AnvilStationUI : KnowledgeBasedStationUI
 
     protected override void LateUpdate()
     {
-        Image leftA = leftArrow;
-        Image rightA = rightArrow;
-        
         // The mold page arrows are fully opaque only while the mold selector has focus. Otherwise
         // they show at half alpha.
         Color color = new Color(1,1,1, EventSystem.current.currentSelectedGameObject == moldSelector ? 1 : .5f);
-        rightA.color = color;
-        leftA.color =  color;
+        rightArrow.color = color;
+        leftArrow.color =  color;
 
         // Only reacts when the selection changes, so the fade tween is not restarted every frame.
         if (EventSystem.current.currentSelectedGameObject != lastSelectedButton)
@@ -518,15 +515,13 @@ public class AnvilStationUI : KnowledgeBasedStationUI
     
     private void AnimateArrowMovement(int direction, bool pressing) 
     {
-        float moveAmount = arrowXOffset;
-        
         var arrowRect = (direction < 0 ? leftQuantityArrow : rightQuantityArrow).rectTransform;
         var arrowPos  = direction < 0 ? localLeftQuantityArrowPos : localRightQuantityArrowPos;
 
         // While pressed, the arrow moves arrowXOffset from where it is now, scaled by the
         // direction. On release it returns to the rest position cached in FirstFrameSetup.
         var newArrowPos = pressing
-            ? arrowRect.localPosition - new Vector3(moveAmount, 0, 0) * direction
+            ? arrowRect.localPosition - new Vector3(arrowXOffset, 0, 0) * direction
             : arrowPos;
 
         arrowMovement?.Kill();

@@ -468,8 +468,7 @@ public class CodexManager : SimpleUIWindow {
 		    
 		    pageTitle.text = discovered ? (element as CodexElement)?.objectName : "???";
 
-            var a = element as CodexElement;
-            description.text = discovered ? a?.description : "???";
+            description.text = discovered ? (element as CodexElement)?.description : "???";
 	    }
     }
 

@@ -61,8 +61,7 @@ public class CreditsManager : MonoBehaviour
 
         startScrolling = false;
 
-        string texto = DialogueManager.GetLocalizedText("Credits_Mention_Text");
-        dedicationText.text = texto;
+        dedicationText.text = DialogueManager.GetLocalizedText("Credits_Mention_Text");
 
         // The dedication stays for the initial fade, its own duration and one extra second, then
         // cross-fades into the credits and logo; scrolling only begins after the logo hold.

@@ -82,8 +82,7 @@ public class GatherableObject : AIUsable, IUsable
             {
                 if (!string.IsNullOrEmpty(luaCondition))
                 {
-                    bool interactable = PixelCrushers.DialogueSystem.Lua.Run("return (" + luaCondition + ")").asBool;
-                    return interactable;
+                    return PixelCrushers.DialogueSystem.Lua.Run("return (" + luaCondition + ")").asBool;
                 }
                 else
                 {//The item has previously been picked up, so it's no longer interactable

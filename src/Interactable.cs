@@ -79,8 +79,7 @@ public class Interactable : MonoBehaviour
 
         if (targetSprite == null)
         {
-            SpriteRenderer parentSprite = transform.GetComponentInParent<SpriteRenderer>();
-            targetSprite = parentSprite;
+            targetSprite = transform.GetComponentInParent<SpriteRenderer>();
         }
 
         buttonPrompt = InteractionButton.GetComponent<ButtonPrompt>();

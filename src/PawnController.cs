@@ -294,8 +294,6 @@ public class PawnController : Saver
 
         Sequence moveSequence = DOTween.Sequence();
 
-        float spd = moveToTileSpeed ;
-
   
         //Record current pos
         CurrentPosition = new Vector3Int(cachePos.x, cachePos.y, 0);
@@ -303,7 +301,7 @@ public class PawnController : Saver
         //Apply movement
         Vector3Int finalPos = new Vector3Int(CurrentPosition.x, CurrentPosition.y, (int)transform.position.z);
 
-        moveSequence.Insert(0, transform.DOMove(finalPos, spd));
+        moveSequence.Insert(0, transform.DOMove(finalPos, moveToTileSpeed));
 
         // Snaps to the exact tile at the end so tween rounding leaves no drift.
         moveSequence.OnComplete(() => transform.position = finalPos);
@@ -316,8 +314,6 @@ public class PawnController : Saver
     {
         Sequence moveSequence = DOTween.Sequence();
 
-        float spd = moveToTileSpeed;
-
 
         //Record current pos
         CurrentPosition = new Vector3Int(newPos.x, newPos.y, 0);
@@ -326,7 +322,7 @@ public class PawnController : Saver
         Vector3Int finalPos = new Vector3Int(CurrentPosition.x, CurrentPosition.y, (int)transform.position.z);
 
         // Runs independently of currentMove, so a step already in progress is not stopped.
-        moveSequence.Insert(0, transform.DOMove(finalPos, spd));
+        moveSequence.Insert(0, transform.DOMove(finalPos, moveToTileSpeed));
 
         moveSequence.OnComplete(() => transform.position = finalPos);
     }
