@@ -200,8 +200,8 @@ public class Minigame : MonoBehaviour, IUsable
 
         }
 
-        // A value of 0 means the HUD is left alone. Partial hides only part of the on-screen UI.
-        if (hudVisibility != 0)
+        // Visible leaves the HUD alone. Partial hides only part of the on-screen UI.
+        if (hudVisibility != HUDManager.Visibility.Visible)
         {
             UIManager.Instance.ToggleOnScreenUI(false, hudVisibility == HUDManager.Visibility.Partial);
         }
@@ -289,7 +289,7 @@ public class Minigame : MonoBehaviour, IUsable
             CameraManager.Instance.LookAtCamera(CameraManager.Instance.LastCameraUsed);
         }
 
-        if (hudVisibility != 0)
+        if (hudVisibility != HUDManager.Visibility.Visible)
         {
             UIManager.Instance.ToggleOnScreenUI(true);
         }

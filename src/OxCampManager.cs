@@ -137,7 +137,7 @@ public class OxCampManager : WTIHSceneManager
 
         CameraManager.Instance.FadeScreen(fadingTime);
 
-        yield return new WaitForSeconds(1.5f);
+        yield return new WaitForSeconds(fadingTime);
 
         PlayerController.Instance.SwitchCharacterControllerState(CharacterController2D.State.NORMAL);
         UIManager.Instance.ToggleOnScreenUI(true, false);
