@@ -27,29 +27,29 @@ public class PlayerBank : Saver, IUsable
         deposit.AddListener(() => DepositCoins());
         withdraw.AddListener(() => WithdrawCoins());
 
-        var confirmActionss = new List<UnityEvent>();
-        var buttonTextt = new List<string>();
+        var confirmActions = new List<UnityEvent>();
+        var buttonTexts = new List<string>();
 
         // Options are built dynamically: deposit only with carried coins, withdraw only with
         // banked coins. Cancel is always last.
         if(GameManager.Instance.PlayerInventory.CoinAmount > 0)
         {
-            confirmActionss.Add(deposit);
-            buttonTextt.Add(DialogueManager.GetLocalizedText("Deposit_Text"));
+            confirmActions.Add(deposit);
+            buttonTexts.Add(DialogueManager.GetLocalizedText("Deposit_Text"));
         }
 
         if (coinsInBank > 0)
         {
-            confirmActionss.Add(withdraw);
-            buttonTextt.Add(DialogueManager.GetLocalizedText("Withdraw_Text"));
+            confirmActions.Add(withdraw);
+            buttonTexts.Add(DialogueManager.GetLocalizedText("Withdraw_Text"));
         }
 
-        confirmActionss.Add(cancel);
-        buttonTextt.Add(DialogueManager.GetLocalizedText("Cancel_Text"));
+        confirmActions.Add(cancel);
+        buttonTexts.Add(DialogueManager.GetLocalizedText("Cancel_Text"));
 
         UIManager.Instance.ShowModalWindow(ModalWindow.Layout.Vertical,
             "", null,
-            text, confirmActionss.ToArray(), buttonTextt.ToArray(), true);
+            text, confirmActions.ToArray(), buttonTexts.ToArray(), true);
     }
 
     public bool IsInteractable()

@@ -63,16 +63,16 @@ public class ScytheSceneManager : MonoBehaviour
 
 	public void UpdateScytheWithItem()
 	{
-		// Only an enchanted Iron_Scythe counts; the variable name wood refers to that scythe.
-		var wood = GameManager.Instance.PlayerInventory.ItemsInInventory.FirstOrDefault(x => x.enchanted && x.itemSO.name == "Iron_Scythe"); 
+		// Only an enchanted Iron_Scythe counts.
+		var enchantedScythe = GameManager.Instance.PlayerInventory.ItemsInInventory.FirstOrDefault(x => x.enchanted && x.itemSO.name == "Iron_Scythe"); 
 		
 		// Without one, nothing is removed or given.
-		if (wood == null)
+		if (enchantedScythe == null)
 		{
 			return;
 		}
 		
-		GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(wood);
+		GameManager.Instance.PlayerInventory.RemoveItemFromPlayerInventory(enchantedScythe);
 		// The reward is 50 coins and 10 enchantedWood.
 		GameManager.Instance.PlayerInventory.ChangeCoinAmount(50);
 		GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(enchantedWood, 10);

@@ -189,7 +189,7 @@ public class SmelterMinigame : Minigame
         float halfS = targetWidth*0.5f;
         // The bullseye size is a quarter of the zone size with a floor of 6, e.g. zone 80 gives
         // 20.
-        float halfBullseyeSize = Mathf.Clamp(successZoneSize * 0.25f, 6f, maxWidth) ;
+        float bullseyeSize = Mathf.Clamp(successZoneSize * 0.25f, 6f, maxWidth) ;
            
 
         //Dynamic placement
@@ -202,12 +202,12 @@ public class SmelterMinigame : Minigame
             // The skill widens the zone after its centre was chosen, so a wider zone can extend
             // past the bar edge.
             targetWidth = Mathf.Clamp(targetWidth + skillIncrease, 0f, maxWidth);
-            halfBullseyeSize = Mathf.Clamp(halfBullseyeSize + skillIncrease, 0f, maxWidth);
+            bullseyeSize = Mathf.Clamp(bullseyeSize + skillIncrease, 0f, maxWidth);
         }
 
         //Update the visuals without disturbing the anchors, we keep it in absolute from left
         goodZoneFill.sizeDelta = new Vector2(targetWidth, goodZoneFill.sizeDelta.y);
-        bullseyeFill.sizeDelta = new Vector2(halfBullseyeSize, bullseyeFill.sizeDelta.y);
+        bullseyeFill.sizeDelta = new Vector2(bullseyeSize, bullseyeFill.sizeDelta.y);
 
         // Both zones share one centre, so the bullseye always sits at the middle of the good zone.
         goodZoneFill.anchoredPosition = bullseyeFill.anchoredPosition = new Vector2(zonePosition, 0);

@@ -219,12 +219,12 @@ public class StartMenuManager : MonoBehaviour
         currentButton.OnDeselect(null);
 
         // True means the save slots are showing, so the toggle goes back to the main buttons.
-        bool isStartMenuOpen = saveSlotsCanvas.gameObject.activeInHierarchy;
+        bool saveSlotsShowing = saveSlotsCanvas.gameObject.activeInHierarchy;
 
-        buttonCanvas.gameObject.SetActive(isStartMenuOpen);
-        saveSlotsCanvas.gameObject.SetActive(!isStartMenuOpen);
+        buttonCanvas.gameObject.SetActive(saveSlotsShowing);
+        saveSlotsCanvas.gameObject.SetActive(!saveSlotsShowing);
         // saveSlotButtons must hold at least one entry.
-        EventSystem.current.SetSelectedGameObject(isStartMenuOpen ? startGameButton.gameObject : saveSlotButtons[0].gameObject);
+        EventSystem.current.SetSelectedGameObject(saveSlotsShowing ? startGameButton.gameObject : saveSlotButtons[0].gameObject);
     }
 
     #endregion

@@ -63,11 +63,10 @@ public class StrengthMinigame : Minigame
             DecreaseBar();
             if (objectAnimator != null)
             {
-                // Despite the name, true when the fill is at or above the threshold; the animator
-                // only runs while the bar is high.
-                bool belowConfirm = strengthBar.fillAmount >= confirmationThreshold;
-                objectAnimator.speed = belowConfirm ? animationSpeed : 0;
-                if (belowConfirm)
+                // The animator only runs while the bar is at or above the threshold.
+                bool atOrAboveThreshold = strengthBar.fillAmount >= confirmationThreshold;
+                objectAnimator.speed = atOrAboveThreshold ? animationSpeed : 0;
+                if (atOrAboveThreshold)
                 {
                     PlayLoopingSFX();
                 }

@@ -76,8 +76,8 @@ public class TextReader : SimpleUIWindow
 		activeButton = null;
 
 		//To make sure there is a string name even if it does not have it.
-		string romanceText = objectName.Replace("_Opened", "") + "_Text";
-		string str = DialogueManager.GetLocalizedText(romanceText);
+		string textKey = objectName.Replace("_Opened", "") + "_Text";
+		string str = DialogueManager.GetLocalizedText(textKey);
 
 		switch (type)
 		{
@@ -94,14 +94,14 @@ public class TextReader : SimpleUIWindow
 				activeReader = letterParent;
 				// If the lookup returns the key itself, the text is treated as absent and hidden,
 				// leaving only the image.
-				ShowSimpleText(letterText, str, letterImage, image, str == romanceText);
+				ShowSimpleText(letterText, str, letterImage, image, str == textKey);
 				activeButton = closeLetter;
 				break;
 			case TextType.NOTE:
 				RuntimeManager.PlayOneShot(OnOpenNoteSFX);
 
 				activeReader = noteParent;
-				ShowSimpleText(noteText, str, noteImage, image, str == romanceText);
+				ShowSimpleText(noteText, str, noteImage, image, str == textKey);
 				activeButton = closeNote;
 				break;
 		}

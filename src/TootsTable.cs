@@ -50,14 +50,14 @@ public class TootsTable : MultiItemRecipient
         bool isCorrect = itemIndex < requiredItems.Count;
 
         Transform correctParent = isCorrect ? correspondingWorldSprite : incorrectParent,
-            i_ncorrectParent = isCorrect ? incorrectParent : correspondingWorldSprite;
+            oppositeParent = isCorrect ? incorrectParent : correspondingWorldSprite;
 
         // Maps a wrong item onto its slot index, e.g. with 3 required items, possibleItems index 4
         // becomes slot 1.
         itemIndex %= requiredItems.Count;
 
         GameObject spriteObject = correctParent.GetChild(itemIndex).gameObject,
-            oppositeSpriteObject = itemIndex < i_ncorrectParent.childCount ? i_ncorrectParent.GetChild(itemIndex).gameObject : null;
+            oppositeSpriteObject = itemIndex < oppositeParent.childCount ? oppositeParent.GetChild(itemIndex).gameObject : null;
 
         spriteObject.SetActive(true);          
 
@@ -72,7 +72,7 @@ public class TootsTable : MultiItemRecipient
 
             // Rebuilds the displaced item's possibleItems index from the slot: wrong items sit
             // requiredItems.Count places after their correct partner.
-            Item oppositeItem = (i_ncorrectParent == incorrectParent) ? possibleItems[itemIndex + requiredItems.Count] : possibleItems[itemIndex];
+            Item oppositeItem = (oppositeParent == incorrectParent) ? possibleItems[itemIndex + requiredItems.Count] : possibleItems[itemIndex];
 
             GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(oppositeItem, 1);
             containingItems.Remove(oppositeItem);

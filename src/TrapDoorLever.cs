@@ -44,10 +44,10 @@ public class TrapDoorLever : AIUsable, IUsable
 
             // The door's current clip name decides its state: a name containing "Un" means it is
             // unlocked, so it gets locked and its collider turned back on.
-            bool unlock = clipInfo[0].clip.name.Contains("Un");
+            bool isUnlocked = clipInfo[0].clip.name.Contains("Un");
 
-            trapDoorAnimator.SetTrigger(unlock ? "Lock" : "Unlock");
-            trapDoorCollider.enabled = unlock;
+            trapDoorAnimator.SetTrigger(isUnlocked ? "Lock" : "Unlock");
+            trapDoorCollider.enabled = isUnlocked;
         }
     }
 

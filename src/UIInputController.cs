@@ -290,11 +290,11 @@ public class UIInputController : MonoBehaviour
 
         // True when the assembly station is open and no item is held. This lets the codex open
         // even while the player is locked.
-        var isDragging = UIManager.Instance.CurrentWindow != null && UIManager.Instance.CurrentWindow.GetType() == typeof(AssemblyStationUI)
+        var assemblyOpenWithNothingHeld = UIManager.Instance.CurrentWindow != null && UIManager.Instance.CurrentWindow.GetType() == typeof(AssemblyStationUI)
                             && StorageUI.ItemHeld == null;
 
 
-        if (!isPlayerLocked || isDragging)
+        if (!isPlayerLocked || assemblyOpenWithNothingHeld)
             UIManager.Instance.ItemsCodexManager.OpenUI();
     }
     #endregion

@@ -18,9 +18,9 @@ public class UpdateBarkTypeWriterSFX : MonoBehaviour
 
         // Non-player names are upper-cased with spaces removed, e.g. "Old Man" gives
         // "event:/VoiceSFX/OLDMAN".
-        string characterName = subtitle.speakerInfo.isPlayer ? "event:/VoiceSFX/PLAYER": "event:/VoiceSFX/" + subtitle.speakerInfo.Name.ToUpper().Replace(" ", "");
+        string voiceEventPath = subtitle.speakerInfo.isPlayer ? "event:/VoiceSFX/PLAYER": "event:/VoiceSFX/" + subtitle.speakerInfo.Name.ToUpper().Replace(" ", "");
 
-        barkTypeWriter.SFXToPlay = characterName;
+        barkTypeWriter.SFXToPlay = voiceEventPath;
         // The typewriter is shared bark UI, so the speaker and sound are rewritten on every line.
         barkTypeWriter.barker = gameObject;
     }

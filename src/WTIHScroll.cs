@@ -51,10 +51,10 @@ public class WTIHScroll : MonoBehaviour, ISelectHandler, IScrollHandler
         // With no opposite edge set, the item's own pivot serves as both edges of the test.
         if(oppositeEdge == null) { oppositeEdge = this.transform; }
 
-        float destinationX = scrollRect.content.position.x;
-        float xVal = destinationX; 
-        float destinationY, yVal;
-        destinationY = yVal = scrollRect.content.position.y;
+        float currentX = scrollRect.content.position.x;
+        float xVal = currentX; 
+        float currentY, yVal;
+        currentY = yVal = scrollRect.content.position.y;
 
         if(scrollType != ScrollType.VERTICAL)
         {
@@ -68,7 +68,7 @@ public class WTIHScroll : MonoBehaviour, ISelectHandler, IScrollHandler
 
         // Moves of one unit or less are skipped to avoid jitter; clipX snaps the anchored X to 0
         // instead of following the item.
-        if(Math.Abs(destinationX - xVal) > 1f && scrollType != ScrollType.VERTICAL)
+        if(Math.Abs(currentX - xVal) > 1f && scrollType != ScrollType.VERTICAL)
         {
             if(clipX)
             {
@@ -80,7 +80,7 @@ public class WTIHScroll : MonoBehaviour, ISelectHandler, IScrollHandler
             }
         }
 
-        if(Math.Abs(destinationY - yVal) > 1f && scrollType != ScrollType.HORIZONTAL)
+        if(Math.Abs(currentY - yVal) > 1f && scrollType != ScrollType.HORIZONTAL)
         {
             if(clipY)
             {
