@@ -55,7 +55,7 @@ public class AlertWindow : MonoBehaviour
         bool isWorldMap=SceneHandler.GetCurrentScene().name == "WorldMap";
         errorText.fontSize = isWorldMap ? 24 : 20;
         errorLayout.preferredWidth = isWorldMap ? 350 : 250;
-        TextMeshProUGUI items = (alert.type == Alert.AlertType.ERROR) ? errorText : regularText;
+        TextMeshProUGUI messageText = (alert.type == Alert.AlertType.ERROR) ? errorText : regularText;
         float offset = (alert.type == Alert.AlertType.ERROR) ? this.yOffsetError : yOffsetAlert;
         // Only the initial height is set here; LateUpdate then changes x alone, so the vertical
         // offset stays fixed after Show.
@@ -102,16 +102,16 @@ public class AlertWindow : MonoBehaviour
 
         // A message of one character or less goes inside the image instead of the main text; with
         // no image it always goes to the main text.
-        items.text = alert.image == null || alert.message.Length > 1 ? alert.message : "";
+        messageText.text = alert.image == null || alert.message.Length > 1 ? alert.message : "";
         inImageText.text = alert.image == null || alert.message.Length > 1 ? "" : alert.message;
 
         if (alert.type == Alert.AlertType.ERROR)
         {
             // Colour is set only for errors, so text colour is never reset here.
-            items.color = Color.red;
+            messageText.color = Color.red;
         }
 
-        items.gameObject.SetActive(!string.IsNullOrEmpty(items.text));
+        messageText.gameObject.SetActive(!string.IsNullOrEmpty(messageText.text));
         inImageText.gameObject.SetActive(!string.IsNullOrEmpty(inImageText.text));
 
         gameObject.SetActive(true);

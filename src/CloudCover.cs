@@ -304,13 +304,13 @@ public class CloudCover : MonoBehaviour
     {
         if (hide)
         {
-            Vector3Int camPosAsCell = PlayerPawn.Instance.CurrentPosition;
+            Vector3Int playerCell = PlayerPawn.Instance.CurrentPosition;
 
             for (int j = -15; j <= 15; j++)
             {
                 for (int i = -20; i <= 20; i++)
                 {
-                    Vector3Int currentCell = new Vector3Int(camPosAsCell.x + i, camPosAsCell.y + j, 0);
+                    Vector3Int currentCell = new Vector3Int(playerCell.x + i, playerCell.y + j, 0);
 
                     //If no cloud found at position
                     if (!Clouds.ContainsKey(currentCell))

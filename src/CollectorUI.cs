@@ -254,7 +254,7 @@ public class CollectorUI : SimpleUIWindow
                             0f, 1f), .25f);
 
         // Set Bounds to know when to scroll left or right
-        Vector3[] verticalBounds = {
+        Vector3[] horizontalBounds = {
             new Vector3(rewardLeftBoundary.position.x, 0f, 0f),
             new Vector3(rewardRightBoundary.position.x, 0f, 0f),
         };
@@ -280,7 +280,7 @@ public class CollectorUI : SimpleUIWindow
             rewardButton.SetInteractability(setInteractive, picked);
 
             WTIHScroll rewardScroll = rewardButton.GetComponent<WTIHScroll>();
-            rewardScroll.SetScrollToMe(1f, rewardButtonView, null, verticalBounds, rewardButton.transform);
+            rewardScroll.SetScrollToMe(1f, rewardButtonView, null, horizontalBounds, rewardButton.transform);
 
             // Ends on the last button that is interactable or picked, falling back to the first
             // button when none are.

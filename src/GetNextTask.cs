@@ -142,15 +142,15 @@ class GetNextTask : IState
             {
                 // Only a free usable of the right type is taken; if none is free, the target is
                 // left as it was.
-                var temp = currentActivity.InLocation.usables.FirstOrDefault(x => x.Type == currentActivity.use && x.UsedBy == null);
-                if (temp != null)
-                    _agent.Target = temp.gameObject;
+                var usable = currentActivity.InLocation.usables.FirstOrDefault(x => x.Type == currentActivity.use && x.UsedBy == null);
+                if (usable != null)
+                    _agent.Target = usable.gameObject;
             } 
             else 
             {
-                var temp = AIUsable.AIUsables.FirstOrDefault(x => x.Type == currentActivity.use && x.UsedBy == null && x.LocatedIn == null);
-                if (temp != null)
-                    _agent.Target = temp.gameObject;
+                var usable = AIUsable.AIUsables.FirstOrDefault(x => x.Type == currentActivity.use && x.UsedBy == null && x.LocatedIn == null);
+                if (usable != null)
+                    _agent.Target = usable.gameObject;
             }
             
         }

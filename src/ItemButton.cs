@@ -363,10 +363,10 @@ public class ItemButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         RectTransform sizeReference = slot.transform as RectTransform;
         // This rounds the slot width down to a multiple of 8, for example 70 becomes 64. The
         // result is used as both the width and the height of the button.
-        int slotsPerRow = Mathf.RoundToInt(sizeReference.sizeDelta.x - (sizeReference.sizeDelta.x % 8f));
+        int buttonSize = Mathf.RoundToInt(sizeReference.sizeDelta.x - (sizeReference.sizeDelta.x % 8f));
         buttonMovement.Append((transform as RectTransform)
             .DOAnchorPos(sizeReference.anchoredPosition, speed))
-            .Append((transform as RectTransform).DOSizeDelta(new Vector2(slotsPerRow, slotsPerRow), 0.1f));
+            .Append((transform as RectTransform).DOSizeDelta(new Vector2(buttonSize, buttonSize), 0.1f));
     }
 
     public void ResetButtonPosition() {

@@ -58,7 +58,7 @@ public class LockWindow : SimpleUIWindow
 
   private bool pressedInteractionButton = false;
 
-  private int currentSignIndex = 0;
+  private int currentDiskIndex = 0;
 
   public float DiskRotationSpeed { get => diskRotationSpeed; }
 
@@ -76,7 +76,7 @@ public class LockWindow : SimpleUIWindow
     code = solutionArray;
     hasUnlocked = false;
 
-    currentSignIndex = 0;
+    currentDiskIndex = 0;
 
     // Disks are gathered once and reused on later opens; the array order is the order matched
     // against the code.
@@ -115,7 +115,7 @@ public class LockWindow : SimpleUIWindow
 
       // Horizontal input moves between disks and stops at either end rather than wrapping, e.g.
       // with 4 disks the index stays within 0..3.
-      currentSignIndex = Mathf.Clamp(currentSignIndex + x, 0, LockDisks.Length - 1);
+      currentDiskIndex = Mathf.Clamp(currentDiskIndex + x, 0, LockDisks.Length - 1);
     }
     if (y != 0)
     {
@@ -130,12 +130,12 @@ public class LockWindow : SimpleUIWindow
       RuntimeManager.PlayOneShot(OnChangeSignSFX);
     }
 
-    rotationSequences.Add(LockDisks[currentSignIndex].ChangeDisk(dir));
+    rotationSequences.Add(LockDisks[currentDiskIndex].ChangeDisk(dir));
   }
 
   public void RegisterNewDisk(int index)
   {
-    currentSignIndex = index;
+    currentDiskIndex = index;
   }
 
   protected override void LateUpdate()
@@ -144,9 +144,9 @@ public class LockWindow : SimpleUIWindow
 
     // Selection is forced back onto the current disk every frame, so a mouse click elsewhere
     // cannot leave the lock without a focused disk.
-    if (EventSystem.current.currentSelectedGameObject != LockDisks[currentSignIndex].gameObject)
+    if (EventSystem.current.currentSelectedGameObject != LockDisks[currentDiskIndex].gameObject)
     {
-      EventSystem.current.SetSelectedGameObject(LockDisks[currentSignIndex].gameObject);
+      EventSystem.current.SetSelectedGameObject(LockDisks[currentDiskIndex].gameObject);
     }
   }
 

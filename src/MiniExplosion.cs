@@ -65,11 +65,11 @@ public class MiniExplosion : MonoBehaviour
             // separate.
             if (explosion.transform.parent != transform.parent) continue;
 
-            MiniExplosion nextLight = explosion.GetComponent<MiniExplosion>();
+            MiniExplosion nextExplosion = explosion.GetComponent<MiniExplosion>();
 
-            if (nextLight == null) continue;
+            if (nextExplosion == null) continue;
 
-            nextLight.Trigger();
+            nextExplosion.Trigger();
         }
     }
 

@@ -61,20 +61,20 @@ public class NoticeBoardButton : MonoBehaviour, IDeselectHandler
 
         int coinReward = int.Parse(quest.labels[3].value);
         
-        var hasResource = int.Parse(quest.labels[4].value);
+        var resourceQuantity = int.Parse(quest.labels[4].value);
         var resource = quest.labels[5].value;
         Item requiredResource = null;
         // A comma in the resource label marks a recipe reward, which shows the recipe sprite
         // instead of a loaded item.
         var hasRecipe = resource.Contains(",");
 
-        if (hasResource > 0 && !hasRecipe)
+        if (resourceQuantity > 0 && !hasRecipe)
         {
             requiredResource = Resources.Load<Item>("Items/" + resource);
         }
         
         bool hasCoin = coinReward > 0;
-        bool hasResources = hasResource > 0;
+        bool hasResources = resourceQuantity > 0;
 
         coinParent.gameObject.SetActive(hasCoin);
         resourceParent.SetActive(hasResources);
@@ -96,7 +96,7 @@ public class NoticeBoardButton : MonoBehaviour, IDeselectHandler
         } else if (hasResources)
         {
             resourceImage.sprite = requiredResource.artwork;
-            resourceAmount.text = "x" + hasResource.ToString();
+            resourceAmount.text = "x" + resourceQuantity.ToString();
         }
     }
 

@@ -45,12 +45,12 @@ namespace PixelCrushers.DialogueSystem
 
             // True whenever actor and conversant differ; then the listener portrait is shown as
             // well.
-            bool conversantIsPlayer = DialogueManager.Instance.currentActor != DialogueManager.Instance.currentConversant;
+            bool showListener = DialogueManager.Instance.currentActor != DialogueManager.Instance.currentConversant;
             pcImage.sprite = DialogueManager.Instance.currentActor.GetComponent<DialogueActor>().spritePortrait;
             SetPortraitRectSizes(pcImage, true);
-            listenerImage.gameObject.SetActive(conversantIsPlayer);
+            listenerImage.gameObject.SetActive(showListener);
 
-            if (conversantIsPlayer)
+            if (showListener)
             {
                 DialogueActor conersantDialogueActor = DialogueManager.Instance.currentConversant.GetComponent<DialogueActor>();
                 listenerImage.sprite = conersantDialogueActor.spritePortrait;
