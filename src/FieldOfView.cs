@@ -213,8 +213,9 @@ public class FieldOfView : MonoBehaviour
 
         Vector3 dirToTarget = ((Vector3)PlayerController.Instance.MiddleRaycastOrigin - transform.position).normalized;
 
-        // Seen inside the cone sweeping fov degrees clockwise from the start direction, or sensed when the normalized horizontal
-        // direction is below hardDiscoverDistance; a value of 0 or less disables sensing.
+        // Seen inside the cone sweeping fov degrees clockwise from the start direction, or sensed
+        // when the normalized horizontal direction is below hardDiscoverDistance; a value of 0 or
+        // less disables sensing.
         if (Vector3.Angle(GetVectorFromAngle(realStartingAngle - fov / 2), dirToTarget) < fov / 2 || // Can see player
            (hardDiscoverDistance > 0 && Mathf.Abs(dirToTarget.x) < hardDiscoverDistance)) // Can sense player
         {

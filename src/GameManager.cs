@@ -348,8 +348,8 @@ public class GameManager : Saver
     public void RecordGameInfo()
     {
         // Play time is accumulated. Only the time since sessionStartTime is added, and the
-        // sessionStartTime assignment below moves the start forward. This means repeated saves in one session never count the same
-        // seconds twice.
+        // sessionStartTime assignment below moves the start forward. This means repeated saves in
+        // one session never count the same seconds twice.
         var sessionTime = Time.unscaledTime - sessionStartTime;
         e_data.playTime += sessionTime; // Accumulated
         e_data.savedScene = GetSceneToSave();

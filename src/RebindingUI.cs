@@ -188,7 +188,8 @@ public class RebindingUI : MonoBehaviour
                     }
 
                     StartCoroutine(EndRebinding(prompt, waitingForInput));
-                    // Passes the reference index, so FindRealBindingIndex applies the device offset once.
+                    // Passes the reference index, so FindRealBindingIndex applies the device offset
+                    // once.
                     StartRebinding(action, bindingIndex, prompt, waitingForInput);
                     return;
                 }

@@ -112,8 +112,8 @@ public class VirtualKeyboard : MonoBehaviour
     }
 
     /// <summary>
-    /// Buttons are destroyed on disable and rebuilt in Start or on re-enable, so each activation does not stack a
-    /// second set of keys.
+    /// Buttons are destroyed on disable and rebuilt in Start or on re-enable, so each activation
+    /// does not stack a second set of keys.
     /// </summary>
     private void OnDisable()
     {
