@@ -226,9 +226,8 @@ public class CraftingTests : GameFixture
         // The hardest difficulty asks for more excess than its hits: it lays only as many as can be hammered.
         anvil.SetDifficulty(2);
         anvil.SetPatterns(new Vector2Int(2, 1));
-        object Private(string field) => typeof(AnvilMinigame).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(anvil);
-        int Tiles(string pattern) => ((int[,])Private(pattern)).Cast<int>().Count(t => t == 1);
-        Assert.Equal((int)Private("availableHits"), Tiles("currentPattern") - Tiles("targetPattern"));
+        int Tiles(string pattern) => Private<int[,]>(anvil, pattern).Cast<int>().Count(t => t == 1);
+        Assert.Equal(Private<int>(anvil, "availableHits"), Tiles("currentPattern") - Tiles("targetPattern"));
         Log();
         Assert.Empty(StandIn.Exceptions);
     }

@@ -50,6 +50,8 @@ public class GameFixture : IDisposable
 
     protected static PlayerInventoryManager Inv => GameManager.Instance.PlayerInventory;
     protected static Item It(string name) => PlayerInventoryManager.GetItemFromName(name);
+    // A private instance field, read by reflection.
+    protected static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
     protected static void NoErrors() => Assert.True(StandIn.Exceptions.Count == 0, string.Join("\n", StandIn.Exceptions));
 
     public void Dispose()

@@ -230,8 +230,6 @@ public class StoryTests : GameFixture
         return d;
     }
 
-    static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
-
     [Fact] // Job 71
     public void ACutsceneHoldsThePlayerUnderTheBarsAndDialogueSequencesMoveTheCast()
     {
