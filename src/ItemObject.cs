@@ -53,11 +53,11 @@ public class ItemObject
 
         this.enchanted = enchanted;
         // The enchantment bonus is applied after the quality modifier, so base 100 at quality 1
-        // enchanted gives 150 * 1.15 = 172.5. A passed-in modifiedDurability is also multiplied by
-        // 1.15.
+        // enchanted gives 150 * 1.15 = 172.5. A passed-in modifiedDurability is kept as it is.
         if (enchanted)
         {
-            durability *= 1.15f;
+            if (modifiedDurability <= 0)
+                durability *= 1.15f;
             maxDurability *= 1.15f;
         }
     }

@@ -204,7 +204,7 @@ public class PlayerInventoryManager : Saver
                 // Saves without quality or enchantment arrays load as quality 0 and not enchanted.
                 int quality = p_data.qualityIndex == null || p_data.qualityIndex.Length <= i ? 0 : p_data.qualityIndex[i];
                 bool enchanted = p_data.enchantedItems != null && i < p_data.enchantedItems.Length && p_data.enchantedItems[i];
-                ItemsInInventory.Add(new ItemObject(item, p_data.quantity[i], quality, durability, false) { enchanted = enchanted });
+                ItemsInInventory.Add(new ItemObject(item, p_data.quantity[i], quality, durability, enchanted));
                 ItemsInInventory[i].gridPos = new Vector2(p_data.posX[i], p_data.posY[i]);
             }
 

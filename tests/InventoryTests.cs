@@ -191,6 +191,14 @@ public class InventoryTests : GameFixture
         Key("q");
         Key("backspace");
         Assert.Equal(new[] { (0, 3), (1, 2) }, chest.ItemsInside.Where(i => i.itemSO == It("Resource_Iron_Ingot")).Select(i => (i.qualityIndex, i.stackQuantity)).OrderBy(q => q));
+        // An enchanted, worn sword goes across as worn as it was.
+        Inv.AddItemToPlayerInventory(It("Iron_Sword"), 1, 0, 50, true);
+        Open("e");
+        Point(Bag.PlayerInventory, 0, 0);
+        Key("q");
+        Key("backspace");
+        var sword = chest.ItemsInside.Single(i => i.itemSO == It("Iron_Sword"));
+        Assert.Equal((50f, It("Iron_Sword").baseDurability * 1.15f), (sword.durability, sword.maxDurability));
         Assert.Empty(StandIn.Exceptions);
     }
 

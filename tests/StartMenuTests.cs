@@ -71,6 +71,7 @@ public class StartMenuTests : GameFixture
         WaitFor("PlayerVillage");
         StandIn.RunSeconds(1);
         Lua.Run("AddCoin(120); AddItem('Resource_Iron_Ingot', 3)");
+        GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(It("Iron_Sword"), 1, 0, 50, true);
         GameManager.Instance.RecordGameInfo();
         SaveSystem.SaveToSlot(GameManager.Instance.currentSaveSlot);
         Assert.Empty(StandIn.Exceptions);
@@ -106,7 +107,10 @@ public class StartMenuTests : GameFixture
         StandIn.RunSeconds(1);
         var inventory = GameManager.Instance.PlayerInventory;
         Assert.Equal(120, inventory.CoinAmount);
-        Assert.Equal("Resource_Iron_Ingot x3", string.Join(",", inventory.ItemsInInventory.Select(i => i.itemSO.name + " x" + i.stackQuantity)));
+        Assert.Equal("Resource_Iron_Ingot x3,Iron_Sword x1", string.Join(",", inventory.ItemsInInventory.Select(i => i.itemSO.name + " x" + i.stackQuantity)));
+        // The enchanted sword comes back as worn as it was, out of its enchanted maximum.
+        var sword = inventory.ItemsInInventory[1];
+        Assert.Equal((50f, It("Iron_Sword").baseDurability * 1.15f), (sword.durability, sword.maxDurability));
         Assert.Equal("Brom", DialogueLua.GetVariable("PlayerName").asString);
         // Nothing was given to the collector in that run.
         Assert.DoesNotContain(BlacksmithManager.ItemsDatabase.Items, i => i.donatedToCollector);
