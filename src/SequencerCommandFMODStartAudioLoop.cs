@@ -1,9 +1,13 @@
+using System.Collections.Generic;
 using FMOD.Studio;
 using FMODUnity;
 using PixelCrushers.DialogueSystem.SequencerCommands;
 
 public class SequencerCommandFMODStartAudioLoop : SequencerCommand
 {
+    // The loops playing, by the name that FMODStopAudioLoop is given to stop them.
+    internal static readonly Dictionary<string, EventInstance> Loops = new Dictionary<string, EventInstance>();
+
     public void Awake()
     {
         string fmodPath = GetParameter(0);
@@ -15,9 +19,8 @@ public class SequencerCommandFMODStartAudioLoop : SequencerCommand
         {
             EventInstance firstInstance = RuntimeManager.CreateInstance(fmodPath);
             firstInstance.start();
-            // Releasing right after start lets FMOD free the instance once it finishes, and no
-            // handle is kept to stop it later.
-            firstInstance.release();
+            // The handle is kept so that FMODStopAudioLoop can stop and release the loop.
+            Loops[audioForceStop] = firstInstance;
 
             Stop();
         }

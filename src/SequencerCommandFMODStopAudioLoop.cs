@@ -8,9 +8,16 @@ public class SequencerCommandFMODStopAudioLoop : SequencerCommand
     {
         string audioForceStop = GetParameter(0);
 
-        // Stops the command only when parameter 0 is non-empty; otherwise it stays running.
+        // Stops the loop started under parameter 0, and the command, only when it is non-empty;
+        // otherwise the command stays running.
         if (!string.IsNullOrEmpty(audioForceStop))
         {
+            if (SequencerCommandFMODStartAudioLoop.Loops.TryGetValue(audioForceStop, out EventInstance loop))
+            {
+                loop.stop(STOP_MODE.ALLOWFADEOUT);
+                loop.release();
+                SequencerCommandFMODStartAudioLoop.Loops.Remove(audioForceStop);
+            }
             Stop();
         }
     }

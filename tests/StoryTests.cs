@@ -270,10 +270,15 @@ public class StoryTests : GameFixture
         Walk(() => player.TargetInteract is NPCInteractable);
         Key("<Keyboard>/e");
         Assert.Equal("Follow me to the dock!", Line);
+        var waves = ((System.Collections.Generic.Dictionary<string, FMOD.Studio.EventInstance>)typeof(SequencerCommandFMODStartAudioLoop)
+            .GetField("Loops", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))["Waves"];
+        Assert.True(waves.isValid());
         Assert.True(StandIn.RunUntil(() => Line == "Now hop aboard!", 600));
         Assert.InRange(gilly.transform.position.x, 7.9f, 8.1f);
         StandIn.Frame();
         Assert.True(gilly.Animator.GetBool("Jump") && gilly.InCutsceneSequence);
+        // The jump's line stops the waves that the first line started.
+        Assert.False(waves.isValid());
         var dodge = ScriptableObject.CreateInstance<SetDodgeState>();
         dodge.OnStateEnter(gilly.Animator, default, 0);
         StandIn.Frame(2);
