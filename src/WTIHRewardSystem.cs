@@ -216,9 +216,12 @@ public class WTIHRewardSystem : RewardSystem
     {
 
         Item[] itemsFromFaction = GetRelevantItems(entityType);
+        // Once open orders ask for every item of the faction, an order may ask for one again.
+        if (itemsFromFaction.Length == 0)
+            itemsFromFaction = GetRelevantItems(entityType, true);
 
-        // Range with ints excludes the upper bound; an empty faction list would make the index
-        // access below throw.
+        // Range with ints excludes the upper bound; a faction with no items at all would make the
+        // index access below throw.
         int randomIndex = UnityEngine.Random.Range(0, itemsFromFaction.Length);
 
         Item item = itemsFromFaction[randomIndex];
@@ -263,9 +266,9 @@ public class WTIHRewardSystem : RewardSystem
 
     /// <summary>
     /// Lists the candidate items for a faction, leaving out items already named in label 1 of
-    /// existing generated quests.
+    /// existing generated quests unless withRequested is set.
     /// </summary>
-    private Item[] GetRelevantItems(EntityType entityType)
+    private Item[] GetRelevantItems(EntityType entityType, bool withRequested = false)
     {
         string itemsAlreadyRequested = "";
 
@@ -273,7 +276,7 @@ public class WTIHRewardSystem : RewardSystem
         {
             var question = quest.Value[0];
 
-            if (question.isProcedurallyGenerated)
+            if (question.isProcedurallyGenerated && !withRequested)
             {
                 if (question.labels.Count > 1)
                 {

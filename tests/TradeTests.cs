@@ -279,6 +279,27 @@ public class TradeTests : GameFixture
         NoErrors();
     }
 
+    // Job 44 rule: once open orders ask for every item a faction wants, the next order of that faction asks for one again.
+    [Fact]
+    public void AnOrderRepeatsAnItemOnceOpenOrdersAskForAllItsFactionWants()
+    {
+        NoticeBoardQuestGiver board = null;
+        // Three alchemists; alchemists want two items (Glass_Vial, Damascus_Scalpel).
+        Village(() =>
+        {
+            board = Board("MYRTLE");
+            foreach (var name in new[] { "MYRTLE 2", "MYRTLE 3" })
+            {
+                var twin = UnityEngine.Object.Instantiate(Resources.Load<EntityType>("NPCs/MYRTLE"));
+                twin.name = name;
+                B.UI<QuestEntity>(GameObject.Find("Villagers"), name).entityType = twin;
+            }
+        });
+        Assert.Equal(3, board.questList.Count);
+        Assert.Equal(new[] { "Damascus_Scalpel", "Glass_Vial" }, board.questList.Select(q => q.labels[1].value).Distinct().OrderBy(n => n));
+        NoErrors();
+    }
+
     [Fact]
     public void TheBoardOffersAtMostFiveOrdersOnePerVillager()
     {
