@@ -12,11 +12,10 @@ public class SequencerCommandFMODStopAudioLoop : SequencerCommand
         // otherwise the command stays running.
         if (!string.IsNullOrEmpty(audioForceStop))
         {
-            if (SequencerCommandFMODStartAudioLoop.Loops.TryGetValue(audioForceStop, out EventInstance loop))
+            if (SequencerCommandFMODStartAudioLoop.Loops.Remove(audioForceStop, out EventInstance loop))
             {
                 loop.stop(STOP_MODE.ALLOWFADEOUT);
                 loop.release();
-                SequencerCommandFMODStartAudioLoop.Loops.Remove(audioForceStop);
             }
             Stop();
         }
