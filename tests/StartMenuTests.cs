@@ -71,7 +71,7 @@ public class StartMenuTests : GameFixture
         WaitFor("PlayerVillage");
         StandIn.RunSeconds(1);
         Lua.Run("AddCoin(120); AddItem('Resource_Iron_Ingot', 3)");
-        GameManager.Instance.PlayerInventory.AddItemToPlayerInventory(It("Iron_Sword"), 1, 0, 50, true);
+        Inv.AddItemToPlayerInventory(It("Iron_Sword"), 1, 0, 50, true);
         GameManager.Instance.RecordGameInfo();
         SaveSystem.SaveToSlot(GameManager.Instance.currentSaveSlot);
         Assert.Empty(StandIn.Exceptions);
